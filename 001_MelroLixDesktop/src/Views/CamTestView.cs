@@ -1,0 +1,150 @@
+using System;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Media;
+using MelroLix.Desktop.Controls;
+
+namespace MelroLix.Desktop.Views;
+
+public partial class CamTestView : UserControl
+{
+    private partial class XamlClosure_7
+    {
+        /// <summary>
+        /// Builds one schedule row. Its DataContext is the row's item, which supplies the camera
+        /// selection, start, end, time left and clear command.
+        /// </summary>
+        public static object Build_3(IServiceProvider _)
+        {
+            // Columns in order: camera, start label, start box, end label, end box, time left
+            // (takes the leftover width), clear button. Changing this list means updating every
+            // Grid.SetColumn below.
+            var grid = new Grid
+            {
+                ColumnDefinitions = new ColumnDefinitions("120,Auto,90,Auto,90,*,Auto"),
+                Margin = new Thickness(0, 0, 0, 6)
+            };
+
+            var cameraBox = new ComboBox
+            {
+                [!ItemsControl.ItemsSourceProperty] = new Binding("DataContext.CameraDevices")
+                {
+                    RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
+                },
+                [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedCamera"),
+                HorizontalAlignment = HorizontalAlignment.Stretch
+            };
+            // No column is set, so the camera box sits in column 0.
+            grid.Children.Add(cameraBox);
+
+            var fromLabel = new TextBlock
+            {
+                Text = "من",
+                Classes = { "small" },
+                VerticalAlignment = VerticalAlignment.Center,
+                Margin = new Thickness(8, 0, 6, 0)
+            };
+            grid.Children.Add(fromLabel);
+            Grid.SetColumn(fromLabel, 1);
+
+            var startBox = new TextBox
+            {
+                [!TextBox.TextProperty] = new Binding("ScheduleStart"),
+                FlowDirection = FlowDirection.LeftToRight,
+                HorizontalContentAlignment = HorizontalAlignment.Center
+            };
+            grid.Children.Add(startBox);
+            Grid.SetColumn(startBox, 2);
+
+            var toLabel = new TextBlock
+            {
+                Text = "إلى",
+                Classes = { "small" },
+                VerticalAlignment = VerticalAlignment.Center,
+                Margin = new Thickness(8, 0, 6, 0)
+            };
+            grid.Children.Add(toLabel);
+            Grid.SetColumn(toLabel, 3);
+
+            var endBox = new TextBox
+            {
+                [!TextBox.TextProperty] = new Binding("ScheduleEnd"),
+                FlowDirection = FlowDirection.LeftToRight,
+                HorizontalContentAlignment = HorizontalAlignment.Center
+            };
+            grid.Children.Add(endBox);
+            Grid.SetColumn(endBox, 4);
+
+            var timeLeftText = new TextBlock
+            {
+                [!TextBlock.TextProperty] = new Binding("TimeLeft"),
+                Classes = { "small" },
+                VerticalAlignment = VerticalAlignment.Center,
+                Margin = new Thickness(10, 0, 10, 0)
+            };
+            grid.Children.Add(timeLeftText);
+            Grid.SetColumn(timeLeftText, 5);
+
+            var clearButton = new Button
+            {
+                Classes = { "square" },
+                [!Button.CommandProperty] = new Binding("ClearCommand"),
+                Content = new Icon
+                {
+                    Kind = "x",
+                    Width = 13,
+                    Height = 13
+                }
+            };
+            grid.Children.Add(clearButton);
+            Grid.SetColumn(clearButton, 6);
+
+            return grid;
+        }
+
+        /// <summary>
+        /// Builds one day button. Its DataContext is the day item, which supplies the day number
+        /// and date text.
+        /// </summary>
+        public static object Build_4(IServiceProvider _)
+        {
+            var button = new Button
+            {
+                HorizontalAlignment = HorizontalAlignment.Stretch,
+                HorizontalContentAlignment = HorizontalAlignment.Stretch,
+                Margin = new Thickness(0, 0, 0, 4),
+                FontWeight = FontWeight.Normal,
+                [!Button.CommandProperty] = new Binding("DataContext.SelectDateCommand")
+                {
+                    RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
+                },
+                [!Button.CommandParameterProperty] = new Binding(),
+                Content = new StackPanel
+                {
+                    Orientation = Orientation.Horizontal,
+                    Spacing = 8,
+                    Children =
+                    {
+                        new TextBlock
+                        {
+                            [!TextBlock.TextProperty] = new Binding("DayNumberText"),
+                            FontWeight = FontWeight.SemiBold
+                        },
+                        new TextBlock
+                        {
+                            [!TextBlock.TextProperty] = new Binding("IsoDate"),
+                            Classes = { "small" },
+                            FlowDirection = FlowDirection.LeftToRight,
+                            VerticalAlignment = VerticalAlignment.Center
+                        }
+                    }
+                }
+            };
+
+            return button;
+        }
+    }
+}

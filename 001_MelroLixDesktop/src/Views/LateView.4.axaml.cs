@@ -1,0 +1,91 @@
+using System;
+using Avalonia;
+using Avalonia.Platform.Storage;
+using Avalonia.Threading;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.VisualTree;
+using CommunityToolkit.Mvvm.Input;
+using MelroLix.Model;
+using MelroLix.Desktop.Services;
+using MelroLix.Desktop.ViewModels;
+namespace MelroLix.Desktop.Views;
+
+public partial class LateView : UserControl
+{
+    private partial class XamlClosure_19
+    {
+        /// <summary>
+        /// Returns a new panel on each call, since one control can have only one parent.
+        /// </summary>
+        public static object Build_3(IServiceProvider _)
+        {
+            return new WrapPanel();
+        }
+
+        /// <summary>
+        /// Builds one chip per entry; every binding except Command resolves against that entry.
+        /// </summary>
+        public static object Build_4(IServiceProvider _)
+        {
+            var button = new Button
+            {
+                Padding = new Thickness(11, 4),
+                Margin = new Thickness(0, 0, 6, 6),
+                CornerRadius = new CornerRadius(20)
+            };
+            button.Classes.Add("sm");
+            button.Bind(Button.BackgroundProperty, new Binding("ChipBackground"));
+            button.Bind(Button.BorderBrushProperty, new Binding("ChipBorder"));
+            // The button's own DataContext is the entry, so the command is looked up on the
+            // nearest UserControl ancestor's DataContext; a UserControl nested between them would
+            // be found first.
+            button.Bind(Button.CommandProperty, new Binding("DataContext.SelectCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+                {
+                    AncestorType = typeof(UserControl)
+                }
+            });
+            // The command receives the entry's Value, not the chip item itself.
+            button.Bind(Button.CommandParameterProperty, new Binding("Value"));
+
+            var content = new StackPanel
+            {
+                Orientation = Orientation.Horizontal,
+                Spacing = 6
+            };
+            button.Content = content;
+
+            var label = new TextBlock();
+            content.Children.Add(label);
+            label.Bind(TextBlock.TextProperty, new Binding("Label"));
+            label.Bind(TextBlock.ForegroundProperty, new Binding("Foreground"));
+            label.FontSize = 12.5;
+
+            var badge = new Border();
+            content.Children.Add(badge);
+            badge.Bind(Border.BackgroundProperty, new Binding("BadgeBackground"));
+            badge.CornerRadius = new CornerRadius(10);
+            badge.Padding = new Thickness(6, 0);
+            badge.VerticalAlignment = VerticalAlignment.Center;
+
+            var badgeText = new TextBlock();
+            badge.Child = badgeText;
+            badgeText.Bind(TextBlock.TextProperty, new Binding("Count"));
+            badgeText.FontSize = 11;
+            badgeText.Bind(TextBlock.ForegroundProperty, new Binding("Foreground"));
+
+            return button;
+        }
+
+        public static object Build_5(IServiceProvider _)
+        {
+            return new WrapPanel();
+        }
+    }
+}

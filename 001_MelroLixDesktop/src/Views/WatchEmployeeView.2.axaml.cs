@@ -1,0 +1,25 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+
+namespace MelroLix.Desktop.Views;
+
+public partial class WatchEmployeeView : UserControl
+{
+    private static readonly IDataTemplate FirstAmountTemplate = CreateAmountTemplate();
+
+    private static readonly IDataTemplate SecondAmountTemplate = CreateAmountTemplate();
+
+    private static IDataTemplate CreateAmountTemplate()
+    {
+        // The binding has no path, so it shows the item itself, with the dinar sign after the
+        // value.
+        return new FuncDataTemplate<object>((_, _) => new TextBlock
+        {
+            [!TextBlock.TextProperty] = new Binding
+            {
+                StringFormat = "{0} د"
+            }
+        });
+    }
+}
