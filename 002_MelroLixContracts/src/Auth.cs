@@ -13,6 +13,7 @@ public class CompanyDto
 public class UserInfo
 {
     public string FullName { get; set; } = "";
+    /// Role key; "Storekeeper" may not approve counts.
     public string Role { get; set; } = "";
     public Guid CompanyId { get; set; }
     public string CompanyName { get; set; } = "";

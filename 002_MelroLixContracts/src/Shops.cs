@@ -11,3 +11,8 @@ public class ShopDto
     public string? Wilaya { get; set; }
     public bool AllowOrderWithoutStatement { get; set; }
 }
+
+public class ShopSettingsRequest
+{
+    public bool AllowOrderWithoutStatement { get; set; }
+}

@@ -143,7 +143,7 @@ namespace MelroLix.Desktop.Services
         public bool IsSoon(string key) => User?.Soon.Contains(key) ?? false;
 
         public Task<T> GetAsync<T>(string path) => SendAsync<T>(HttpMethod.Get, path);
-        public Task<T> PostAsync<T>(string path, object? body) => SendAsync<T>(HttpMethod.Post, path, body);
+        public Task<T> PostAsync<T>(string path, object? body = null) => SendAsync<T>(HttpMethod.Post, path, body);
         public Task<T> PutAsync<T>(string path, object? body) => SendAsync<T>(HttpMethod.Put, path, body);
 
         public async Task<byte[]> GetBytesAsync(string path)

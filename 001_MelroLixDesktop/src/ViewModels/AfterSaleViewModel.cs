@@ -52,7 +52,7 @@ public partial class AfterSaleViewModel : ViewModelBase
 
     private readonly Typing typing = new(200);
 
-    public AfterSaleViewModel(ShellViewModel shell, Guid? customerId, Guid? invoiceId)
+    public AfterSaleViewModel(ShellViewModel shell, Guid? customerId = null, Guid? invoiceId = null)
     {
         this.shell = shell;
         // Constructors cannot await, so loading starts here without waiting for it.

@@ -50,7 +50,7 @@ public partial class CamChoice : ObservableObject
 {
     private CamTestViewModel _owner;
     public CamChoice(CamTestViewModel owner, int channel, string name, bool isChecked)
-    { _owner = owner; Channel = channel; Name = name; _isChecked = isChecked; }
+    { _owner = owner; Channel = channel; Name = name; this.isChecked = isChecked; }
     public int Channel { get; }
     public string Name { get; }
     public string ChannelText => $"CH {Channel}";

@@ -14,6 +14,14 @@ using CommunityToolkit.Mvvm.Input;
 
 namespace MelroLix.Desktop.ViewModels;
 
+/// <summary>A text colour and its background (hex); Ink and Soft are the other names callers read.</summary>
+public record struct Hue(string Fg, string Bg)
+{
+    public static implicit operator Hue((string fg, string bg) t) => new(t.fg, t.bg);
+    public string Ink => Fg;
+    public string Soft => Bg;
+}
+
 /// <summary>
 /// ألوان وأشكال لوحة استقطاع العميل — C في mockup_deductions.jsx.
 /// موحَّدة لكي تتطابق الدائرة والشارة والفاتورة على كل الشاشة.
@@ -75,7 +83,7 @@ public static class Ded
     };
 
     /// <summary>لون عام late|part|gold|resch|blue|ok → لون نص + خلفية.</summary>
-    public static (string fg, string bg) Tone(string? tone) => tone switch
+    public static Hue Tone(string? tone) => tone switch
     {
         "late" => (Late, LateBg),
         "part" => (Part, PartBg),
@@ -116,7 +124,7 @@ public static class Ded
     };
 
     /// <summary>نوع الجهة المتصرفة → (لون النص، خلفية الدائرة) — من C في mockup_deductions.jsx.</summary>
-    public static (string fg, string bg) WhoTone(string? kind) => kind switch
+    public static Hue WhoTone(string? kind) => kind switch
     {
         "customer" => (Late, LateBg),
         "company" => (Gold600, Gold100),
@@ -183,7 +191,7 @@ public static class Ded
         s => Ded.B(s is { Length: > 0 } ? "#3A465B" : Ded.Muted));
 
     public static readonly IValueConverter ReasonFg = new FuncValueConverter<LateReasonDto?, IBrush>(
-        r => Ded.B(Ded.Tone(Ded.ReasonTone(r?.Key)).fg));
+        r => Ded.B(Ded.Tone(Ded.ReasonTone(r?.Key)).Fg));
 }
 
 /// <summary>
@@ -313,8 +321,8 @@ public partial class CustomerDeductionsPanel : ViewModelBase
     public bool HasReason => Reason is not null;
     public string ReasonTitle => Reason is null ? "" : $"سبب التأخر: {Reason.Title}";
     public string ReasonIcon => Ded.ReasonIcon(Reason?.Key);
-    public IBrush ReasonFg => Ded.B(Ded.Tone(Ded.ReasonTone(Reason?.Key)).fg);
-    public IBrush ReasonBg => Ded.B(Ded.Tone(Ded.ReasonTone(Reason?.Key)).bg);
+    public IBrush ReasonFg => Ded.B(Ded.Tone(Ded.ReasonTone(Reason?.Key)).Fg);
+    public IBrush ReasonBg => Ded.B(Ded.Tone(Ded.ReasonTone(Reason?.Key)).Bg);
     public IBrush ReasonBorder => Ded.B(Reason?.Key switch
     {
         "rejected" => Ded.LateSoft, "short" => Ded.PartSoft,

@@ -126,8 +126,8 @@ public partial class CustomerFileViewModel : ViewModelBase
 
     // الاتصال للاستيضاح
     public bool CanFollowUp => shell.Api.Can("followup.manage");
-    [RelayCommand] private void CallAboutReason() { if (File is not null) shell.OpenFollowUp(File, preferUpcoming: true); }
-    [RelayCommand] private void FollowUpReason() { if (File is not null) shell.OpenFollowUp(File, preferUpcoming: false); }
+    [RelayCommand] private void CallAboutReason() { if (File is not null) shell.OpenFollowUp(File, call: true); }
+    [RelayCommand] private void FollowUpReason() { if (File is not null) shell.OpenFollowUp(File, call: false); }
 
     // === درجة العميل (الشريط على اليمين) ===
     public CustomerScore? Score => File?.Score;

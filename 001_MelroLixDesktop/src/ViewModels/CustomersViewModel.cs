@@ -22,7 +22,7 @@ public partial class CustomersViewModel : ViewModelBase
     /// Setting the field directly skips OnQueryChanged, so construction issues one immediate load
     /// rather than a delayed one.
     /// </summary>
-    public CustomersViewModel(ShellViewModel shell, string q) { _shell = shell; query = q ?? ""; _ = LoadAsync(); }
+    public CustomersViewModel(ShellViewModel shell, string q = "") { _shell = shell; query = q ?? ""; _ = LoadAsync(); }
 
     public string Summary => $"{Fmt.Count(Total)} عميل" + (string.IsNullOrWhiteSpace(Query) ? "" : $" يطابق «{Query}»");
     /// <summary>

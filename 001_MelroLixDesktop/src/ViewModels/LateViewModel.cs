@@ -126,7 +126,7 @@ public partial class LateViewModel : ViewModelBase
 
     // La liste d'appels imprimée, avec les mêmes filtres que l'écran.
     [RelayCommand]
-    Task PrintCallsAsync() => shell.PrintAsync("calls", filters: Filters());
+    Task PrintCallsAsync() => shell.PrintAsync("calls", Guid.Empty, Filters());
 
     // Pastilles : un second clic sur la même retire le filtre.
     [RelayCommand]

@@ -99,7 +99,7 @@ public partial class MainWindowViewModel : ViewModelBase
         // Only when the server's log knows this version — otherwise the
         // dialog would interrupt with nothing to say.
         if (m.Releases.Any(r => r.Version == Updater.CurrentText))
-            OpenDialog(new UpdateViewModel(Settings.ServerUrl, m, whatsNew: true));
+            OpenDialog(new UpdateViewModel(Settings.ServerUrl, m, justUpdated: true));
     }
 
     // One window at a time, ever: the startup check, the "new" banner and a

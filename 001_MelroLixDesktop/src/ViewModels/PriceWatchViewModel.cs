@@ -34,7 +34,7 @@ public partial class PriceWatchViewModel : ViewModelBase
     /// </summary>
     public string AlertMore => (Data?.Alerts is { Count: > 1 } a) ? $"و{a.Count - 1} تنبيهات أخرى" : "";
 
-    public string Total => ((decimal)(Data?.TotalViews ?? 0)).Money();
+    public string Total => Fmt.Count(Data?.TotalViews ?? 0);
     public string TotalChange
     {
         get
@@ -87,7 +87,7 @@ public partial class WatchRowItem : ObservableObject
     public WatchRowItem(PriceWatchRow r, int max, PriceWatchViewModel owner) { maxViews = max; this.owner = owner; R = r; }
 
     public PriceWatchRow R { get; }
-    public string Initials => R.FullName.Initials();
+    public string Initials => Fmt.Initials(R.FullName);
     public string Who => string.Join(" · ", new[] { R.JobTitle, R.ShopName }.Where(x => !string.IsNullOrEmpty(x)));
     /// <summary>
     /// Bar width relative to the busiest row, e.g. 30 views against a max of 60 gives 50.

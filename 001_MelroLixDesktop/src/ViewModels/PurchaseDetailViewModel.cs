@@ -60,5 +60,5 @@ public partial class PurchaseDetailViewModel : ViewModelBase
     /// <summary>
     /// Unlike Return, this passes an existing return id so that return opens.
     /// </summary>
-    [RelayCommand] private void OpenReturn(ReturnRowVm r) => shell.Push(new PurchaseReturnViewModel(shell, pgi: null, purchaseId: id, returnId: r.R.Id));
+    [RelayCommand] private void OpenReturn(ReturnRowVm r) => shell.Push(new PurchaseReturnViewModel(shell, purchaseId: id, returnId: r.R.Id));
 }

@@ -402,7 +402,7 @@ public partial class PurchaseInvoiceViewModel : ViewModelBase, ILeaveGuard
     {
         SupplierOpen = false;
         SupplierForm = new SupplierFormViewModel(shell, null, SupplierQuery, forInvoice: true,
-            done: f => { if (Current is not null) Current.Supplier = f.Supplier; SupplierForm = null; FocusItemSearch?.Invoke(); },
+            saved: f => { if (Current is not null) Current.Supplier = f.Supplier; SupplierForm = null; FocusItemSearch?.Invoke(); },
             close: () => SupplierForm = null);
     }
 
@@ -515,7 +515,7 @@ public partial class PurchaseInvoiceViewModel : ViewModelBase, ILeaveGuard
         string typed = ItemQuery.Trim();
         CloseResults();
         QuickItem = new QuickItemViewModel(shell, typed,
-            done: (item, qty, cost) =>
+            created: (item, qty, cost) =>
             {
                 var d = Current;
                 if (d is not null)

@@ -117,7 +117,7 @@ public partial class PurchaseReturnViewModel : ViewModelBase
     /// <paramref name="supplier"/> لا يزال اختيارياً: من يفتح المردودات بلا
     /// فاتورة يتركه فارغاً ثم يختارها من «فاتورة أخرى».
     /// </summary>
-    public PurchaseReturnViewModel(ShellViewModel shell, Guid? purchaseId, Guid? returnId, SupplierDto? supplier)
+    public PurchaseReturnViewModel(ShellViewModel shell, Guid? purchaseId = null, Guid? returnId = null, SupplierDto? supplier = null)
     {
         this.shell = shell;
         this.returnId = returnId;

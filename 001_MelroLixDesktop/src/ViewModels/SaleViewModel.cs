@@ -72,7 +72,7 @@ public partial class SaleViewModel : ViewModelBase, ILeaveGuard
     private readonly Typing customerTyping = new(200);
     private readonly Typing itemTyping = new(200);
 
-    public SaleViewModel(ShellViewModel shell, Guid? customerId, Guid? draftId = null)
+    public SaleViewModel(ShellViewModel shell, Guid? customerId = null, Guid? draftId = null)
     {
         this.shell = shell;
         reopened = draftId.HasValue;

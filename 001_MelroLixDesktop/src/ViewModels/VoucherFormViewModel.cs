@@ -142,7 +142,7 @@ public partial class VoucherFormViewModel : ViewModelBase
         try
         {
             var page = await shell.Api.GetAsync<PagedResult<CustomerListItem>>(
-                "api/customers?pageSize=5&q=" + CustomerQuery.Q());
+                "api/customers?pageSize=5&q=" + Num.Q(CustomerQuery));
             // A reply whose ticket is no longer current is dropped, so a slower, older search
             // cannot overwrite the results of a newer query.
             if (!ticket.Current) return;

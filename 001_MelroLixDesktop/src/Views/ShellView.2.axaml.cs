@@ -100,7 +100,7 @@ namespace MelroLix.Desktop.Views
                 CornerRadius = new CornerRadius(14),
                 BoxShadow = BoxShadows.Parse("0 16 40 0 #2A0B1A33"),
                 ClipToBounds = true,
-                [!Visual.IsVisibleProperty] = new Binding("IsQuickOpen"),
+                [!Visual.IsVisibleProperty] = new Binding("QuickOpen"),
                 Child = new StackPanel
                 {
                     Children =
@@ -117,7 +117,7 @@ namespace MelroLix.Desktop.Views
                                 new TextBlock
                                 {
                                     [Grid.ColumnProperty] = 1,
-                                    [!TextBlock.TextProperty] = new Binding("QuickLabel"),
+                                    [!TextBlock.TextProperty] = new Binding("QuickHeader"),
                                     Classes = { "small" }
                                 }
                             }
@@ -127,15 +127,12 @@ namespace MelroLix.Desktop.Views
                             Text = "لا عميل بهذا الاسم أو الهاتف أو رقم الحساب.",
                             Classes = { "muted" },
                             Margin = new Thickness(16, 8, 16, 8),
-                            [!Visual.IsVisibleProperty] = new Binding("NoMatches")
+                            [!Visual.IsVisibleProperty] = new Binding("QuickNone")
                         },
                         new ItemsControl
                         {
-                            [!ItemsControl.ItemsSourceProperty] = new Binding("QuickItems"),
-                            ItemTemplate = new FuncDataTemplate<QuickHit>((hit, _) => new TextBlock
-                            {
-                                [!TextBlock.TextProperty] = new Binding("Label")
-                            })
+                            [!ItemsControl.ItemsSourceProperty] = new Binding("QuickHits"),
+                            ItemTemplate = new FuncDataTemplate<QuickHit>((hit, _) => root.BuildNavItem())
                         },
                         new Border { Classes = { "divider" }, Margin = new Thickness(0, 4, 0, 0) },
                         new TextBlock { Text = "انتقل إلى", Classes = { "small" }, FontWeight = FontWeight.SemiBold, Margin = new Thickness(16, 8, 16, 0) },
@@ -148,7 +145,7 @@ namespace MelroLix.Desktop.Views
                             FontWeight = FontWeight.Normal,
                             HorizontalAlignment = HorizontalAlignment.Stretch,
                             HorizontalContentAlignment = HorizontalAlignment.Stretch,
-                            [!Button.CommandProperty] = new Binding("OpenSearchCommand"),
+                            [!Button.CommandProperty] = new Binding("SearchCommand"),
                             Content = new Grid
                             {
                                 ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto"),
@@ -167,7 +164,7 @@ namespace MelroLix.Desktop.Views
                                     new TextBlock
                                     {
                                         [Grid.ColumnProperty] = 1,
-                                        [!TextBlock.TextProperty] = new Binding("TxtGoTo"),
+                                        [!TextBlock.TextProperty] = new Binding("QuickAllText"),
                                         FontWeight = FontWeight.Bold,
                                         VerticalAlignment = VerticalAlignment.Center,
                                         Margin = new Thickness(10, 0, 10, 0)
@@ -284,7 +281,7 @@ namespace MelroLix.Desktop.Views
                                 new TextBlock
                                 {
                                     [DockPanel.DockProperty] = Dock.Bottom,
-                                    [!TextBlock.TextProperty] = new Binding("Update.VersionText"),
+                                    [!TextBlock.TextProperty] = new Binding("Main.VersionText"),
                                     Foreground = FindBrush(root, "SideHeader"),
                                     FontSize = 10.5,
                                     HorizontalAlignment = HorizontalAlignment.Center,
@@ -333,14 +330,14 @@ namespace MelroLix.Desktop.Views
                                                         // The name is trimmed with an ellipsis because the
                                                         // side menu is fixed at 248 pixels. The role line
                                                         // below it is not trimmed.
-                                                        [!TextBlock.TextProperty] = new Binding("Session.FullName"),
+                                                        [!TextBlock.TextProperty] = new Binding("User.FullName"),
                                                         Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
                                                         FontWeight = FontWeight.SemiBold,
                                                         TextTrimming = TextTrimming.CharacterEllipsis
                                                     },
                                                     new TextBlock
                                                     {
-                                                        [!TextBlock.TextProperty] = new Binding("Session.RoleName"),
+                                                        [!TextBlock.TextProperty] = new Binding("User.Role"),
                                                         Foreground = FindBrush(root, "SideMuted"),
                                                         FontSize = 11
                                                     }
@@ -351,7 +348,7 @@ namespace MelroLix.Desktop.Views
                                                 [Grid.ColumnProperty] = 2,
                                                 Classes = { "nav" },
                                                 Padding = new Thickness(6),
-                                                [!Button.CommandProperty] = new Binding("LogoutCommand"),
+                                                [!Button.CommandProperty] = new Binding("SignOutCommand"),
                                                 [ToolTip.TipProperty] = "تسجيل الخروج",
                                                 Content = new Icon { Kind = "log-out", Width = 17, Height = 17 }
                                             }
@@ -370,16 +367,14 @@ namespace MelroLix.Desktop.Views
                                             {
                                                 new TextBlock
                                                 {
-                                                    // Each group's title is docked above its items. The
-                                                    // inner ItemsControl sets no ItemTemplate, so each
-                                                    // item is shown through whatever data template the
-                                                    // tree finds for its type.
+                                                    // Each group's title is docked above its items, each
+                                                    // item drawn by the nav row template.
                                                     [DockPanel.DockProperty] = Dock.Top,
                                                     [!TextBlock.TextProperty] = new Binding("Title"),
                                                     Classes = { "small" },
                                                     FontWeight = FontWeight.SemiBold
                                                 },
-                                                new ItemsControl { [!ItemsControl.ItemsSourceProperty] = new Binding("Items") }
+                                                new ItemsControl { [!ItemsControl.ItemsSourceProperty] = new Binding("Items"), ItemTemplate = new FuncDataTemplate<NavItem>((_, _) => (Control)XamlClosure_36.Build_2(services)) }
                                             }
                                         })
                                     }
@@ -428,7 +423,7 @@ namespace MelroLix.Desktop.Views
                                                     // SelectedCompany value shows as selected only when
                                                     // it equals one of the Companies items.
                                                     [!ItemsControl.ItemsSourceProperty] = new Binding("Companies"),
-                                                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedCompany"),
+                                                    [!SelectingItemsControl.SelectedItemProperty] = new Binding("CurrentCompany"),
                                                     MinWidth = 200,
                                                     FontWeight = FontWeight.SemiBold,
                                                     VerticalAlignment = VerticalAlignment.Center,
@@ -450,7 +445,7 @@ namespace MelroLix.Desktop.Views
                                                             new Icon { Kind = "store", Width = 15, Height = 15, Foreground = FindBrush(root, "Muted") },
                                                             new TextBlock
                                                             {
-                                                                [!TextBlock.TextProperty] = new Binding("Session.BranchName") { FallbackValue = "كل المحلات", TargetNullValue = "كل المحلات" },
+                                                                [!TextBlock.TextProperty] = new Binding("User.ShopName") { FallbackValue = "كل المحلات", TargetNullValue = "كل المحلات" },
                                                                 FontWeight = FontWeight.SemiBold
                                                             }
                                                         }
@@ -473,8 +468,8 @@ namespace MelroLix.Desktop.Views
                                                     // the shell's DataContext.
                                                     Classes = { "gold", "sm" },
                                                     VerticalAlignment = VerticalAlignment.Center,
-                                                    [!Visual.IsVisibleProperty] = new Binding("Update.IsAvailable"),
-                                                    [!Button.CommandProperty] = new Binding("Update.ShowCommand"),
+                                                    [!Visual.IsVisibleProperty] = new Binding("Main.HasUpdate"),
+                                                    [!Button.CommandProperty] = new Binding("Main.ShowUpdateCommand"),
                                                     [ToolTip.TipProperty] = "عرض تفاصيل التحديث",
                                                     Content = new StackPanel
                                                     {
@@ -485,7 +480,7 @@ namespace MelroLix.Desktop.Views
                                                             new Icon { Kind = "download", Width = 14, Height = 14, Foreground = FindBrush(root, "Navy900") },
                                                             new TextBlock
                                                             {
-                                                                [!TextBlock.TextProperty] = new Binding("Update.Label"),
+                                                                [!TextBlock.TextProperty] = new Binding("Main.UpdateLabel"),
                                                                 Foreground = FindBrush(root, "Navy900"),
                                                                 FontWeight = FontWeight.Bold,
                                                                 FontSize = 12
@@ -528,7 +523,7 @@ namespace MelroLix.Desktop.Views
                                 [DockPanel.DockProperty] = Dock.Top,
                                 Background = FindBrush(root, "LateBg"),
                                 Padding = new Thickness(24, 8, 24, 8),
-                                [!Visual.IsVisibleProperty] = new Binding("Notice") { Converter = ObjectConverters.IsNotNull },
+                                [!Visual.IsVisibleProperty] = new Binding("Notice") { Converter = ObjectConverters.IsNotNull, FallbackValue = false },
                                 Child = new TextBlock
                                 {
                                     [!TextBlock.TextProperty] = new Binding("Notice"),
@@ -537,7 +532,7 @@ namespace MelroLix.Desktop.Views
                             },
                             new TransitioningContentControl
                             {
-                                [!ContentControl.ContentProperty] = new Binding("CurrentView"),
+                                [!ContentControl.ContentProperty] = new Binding("Page"),
                                 PageTransition = new CrossFade { Duration = TimeSpan.FromMilliseconds(120) }
                             }
                         }
@@ -546,7 +541,7 @@ namespace MelroLix.Desktop.Views
                     {
                         [Grid.ColumnSpanProperty] = 2,
                         Background = new ImmutableSolidColorBrush(0x660B1A33),
-                        [!Visual.IsVisibleProperty] = new Binding("ReplaceDialog") { Converter = ObjectConverters.IsNotNull },
+                        [!Visual.IsVisibleProperty] = new Binding("LeavePrompt") { Converter = ObjectConverters.IsNotNull },
                         Child = new Border
                         {
                             Width = 460,
@@ -554,7 +549,7 @@ namespace MelroLix.Desktop.Views
                             Padding = new Thickness(24, 22, 24, 22),
                             HorizontalAlignment = HorizontalAlignment.Center,
                             VerticalAlignment = VerticalAlignment.Center,
-                            [!StyledElement.DataContextProperty] = new Binding("ReplaceDialog"),
+                            [!StyledElement.DataContextProperty] = new Binding("LeavePrompt"),
                             Child = new StackPanel
                             {
                                 Spacing = 14,
@@ -599,10 +594,10 @@ namespace MelroLix.Desktop.Views
                                         Background = FindBrush(root, "LateBg"),
                                         CornerRadius = new CornerRadius(10),
                                         Padding = new Thickness(12, 9, 12, 9),
-                                        [!Visual.IsVisibleProperty] = new Binding("ReplaceWarning") { Converter = ObjectConverters.IsNotNull },
+                                        [!Visual.IsVisibleProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull },
                                         Child = new TextBlock
                                         {
-                                            [!TextBlock.TextProperty] = new Binding("ReplaceWarning"),
+                                            [!TextBlock.TextProperty] = new Binding("Error"),
                                             Foreground = FindBrush(root, "Late"),
                                             FontSize = 12,
                                             TextWrapping = TextWrapping.Wrap
@@ -626,8 +621,8 @@ namespace MelroLix.Desktop.Views
                                                 HorizontalAlignment = HorizontalAlignment.Stretch,
                                                 HorizontalContentAlignment = HorizontalAlignment.Center,
                                                 Padding = new Thickness(12, 10, 12, 10),
-                                                [!Button.CommandProperty] = new Binding("SaveDraftReplaceCommand"),
-                                                [!InputElement.IsEnabledProperty] = new Binding("IsBusy") { Converter = BoolConverters.Not },
+                                                [!Button.CommandProperty] = new Binding("KeepCommand"),
+                                                [!InputElement.IsEnabledProperty] = new Binding("Busy") { Converter = BoolConverters.Not },
                                                 Content = new StackPanel
                                                 {
                                                     Orientation = Orientation.Horizontal,
@@ -647,8 +642,8 @@ namespace MelroLix.Desktop.Views
                                                 HorizontalContentAlignment = HorizontalAlignment.Center,
                                                 Padding = new Thickness(12, 10, 12, 10),
                                                 Content = "تجاهل الطلب وحذفه",
-                                                [!Button.CommandProperty] = new Binding("DiscardAndContinueCommand"),
-                                                [!InputElement.IsEnabledProperty] = new Binding("IsBusy") { Converter = BoolConverters.Not }
+                                                [!Button.CommandProperty] = new Binding("DiscardCommand"),
+                                                [!InputElement.IsEnabledProperty] = new Binding("Busy") { Converter = BoolConverters.Not }
                                             }
                                         }
                                     },
@@ -658,8 +653,8 @@ namespace MelroLix.Desktop.Views
                                         HorizontalAlignment = HorizontalAlignment.Center,
                                         FontSize = 12.5,
                                         Content = "الرجوع لإكمال الطلب",
-                                        [!Button.CommandProperty] = new Binding("BackToDraftCommand"),
-                                        [!InputElement.IsEnabledProperty] = new Binding("IsBusy") { Converter = BoolConverters.Not }
+                                        [!Button.CommandProperty] = new Binding("StayCommand"),
+                                        [!InputElement.IsEnabledProperty] = new Binding("Busy") { Converter = BoolConverters.Not }
                                     }
                                 }
                             }
@@ -682,6 +677,19 @@ namespace MelroLix.Desktop.Views
             // Completes the scope once everything is registered, so all registrations go before
             // this call.
             nameScope.Complete();
+        }
+    
+        private TextBox Search = null!;
+        private Border QuickPanel = null!;
+        private Panel SearchCell = null!;
+
+        /// <summary>The shell has no .axaml: the layout is built in code and its named parts looked up.</summary>
+        private void InitializeComponent()
+        {
+            PopulateLayout(null!, this);
+            Search = this.FindControl<TextBox>("Search")!;
+            QuickPanel = this.FindControl<Border>("QuickPanel")!;
+            SearchCell = this.FindControl<Panel>("SearchCell")!;
         }
     }
 }

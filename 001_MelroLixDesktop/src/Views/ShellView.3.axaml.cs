@@ -27,7 +27,7 @@ public partial class ShellView : Avalonia.Controls.UserControl
         button.Bind(TemplatedControl.BackgroundProperty, new Binding("IsSelected") { Converter = PConv.SelectedBg });
         // The button's DataContext is the item, so the command comes from the enclosing
         // UserControl's DataContext.
-        button.Bind(Button.CommandProperty, new Binding("DataContext.SelectCommand")
+        button.Bind(Button.CommandProperty, new Binding("DataContext.OpenQuickCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
         });
@@ -66,19 +66,19 @@ public partial class ShellView : Avalonia.Controls.UserControl
         // The title is split into three runs so only the matched part is highlighted; this order
         // rebuilds the full title.
         var before = new Run();
-        before.Bind(Run.TextProperty, new Binding("TitleBefore"));
+        before.Bind(Run.TextProperty, new Binding("NamePre"));
         title.Inlines!.Add(before);
 
         var match = new Run { Background = new ImmutableSolidColorBrush(0xFFFDEDB5) };
-        match.Bind(Run.TextProperty, new Binding("TitleMatch"));
+        match.Bind(Run.TextProperty, new Binding("NameHit"));
         title.Inlines.Add(match);
 
         var after = new Run();
-        after.Bind(Run.TextProperty, new Binding("TitleAfter"));
+        after.Bind(Run.TextProperty, new Binding("NamePost"));
         title.Inlines.Add(after);
 
         var subtitle = new TextBlock();
-        subtitle.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+        subtitle.Bind(TextBlock.TextProperty, new Binding("SubText"));
         subtitle.Classes.Add("small");
         textPanel.Children.Add(subtitle);
 
@@ -96,12 +96,12 @@ public partial class ShellView : Avalonia.Controls.UserControl
             FontWeight = FontWeight.Bold,
             HorizontalAlignment = HorizontalAlignment.Left,
         };
-        amount.Bind(TextBlock.TextProperty, new Binding("Amount"));
+        amount.Bind(TextBlock.TextProperty, new Binding("BalanceText"));
         sidePanel.Children.Add(amount);
 
         var badge = new StatusBadge();
-        badge.Bind(StatusBadge.StatusProperty, new Binding("Status.Key"));
-        badge.Bind(StatusBadge.TextProperty, new Binding("Status.Text"));
+        badge.Bind(StatusBadge.StatusProperty, new Binding("C.Status"));
+        badge.Bind(StatusBadge.TextProperty, new Binding("C.StatusLabel"));
         sidePanel.Children.Add(badge);
 
         return button;

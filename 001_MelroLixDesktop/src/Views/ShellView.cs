@@ -20,7 +20,7 @@ namespace MelroLix.Desktop.Views
 
                 var header = new TextBlock();
                 panel.Children.Add(header);
-                header.Bind(TextBlock.TextProperty, new Binding("NavHeader"));
+                header.Bind(TextBlock.TextProperty, new Binding("Title"));
                 // A resource observable, so the brush updates when the resource changes.
                 header.Bind(TextBlock.ForegroundProperty, header.GetResourceObservable("SideHeader"));
                 header.FontSize = 11;
@@ -28,7 +28,7 @@ namespace MelroLix.Desktop.Views
 
                 var items = new ItemsControl();
                 panel.Children.Add(items);
-                items.Bind(ItemsControl.ItemsSourceProperty, new Binding("NavItems"));
+                items.Bind(ItemsControl.ItemsSourceProperty, new Binding("Items"));
                 // The item argument is unused; the built row binds through the DataContext that
                 // ItemsControl gives each generated container.
                 items.ItemTemplate = new FuncDataTemplate<NavItem>((item, scope) => (Control)Build_2(prov));
@@ -66,14 +66,14 @@ namespace MelroLix.Desktop.Views
 
                 var icon = new Icon();
                 grid.Children.Add(icon);
-                icon.Bind(Icon.KindProperty, new Binding("Icon"));
+                icon.Bind(Icon.KindProperty, new Binding("IconKind"));
                 icon.Width = 17;
                 icon.Height = 17;
 
                 var label = new TextBlock();
                 grid.Children.Add(label);
                 Grid.SetColumn(label, 1);
-                label.Bind(TextBlock.TextProperty, new Binding("Label"));
+                label.Bind(TextBlock.TextProperty, new Binding("Title"));
                 label.Margin = new Thickness(10, 0, 10, 0);
                 label.VerticalAlignment = VerticalAlignment.Center;
 
@@ -81,14 +81,14 @@ namespace MelroLix.Desktop.Views
                 grid.Children.Add(badge);
                 Grid.SetColumn(badge, 2);
                 // When hidden, the Auto column collapses to zero width.
-                badge.Bind(Visual.IsVisibleProperty, new Binding("HasBadge"));
+                badge.Bind(Visual.IsVisibleProperty, new Binding("HasCount"));
                 badge.CornerRadius = new CornerRadius(10);
                 badge.Padding = new Thickness(8, 1, 8, 1);
                 badge.Background = new ImmutableSolidColorBrush(0x29E2B13C);
 
                 var badgeText = new TextBlock();
                 badge.Child = badgeText;
-                badgeText.Bind(TextBlock.TextProperty, new Binding("Badge"));
+                badgeText.Bind(TextBlock.TextProperty, new Binding("Count"));
                 badgeText.FontSize = 11;
                 badgeText.FontWeight = FontWeight.Bold;
                 badgeText.Foreground = new ImmutableSolidColorBrush(0xFFF3D27A);
