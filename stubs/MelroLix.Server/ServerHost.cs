@@ -49,6 +49,28 @@ public static class ServerHost
 
         var api = app.MapGroup("api").RequireSession();
         api.MapAuth();
+        api.MapPrint();
+        app.MapPrintPages();
+
+        // Each area maps its endpoints in its own file (an extension method on the api group).
+        // Shell (issue 3)
+
+        // Customers (issue 4)
+
+        // Sales (issue 5)
+
+        // Finance: deductions (issue 6)
+
+        // Finance: vouchers, late, cash, journal (issue 6)
+
+        // Inventory: stock, transfers, counts (issue 7)
+
+        // Inventory: purchases and suppliers (issue 7)
+
+        // Staff (issue 8)
+
+        // Shops and cameras (issue 9)
+
         return app;
     }
 

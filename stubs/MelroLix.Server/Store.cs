@@ -27,7 +27,28 @@ public partial class Store
 
     private readonly Dictionary<string, int> counters = new();
 
-    public Store() => Seed();
+    public Store()
+    {
+        Seed();
+        // Each area seeds its own data in its own file (Store.<Area>.cs).
+        // Shell (issue 3)
+
+        // Customers (issue 4)
+
+        // Sales (issue 5)
+
+        // Finance: deductions (issue 6)
+
+        // Finance: vouchers, late, cash, journal (issue 6)
+
+        // Inventory: stock, transfers, counts (issue 7)
+
+        // Inventory: purchases and suppliers (issue 7)
+
+        // Staff (issue 8)
+
+        // Shops and cameras (issue 9)
+    }
 
     /// <summary>Next number of a series ("invoice", "voucher", ...), for document numbers. Call under the lock.</summary>
     public int Next(string series) => counters[series] = counters.GetValueOrDefault(series) + 1;
