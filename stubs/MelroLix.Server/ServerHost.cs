@@ -60,6 +60,7 @@ public static class ServerHost
         // Sales (issue 5)
 
         // Finance: deductions (issue 6)
+        api.MapDeductions().MapDeductionSetup();
 
         // Finance: vouchers, late, cash, journal (issue 6)
 

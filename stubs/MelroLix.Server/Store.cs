@@ -38,6 +38,7 @@ public partial class Store
         // Sales (issue 5)
 
         // Finance: deductions (issue 6)
+        SeedDeductions();
 
         // Finance: vouchers, late, cash, journal (issue 6)
 
