@@ -100,11 +100,10 @@ namespace MelroLix.Desktop.ViewModels
             DateColumn = Match("date", "تاريخ");
             StatusColumn = Match("etat", "statut", "status", "حالة");
 
-            // Picks the first account whose Name appears in the lower-cased file name, else the
-            // first account, or null if none are loaded. Contains is case-sensitive, so a Name
-            // with upper-case letters never matches here.
+            // Picks the first account whose Name appears in the file name (both lower-cased), else
+            // the first account, or null if none are loaded.
             var lower = FileName!.ToLowerInvariant();
-            PostalAccount = PostalAccounts.FirstOrDefault(p => lower.Contains(p.Name)) ?? PostalAccounts.FirstOrDefault();
+            PostalAccount = PostalAccounts.FirstOrDefault(p => lower.Contains(p.Name.ToLowerInvariant())) ?? PostalAccounts.FirstOrDefault();
 
             OnPropertyChanged(nameof(HasFile));
         }

@@ -129,8 +129,8 @@ public partial class ReconcileViewModel : ViewModelBase
     /// matched total.</summary>
     public string AutoNote => Month is not null
         ? Month.Status == "Approved"
-            ? $"طابقت تلقائياً {Fmt.Money(Month.AutoMatched)} اقتطاعاً وُزِّع كلٌّ منها على قسطه بالرقم والمرجع، واعتُمد الشهر: سُجِّلت الدفعات، ونتيجة كل أمر محفوظة في ملف العميل (تبويب «الاقتطاع البريدي»)."
-            : $"بقية الأسطر طابقت تلقائياً: {Fmt.Money(Month.AutoMatched)} اقتطاعاً وُزِّع على قسطه بالرقم والمرجع. عند الاعتماد تُسجَّل الدفعات، وتُحفظ نتيجة كل أمر في ملف العميل (تبويب «الاقتطاع البريدي»)."
+            ? $"طابقت تلقائياً {Fmt.Count(Month.AutoMatched)} اقتطاعاً وُزِّع كلٌّ منها على قسطه بالرقم والمرجع، واعتُمد الشهر: سُجِّلت الدفعات، ونتيجة كل أمر محفوظة في ملف العميل (تبويب «الاقتطاع البريدي»)."
+            : $"بقية الأسطر طابقت تلقائياً: {Fmt.Count(Month.AutoMatched)} اقتطاعاً وُزِّع على قسطه بالرقم والمرجع. عند الاعتماد تُسجَّل الدفعات، وتُحفظ نتيجة كل أمر في ملف العميل (تبويب «الاقتطاع البريدي»)."
         : "";
 
     private readonly Services.Typing linkTyping = new(200);
@@ -374,7 +374,7 @@ public partial class ReconcileViewModel : ViewModelBase
         {
             Toast = "تم رفع " + Fmt.Count(done.Count) + " " + (done.Count == 1 ? "ملف" : "ملفات")
                 + " · " + Fmt.Count(done.Sum(b => b.LineCount)) + " سطراً"
-                + " · مطابق آلياً " + Fmt.Money(done.Sum(b => b.Matched + b.Excess));
+                + " · مطابق آلياً " + Fmt.Count(done.Sum(b => b.Matched + b.Excess));
             // Error is saved and restored around the reload so this upload's problems stay shown
             // after it.
             var err = Error;

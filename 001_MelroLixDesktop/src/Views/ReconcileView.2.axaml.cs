@@ -83,14 +83,13 @@ public partial class ReconcileView : UserControl
         var lineCount = new Run();
         lineCount.Bind(Run.TextProperty, new Binding("LineCount") { Mode = BindingMode.OneWay });
         summary.Inlines!.Add(lineCount);
-        summary.Inlines.Add(new Run(" · "));
+        summary.Inlines.Add(new Run(" سطراً · "));
         var total = new Run();
         // The leading left-to-right mark keeps the number and the DA suffix in order inside
         // right-to-left text; for example 12345.6 becomes 12,345.60 DA, grouped by thousands with
         // two decimals.
         total.Bind(Run.TextProperty, new Binding("Total") { Mode = BindingMode.OneWay, StringFormat = "\u200E{0:#,0.00} DA" });
         summary.Inlines.Add(total);
-        summary.Inlines.Add(new Run(" سطراً"));
         info.Children.Add(summary);
 
         var deducted = new TextBlock { FontSize = 11 };

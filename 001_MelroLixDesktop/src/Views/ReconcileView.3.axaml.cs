@@ -1,9 +1,7 @@
 /*
- * Sets up the reconciliation screen in code: the constructor loads the markup and puts the result
- * list, count, filter header and totals back to an empty state, then calls RefreshLibrary.
- * BuildGroupRow creates in code the visual for one matched group. It is a six-column grid whose
- * cells bind by path to the row's data context, so one template serves every item once the list
- * has items. Colours come from resources through FindBrush.
+ * BuildGroupRow creates in code the visual for one deduction line of the month. It is a six-column
+ * grid whose cells bind by path to the row's data context (a LineRow), so one template serves
+ * every item once the list has items. Colours come from resources through FindBrush.
  */
 using System.Collections.Generic;
 using Avalonia;
@@ -11,48 +9,17 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.Input;
-using MelroLix.Contracts.Models;
 using MelroLix.Desktop.Controls;
 using MelroLix.Desktop.Services;
 using MelroLix.Desktop.ViewModels;
 
 namespace MelroLix.Desktop.Views
 {
-    /// <summary>
-    /// مطابقة BTS الطرف الثالث. يربط كشفَيْن (أفراداً أو شركة / مجموعة كاملة) ويطابق
-    /// بالرقم المدني (أولوية) أو الاسم ضمن نافذة زمنية قابلة للتعديل — لكل عملة على حدة.
-    /// زر مطابقة واحد فقط؛ الفلتر والترتيب وما بعده في onclick.
-    /// </summary>
     public partial class ReconcileView : UserControl
     {
-        private readonly List<ReconcileGroupRow> _master = new List<ReconcileGroupRow>();
-        /// <summary>
-        /// Only the four values in the trailing comment are expected here, and the constructor
-        /// always resets it to "all".
-        /// </summary>
-        private string _filterKind = "all";    // total | partial | full | all
-
-        public ReconcileView()
-        {
-            // Loads the markup first so that the controls it declares exist before the reset steps
-            // below use them.
-            AvaloniaXamlLoader.Load(this);
-
-            // Reset on navigation back — universal pattern.
-            _master.Clear();
-            _filterKind = "all";
-            // A null ItemsSource shows an empty list until the next match fills it again.
-            ResultsList.ItemsSource = null;
-            SetCount(0);
-            UpdateFilterHeader();
-            HideTotals();
-            RefreshLibrary();
-        }
-
-        // صف مجموعة المطابقة في قائمة النتائج
+        // صف سطر الاقتطاع في قائمة الأسطر
         private Control BuildGroupRow()
         {
             // The star columns share the width left after the four fixed columns, which take
@@ -66,22 +33,22 @@ namespace MelroLix.Desktop.Views
             // The "tr" class lets styles target every group row.
             grid.Classes.Add("tr");
 
-            // العمود 0: الاسم والمرجع
+            // العمود 0: الاسم والحساب
             var leadPanel = new StackPanel
             {
                 Margin = new Thickness(12, 6, 12, 6),
                 VerticalAlignment = VerticalAlignment.Center
             };
-            // No binding source is given, so paths such as "Lead.Tip" resolve against the
+            // No binding source is given, so paths such as "Row" resolve against the
             // DataContext that the list assigns to each item.
-            leadPanel.Bind(ToolTip.TipProperty, new Binding("Lead.Tip"));
+            leadPanel.Bind(ToolTip.TipProperty, new Binding("Row"));
 
             var leadTitle = new TextBlock
             {
                 HorizontalAlignment = HorizontalAlignment.Right,
                 Margin = new Thickness(0)
             };
-            leadTitle.Bind(TextBlock.TextProperty, new Binding("Lead.Title"));
+            leadTitle.Bind(TextBlock.TextProperty, new Binding("Line.Name"));
             leadTitle.Classes.Add("num");
             leadPanel.Children.Add(leadTitle);
 
@@ -94,7 +61,7 @@ namespace MelroLix.Desktop.Views
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 Margin = new Thickness(0)
             };
-            leadSubtitle.Bind(TextBlock.TextProperty, new Binding("Lead.Subtitle"));
+            leadSubtitle.Bind(TextBlock.TextProperty, new Binding("Line.AccountNumber"));
             leadPanel.Children.Add(leadSubtitle);
             grid.Children.Add(leadPanel);
 
@@ -106,7 +73,7 @@ namespace MelroLix.Desktop.Views
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
             Grid.SetColumn(dateText, 1);
-            dateText.Bind(TextBlock.TextProperty, new Binding("Date"));
+            dateText.Bind(TextBlock.TextProperty, new Binding("Line.DeductedOn"));
             dateText.Classes.Add("num");
             grid.Children.Add(dateText);
 
@@ -121,16 +88,16 @@ namespace MelroLix.Desktop.Views
             amountText.Classes.Add("num");
             grid.Children.Add(amountText);
 
-            // العمود 3: حالة المطابقة
+            // العمود 3: نتيجة الاقتطاع
             var matchBadge = new StatusBadge
             {
                 Margin = new Thickness(8, 0, 8, 0)
             };
             Grid.SetColumn(matchBadge, 3);
-            // The same StatusBadge type shows both the match status here and the note status in
+            // The same StatusBadge type shows both the outcome here and the issue in
             // column 4, each fed by its own status and text bindings.
-            matchBadge.Bind(StatusBadge.StatusProperty, new Binding("MatchStatus"));
-            matchBadge.Bind(StatusBadge.TextProperty, new Binding("MatchLabel"));
+            matchBadge.Bind(StatusBadge.StatusProperty, new Binding("OutcomeStatus"));
+            matchBadge.Bind(StatusBadge.TextProperty, new Binding("OutcomeText"));
             grid.Children.Add(matchBadge);
 
             // العمود 4: الملاحظات
@@ -145,11 +112,11 @@ namespace MelroLix.Desktop.Views
             // The badge, note and hint each have their own visibility flag, so a row can show any
             // mix of the three, or none of them.
             var noteBadge = new StatusBadge();
-            noteBadge.Bind(StatusBadge.StatusProperty, new Binding("NoteStatus"));
-            noteBadge.Bind(StatusBadge.TextProperty, new Binding("Lead.StatusText"));
-            // The badge takes its status from NoteStatus but its text from Lead.StatusText, so the
+            noteBadge.Bind(StatusBadge.StatusProperty, new Binding("IssueStatus"));
+            noteBadge.Bind(StatusBadge.TextProperty, new Binding("Line.Issue"));
+            // The badge takes its status from IssueStatus but its text from Line.Issue, so the
             // two values come from different objects on the row.
-            noteBadge.Bind(Visual.IsVisibleProperty, new Binding("HasNoteStatus"));
+            noteBadge.Bind(Visual.IsVisibleProperty, new Binding("HasIssue"));
             notePanel.Children.Add(noteBadge);
 
             var noteText = new TextBlock
@@ -158,9 +125,9 @@ namespace MelroLix.Desktop.Views
                 Margin = new Thickness(0),
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
-            noteText.Bind(TextBlock.TextProperty, new Binding("Note"));
+            noteText.Bind(TextBlock.TextProperty, new Binding("MatchText"));
             noteText.Classes.Add("small");
-            noteText.Bind(Visual.IsVisibleProperty, new Binding("HasNote"));
+            noteText.Bind(Visual.IsVisibleProperty, new Binding("ShowMatch"));
             notePanel.Children.Add(noteText);
 
             var hintText = new TextBlock
@@ -170,9 +137,9 @@ namespace MelroLix.Desktop.Views
                 Margin = new Thickness(0),
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
-            hintText.Bind(TextBlock.TextProperty, new Binding("Hint"));
+            hintText.Bind(TextBlock.TextProperty, new Binding("Suggestion"));
             hintText.Classes.Add("small");
-            hintText.Bind(Visual.IsVisibleProperty, new Binding("HasHint"));
+            hintText.Bind(Visual.IsVisibleProperty, new Binding("HasSuggestion"));
             notePanel.Children.Add(hintText);
             grid.Children.Add(notePanel);
 
@@ -188,7 +155,7 @@ namespace MelroLix.Desktop.Views
             // Content, command and visibility all come from the row, and the button is hidden
             // whenever HasAction is false.
             actionButton.Bind(ContentControl.ContentProperty, new Binding("ActionText"));
-            actionButton.Bind(Button.CommandProperty, new Binding("ActionCommand"));
+            actionButton.Bind(Button.CommandProperty, new Binding("ActCommand"));
             actionButton.Bind(Visual.IsVisibleProperty, new Binding("HasAction"));
             grid.Children.Add(actionButton);
 

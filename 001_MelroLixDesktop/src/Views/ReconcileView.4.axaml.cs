@@ -1,9 +1,8 @@
 /*
- * Builds one reconciliation suggestion card in code: a bordered panel holding a header row, a
+ * Builds one action card of the deduction month in code: a bordered panel holding a header row, a
  * wrapped explanation and two action buttons. Every shown value comes from a binding with no
- * explicit source, so it resolves against whatever DataContext the card inherits where it is
- * placed. Some paths read that context directly, such as Accent and AmountText, while others go
- * through its Item property. Theme brushes are looked up once while the card is built, not bound,
+ * explicit source, so it resolves against the ActionCard the card is built for. Some paths read
+ * that context directly, such as Fg and Count, while others go through its A property. Theme brushes are looked up once while the card is built, not bound,
  * so the card keeps the brushes found at that moment.
  */
 using Avalonia;
@@ -17,7 +16,6 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.Platform.Storage;
 using MelroLix.Contracts;
-using MelroLix.Contracts.Models;
 using MelroLix.Desktop.ViewModels;
 using MelroLix.Desktop.Controls;
 
@@ -56,12 +54,12 @@ public partial class ReconcileView : UserControl
             CornerRadius = new CornerRadius(9),
             VerticalAlignment = VerticalAlignment.Top
         };
-        // IconBackground and Accent are bound as brushes, so the context decides the card's
-        // colour; the amount text reuses Accent to match the icon.
-        iconBox.Bind(Border.BackgroundProperty, new Binding("IconBackground"));
+        // Bg and Fg are bound as brushes, so the context decides the card's
+        // colour; the count text reuses Fg to match the icon.
+        iconBox.Bind(Border.BackgroundProperty, new Binding("Bg"));
         var icon = new Icon { Width = 16, Height = 16 };
-        icon.Bind(Icon.KindProperty, new Binding("IconKind"));
-        icon.Bind(Icon.ForegroundProperty, new Binding("Accent"));
+        icon.Bind(Icon.KindProperty, new Binding("Icon"));
+        icon.Bind(Icon.ForegroundProperty, new Binding("Fg"));
         iconBox.Child = icon;
         header.Children.Add(iconBox);
 
@@ -73,10 +71,10 @@ public partial class ReconcileView : UserControl
             FontSize = 13,
             TextWrapping = TextWrapping.Wrap
         };
-        title.Bind(TextBlock.TextProperty, new Binding("Item.Title"));
+        title.Bind(TextBlock.TextProperty, new Binding("A.Title"));
         titles.Children.Add(title);
         var subtitle = new TextBlock { TextWrapping = TextWrapping.Wrap };
-        subtitle.Bind(TextBlock.TextProperty, new Binding("Item.Subtitle"));
+        subtitle.Bind(TextBlock.TextProperty, new Binding("A.Subtitle"));
         subtitle.Classes.Add("small");
         titles.Children.Add(subtitle);
         header.Children.Add(titles);
@@ -89,8 +87,8 @@ public partial class ReconcileView : UserControl
             VerticalAlignment = VerticalAlignment.Top
         };
         Grid.SetColumn(amount, 2);
-        amount.Bind(TextBlock.TextProperty, new Binding("AmountText"));
-        amount.Bind(TextBlock.ForegroundProperty, new Binding("Accent"));
+        amount.Bind(TextBlock.TextProperty, new Binding("Count"));
+        amount.Bind(TextBlock.ForegroundProperty, new Binding("Fg"));
         header.Children.Add(amount);
 
         var detail = new TextBlock
@@ -101,7 +99,7 @@ public partial class ReconcileView : UserControl
             Margin = new Thickness(0, 7, 0, 8),
             LineHeight = 19
         };
-        detail.Bind(TextBlock.TextProperty, new Binding("Item.Detail"));
+        detail.Bind(TextBlock.TextProperty, new Binding("A.Detail"));
         body.Children.Add(detail);
 
         // The same Late brush fills both the background and the border of the highlighted button,
@@ -114,17 +112,17 @@ public partial class ReconcileView : UserControl
             BorderBrush = lateBrush
         };
         primaryAction.Classes.Add("sm");
-        // Both buttons bind the same ActionCommand, ActionIcon and Item.ActionLabel, so they
+        // Both buttons bind the same OpenCommand, ButtonIcon and A.ActionLabel, so they
         // trigger the same action with the same wording. They differ only in styling and in which
         // visibility flag they follow, so the context can show either look, both or neither.
-        primaryAction.Bind(Button.CommandProperty, new Binding("ActionCommand"));
-        primaryAction.Bind(Visual.IsVisibleProperty, new Binding("ShowPrimaryAction"));
+        primaryAction.Bind(Button.CommandProperty, new Binding("OpenCommand"));
+        primaryAction.Bind(Visual.IsVisibleProperty, new Binding("Urgent"));
         var primaryContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
         var primaryIcon = new Icon { Width = 14, Height = 14, Foreground = Brushes.White };
-        primaryIcon.Bind(Icon.KindProperty, new Binding("ActionIcon"));
+        primaryIcon.Bind(Icon.KindProperty, new Binding("ButtonIcon"));
         primaryContent.Children.Add(primaryIcon);
         var primaryLabel = new TextBlock { Foreground = Brushes.White };
-        primaryLabel.Bind(TextBlock.TextProperty, new Binding("Item.ActionLabel"));
+        primaryLabel.Bind(TextBlock.TextProperty, new Binding("A.ActionLabel"));
         primaryContent.Children.Add(primaryLabel);
         primaryAction.Content = primaryContent;
         body.Children.Add(primaryAction);
@@ -133,14 +131,14 @@ public partial class ReconcileView : UserControl
         // same action.
         var secondaryAction = new Button { HorizontalAlignment = HorizontalAlignment.Left };
         secondaryAction.Classes.Add("sm");
-        secondaryAction.Bind(Button.CommandProperty, new Binding("ActionCommand"));
-        secondaryAction.Bind(Visual.IsVisibleProperty, new Binding("ShowSecondaryAction"));
+        secondaryAction.Bind(Button.CommandProperty, new Binding("OpenCommand"));
+        secondaryAction.Bind(Visual.IsVisibleProperty, new Binding("Normal"));
         var secondaryContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
         var secondaryIcon = new Icon { Width = 14, Height = 14 };
-        secondaryIcon.Bind(Icon.KindProperty, new Binding("ActionIcon"));
+        secondaryIcon.Bind(Icon.KindProperty, new Binding("ButtonIcon"));
         secondaryContent.Children.Add(secondaryIcon);
         var secondaryLabel = new TextBlock();
-        secondaryLabel.Bind(TextBlock.TextProperty, new Binding("Item.ActionLabel"));
+        secondaryLabel.Bind(TextBlock.TextProperty, new Binding("A.ActionLabel"));
         secondaryContent.Children.Add(secondaryLabel);
         secondaryAction.Content = secondaryContent;
         body.Children.Add(secondaryAction);

@@ -41,39 +41,39 @@ public partial class ReconcileView : UserControl
         {
             RadiusX = 9d,
             RadiusY = 9d,
-            [!Shape.FillProperty] = new Binding("Fill"),
+            [!Shape.FillProperty] = new Binding("Bg"),
             [!Shape.StrokeProperty] = new Binding("Stroke"),
             StrokeThickness = 1d,
-            [!Shape.StrokeDashArrayProperty] = new Binding("StrokeDashArray")
+            [!Shape.StrokeDashArrayProperty] = new Binding("Dash")
         };
 
         var dot = new Ellipse
         {
             Width = 7d,
             Height = 7d,
-            [!Shape.FillProperty] = new Binding("DotBrush"),
+            [!Shape.FillProperty] = new Binding("Dot"),
             VerticalAlignment = VerticalAlignment.Center
         };
 
         var label = new TextBlock
         {
             [!TextBlock.TextProperty] = new Binding("Label"),
-            [!TextBlock.ForegroundProperty] = new Binding("LabelBrush"),
+            [!TextBlock.ForegroundProperty] = new Binding("Fg"),
             FontSize = 12.5d,
             FontWeight = FontWeight.SemiBold
         };
 
-        // Visibility follows HasCount, so a chip without a count leaves no empty gap after the
+        // Visibility follows ShowYear, so a chip without its year leaves no empty gap after the
         // label.
         var badge = new Border
         {
             Background = new ImmutableSolidColorBrush(0x27FFFFFFu),
             CornerRadius = new CornerRadius(6d),
             Padding = new Thickness(6d, 0d, 6d, 0d),
-            [!Visual.IsVisibleProperty] = new Binding("HasCount"),
+            [!Visual.IsVisibleProperty] = new Binding("ShowYear"),
             Child = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("CountText"),
+                [!TextBlock.TextProperty] = new Binding("Year"),
                 Foreground = new ImmutableSolidColorBrush(0xFFFFFFFFu),
                 FontSize = 11d,
                 Opacity = 0.85d
@@ -93,7 +93,7 @@ public partial class ReconcileView : UserControl
         // bottom margins space chips apart in the wrap panel.
         return new Button
         {
-            [!Button.CommandProperty] = new Binding("SelectCommand"),
+            [!Button.CommandProperty] = new Binding("PickCommand"),
             Padding = new Thickness(0d),
             Margin = new Thickness(0d, 0d, 6d, 4d),
             Background = new ImmutableSolidColorBrush(0x00FFFFFFu),

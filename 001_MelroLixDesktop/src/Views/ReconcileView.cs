@@ -1,6 +1,6 @@
 /*
  * Builds the item layouts of the reconciliation screen in code: a wrapping items panel and two
- * data templates that turn each invoice or payment into a clickable button. Each template binds
+ * data templates that turn each open invoice or found customer into a clickable button. Each template binds
  * text runs to its item's properties through BoundRun, and reaches the screen's view model through
  * ViewModelCommand. As a result, a button's command comes from the view while its parameter is the
  * item itself.
@@ -18,7 +18,7 @@ namespace MelroLix.Desktop.Views;
 
 /// <summary>
 /// Item layouts of the reconciliation view: the wrapping panel of open
-/// invoices, the open-invoice button and the payment row that can be linked.
+/// invoices, the open-invoice button and the customer a line can be linked to.
 /// </summary>
 public partial class ReconcileView : UserControl
 {
@@ -26,9 +26,8 @@ public partial class ReconcileView : UserControl
     private static readonly ITemplate<Panel?> OpenItemsPanel = new FuncTemplate<Panel?>(() => new WrapPanel());
 
     /// <summary>
-    /// One open invoice: its reference in bold, then its date and the
-    /// remaining balance. Clicking it runs the view model's settle command
-    /// with the invoice as parameter.
+    /// One open invoice: its number in bold, then its date and the
+    /// remaining balance. Clicking it links the line to that invoice.
     /// </summary>
     private static readonly IDataTemplate OpenInvoiceTemplate = new FuncDataTemplate<object>((_, _) =>
     {
@@ -37,23 +36,23 @@ public partial class ReconcileView : UserControl
             Margin = new Thickness(0, 0, 8, 6),
             FontWeight = FontWeight.Normal
         };
-        // The button's own DataContext is the invoice, so the settle command has to be looked up
+        // The button's own DataContext is the invoice, so the pick command has to be looked up
         // on the enclosing UserControl's DataContext.
-        button.Bind(Button.CommandProperty, ViewModelCommand(nameof(ReconcileViewModel.SettleCommand)));
+        button.Bind(Button.CommandProperty, ViewModelCommand(nameof(ReconcileViewModel.PickInvoiceCommand)));
         // A Binding with no path yields the data context itself, so the command receives the whole
         // item.
         button.Bind(Button.CommandParameterProperty, new Binding());
 
         var title = new TextBlock { FontWeight = FontWeight.Bold };
         title.Inlines!.Add(new Run { Text = "فاتورة " });
-        title.Inlines.Add(BoundRun("Reference"));
+        title.Inlines.Add(BoundRun("No"));
 
         var detail = new TextBlock { Classes = { "small" } };
         detail.Inlines!.Add(BoundRun("Date"));
         detail.Inlines.Add(new Run { Text = " · المتبقي " });
         // The format groups thousands and keeps two decimals, so a balance of 1234.5 shows as
         // 1,234.50 DA.
-        detail.Inlines.Add(BoundRun("Balance", "\u200E{0:#,0.00} DA"));
+        detail.Inlines.Add(BoundRun("Remaining", "\u200E{0:#,0.00} DA"));
 
         var content = new StackPanel();
         content.Children.Add(title);
@@ -63,9 +62,8 @@ public partial class ReconcileView : UserControl
     });
 
     /// <summary>
-    /// One payment that can be linked: its details on the left and a
-    /// "ربط" label on the right. Clicking it runs the view model's link
-    /// command with the payment as parameter.
+    /// One customer a line can be linked to: name, account and employer on
+    /// the left and a "ربط" label on the right. Clicking it links the line.
     /// </summary>
     private static readonly IDataTemplate LinkCandidateTemplate = new FuncDataTemplate<object>((_, _) =>
     {
@@ -76,7 +74,7 @@ public partial class ReconcileView : UserControl
             Margin = new Thickness(0, 2, 0, 2),
             FontWeight = FontWeight.Normal
         };
-        button.Bind(Button.CommandProperty, ViewModelCommand(nameof(ReconcileViewModel.LinkCommand)));
+        button.Bind(Button.CommandProperty, ViewModelCommand(nameof(ReconcileViewModel.LinkToCommand)));
         button.Bind(Button.CommandParameterProperty, new Binding());
 
         // The star column takes all the width left after the Auto column fits the label, which
@@ -84,13 +82,13 @@ public partial class ReconcileView : UserControl
         var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
 
         var info = new TextBlock();
-        var name = BoundRun("Name");
+        var name = BoundRun("FullName");
         name.FontWeight = FontWeight.SemiBold;
         info.Inlines!.Add(name);
         info.Inlines.Add(new Run { Text = "  ·  " });
-        info.Inlines.Add(BoundRun("Reference"));
+        info.Inlines.Add(BoundRun("AccountNo"));
         info.Inlines.Add(new Run { Text = "  ·  " });
-        info.Inlines.Add(BoundRun("Date"));
+        info.Inlines.Add(BoundRun("EmployerName"));
         grid.Children.Add(info);
 
         // If there is no current Application, or the resource is missing or is not a brush,

@@ -1,11 +1,16 @@
 /*
- * Builds one table row in code: a bottom-bordered seven-column grid whose cells bind by name to
+ * The constructor joins the layout (ReconcileView.axaml) with the item templates and the pickers.
+ * BuildRow builds one table row in code: a bottom-bordered seven-column grid whose cells bind by name to
  * the row's data context. NumberCell makes the right-aligned numeric cells. The file button takes
  * its command from the nearest enclosing UserControl and passes the row's own entry as the
  * parameter.
  */
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Platform.Storage;
+using MelroLix.Contracts;
+using MelroLix.Desktop.Services;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -17,7 +22,63 @@ namespace MelroLix.Desktop.Views;
 
 public partial class ReconcileView : UserControl
 {
-    public ReconcileView() { InitializeComponent(); }
+    public ReconcileView()
+    {
+        InitializeComponent();
+        // The lists take the item layouts the view's pieces build in code.
+        MonthStrip.ItemsPanel = ChipPanelTemplate;
+        MonthStrip.ItemTemplate = ChipTemplate;
+        OlderBox.ItemTemplate = LabelTemplate;
+        FileList.ItemTemplate = new FuncDataTemplate<DeductionFileDto>((_, _) => BuildFileCard());
+        ActionCards.ItemsPanel = SingleRowPanelTemplate;
+        ActionCards.ItemTemplate = new FuncDataTemplate<ActionCard>((_, _) => BuildSuggestionCard());
+        LineList.ItemTemplate = new FuncDataTemplate<LineRow>((_, _) => BuildGroupRow());
+        LinkResultsList.ItemTemplate = LinkCandidateTemplate;
+        LinkInvoiceList.ItemsPanel = OpenItemsPanel;
+        LinkInvoiceList.ItemTemplate = OpenInvoiceTemplate;
+
+        // The view models cannot open dialogs: they get this view's pickers and the save dialog.
+        DataContextChanged += (_, _) =>
+        {
+            if (DataContext is not ReconcileViewModel vm) return;
+            vm.PickTxt = PickFilesAsync;
+            vm.SaveFile = SaveDialog.SaveAsync;
+            vm.Import.PickFile = PickStatementAsync;
+        };
+    }
+
+    private async Task<IReadOnlyList<PickedFile>?> PickFilesAsync()
+    {
+        if (TopLevel.GetTopLevel(this) is not { } top) return null;
+        var files = await top.StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
+        {
+            Title = "اختر ملفات الاقتطاع البريدية",
+            AllowMultiple = true,
+            FileTypeFilter = new[] { new FilePickerFileType("ملفات البريد أو كشوف") { Patterns = new[] { "*.txt", "*.csv", "*.xlsx" } } },
+        });
+        var list = new List<PickedFile>();
+        foreach (var f in files) list.Add(new PickedFile(f.Name, await ReadAsync(f)));
+        return list;
+    }
+
+    private async Task<(string Name, byte[] Bytes)?> PickStatementAsync()
+    {
+        if (TopLevel.GetTopLevel(this) is not { } top) return null;
+        var files = await top.StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
+        {
+            Title = "اختر الكشف البنكي أو البريدي",
+            FileTypeFilter = new[] { new FilePickerFileType("كشف CSV أو Excel") { Patterns = new[] { "*.csv", "*.txt", "*.xlsx" } } },
+        });
+        return files.Count == 0 ? null : (files[0].Name, await ReadAsync(files[0]));
+    }
+
+    private static async Task<byte[]> ReadAsync(IStorageFile f)
+    {
+        await using var s = await f.OpenReadAsync();
+        using var ms = new MemoryStream();
+        await s.CopyToAsync(ms);
+        return ms.ToArray();
+    }
 
     private Control BuildRow()
     {
