@@ -23,11 +23,11 @@ namespace MelroLix.Desktop.Views
         private Control BuildGroupRow()
         {
             // The star columns share the width left after the four fixed columns, which take
-            // 84+78+190+72 = 424 pixels, in a 1.1 : 1.8 ratio. For a 1000-pixel row, 576 pixels
-            // remain, giving about 218 to the name column and 358 to the notes column.
+            // 96+120+190+72 = 478 pixels, in a 1.1 : 1.8 ratio. For a 1000-pixel row, 522 pixels
+            // remain, giving about 198 to the name column and 324 to the notes column.
             var grid = new Grid
             {
-                ColumnDefinitions = new ColumnDefinitions("1.1*,84,78,190,1.8*,72"),
+                ColumnDefinitions = new ColumnDefinitions("1.1*,96,120,190,1.8*,72"),
                 MinHeight = 48
             };
             // The "tr" class lets styles target every group row.
