@@ -106,6 +106,27 @@ public class ReconcileTests
         w.Close();
     }
 
+    [AvaloniaTheory]
+    [InlineData("عبد القادر مولاي", null)]                        // the customer's own open invoice
+    [InlineData("فاطمة الزهراء سعيدي", "الفاتورة لا تخص هذا العميل.")] // another customer's: the server refuses
+    public async Task A_line_is_linked_to_an_invoice_only_of_its_customer(string invoiceOf, string? error)
+    {
+        var (stand, _, vm) = await OpenAsync();
+        await using var _s = stand;
+        vm.SetTabCommand.Execute("all");
+        await Stand.Until(() => !vm.IsBusy && vm.Lines.Count == 5);
+        var row = vm.Lines.Single(l => l.Line.CustomerName == "عبد القادر مولاي");
+        var invoice = stand.Store.Invoices.Last(i => i.CustomerId == stand.Store.Customers.First(c => c.FullName == invoiceOf).Id);
+
+        vm.Act(row);
+        await vm.PickInvoiceCommand.ExecuteAsync(new InvoiceSummary { Id = invoice.Id });
+
+        Assert.Equal(error, vm.Error);
+        var line = stand.Store.DeductionBatches.SelectMany(b => b.Lines).Single(l => l.Id == row.Line.Id);
+        Assert.Equal(error == null, line.Manual);
+        if (error == null) Assert.Contains(invoice.No, vm.Lines.Single(l => l.Line.Id == row.Line.Id).MatchText);
+    }
+
     private static PickedFile PostFile(string month, int lines)
     {
         var sb = new StringBuilder($"ALGERIE POSTE|PRELEVEMENTS|{month}|CCP Oran\n");
