@@ -1,6 +1,9 @@
 // Stand-in of the program's server: deductions by month. The month strip and a month's figures, lines, action lists and
 // report (.xlsx) are computed from the store's batches; post files (.txt) and bank/postal statements (CSV or .xlsx)
 // become batches; lines are linked or confirmed by hand; a month in review is approved.
+// A post file is text: a first line "ALGERIE POSTE|PRELEVEMENTS|yyyy-MM|<postal account name>", then one line an order
+// "account|name|reference|amount|date|code" (code 00 collected, 01 rejected, any other an "other code"). Any other file
+// answers not_post_file.
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
