@@ -122,6 +122,8 @@ public class Invoice
     public DateOnly Date { get; set; }
     /// <summary>Cash, Ccp, General or Agreement.</summary>
     public string Plan { get; set; } = "Ccp";
+    /// <summary>The agreement whose payer pays the instalments (Plan Agreement).</summary>
+    public Guid? AgreementId { get; set; }
     public int Months { get; set; }
     public decimal DownPayment { get; set; }
     public bool Cancelled { get; set; }

@@ -58,6 +58,7 @@ public static class ServerHost
         // Customers (issue 4)
 
         // Sales (issue 5)
+        api.MapSales().MapSaleSetup().MapSaleCustomerLookup();
 
         // Finance: deductions (issue 6)
 

@@ -36,6 +36,7 @@ public partial class Store
         // Customers (issue 4)
 
         // Sales (issue 5)
+        SeedSales();
 
         // Finance: deductions (issue 6)
 

@@ -27,8 +27,8 @@ public partial class AgreementChequeView : UserControl
             icon.SetValue(Icon.ForegroundProperty, muted);
 
         var title = new TextBlock { FontWeight = FontWeight.SemiBold };
-        // Title resolves at runtime against each entry's data context.
-        title.Bind(TextBlock.TextProperty, new Binding("Title"));
+        // The agreement's name, resolved at runtime against each entry's data context.
+        title.Bind(TextBlock.TextProperty, new Binding("Name"));
 
         var panel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         panel.Children.Add(icon);

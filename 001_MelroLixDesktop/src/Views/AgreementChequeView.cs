@@ -19,7 +19,7 @@ public partial class AgreementChequeView : UserControl
         {
             BorderThickness = new Thickness(0, 1, 0, 0)
         };
-        row.Bind(Border.BackgroundProperty, new Binding("HighlightBackground"));
+        row.Bind(Border.BackgroundProperty, new Binding("RowBg"));
         // Follows the "Line2" resource as an observable, so the separator colour updates when the
         // resource changes.
         row.Bind(Border.BorderBrushProperty, row.GetResourceObservable("Line2"));
@@ -36,13 +36,13 @@ public partial class AgreementChequeView : UserControl
         // No column is set, so it sits in column 0.
         var include = new CheckBox();
         grid.Children.Add(include);
-        include.Bind(ToggleButton.IsCheckedProperty, new Binding("IsChecked"));
+        include.Bind(ToggleButton.IsCheckedProperty, new Binding("Included"));
         include.HorizontalAlignment = HorizontalAlignment.Center;
         include.VerticalAlignment = VerticalAlignment.Center;
         include.Margin = new Thickness(10, 0, 0, 0);
         // The row's DataContext is the item, so this walks up to the enclosing UserControl to read
-        // the screen's IsBusy; the "!" inverts it, locking the tick box while busy.
-        include.Bind(InputElement.IsEnabledProperty, new Binding("!DataContext.IsBusy")
+        // the screen's Saving flag; the "!" inverts it, locking the tick box while busy.
+        include.Bind(InputElement.IsEnabledProperty, new Binding("!DataContext.Saving")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -59,14 +59,14 @@ public partial class AgreementChequeView : UserControl
 
         var customerName = new TextBlock();
         customerPanel.Children.Add(customerName);
-        customerName.Bind(TextBlock.TextProperty, new Binding("Customer.Name"));
+        customerName.Bind(TextBlock.TextProperty, new Binding("Line.CustomerName"));
         customerName.FontWeight = FontWeight.Bold;
         customerName.Margin = new Thickness(0, 0, 0, 0);
         customerName.TextTrimming = TextTrimming.CharacterEllipsis;
 
         var customerPhone = new TextBlock();
         customerPanel.Children.Add(customerPhone);
-        customerPhone.Bind(TextBlock.TextProperty, new Binding("Customer.Phone"));
+        customerPhone.Bind(TextBlock.TextProperty, new Binding("Line.AccountNo"));
         customerPhone.Classes.Add("small");
         customerPhone.Margin = new Thickness(0, 1, 0, 0);
         customerPhone.HorizontalAlignment = HorizontalAlignment.Left;
@@ -74,32 +74,32 @@ public partial class AgreementChequeView : UserControl
         var customerArea = new TextBlock();
         grid.Children.Add(customerArea);
         Grid.SetColumn(customerArea, 2);
-        customerArea.Bind(TextBlock.TextProperty, new Binding("Customer.Area"));
+        customerArea.Bind(TextBlock.TextProperty, new Binding("Line.InvoiceNo"));
         customerArea.TextTrimming = TextTrimming.CharacterEllipsis;
 
         var chequeNumbers = new TextBlock();
         grid.Children.Add(chequeNumbers);
         Grid.SetColumn(chequeNumbers, 3);
-        chequeNumbers.Bind(TextBlock.TextProperty, new Binding("ChequeNumbers"));
+        chequeNumbers.Bind(TextBlock.TextProperty, new Binding("Months"));
         chequeNumbers.TextWrapping = TextWrapping.Wrap;
 
         var amount = new TextBlock();
         grid.Children.Add(amount);
         Grid.SetColumn(amount, 4);
-        amount.Bind(TextBlock.TextProperty, new Binding("Amount"));
+        amount.Bind(TextBlock.TextProperty, new Binding("Expected"));
 
         var balance = new TextBlock();
         grid.Children.Add(balance);
         Grid.SetColumn(balance, 5);
-        balance.Bind(TextBlock.TextProperty, new Binding("Balance"));
+        balance.Bind(TextBlock.TextProperty, new Binding("Allocated"));
         balance.FontWeight = FontWeight.Bold;
-        balance.Bind(TextBlock.ForegroundProperty, new Binding("BalanceBrush"));
+        balance.Bind(TextBlock.ForegroundProperty, new Binding("AllocatedFg"));
 
         var status = new TextBlock();
         grid.Children.Add(status);
         Grid.SetColumn(status, 6);
-        status.Bind(TextBlock.TextProperty, new Binding("Status"));
-        status.Bind(TextBlock.ForegroundProperty, new Binding("StatusBrush"));
+        status.Bind(TextBlock.TextProperty, new Binding("Note"));
+        status.Bind(TextBlock.ForegroundProperty, new Binding("NoteFg"));
         status.FontSize = 12;
         status.TextWrapping = TextWrapping.Wrap;
 

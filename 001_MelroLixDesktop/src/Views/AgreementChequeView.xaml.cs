@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using MelroLix.Desktop.ViewModels;
@@ -23,6 +24,9 @@ public partial class AgreementChequeView : UserControl
             }
         };
         AmountBox.LostFocus += (_, __) => (DataContext as AgreementChequeViewModel)?.TidyAmount();
+        AgreementBox.ItemTemplate = new FuncDataTemplate<MelroLix.Contracts.AgreementDto>((_, _) => ChequeHeaderTemplate.Build());
+        LineList.ItemsPanel = ChequeItemsPanel;
+        LineList.ItemTemplate = new FuncDataTemplate<ChequeLineRow>((_, _) => BuildChequeRow());
     }
 
     private async Task<PickedFile?> PickAsync()

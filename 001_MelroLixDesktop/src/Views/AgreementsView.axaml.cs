@@ -1,4 +1,6 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using MelroLix.Desktop.ViewModels;
 
 namespace MelroLix.Desktop.Views
 {
@@ -8,6 +10,12 @@ namespace MelroLix.Desktop.Views
         {
             // Loads the AXAML layout; named controls stay unset until this runs.
             InitializeComponent();
+            // The lists' panels and rows come from the Make* helpers.
+            Resources["ShopChip"] = new FuncDataTemplate<string>((_, _) => MakeChip());
+            DurationList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)MakeBadge());
+            DurationList.ItemTemplate = new FuncDataTemplate<DurationPick>((_, _) => MakeDur());
+            ShopList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)MakePicker());
+            ShopList.ItemTemplate = new FuncDataTemplate<ShopPick>((_, _) => MakeRow());
         }
     }
 }
