@@ -106,12 +106,13 @@ public partial class Store
             Id = SeedIds.Id(12, 2), CompanyId = c1, Name = "مديرية الأشغال العمومية لوهران", Payer = "مديرية الأشغال العمومية",
             ShopIds = { SeedIds.ShopOran }, IsActive = false
         });
-        // Two municipal employees buying under the agreement: the municipality pays their instalments by cheque.
+        // Two municipal employees buying under the agreement: the municipality pays their instalments by cheque
+        // (this month's cheque has not come yet for the first).
         var today = Today;
-        foreach (var (n, name, phone, item, paid) in new[] { (21, "سليمة بن يوسف", "0550 77 88 99", 4, 2), (22, "نور الدين عمراني", "0661 33 22 11", 2, 1) })
+        foreach (var (n, name, phone, item, paid) in new[] { (21, "سليمة بن يوسف", "0550 77 88 99", 4, 1), (22, "نور الدين عمراني", "0661 33 22 11", 2, 2) })
         {
             var c = AddCustomer(n, c1, name, phone, "بلدية بئر مراد رايس", "بئر مراد رايس", SeedIds.ShopAlger, today.AddMonths(-6));
-            Sell(c, today.AddMonths(-paid).AddDays(-5), 10, new[] { Item(SeedIds.Id(6, item))! }, paid);
+            Sell(c, today.AddMonths(-2).AddDays(-5), 10, new[] { Item(SeedIds.Id(6, item))! }, paid);
             var inv = Invoices[^1];
             inv.Plan = "Agreement";
             inv.AgreementId = bmr.Id;
@@ -120,16 +121,16 @@ public partial class Store
 
         // One order waiting for approval (with a down payment, so a discount is proposed) and a seller's draft.
         var seller = Users.First(u => u.Id == SeedIds.Seller);
-        AddOrder(SeedIds.Id(8, 1), SeedIds.ShopAlger, 12, 20000, "Pending", seller, today.AddDays(-1), (SeedIds.Id(6, 4), 1));
-        AddOrder(SeedIds.Id(8, 3), SeedIds.ShopAlger, 18, 0, "Draft", seller, today, (SeedIds.Id(6, 2), 1));
+        AddOrder(SeedIds.Id(8, 1), SeedIds.ShopAlger, "General", 12, 20000, "Pending", seller, today.AddDays(-1), (SeedIds.Id(6, 4), 1));
+        AddOrder(SeedIds.Id(8, 3), SeedIds.ShopAlger, "Ccp", 18, 0, "Draft", seller, today, (SeedIds.Id(6, 2), 1));
     }
 
-    private void AddOrder(Guid customer, Guid shop, int months, decimal down, string status, User by, DateOnly day, params (Guid Item, int Qty)[] lines)
+    private void AddOrder(Guid customer, Guid shop, string plan, int months, decimal down, string status, User by, DateOnly day, params (Guid Item, int Qty)[] lines)
     {
         var o = new Order
         {
             Id = SeedIds.Id(13, Orders.Count + 1), CompanyId = Customer(customer)!.CompanyId, No = $"BC{day.Year}-{Next("order"):D4}",
-            Status = status, CustomerId = customer, ShopId = shop, Months = months, DownPayment = down, Referral = "Direct",
+            Status = status, CustomerId = customer, ShopId = shop, Plan = plan, Months = months, DownPayment = down, Referral = "Direct",
             CreatedById = by.Id, CreatedBy = by.FullName, CreatedAt = new DateTimeOffset(day.ToDateTime(new TimeOnly(11, 0)))
         };
         foreach (var (id, qty) in lines)

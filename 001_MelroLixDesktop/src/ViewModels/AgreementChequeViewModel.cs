@@ -263,9 +263,8 @@ public partial class AgreementChequeViewModel : ViewModelBase
     private void FillLines()
     {
         Lines.Clear();
-        if (Preview == null) return;
         var q = Query.Trim();
-        foreach (var l in Preview.Lines)
+        foreach (var l in Preview?.Lines ?? new())
         {
             var row = new ChequeLineRow(l, this);
             if (Filter == "review" && !row.NeedsLook) continue;
