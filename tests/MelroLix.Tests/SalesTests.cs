@@ -51,10 +51,11 @@ public class SalesTests
         await Stand.Until(() => sale.HasDiscount);
         sale.SetReferralCommand.Execute("Direct");
         Assert.False(sale.CanSend);                    // CCP in this shop needs the statement
-        await sale.AddStatementFilesAsync(new[] { new PickedFile("kashf.png", new byte[] { 1, 2, 3 }) });
+        await sale.AddStatementFilesAsync(new[] { new PickedFile("kashf.png", new byte[] { 1, 2, 3 }), new PickedFile("old.pdf", new byte[] { 4 }) });
         await Stand.Until(() => sale.IsDraft && sale.Statement.All(f => !f.IsPending));
+        await sale.Statement.Single(f => f.Name == "old.pdf").RemoveCommand.ExecuteAsync(null);
         var draft = stand.Store.Orders.Single(o => o.Status == "Draft" && o.CustomerId == Customer1);
-        Assert.Single(draft.Statement);
+        Assert.Equal("kashf.png", Assert.Single(draft.Statement).FileName);
 
         var texts = Show(shell.Page!, out var w);
         Assert.Contains(sale.Monthly, texts);
@@ -66,6 +67,13 @@ public class SalesTests
         Assert.Equal("Pending", sent.Status);
         Assert.Equal(2000, sent.ProposedDiscount);     // 10% of the down payment
         Assert.False(sale.CanApproveNow);
+
+        // The draft strip reopens the seller's other draft.
+        var seeded = stand.Store.Orders.Single(o => o.Status == "Draft");
+        await sale.SwitchToCommand.ExecuteAsync(sale.OpenSales.Single(o => o.Id == seeded.Id));
+        var other = Assert.IsType<SaleViewModel>(shell.Page);
+        await Stand.Until(() => other.HasPreview);
+        Assert.Equal(seeded.Lines[0].ItemId, other.Cart.Single().Item.Id);
     }
 
     [AvaloniaFact]
@@ -112,6 +120,7 @@ public class SalesTests
         var draft = stand.Store.Orders.Single(o => o.Status == "Draft" && o.CustomerId == Customer2);
 
         var orders = (OrdersViewModel)shell.Page!;
+        await Stand.Until(() => !orders.IsBusy);
         orders.SetFilterCommand.Execute("Draft");
         await Stand.Until(() => orders.Orders.Any(r => r.Order.Id == draft.Id));
         orders.Orders.Single(r => r.Order.Id == draft.Id).ContinueCommand.Execute(null);
@@ -240,6 +249,7 @@ public class SalesTests
         skipped.Included = false;
         await Stand.Until(() => cheque.Preview!.Customers == 1 && !cheque.Previewing);
         cheque.ChequeNo = "CH-77";
+        cheque.DropImageCommand.Execute(new[] { new PickedFile("cheque.pdf", new byte[] { 9, 9 }) });
         var before = stand.Store.Invoices.Where(i => i.CustomerId == paidOne.Line.CustomerAccountId).SelectMany(i => i.Installments).Sum(x => x.Remaining);
         var other = stand.Store.Invoices.Where(i => i.CustomerId == skipped.Line.CustomerAccountId).SelectMany(i => i.Installments).Sum(x => x.Remaining);
         await cheque.SaveCommand.ExecuteAsync(null);
@@ -247,6 +257,6 @@ public class SalesTests
         Assert.NotNull(cheque.Toast);
         Assert.Equal(before - 50000, stand.Store.Invoices.Where(i => i.CustomerId == paidOne.Line.CustomerAccountId).SelectMany(i => i.Installments).Sum(x => x.Remaining));
         Assert.Equal(other, stand.Store.Invoices.Where(i => i.CustomerId == skipped.Line.CustomerAccountId).SelectMany(i => i.Installments).Sum(x => x.Remaining));
-        Assert.Single(stand.Store.AgreementCheques);
+        Assert.Equal("cheque.pdf", Assert.Single(stand.Store.AgreementCheques).Image!.FileName);
     }
 }
