@@ -74,6 +74,8 @@ public class SalesTests
         var other = Assert.IsType<SaleViewModel>(shell.Page);
         await Stand.Until(() => other.HasPreview);
         Assert.Equal(seeded.Lines[0].ItemId, other.Cart.Single().Item.Id);
+        await Task.Delay(500);
+        Assert.Empty(other.OpenSales);                 // the strip leaves out the draft being edited
     }
 
     [AvaloniaFact]

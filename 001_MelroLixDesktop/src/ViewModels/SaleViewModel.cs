@@ -257,12 +257,13 @@ public partial class SaleViewModel : ViewModelBase, ILeaveGuard
             // 0.
             Months = setup.Sale.Durations.Contains(12) ? 12 : setup.Sale.Durations.FirstOrDefault();
             BuildDurations();
-            // Fire and forget: LoadOpenSalesAsync swallows its own ApiException.
-            _ = LoadOpenSalesAsync();
             if (draftId is { } draft)
                 await LoadDraftAsync(await shell.Api.GetAsync<OrderDto>($"api/orders/{draft}"));
             else if (customerId is { } cid)
                 Customer = await shell.Api.GetAsync<CustomerFile>($"api/customers/{cid}");
+            // Fire and forget: LoadOpenSalesAsync swallows its own ApiException. It runs once the
+            // draft's id is known, so the strip leaves out the draft being edited.
+            _ = LoadOpenSalesAsync();
             await SearchItemsAsync(itemTyping.Now());
             // loading is cleared only after the draft and its fields are restored.
             loading = false;
