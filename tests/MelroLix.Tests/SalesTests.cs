@@ -96,6 +96,20 @@ public class SalesTests
         Assert.Equal(inv.Total, inv.Installments.Sum(x => x.Amount));
     }
 
+    [AvaloniaFact]
+    public async Task A_sale_started_from_a_customers_file_opens_on_that_customer_with_the_recent_sale_warning()
+    {
+        await using var stand = await Stand.StartAsync();
+        var shell = await stand.SignInAsync();
+        var customer = SeedIds.Id(8, 3);              // bought two months ago
+        shell.NewSale(customer);
+        var sale = Assert.IsType<SaleViewModel>(shell.Page);
+        await Stand.Until(() => sale.HasLastSale);
+        Assert.Equal(customer, sale.Customer!.Id);
+        var last = stand.Store.Invoices.Where(i => i.CustomerId == customer).MaxBy(i => i.Date)!;
+        Assert.Contains(last.No, sale.LastSaleText);
+    }
+
     [AvaloniaTheory]
     [InlineData(1, true)]    // pays on time: the discount on the down payment is proposed
     [InlineData(2, false)]   // owes overdue instalments: none
