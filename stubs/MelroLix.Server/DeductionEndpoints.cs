@@ -210,20 +210,6 @@ public static class DeductionEndpoints
 
     /// <summary>The postal accounts the import panel picks from (the setup bundle's other lists are the customers
     /// area's).</summary>
-    public static RouteGroupBuilder MapDeductionSetup(this RouteGroupBuilder api)
-    {
-        api.MapGet("setup", (Session s, Store store) =>
-        {
-            lock (store.Sync)
-                return new SetupBundle
-                {
-                    PostalAccounts = store.PostalAccounts.Where(p => p.CompanyId == s.CompanyId)
-                        .Select(p => new PostalAccountDto { Id = p.Id, Name = p.Name }).ToList(),
-                };
-        });
-        return api;
-    }
-
     // ------------------------------------------------------------------ month
 
     private static void CheckMonth(string m)

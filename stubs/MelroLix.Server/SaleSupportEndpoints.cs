@@ -20,6 +20,8 @@ public static class SaleSupportEndpoints
                     Sale = new SaleSettingsDto { Durations = sale.Durations.ToList(), DiscountPct = sale.DiscountPct, RecentSaleMonths = sale.RecentSaleMonths, DeductionDay = sale.DeductionDay },
                     Agreements = st.Agreements.Where(a => a.CompanyId == s.CompanyId && a.IsActive)
                         .Select(a => new AgreementOption { Id = a.Id, Name = a.Name, ShopIds = a.ShopIds.ToList() }).ToList(),
+                    PostalAccounts = st.PostalAccounts.Where(p => p.CompanyId == s.CompanyId)
+                        .Select(p => new PostalAccountDto { Id = p.Id, Name = p.Name }).ToList(),
                 };
             }
         });

@@ -61,7 +61,7 @@ public static class ServerHost
         api.MapSales().MapSaleSetup().MapSaleCustomerLookup();
 
         // Finance: deductions (issue 6)
-        api.MapDeductions().MapDeductionSetup();
+        api.MapDeductions();
 
         // Finance: vouchers, late, cash, journal (issue 6)
 
