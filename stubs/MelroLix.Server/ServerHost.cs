@@ -68,6 +68,7 @@ public static class ServerHost
         // Inventory: purchases and suppliers (issue 7)
 
         // Staff (issue 8)
+        api.MapStaff().MapWatch();
 
         // Shops and cameras (issue 9)
 

@@ -46,6 +46,7 @@ public partial class Store
         // Inventory: purchases and suppliers (issue 7)
 
         // Staff (issue 8)
+        SeedStaff();
 
         // Shops and cameras (issue 9)
     }

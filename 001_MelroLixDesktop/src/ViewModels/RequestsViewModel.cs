@@ -84,6 +84,7 @@ public partial class RequestsViewModel : ViewModelBase
     [RelayCommand] private void SetStatus(string s) => Status = s;
     [RelayCommand] private void SetTab(string t) => Tab = t;
     [RelayCommand] private void OpenAdvances() => shell.Navigate("advances");
+    [RelayCommand] private void OpenLeave() => shell.Navigate("leave");
 
     public void SetType(string code) => Type = code;
 
