@@ -21,6 +21,8 @@ public partial class EmployeePerformanceView : UserControl
     /// The layout is built in code, so the order children are added matters: top-docked parts stack
     /// in this order, and the two-column grid added last fills what remains.
     /// </summary>
+    private void InitializeComponent() => PopulateLayout(null!, this);
+
     private static void PopulateLayout(IServiceProvider serviceProvider, EmployeePerformanceView view)
     {
         var root = new DockPanel { Margin = new Thickness(24, 16, 24, 16) };
@@ -37,8 +39,8 @@ public partial class EmployeePerformanceView : UserControl
             ColumnDefinitions = new ColumnDefinitions("*,330"),
             Children =
             {
-                BuildActivityLog(serviceProvider),
-                BuildSidePanel(serviceProvider)
+                BuildActivityLog(),
+                BuildSidePanel(view)
             }
         });
 
@@ -105,13 +107,13 @@ public partial class EmployeePerformanceView : UserControl
                             new TextBlock { Text = "النشاط والأداء ‹ الموظف", Classes = { "small" } },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("Employee.Name"),
+                                [!TextBlock.TextProperty] = new Binding("Data.FullName"),
                                 FontSize = 19,
                                 FontWeight = FontWeight.Bold
                             },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("Subtitle"),
+                                [!TextBlock.TextProperty] = new Binding("Meta"),
                                 Classes = { "muted" }
                             }
                         }
@@ -130,9 +132,9 @@ public partial class EmployeePerformanceView : UserControl
                             Orientation = Orientation.Horizontal,
                             Children =
                             {
-                                Segment("ep", "اليوم", "SelectPeriodCommand", "today"),
-                                Segment("ep", "هذا الأسبوع", "SelectPeriodCommand", "week", true),
-                                Segment("ep", "هذا الشهر", "SelectPeriodCommand", "month")
+                                Segment("ep", "اليوم", "SetPeriodCommand", "today"),
+                                Segment("ep", "هذا الأسبوع", "SetPeriodCommand", "week", true),
+                                Segment("ep", "هذا الشهر", "SetPeriodCommand", "month")
                             }
                         }
                     }
@@ -154,7 +156,7 @@ public partial class EmployeePerformanceView : UserControl
             CornerRadius = new CornerRadius(10),
             Padding = new Thickness(12, 8, 12, 8),
             Margin = new Thickness(0, 0, 0, 10),
-            [!Visual.IsVisibleProperty] = new Binding("Notice") { Converter = ObjectConverters.IsNotNull },
+            [!Visual.IsVisibleProperty] = new Binding("Toast") { Converter = ObjectConverters.IsNotNull },
             Child = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
@@ -164,7 +166,7 @@ public partial class EmployeePerformanceView : UserControl
                     new Icon { Kind = "circle-check", [!Icon.ForegroundProperty] = ResourceBinding("Ok") },
                     new TextBlock
                     {
-                        [!TextBlock.TextProperty] = new Binding("Notice"),
+                        [!TextBlock.TextProperty] = new Binding("Toast"),
                         [!TextBlock.ForegroundProperty] = ResourceBinding("Ok"),
                         FontWeight = FontWeight.SemiBold
                     }
@@ -185,10 +187,10 @@ public partial class EmployeePerformanceView : UserControl
             CornerRadius = new CornerRadius(10),
             Padding = new Thickness(12, 8, 12, 8),
             Margin = new Thickness(0, 0, 0, 10),
-            [!Visual.IsVisibleProperty] = new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull },
+            [!Visual.IsVisibleProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull },
             Child = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("ErrorMessage"),
+                [!TextBlock.TextProperty] = new Binding("Error"),
                 [!TextBlock.ForegroundProperty] = ResourceBinding("Late"),
                 TextWrapping = TextWrapping.Wrap
             }
@@ -201,7 +203,7 @@ public partial class EmployeePerformanceView : UserControl
     /// </summary>
     private static Grid BuildStatCards()
     {
-        var accuracy = StatValue("CountAccuracyValue");
+        var accuracy = StatValue("Accuracy");
         // Only the accuracy value is coloured. The other values keep whatever the "big" class
         // gives them.
         accuracy[!TextBlock.ForegroundProperty] = ResourceBinding("Ok");
@@ -215,15 +217,15 @@ public partial class EmployeePerformanceView : UserControl
             Children =
             {
                 StatCard(0, new Thickness(0, 0, 5, 0), "fingerprint", "الحضور",
-                    StatValue("AttendanceValue"), StatNote("AttendanceNote")),
+                    StatValue("Attendance"), StatNote("LateNote")),
                 StatCard(1, new Thickness(5, 0, 5, 0), "list-checks", "المهام في وقتها",
-                    StatValue("OnTimeTasksValue"), StatNote("OnTimeTasksNote")),
+                    StatValue("Tasks"), StatNote("TasksNote")),
                 StatCard(2, new Thickness(5, 0, 5, 0), "clipboard-list", "الأصناف المجرودة",
-                    StatValue("CountedItemsValue"), StatNote("CountedItemsNote")),
+                    StatValue("Items"), StatNote("ItemsNote")),
                 StatCard(3, new Thickness(5, 0, 5, 0), "check-check", "دقة الجرد",
                     accuracy, new TextBlock { Text = "مطابقة للنتيجة المعتمدة", Classes = { "small" } }),
                 StatCard(4, new Thickness(5, 0, 0, 0), "eye", "الاطلاع على الأسعار",
-                    StatValue("PriceViewsValue"),
+                    StatValue("Views"),
                     new StackPanel
                     {
                         Orientation = Orientation.Horizontal,
@@ -234,10 +236,10 @@ public partial class EmployeePerformanceView : UserControl
                             {
                                 // The badge status and its text are bound separately, so the view
                                 // model has to keep them consistent.
-                                [!StatusBadge.StatusProperty] = new Binding("PriceViewsStatus"),
-                                [!StatusBadge.TextProperty] = new Binding("PriceViewsStatusText")
+                                [!StatusBadge.StatusProperty] = new Binding("ViewsKind"),
+                                [!StatusBadge.TextProperty] = new Binding("ViewsStatus")
                             },
-                            StatNote("PriceViewsNote")
+                            StatNote("ViewsNote")
                         }
                     })
             }
@@ -330,7 +332,7 @@ public partial class EmployeePerformanceView : UserControl
         return button;
     }
 
-    private static Border BuildActivityLog(IServiceProvider serviceProvider)
+    private static Border BuildActivityLog()
     {
         var dayNavigation = new StackPanel
         {
@@ -347,12 +349,12 @@ public partial class EmployeePerformanceView : UserControl
                 new Button
                 {
                     Classes = { "square" },
-                    [!Button.CommandProperty] = new Binding("PreviousDayCommand"),
+                    [!Button.CommandProperty] = new Binding("PrevDayCommand"),
                     Content = new Icon { Kind = "chevron-right", Width = 14, Height = 14 }
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("DayTitle"),
+                    [!TextBlock.TextProperty] = new Binding("DayText"),
                     VerticalAlignment = VerticalAlignment.Center,
                     FontWeight = FontWeight.SemiBold
                 },
@@ -366,7 +368,7 @@ public partial class EmployeePerformanceView : UserControl
         };
 
         // Each filter key ("all", "attendance", "prices", "counts", "requests", "security") is
-        // passed as-is to SelectActivityFilterCommand, and "all" is the one shown selected at
+        // passed as-is to SetGroupCommand, and "all" is the one shown selected at
         // start.
         var filters = new StackPanel
         {
@@ -375,12 +377,12 @@ public partial class EmployeePerformanceView : UserControl
             Spacing = 4,
             Children =
             {
-                Segment("ag", "الكل", "SelectActivityFilterCommand", "all", true),
-                Segment("ag", "الحضور", "SelectActivityFilterCommand", "attendance"),
-                Segment("ag", "الأسعار", "SelectActivityFilterCommand", "prices"),
-                Segment("ag", "الجرد", "SelectActivityFilterCommand", "counts"),
-                Segment("ag", "الطلبات", "SelectActivityFilterCommand", "requests"),
-                Segment("ag", "الأمان", "SelectActivityFilterCommand", "security")
+                Segment("ag", "الكل", "SetGroupCommand", "all", true),
+                Segment("ag", "الحضور", "SetGroupCommand", "attendance"),
+                Segment("ag", "الأسعار", "SetGroupCommand", "prices"),
+                Segment("ag", "الجرد", "SetGroupCommand", "counts"),
+                Segment("ag", "الطلبات", "SetGroupCommand", "requests"),
+                Segment("ag", "الأمان", "SetGroupCommand", "security")
             }
         };
 
@@ -415,7 +417,7 @@ public partial class EmployeePerformanceView : UserControl
         };
 
         // The empty-state text and the list share one cell. The text shows only while
-        // IsActivityEmpty is true, so that flag has to track Activities.
+        // EmptyActivity is true, so that flag has to track Activity.
         var activities = new Panel
         {
             Children =
@@ -426,16 +428,16 @@ public partial class EmployeePerformanceView : UserControl
                     Classes = { "muted" },
                     HorizontalAlignment = HorizontalAlignment.Center,
                     VerticalAlignment = VerticalAlignment.Center,
-                    [!Visual.IsVisibleProperty] = new Binding("IsActivityEmpty")
+                    [!Visual.IsVisibleProperty] = new Binding("EmptyActivity")
                 },
                 new ScrollViewer
                 {
                     Content = new ItemsControl
                     {
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("Activities"),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Activity"),
                         Margin = new Thickness(8, 0, 8, 0),
                         ItemTemplate = new FuncDataTemplate<ActivityRow>(
-                            (_, _) => (Control)XamlClosure_17.Build_1(serviceProvider))
+                            (_, _) => BuildActivityRow())
                     }
                 }
             }
@@ -467,15 +469,15 @@ public partial class EmployeePerformanceView : UserControl
         };
     }
 
-    private static StackPanel BuildSidePanel(IServiceProvider serviceProvider)
+    private static StackPanel BuildSidePanel(EmployeePerformanceView view)
     {
         // The screenshot note wraps because it is the long one in the 330-wide panel. The price
         // note stays on one line.
         var screenshotRow = PermissionRow("camera", "السماح بلقطة الشاشة",
-            "ممنوعة في كل التطبيق افتراضياً · تمنحها الإدارة", true, "AllowScreenshot");
+            "ممنوعة في كل التطبيق افتراضياً · تمنحها الإدارة", true, "AllowScreenshots");
         // The row and the divider below it are both tied to CanGrantScreenshot, so no divider is
         // left behind when the row is hidden. Keep the two bindings the same.
-        screenshotRow[!Visual.IsVisibleProperty] = new Binding("CanGrantScreenshot");
+        screenshotRow[!Visual.IsVisibleProperty] = new Binding("CanScreenshotPerm");
 
         return new StackPanel
         {
@@ -502,10 +504,10 @@ public partial class EmployeePerformanceView : UserControl
                             new Border
                             {
                                 Classes = { "divider" },
-                                [!Visual.IsVisibleProperty] = new Binding("CanGrantScreenshot")
+                                [!Visual.IsVisibleProperty] = new Binding("CanScreenshotPerm")
                             },
                             PermissionRow("tags", "عرض الأسعار",
-                                "داخل المحل فقط وبعد تسجيل الدخول", false, "AllowPriceView")
+                                "داخل المحل فقط وبعد تسجيل الدخول", false, "CanViewPrices")
                         }
                     }
                 },
@@ -536,12 +538,12 @@ public partial class EmployeePerformanceView : UserControl
                             },
                             new ItemsControl
                             {
-                                [!ItemsControl.ItemsSourceProperty] = new Binding("DayBars"),
+                                [!ItemsControl.ItemsSourceProperty] = new Binding("Bars"),
                                 Height = 140,
                                 ItemsPanel = new FuncTemplate<Panel?>(
-                                    () => (Panel?)XamlClosure_17.Build_2(serviceProvider)),
+                                    () => Templates.BuildRowsPanel()),
                                 ItemTemplate = new FuncDataTemplate<DayBar>(
-                                    (_, _) => (Control)XamlClosure_17.Build_3(serviceProvider))
+                                    (_, _) => view.BuildPerformanceColumn())
                             },
                             new StackPanel
                             {
@@ -564,7 +566,7 @@ public partial class EmployeePerformanceView : UserControl
 
     /// <summary>
     /// The toggle's IsChecked binds two-way by default, so flipping it writes straight to the named
-    /// view-model property (AllowScreenshot or AllowPriceView).
+    /// view-model property (AllowScreenshots or CanViewPrices).
     /// </summary>
     private static Grid PermissionRow(string iconKind, string title, string note, bool wrapNote, string checkedPath)
     {
@@ -607,6 +609,43 @@ public partial class EmployeePerformanceView : UserControl
             }
         };
     }
+
+    /// <summary>One activity: time, the type's icon in its group's tone, title and detail, and where it happened.</summary>
+    private static Control BuildActivityRow() => new Border
+    {
+        [!Border.BackgroundProperty] = new Binding("RowBg"),
+        CornerRadius = new CornerRadius(8),
+        Padding = new Thickness(8, 6, 8, 6),
+        Margin = new Thickness(0, 1, 0, 1),
+        Child = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("48,Auto,*,Auto"),
+            Children =
+            {
+                new TextBlock { Classes = { "small" }, VerticalAlignment = VerticalAlignment.Center, [!TextBlock.TextProperty] = new Binding("Time") },
+                new Border
+                {
+                    [Grid.ColumnProperty] = 1, Width = 30, Height = 30, CornerRadius = new CornerRadius(8),
+                    [!Border.BackgroundProperty] = new Binding("IconBg"),
+                    Child = new Icon { Width = 15, Height = 15, [!Icon.KindProperty] = new Binding("Icon"), [!Icon.ForegroundProperty] = new Binding("IconFg") }
+                },
+                new StackPanel
+                {
+                    [Grid.ColumnProperty] = 2, Margin = new Thickness(10, 0, 10, 0), VerticalAlignment = VerticalAlignment.Center,
+                    Children =
+                    {
+                        new TextBlock { FontWeight = FontWeight.SemiBold, [!TextBlock.TextProperty] = new Binding("A.Title"), [!TextBlock.ForegroundProperty] = new Binding("TitleFg") },
+                        new TextBlock { Classes = { "small" }, TextWrapping = TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding("A.Detail") }
+                    }
+                },
+                new TextBlock
+                {
+                    [Grid.ColumnProperty] = 3, Classes = { "small" }, VerticalAlignment = VerticalAlignment.Center,
+                    [!TextBlock.TextProperty] = new Binding("Place"), [!Visual.IsVisibleProperty] = new Binding("HasPlace")
+                }
+            }
+        }
+    };
 
     private static StackPanel LegendItem(Ellipse dot, string text)
     {

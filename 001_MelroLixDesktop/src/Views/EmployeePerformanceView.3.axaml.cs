@@ -10,11 +10,6 @@ namespace MelroLix.Desktop.Views;
 
 public partial class EmployeePerformanceView : UserControl
 {
-    public EmployeePerformanceView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds one period's column. The bindings resolve against whatever DataContext the column
     /// inherits.
@@ -45,19 +40,19 @@ public partial class EmployeePerformanceView : UserControl
 
         var goldBar = new Border();
         bars.Children.Add(goldBar);
-        goldBar.Bind(Layoutable.HeightProperty, new Binding("GoldBarHeight"));
+        goldBar.Bind(Layoutable.HeightProperty, new Binding("Requests"));
         goldBar.Background = this.FindResource("Gold") as IBrush;
         // Gold is the topmost bar, so only its top corners are rounded.
         goldBar.CornerRadius = new CornerRadius(3, 3, 0, 0);
 
         var violetBar = new Border();
         bars.Children.Add(violetBar);
-        violetBar.Bind(Layoutable.HeightProperty, new Binding("VioletBarHeight"));
+        violetBar.Bind(Layoutable.HeightProperty, new Binding("Counts"));
         violetBar.Background = new ImmutableSolidColorBrush(Color.FromUInt32(0xFF7C3AED));
 
         var blueBar = new Border();
         bars.Children.Add(blueBar);
-        blueBar.Bind(Layoutable.HeightProperty, new Binding("BlueBarHeight"));
+        blueBar.Bind(Layoutable.HeightProperty, new Binding("Prices"));
         blueBar.Background = this.FindResource("Blue500") as IBrush;
 
         return column;

@@ -11,8 +11,6 @@ namespace MelroLix.Desktop.Views;
 
 public partial class EmployeePerformanceView : UserControl
 {
-    public EmployeePerformanceView() => AvaloniaXamlLoader.Load(this);
-
     private partial class Templates
     {
         /// <summary>
