@@ -38,7 +38,7 @@ using System; using System.Collections.Generic; using System.ComponentModel; usi
                 FontSize = 11.5,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            label.Bind(TextBlock.TextProperty, new Binding("Label"));
+            label.Bind(TextBlock.TextProperty, new Binding("Name"));
             row.Children.Add(label);
 
             // Left-to-right is fixed here so the cells keep period order from left to right even

@@ -110,7 +110,7 @@ public partial class PriceWatchView : UserControl
     {
         var message = new TextBlock { TextWrapping = TextWrapping.Wrap };
         // The message and the banner's visibility both read ErrorMessage, so they change together.
-        message[!TextBlock.TextProperty] = new Binding("ErrorMessage");
+        message[!TextBlock.TextProperty] = new Binding("Error");
         SetResource(message, TextBlock.ForegroundProperty, "Late");
 
         var banner = new Border
@@ -124,7 +124,7 @@ public partial class PriceWatchView : UserControl
         SetResource(banner, Border.BackgroundProperty, "LateBg");
         // The banner is shown whenever ErrorMessage is not null. Only null hides it, so the
         // message text never decides visibility.
-        banner[!Visual.IsVisibleProperty] = new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull };
+        banner[!Visual.IsVisibleProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull };
         return banner;
     }
 
@@ -146,14 +146,14 @@ public partial class PriceWatchView : UserControl
             Foreground = Solid(0xFF9E2A1F),
             TextWrapping = TextWrapping.Wrap
         };
-        title[!TextBlock.TextProperty] = new Binding("TopAlert.Title");
+        title[!TextBlock.TextProperty] = new Binding("Alert.Title");
 
         var detailRun = new Run();
         // These bindings are one-way: the runs only display the alert detail and time and never
         // write back.
-        detailRun[!Run.TextProperty] = new Binding("TopAlert.Detail") { Mode = BindingMode.OneWay };
+        detailRun[!Run.TextProperty] = new Binding("Alert.Detail") { Mode = BindingMode.OneWay };
         var timeRun = new Run();
-        timeRun[!Run.TextProperty] = new Binding("TopAlertTime") { Mode = BindingMode.OneWay };
+        timeRun[!Run.TextProperty] = new Binding("AlertMore") { Mode = BindingMode.OneWay };
 
         var detail = new TextBlock { Foreground = Solid(0xFFB5483C), FontSize = 12.5 };
         detail.Inlines.Add(detailRun);
@@ -182,7 +182,7 @@ public partial class PriceWatchView : UserControl
         Grid.SetColumn(open, 2);
         SetResource(open, Button.BackgroundProperty, "Late");
         SetResource(open, Button.BorderBrushProperty, "Late");
-        open[!Button.CommandProperty] = new Binding("OpenFollowUpCommand");
+        open[!Button.CommandProperty] = new Binding("OpenAlertCommand");
 
         var layout = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto") };
         layout.Children.Add(badge);
@@ -219,14 +219,14 @@ public partial class PriceWatchView : UserControl
         // Margins give the outer cards no outside space and the inner edges 6 each. Two neighbours
         // therefore sit 6 + 6 = 12 apart, and the row stays flush with the panel edges.
         stats.Children.Add(StatCard(0, new Thickness(0, 0, 6, 0), "eye", "إجمالي الاطلاعات",
-            "TotalViews", null, BoundCaption("TotalViewsNote", "small")));
+            "Total", null, BoundCaption("TotalChange", "small")));
         stats.Children.Add(StatCard(1, new Thickness(6, 0), "user", "متوسط الموظف",
-            "AveragePerEmployee", null, BoundCaption("AverageNote", "small")));
+            "Average", null, BoundCaption("AverageNote", "small")));
         stats.Children.Add(StatCard(2, new Thickness(6, 0), "map-pin", "محاولات من خارج المحل",
-            "OutsideStoreAttempts", "Late", BoundCaption("OutsideStoreNote", "small")));
+            "Outside", "Late", BoundCaption("OutsideNote", "small")));
         // Unlike the other three cards, this note is fixed text rather than a binding.
         stats.Children.Add(StatCard(3, new Thickness(6, 0, 0, 0), "clock", "اطلاع خارج وقت العمل",
-            "AfterHoursViews", "Part", Caption("قبل الوردية أو بعدها داخل المحل", "small")));
+            "OffHours", "Part", Caption("قبل الوردية أو بعدها داخل المحل", "small")));
 
         return stats;
     }
@@ -312,7 +312,7 @@ public partial class PriceWatchView : UserControl
         // DataContext, so the row's own bindings resolve against that item.
         var rows = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<WatchRowItem>((_, _) => CreateWatchRow())
+            ItemTemplate = new FuncDataTemplate<WatchRowItem>((_, _) => (Control)XamlClosure_25.Build_1(null!))
         };
         rows[!ItemsControl.ItemsSourceProperty] = new Binding("Rows");
 
@@ -348,8 +348,8 @@ public partial class PriceWatchView : UserControl
         var hours = new ItemsControl
         {
             FlowDirection = FlowDirection.LeftToRight,
-            ItemsPanel = new FuncTemplate<Panel>(() => CreateHourPanel()),
-            ItemTemplate = new FuncDataTemplate<string>((_, _) => CreateHourLabel())
+            ItemsPanel = CreateSingleRowPanel(),
+            ItemTemplate = CreateCaptionTemplate()
         };
         Grid.SetColumn(hours, 1);
         hours[!ItemsControl.ItemsSourceProperty] = new Binding("HourLabels");
@@ -360,9 +360,9 @@ public partial class PriceWatchView : UserControl
 
         var heat = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<HeatRow>((_, _) => CreateHeatRow())
+            ItemTemplate = CreateRowTemplate()
         };
-        heat[!ItemsControl.ItemsSourceProperty] = new Binding("HeatRows");
+        heat[!ItemsControl.ItemsSourceProperty] = new Binding("Heat");
 
         var legend = new StackPanel
         {
@@ -390,7 +390,7 @@ public partial class PriceWatchView : UserControl
     private Control BuildRulesCard()
     {
         var lowSales = new TextBlock { FontWeight = FontWeight.Bold };
-        lowSales[!TextBlock.TextProperty] = new Binding("LowSalesRule");
+        lowSales[!TextBlock.TextProperty] = new Binding("Ratio");
 
         var note = new TextBlock
         {

@@ -20,8 +20,8 @@ namespace MelroLix.Desktop.Views
             public static object Build_1(IServiceProvider serviceProvider)
             {
                 var button = new Button();
-                // A click anywhere in the row runs the item's Remove command.
-                button.Bind(Button.CommandProperty, new Binding("Remove"));
+                // A click anywhere in the row opens the employee.
+                button.Bind(Button.CommandProperty, new Binding("OpenCommand"));
                 // Zero padding and corner radius let the grid fill the button edge to edge. The
                 // bottom-only border draws the line between rows.
                 button.Padding = new Thickness(0, 0, 0, 0);
@@ -33,7 +33,7 @@ namespace MelroLix.Desktop.Views
                 // width of their content.
                 button.HorizontalContentAlignment = HorizontalAlignment.Stretch;
                 button.FontWeight = FontWeight.Normal;
-                button.Bind(Button.BackgroundProperty, new Binding("UI"));
+                button.Bind(Button.BackgroundProperty, new Binding("RowBg"));
 
                 var row = new Grid();
                 row.Classes.Add("tr");
@@ -73,7 +73,7 @@ namespace MelroLix.Desktop.Views
                 nameStack.Children.Add(badgeBorder);
 
                 var badgeText = new TextBlock();
-                badgeText.Bind(TextBlock.TextProperty, new Binding("AutoBadge"));
+                badgeText.Bind(TextBlock.TextProperty, new Binding("Initials"));
                 badgeText.Foreground = FindBrush(serviceProvider, "Primary");
                 badgeText.FontWeight = FontWeight.Bold;
                 badgeText.FontSize = 11.5;
@@ -86,13 +86,13 @@ namespace MelroLix.Desktop.Views
                 nameStack.Children.Add(priceStack);
 
                 var priceText = new TextBlock();
-                priceText.Bind(TextBlock.TextProperty, new Binding("OldPkr.NewPkr"));
+                priceText.Bind(TextBlock.TextProperty, new Binding("R.FullName"));
                 priceText.FontWeight = FontWeight.Bold;
                 priceText.Margin = new Thickness(0, 0, 0, 0);
                 priceStack.Children.Add(priceText);
 
                 var deltaText = new TextBlock();
-                deltaText.Bind(TextBlock.TextProperty, new Binding("PriceDelta"));
+                deltaText.Bind(TextBlock.TextProperty, new Binding("Who"));
                 deltaText.Classes.Add("small");
                 deltaText.Margin = new Thickness(0, 0, 0, 0);
                 priceStack.Children.Add(deltaText);
@@ -109,7 +109,7 @@ namespace MelroLix.Desktop.Views
                 row.Children.Add(severityGrid);
 
                 var infText = new TextBlock();
-                infText.Bind(TextBlock.TextProperty, new Binding("OldPkr.Inf"));
+                infText.Bind(TextBlock.TextProperty, new Binding("R.Views"));
                 infText.FontWeight = FontWeight.Bold;
                 // A fixed width keeps the tracks lined up across rows. Otherwise each row's Auto
                 // column would size to its own text.
@@ -133,10 +133,10 @@ namespace MelroLix.Desktop.Views
                     CornerRadius = new CornerRadius(4, 4, 4, 4),
                     HorizontalAlignment = HorizontalAlignment.Left
                 };
-                bar.Bind(Border.BackgroundProperty, new Binding("SevColor"));
-                // The bar width comes from SevPct through WConv.Pct, with "120" passed as the
+                bar.Bind(Border.BackgroundProperty, new Binding("BarColor"));
+                // The bar width comes from Bar through WConv.Pct, with "120" passed as the
                 // converter parameter.
-                bar.Bind(Layoutable.WidthProperty, new Binding("SevPct")
+                bar.Bind(Layoutable.WidthProperty, new Binding("Bar")
                 {
                     Converter = WConv.Pct,
                     ConverterParameter = "120"
@@ -145,38 +145,38 @@ namespace MelroLix.Desktop.Views
 
                 var buyText = new TextBlock();
                 Grid.SetColumn(buyText, 2);
-                buyText.Bind(TextBlock.TextProperty, new Binding("OldPkr.Buy"));
+                buyText.Bind(TextBlock.TextProperty, new Binding("R.Sales"));
                 buyText.FontWeight = FontWeight.SemiBold;
                 buyText.HorizontalAlignment = HorizontalAlignment.Center;
                 row.Children.Add(buyText);
 
                 var sellText = new TextBlock();
                 Grid.SetColumn(sellText, 3);
-                sellText.Bind(TextBlock.TextProperty, new Binding("Sell"));
+                sellText.Bind(TextBlock.TextProperty, new Binding("PerSale"));
                 sellText.FontWeight = FontWeight.Bold;
-                sellText.Bind(TextBlock.ForegroundProperty, new Binding("SellBrush"));
+                sellText.Bind(TextBlock.ForegroundProperty, new Binding("PerSaleColor"));
                 sellText.HorizontalAlignment = HorizontalAlignment.Center;
                 row.Children.Add(sellText);
 
                 var changeText = new TextBlock();
                 Grid.SetColumn(changeText, 4);
-                changeText.Bind(TextBlock.TextProperty, new Binding("ChgPct"));
+                changeText.Bind(TextBlock.TextProperty, new Binding("Outside"));
                 changeText.FontWeight = FontWeight.Bold;
-                changeText.Bind(TextBlock.ForegroundProperty, new Binding("ChgBrush"));
+                changeText.Bind(TextBlock.ForegroundProperty, new Binding("OutsideColor"));
                 changeText.HorizontalAlignment = HorizontalAlignment.Center;
                 row.Children.Add(changeText);
 
                 var trendText = new TextBlock();
                 Grid.SetColumn(trendText, 5);
-                trendText.Bind(TextBlock.TextProperty, new Binding("TrendSamples"));
+                trendText.Bind(TextBlock.TextProperty, new Binding("OffHours"));
                 trendText.Foreground = FindBrush(serviceProvider, "Ink2");
                 trendText.HorizontalAlignment = HorizontalAlignment.Center;
                 row.Children.Add(trendText);
 
                 var statusBadge = new StatusBadge();
                 Grid.SetColumn(statusBadge, 6);
-                statusBadge.Bind(StatusBadge.StatusProperty, new Binding("StatusType"));
-                statusBadge.Bind(StatusBadge.TextProperty, new Binding("StatusLabel"));
+                statusBadge.Bind(StatusBadge.StatusProperty, new Binding("StatusKind"));
+                statusBadge.Bind(StatusBadge.TextProperty, new Binding("StatusText"));
                 statusBadge.Margin = new Thickness(12, 0, 12, 0);
                 row.Children.Add(statusBadge);
 
@@ -185,9 +185,9 @@ namespace MelroLix.Desktop.Views
 
             private static IBrush FindBrush(IServiceProvider serviceProvider, string key)
             {
-                // A resource stored as a Color is wrapped in a new SolidColorBrush on every call.
-                // A resource that is neither a Color nor an IBrush yields null.
-                var value = new StaticResourceExtension(key).ProvideValue(serviceProvider);
+                // Built outside a XAML load, so the brush comes from the application's resources. A
+                // resource stored as a Color is wrapped in a new SolidColorBrush on every call.
+                var value = Application.Current?.FindResource(key);
                 return value is Color color ? new SolidColorBrush(color) : value as IBrush;
             }
         }
