@@ -13,20 +13,15 @@ namespace MelroLix.Desktop.Views;
 
 public partial class RequestsView : UserControl
 {
-    public RequestsView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds one clickable row. Every binding resolves against the row's DataContext, which must
-    /// supply OpenCommand, IsSelected, Initials, Request.Title, Code, CategoryIcon,
-    /// Request.Category, Summary, DateText, Status and StatusText.
+    /// supply SelectCommand, IsSelected, Initials, R.EmployeeName, Who, Icon, R.TypeLabel, Details,
+    /// When, StageStatus and Stage (a RequestItem).
     /// </summary>
     internal Control CreateRequestRow()
     {
         var row = new Button();
-        row.Bind(Button.CommandProperty, new Binding("OpenCommand"));
+        row.Bind(Button.CommandProperty, new Binding("SelectCommand"));
         row.Padding = new Thickness(0);
         row.CornerRadius = new CornerRadius(0);
         // No padding, square corners and only a bottom border make stacked rows read as a table
@@ -92,13 +87,13 @@ public partial class RequestsView : UserControl
         nameColumn.Children.Add(titles);
 
         var title = new TextBlock();
-        title.Bind(TextBlock.TextProperty, new Binding("Request.Title"));
+        title.Bind(TextBlock.TextProperty, new Binding("R.EmployeeName"));
         title.FontWeight = FontWeight.Bold;
         title.Margin = new Thickness(0);
         titles.Children.Add(title);
 
         var code = new TextBlock();
-        code.Bind(TextBlock.TextProperty, new Binding("Code"));
+        code.Bind(TextBlock.TextProperty, new Binding("Who"));
         code.Classes.Add("small");
         code.Margin = new Thickness(0);
         titles.Children.Add(code);
@@ -120,14 +115,14 @@ public partial class RequestsView : UserControl
         category.Child = categoryContent;
 
         var icon = new Icon();
-        icon.Bind(Icon.KindProperty, new Binding("CategoryIcon"));
+        icon.Bind(Icon.KindProperty, new Binding("Icon"));
         icon.Width = 13;
         icon.Height = 13;
         SetResource(icon, Icon.ForegroundProperty, "Primary");
         categoryContent.Children.Add(icon);
 
         var categoryName = new TextBlock();
-        categoryName.Bind(TextBlock.TextProperty, new Binding("Request.Category"));
+        categoryName.Bind(TextBlock.TextProperty, new Binding("R.TypeLabel"));
         categoryName.FontSize = 12;
         categoryName.FontWeight = FontWeight.SemiBold;
         SetResource(categoryName, TextBlock.ForegroundProperty, "Primary");
@@ -136,7 +131,7 @@ public partial class RequestsView : UserControl
 
         var summary = new TextBlock();
         Grid.SetColumn(summary, 2);
-        summary.Bind(TextBlock.TextProperty, new Binding("Summary"));
+        summary.Bind(TextBlock.TextProperty, new Binding("Details"));
         // Long summaries are cut with an ellipsis instead of widening the column.
         summary.TextTrimming = TextTrimming.CharacterEllipsis;
         SetResource(summary, TextBlock.ForegroundProperty, "Ink2");
@@ -144,7 +139,7 @@ public partial class RequestsView : UserControl
 
         var date = new TextBlock();
         Grid.SetColumn(date, 3);
-        date.Bind(TextBlock.TextProperty, new Binding("DateText"));
+        date.Bind(TextBlock.TextProperty, new Binding("When"));
         // Forces left-to-right order for the date even when the surrounding layout flows
         // right-to-left.
         date.FlowDirection = FlowDirection.LeftToRight;
@@ -154,8 +149,8 @@ public partial class RequestsView : UserControl
 
         var status = new StatusBadge();
         Grid.SetColumn(status, 4);
-        status.Bind(StatusBadge.StatusProperty, new Binding("Status"));
-        status.Bind(StatusBadge.TextProperty, new Binding("StatusText"));
+        status.Bind(StatusBadge.StatusProperty, new Binding("StageStatus"));
+        status.Bind(StatusBadge.TextProperty, new Binding("Stage"));
         status.Margin = new Thickness(12, 0, 12, 0);
         grid.Children.Add(status);
 

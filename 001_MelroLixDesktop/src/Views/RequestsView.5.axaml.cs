@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
-using MelroLix.Contracts.Api;
 using MelroLix.Desktop.Controls;
 using MelroLix.Desktop.ViewModels;
 
@@ -82,7 +81,7 @@ public partial class RequestsView : UserControl
             StrokeWidth = 3,
         };
         // The check shows only for finished steps.
-        check.Bind(Visual.IsVisibleProperty, new Avalonia.Data.Binding("IsDone"));
+        check.Bind(Visual.IsVisibleProperty, new Avalonia.Data.Binding("Done"));
 
         var circle = new Border
         {
@@ -92,22 +91,22 @@ public partial class RequestsView : UserControl
             BorderThickness = new Thickness(2.5),
             Child = check,
         };
-        circle.Bind(Border.BorderBrushProperty, new Avalonia.Data.Binding("StepCircleBorderBrush"));
-        circle.Bind(Border.BackgroundProperty, new Avalonia.Data.Binding("StepCircleBackground"));
+        circle.Bind(Border.BorderBrushProperty, new Avalonia.Data.Binding("Ring"));
+        circle.Bind(Border.BackgroundProperty, new Avalonia.Data.Binding("Fill"));
 
         var tagBlock = new TextBlock
         {
             Margin = new Thickness(10, 0, 10, 0),
             VerticalAlignment = VerticalAlignment.Center,
         };
-        tagBlock.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding("StepLabel"));
-        tagBlock.Bind(TextBlock.FontWeightProperty, new Avalonia.Data.Binding("StepFontWeight"));
+        tagBlock.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding("Label"));
+        tagBlock.Bind(TextBlock.FontWeightProperty, new Avalonia.Data.Binding("Weight"));
 
         var dayBlock = new TextBlock
         {
             VerticalAlignment = VerticalAlignment.Center,
         };
-        dayBlock.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding("StepDayLabel"));
+        dayBlock.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding("Meta"));
         dayBlock.Classes.Add("small");
 
         Grid.SetColumn(circle, 0);

@@ -1,7 +1,7 @@
 using Avalonia.Markup.Xaml;
 using Avalonia.Controls;
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
+using Avalonia.Controls.Templates;
+using MelroLix.Desktop.ViewModels;
 
 namespace MelroLix.Desktop.Views
 {
@@ -10,15 +10,14 @@ namespace MelroLix.Desktop.Views
         public RequestsView()
         {
             InitializeComponent(true);
-        }
-        [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.23.0")]
-        [ExcludeFromCodeCoverage]
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
+            // The rows and chips are built in code (the other pieces); the layout names where they go.
+            ChipList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_31.Build_1(null));
+            ChipList.ItemTemplate = new FuncDataTemplate<TypeChip>((_, _) => (Control)XamlClosure_31.Build_2(null));
+            RowList.ItemTemplate = new FuncDataTemplate<RequestItem>((_, _) => CreateRequestRow());
+            FieldList.ItemTemplate = new FuncDataTemplate<FieldRow>((_, _) => Kv());
+            PlanList.ItemsPanel = new FuncTemplate<Panel?>(PillPanel);
+            PlanList.ItemTemplate = new FuncDataTemplate<string>((_, _) => Pill());
+            StepList.ItemTemplate = new FuncDataTemplate<StepRow>((_, _) => CompactStep());
         }
     }
 }
