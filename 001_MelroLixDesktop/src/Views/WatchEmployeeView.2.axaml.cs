@@ -12,8 +12,8 @@ public partial class WatchEmployeeView : UserControl
 
     private static IDataTemplate CreateAmountTemplate()
     {
-        // The binding has no path, so it shows the item itself, with the dinar sign after the
-        // value.
+        // The binding has no path, so it shows the item itself (a number of minutes) with the
+        // minutes sign after it.
         return new FuncDataTemplate<object>((_, _) => new TextBlock
         {
             [!TextBlock.TextProperty] = new Binding

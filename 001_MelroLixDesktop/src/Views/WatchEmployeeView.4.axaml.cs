@@ -10,16 +10,15 @@ namespace MelroLix.Desktop.Views;
 public partial class WatchEmployeeView : UserControl
 {
     /// <summary>
-    /// Every binding below resolves against the inherited DataContext, which must expose
-    /// WatchStatus, RecordElapsed, ToggleEmployeeCommand, IsWatching, OpenSaveClipCommand and
-    /// AccentBrush.
+    /// One camera clip's tile. Every binding below resolves against the tile's DataContext, a
+    /// ClipTile: State, Name, PlayCommand, IsReady, KeepCommand and KeepColor.
     /// </summary>
-    public WatchEmployeeView()
+    private static Control BuildClipTile()
     {
         // ClipToBounds keeps children from painting past the 10px rounded corners. The rows hold
         // the top bar, a center row that takes all remaining height, and the save link at the
         // bottom.
-        Content = new Border
+        return new Border
         {
             Margin = new Avalonia.Thickness(4),
             CornerRadius = new Avalonia.CornerRadius(10),
@@ -66,7 +65,7 @@ public partial class WatchEmployeeView : UserControl
                                         {
                                             Foreground = Brushes.White, FontSize = 10.5,
                                             FlowDirection = Avalonia.Media.FlowDirection.LeftToRight,
-                                            [!TextBlock.TextProperty] = new Binding("WatchStatus")
+                                            [!TextBlock.TextProperty] = new Binding("State")
                                         }
                                     }
                                 }
@@ -80,7 +79,7 @@ public partial class WatchEmployeeView : UserControl
                                 Child = new TextBlock
                                 {
                                     Foreground = Brushes.White, FontSize = 10.5,
-                                    [!TextBlock.TextProperty] = new Binding("RecordElapsed")
+                                    [!TextBlock.TextProperty] = new Binding("Name")
                                 }
                             }
                         }
@@ -96,8 +95,8 @@ public partial class WatchEmployeeView : UserControl
                         CornerRadius = new Avalonia.CornerRadius(23),
                         Background = new SolidColorBrush(Color.Parse("#33FFFFFF")),
                         BorderThickness = new Avalonia.Thickness(0),
-                        [!Button.CommandProperty] = new Binding("ToggleEmployeeCommand"),
-                        [!Avalonia.Input.InputElement.IsEnabledProperty] = new Binding("IsWatching"),
+                        [!Button.CommandProperty] = new Binding("PlayCommand"),
+                        [!Avalonia.Input.InputElement.IsEnabledProperty] = new Binding("IsReady"),
                         Content = new Icon
                         {
                             Kind = "play",
@@ -114,8 +113,8 @@ public partial class WatchEmployeeView : UserControl
                         Margin = new Avalonia.Thickness(8, 0, 8, 6),
                         Padding = new Avalonia.Thickness(0),
                         HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left,
-                        [!Button.CommandProperty] = new Binding("OpenSaveClipCommand"),
-                        [!Avalonia.Visual.IsVisibleProperty] = new Binding("IsWatching"),
+                        [!Button.CommandProperty] = new Binding("KeepCommand"),
+                        [!Avalonia.Visual.IsVisibleProperty] = new Binding("IsReady"),
                         Content = new StackPanel
                         {
                             Orientation = Avalonia.Layout.Orientation.Horizontal,
@@ -125,12 +124,12 @@ public partial class WatchEmployeeView : UserControl
                                 new Icon
                                 {
                                     // Only the icon takes the bound accent brush, and the label
-                                    // color stays fixed. The link is hidden when IsWatching is
+                                    // color stays fixed. The link is hidden when IsReady is
                                     // false, while the round 46x46 play button (radius 23, half
                                     // its side) is only disabled.
                                     Kind = "star",
                                     Width = 13, Height = 13,
-                                    [!Icon.ForegroundProperty] = new Binding("AccentBrush")
+                                    [!Icon.ForegroundProperty] = new Binding("KeepColor")
                                 },
                                 new TextBlock
                                 {

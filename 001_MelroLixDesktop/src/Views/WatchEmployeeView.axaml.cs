@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Markup.Xaml;
+using Avalonia.Controls.Templates;
+using MelroLix.Desktop.ViewModels;
 
 namespace MelroLix.Desktop.Views;
 
@@ -8,7 +9,11 @@ public partial class WatchEmployeeView : UserControl
 {
     public WatchEmployeeView()
     {
-        // Loads the layout from WatchEmployeeView.axaml; named controls are null before this.
+        // Loads the layout from WatchEmployeeView.Layout.axaml; named controls are null before this.
         InitializeComponent();
+        BeforeBox.ItemTemplate = FirstAmountTemplate;
+        AfterBox.ItemTemplate = SecondAmountTemplate;
+        ClipList.ItemsPanel = new FuncTemplate<Panel?>(() => new WrapPanel());
+        ClipList.ItemTemplate = new FuncDataTemplate<ClipTile>((_, _) => new Border { Width = 230, Child = BuildClipTile() });
     }
 }
