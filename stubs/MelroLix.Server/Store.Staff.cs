@@ -259,6 +259,7 @@ public partial class Store
         AddRequest(E(2), "visitor", now.AddHours(-1), r => { r.VisitorName = "مراد بن يوسف"; r.VisitorPhone = "0550 00 11 22"; r.VisitorOrg = "شركة الأطلس"; r.Kind = "تسليم بضاعة"; });
         var lv = AddRequest(E(21), "leave", now.AddDays(-4), r => { r.Kind = "sick"; r.Date = Iso(today.AddDays(-1)); r.EndDate = Iso(today.AddDays(1)); r.Days = 3; r.Reason = "وعكة صحية"; });
         Decide(lv, admin, true, null);
+        Attendance.RemoveAll(a => StaffEndpoints.OnLeave(this, a.EmployeeId, a.Date));   // nobody checks in on leave
         var man = AddRequest(E(3), "manual_attendance", now.AddDays(-3), r => { r.Kind = "in"; r.Date = Iso(today.AddDays(-3)); r.Time = "08:05"; r.Reason = "الهاتف معطل"; });
         Decide(man, admin, false, "لا دليل على الحضور");
         foreach (var (who, late) in new[] { (4, false), (2, true), (3, false) })
