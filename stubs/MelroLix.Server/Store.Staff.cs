@@ -241,8 +241,7 @@ public partial class Store
         // Requests: pending ones at each step, approved advances and custody, a visitor, a rejected one.
         AddRequest(E(3), "leave", now.AddHours(-20), r => { r.Kind = "annual"; r.Date = Iso(today.AddDays(5)); r.EndDate = Iso(today.AddDays(7)); r.Days = 3; r.Reason = "زفاف أخي"; });
         var adv = AddRequest(E(2), "advance", now.AddDays(-2), r => { r.Amount = 30000; r.Months = 6; r.Reason = "مصاريف علاج"; });
-        Decide(adv, Users.First(u => u.Username == "seller"), true, null);     // a shop manager let it on to finance
-        adv.Done[0].By = "مدير المحل";
+        Decide(adv, new User { FullName = "مدير متجر الجزائر" }, true, null);   // the shop manager let it on to finance
         AddRequest(E(2), "exit", now.AddHours(-3), r => { r.Date = Iso(today); r.Time = "14:00"; r.TimeTo = "15:30"; r.Minutes = 90; r.Reason = "موعد طبي"; });
         var mis = AddRequest(E(22), "mission", now.AddHours(-5), r => { r.Reason = "توصيل ثلاجة لزبون"; r.Place = "حي السلام، وهران"; r.Date = Iso(today); r.Time = "11:00"; });
         mis.Attachment = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");

@@ -158,6 +158,12 @@ public class StaffTests
         Assert.NotNull(stand.Store.StaffRequests.Single(q => q.R.Id == custody.R.Id).R.ReturnedAt);
         Assert.Equal("أُكّد استلام العهدة", desk.Toast);
 
+        var mission = desk.Items.Single(i => i.HasAttachment);          // the attachment goes to a temp file to open
+        mission.SelectCommand.Execute(null);
+        await desk.OpenAttachmentCommand.ExecuteAsync(null);
+        var bytes = stand.Store.StaffRequests.Single(q => q.R.Id == mission.R.Id).Attachment;
+        Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(Path.GetTempPath(), "MelroLix-Docs", $"melrolix-request-{mission.R.Id:N}.png")));
+
         desk.SetTabCommand.Execute("balances");
         await Stand.Until(() => !desk.IsBusy && desk.Balances.Count > 0);
         Assert.Equal(stand.Store.Employees.Count(e => e.CompanyId == SeedIds.Company1), desk.Balances.Count);

@@ -50,7 +50,7 @@ public partial class AttendanceViewModel : ViewModelBase
     [RelayCommand] Task LoadAsync() => RunAsync(async () =>
     {
         Data = await shell.Api.GetAsync<StaffDay>(
-            $"api/staff/day?{Num.Id("shopId", ShopId)}date={Day:yyyy-MM-dd}");
+            $"api/staff/day?{Num.Id("shopId", ShopId)}date={W.Iso(Day)}");
         Shops.Clear();
         // The all-shops entry sums every shop, e.g. 3/5 and 4/6 give 7/11, and is selected when
         // ShopId is null.
