@@ -8,7 +8,7 @@ public partial class EmployeePerformanceView : UserControl
 {
     public EmployeePerformanceView()
     {
-        // Loads the markup layout; named controls exist only after this runs.
+        // Builds the layout in code (PopulateLayout, in the .2 piece).
         InitializeComponent();
     }
 }
