@@ -322,6 +322,9 @@ public class PurchaseReturnDto
 public class PurchaseReturnLineDto
 {
     public Guid PurchaseLineId { get; set; }
+    public string ItemName { get; set; } = "";
+    public decimal LandedCost { get; set; }
+    public List<string> Serials { get; set; } = new();
     public int Quantity { get; set; }
     public List<Guid> UnitIds { get; set; } = new();
 }
@@ -334,6 +337,7 @@ public class ReturnablePurchase
     public string SupplierName { get; set; } = "";
     /// yyyy-MM-dd
     public string Date { get; set; } = "";
+    public string Warehouse { get; set; } = "";
     public decimal Total { get; set; }
     public decimal TransportCost { get; set; }
     public decimal SupplierBalance { get; set; }

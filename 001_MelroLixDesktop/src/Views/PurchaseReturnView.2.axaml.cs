@@ -76,7 +76,7 @@ public partial class PurchaseReturnView : UserControl
         var editor = new Grid
         {
             ColumnDefinitions = new ColumnDefinitions("*,370"),
-            [!Visual.IsVisibleProperty] = new Binding("!IsPickingInvoice"),
+            [!Visual.IsVisibleProperty] = new Binding("!Picking"),
         };
         body.Children.Add(editor);
 
@@ -118,12 +118,12 @@ public partial class PurchaseReturnView : UserControl
         titleStack.Children.Add(backButton);
 
         var titleRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12 };
-        var title = new TextBlock { [!TextBlock.TextProperty] = new Binding("Title") };
+        var title = new TextBlock { [!TextBlock.TextProperty] = new Binding("TitleText") };
         title.Classes.Add("h1");
         titleRow.Children.Add(title);
         titleRow.Children.Add(new StatusBadge
         {
-            [!StatusBadge.StatusProperty] = new Binding("Status"),
+            [!StatusBadge.StatusProperty] = new Binding("StatusKey"),
             [!StatusBadge.TextProperty] = new Binding("StatusText"),
         });
         titleStack.Children.Add(titleRow);
@@ -151,7 +151,7 @@ public partial class PurchaseReturnView : UserControl
             CornerRadius = new CornerRadius(10),
             Padding = new Thickness(12, 9, 12, 9),
             Margin = new Thickness(0, 0, 0, 10),
-            [!Visual.IsVisibleProperty] = new Binding("SuccessMessage") { Converter = ObjectConverters.IsNotNull },
+            [!Visual.IsVisibleProperty] = new Binding("Toast") { Converter = ObjectConverters.IsNotNull },
         };
         DockPanel.SetDock(banner, Dock.Top);
         // Res returns object?, so resource brushes go through SetValue rather than the typed
@@ -164,7 +164,7 @@ public partial class PurchaseReturnView : UserControl
         {
             FontWeight = FontWeight.SemiBold,
             TextWrapping = TextWrapping.Wrap,
-            [!TextBlock.TextProperty] = new Binding("SuccessMessage"),
+            [!TextBlock.TextProperty] = new Binding("Toast"),
         };
         message.SetValue(TextBlock.ForegroundProperty, Res("Ok"));
         content.Children.Add(message);
@@ -180,7 +180,7 @@ public partial class PurchaseReturnView : UserControl
             CornerRadius = new CornerRadius(10),
             Padding = new Thickness(12, 9, 12, 9),
             Margin = new Thickness(0, 0, 0, 10),
-            [!Visual.IsVisibleProperty] = new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull },
+            [!Visual.IsVisibleProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull },
         };
         DockPanel.SetDock(banner, Dock.Top);
         banner.SetValue(Border.BackgroundProperty, Res("LateBg"));
@@ -188,7 +188,7 @@ public partial class PurchaseReturnView : UserControl
         var message = new TextBlock
         {
             TextWrapping = TextWrapping.Wrap,
-            [!TextBlock.TextProperty] = new Binding("ErrorMessage"),
+            [!TextBlock.TextProperty] = new Binding("Error"),
         };
         message.SetValue(TextBlock.ForegroundProperty, Res("Late"));
         banner.Child = message;
@@ -203,7 +203,7 @@ public partial class PurchaseReturnView : UserControl
             Padding = new Thickness(18, 16, 18, 16),
             VerticalAlignment = VerticalAlignment.Top,
             MaxWidth = 900,
-            [!Visual.IsVisibleProperty] = new Binding("IsPickingInvoice"),
+            [!Visual.IsVisibleProperty] = new Binding("Picking"),
         };
         card.Classes.Add("card");
 
@@ -233,13 +233,13 @@ public partial class PurchaseReturnView : UserControl
         {
             Watermark = "ابحث برقم الفاتورة أو رقم فاتورة المورد أو اسم المورد أو الصنف",
             InnerLeftContent = searchIcon,
-            [!TextBox.TextProperty] = new Binding("InvoiceSearch"),
+            [!TextBox.TextProperty] = new Binding("PickQuery"),
         });
 
         stack.Children.Add(new ItemsControl
         {
             ItemTemplate = new FuncDataTemplate<PurchaseRowVm>((row, _) => BuildInvoiceRow(row)),
-            [!ItemsControl.ItemsSourceProperty] = new Binding("Invoices"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("PickRows"),
         });
 
         return card;
@@ -283,7 +283,7 @@ public partial class PurchaseReturnView : UserControl
             FontWeight = FontWeight.Bold,
             FontSize = 15,
             TextTrimming = TextTrimming.CharacterEllipsis,
-            [!TextBlock.TextProperty] = new Binding("SourceInvoiceTitle"),
+            [!TextBlock.TextProperty] = new Binding("SourceTitle"),
         });
         grid.Children.Add(invoiceField);
 
@@ -302,7 +302,7 @@ public partial class PurchaseReturnView : UserControl
         {
             FontWeight = FontWeight.Bold,
             TextTrimming = TextTrimming.CharacterEllipsis,
-            [!TextBlock.TextProperty] = new Binding("SourceWarehouse.Name"),
+            [!TextBlock.TextProperty] = new Binding("Source.Warehouse"),
         });
         grid.Children.Add(warehouseField);
 
@@ -318,15 +318,15 @@ public partial class PurchaseReturnView : UserControl
         freightField.Children.Add(new TextBlock
         {
             FontWeight = FontWeight.Bold,
-            [!TextBlock.TextProperty] = new Binding("SourceFreight"),
+            [!TextBlock.TextProperty] = new Binding("SourceTransport"),
         });
         grid.Children.Add(freightField);
 
         var changeButton = new Button
         {
             VerticalAlignment = VerticalAlignment.Center,
-            [!Button.CommandProperty] = new Binding("ChangeInvoiceCommand"),
-            [!Visual.IsVisibleProperty] = new Binding("CanEdit"),
+            [!Button.CommandProperty] = new Binding("OtherInvoiceCommand"),
+            [!Visual.IsVisibleProperty] = new Binding("IsEditable"),
         };
         changeButton.Classes.Add("sm");
         Grid.SetColumn(changeButton, 6);
@@ -381,7 +381,7 @@ public partial class PurchaseReturnView : UserControl
             MinimumPrefixLength = 0,
             Watermark = "عيب في الصنع، تلف أثناء النقل…",
             [!AutoCompleteBox.TextProperty] = new Binding("Reason"),
-            [!AutoCompleteBox.ItemsSourceProperty] = new Binding("ReasonSuggestions"),
+            [!AutoCompleteBox.ItemsSourceProperty] = new Binding("Reasons"),
         });
         footer.Children.Add(reasonField);
 
@@ -425,7 +425,7 @@ public partial class PurchaseReturnView : UserControl
 
     private Control BuildPostedCard()
     {
-        var card = new Border { [!Visual.IsVisibleProperty] = new Binding("IsPosted") };
+        var card = new Border { [!Visual.IsVisibleProperty] = new Binding("IsReadOnly") };
         Grid.SetRow(card, 1);
         card.Classes.Add("card");
 
@@ -439,9 +439,9 @@ public partial class PurchaseReturnView : UserControl
         {
             Inlines = new InlineCollection
             {
-                CreateBoundRun("Posted.Number"),
+                CreateBoundRun("Saved.No"),
                 new Run { Text = "  ·  " },
-                CreateBoundRun("Posted.DateText"),
+                CreateBoundRun("Saved.Date"),
             },
         };
         heading.Classes.Add("h3");
@@ -451,9 +451,9 @@ public partial class PurchaseReturnView : UserControl
         {
             Inlines = new InlineCollection
             {
-                CreateBoundRun("Posted.SupplierName"),
+                CreateBoundRun("Saved.SupplierName"),
                 new Run { Text = "  ·  " },
-                CreateBoundRun("Posted.Reason"),
+                CreateBoundRun("Saved.Reason"),
             },
         };
         details.Classes.Add("small");
@@ -474,7 +474,7 @@ public partial class PurchaseReturnView : UserControl
             Content = new ItemsControl
             {
                 ItemTemplate = new FuncDataTemplate<PurchaseReturnLineDto>((line, _) => BuildPostedLineRow(line)),
-                [!ItemsControl.ItemsSourceProperty] = new Binding("Posted.Lines"),
+                [!ItemsControl.ItemsSourceProperty] = new Binding("Saved.Lines"),
             },
         });
 
@@ -524,7 +524,7 @@ public partial class PurchaseReturnView : UserControl
             Foreground = new ImmutableSolidColorBrush(White),
             FontSize = 30,
             FontWeight = FontWeight.Bold,
-            [!TextBlock.TextProperty] = new Binding("TotalText"),
+            [!TextBlock.TextProperty] = new Binding("TotalAmount"),
         });
         amount.Children.Add(new TextBlock
         {
@@ -552,7 +552,7 @@ public partial class PurchaseReturnView : UserControl
         {
             Spacing = 10,
             Margin = new Thickness(18, 12, 18, 14),
-            [!Visual.IsVisibleProperty] = new Binding("CanEdit"),
+            [!Visual.IsVisibleProperty] = new Binding("IsEditable"),
         };
         DockPanel.SetDock(actions, Dock.Bottom);
 
@@ -561,7 +561,7 @@ public partial class PurchaseReturnView : UserControl
             HorizontalAlignment = HorizontalAlignment.Stretch,
             HorizontalContentAlignment = HorizontalAlignment.Center,
             MinHeight = 46,
-            [!Button.CommandProperty] = new Binding("PostCommand"),
+            [!Button.CommandProperty] = new Binding("ApproveCommand"),
             [!InputElement.IsEnabledProperty] = new Binding("!IsBusy"),
         };
         postButton.Classes.Add("primary");
@@ -595,8 +595,8 @@ public partial class PurchaseReturnView : UserControl
         {
             HorizontalAlignment = HorizontalAlignment.Center,
             FontSize = 12,
-            [!TextBlock.TextProperty] = new Binding("StatusMessage"),
-            [!TextBlock.ForegroundProperty] = new Binding("StatusBrush"),
+            [!TextBlock.TextProperty] = new Binding("SavedText"),
+            [!TextBlock.ForegroundProperty] = new Binding("SavedFg"),
         });
 
         var cancelButton = new Button
@@ -604,8 +604,8 @@ public partial class PurchaseReturnView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
             Content = "إلغاء هذه المسودة",
             FontSize = 12,
-            [!Button.CommandProperty] = new Binding("CancelDraftCommand"),
-            [!Visual.IsVisibleProperty] = new Binding("HasDraft"),
+            [!Button.CommandProperty] = new Binding("CancelCommand"),
+            [!Visual.IsVisibleProperty] = new Binding("CanCancel"),
         };
         cancelButton.Classes.Add("link");
         cancelButton.SetValue(TemplatedControl.ForegroundProperty, Res("Late"));
@@ -618,18 +618,18 @@ public partial class PurchaseReturnView : UserControl
     {
         var stack = new StackPanel();
 
-        var piecesRow = CreateSummaryRow("القطع", "PieceCount");
+        var piecesRow = CreateSummaryRow("القطع", "PiecesText");
         stack.Children.Add(piecesRow.Row);
         stack.Children.Add(CreateDivider());
 
         // Both balance rows depend on a chosen invoice, so they are hidden together until
         // HasSource is true.
         var balances = new StackPanel { [!Visual.IsVisibleProperty] = new Binding("HasSource") };
-        balances.Children.Add(CreateSummaryRow("المستحق للمورد الآن", "SupplierBalanceText").Row);
+        balances.Children.Add(CreateSummaryRow("المستحق للمورد الآن", "BalanceNow").Row);
         balances.Children.Add(CreateDivider());
         // The value block is returned alongside the row so the after-posting balance can be
         // colored with the Ok brush.
-        var afterRow = CreateSummaryRow("بعد اعتماد المردود", "BalanceAfterText");
+        var afterRow = CreateSummaryRow("بعد اعتماد المردود", "BalanceAfter");
         afterRow.Value.SetValue(TextBlock.ForegroundProperty, Res("Ok"));
         balances.Children.Add(afterRow.Row);
         stack.Children.Add(balances);

@@ -1,12 +1,41 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Layout;
 using Avalonia.Media;
+using MelroLix.Contracts;
 
 namespace MelroLix.Desktop.Views
 {
     public partial class PurchaseReturnView : UserControl
     {
+        /// <summary>A line of an approved or cancelled return: item, quantity, piece cost and the serials' chips.</summary>
+        private static Control BuildPostedLineRow(PurchaseReturnLineDto _)
+        {
+            var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("2.4*,0.7*,1.2*,2.4*"), MinHeight = 44 };
+            grid.Classes.Add("tr");
+            grid.Children.Add(new TextBlock { FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap,
+                VerticalAlignment = VerticalAlignment.Center, [!TextBlock.TextProperty] = new Binding("ItemName") });
+            var qty = new TextBlock { VerticalAlignment = VerticalAlignment.Center, [!TextBlock.TextProperty] = new Binding("Quantity") };
+            Grid.SetColumn(qty, 1);
+            grid.Children.Add(qty);
+            var cost = new TextBlock { VerticalAlignment = VerticalAlignment.Center,
+                [!TextBlock.TextProperty] = new Binding("LandedCost") { StringFormat = "\u200E{0:#,0.00} DA" } };
+            Grid.SetColumn(cost, 2);
+            grid.Children.Add(cost);
+            var serials = new ItemsControl
+            {
+                Margin = new Thickness(12, 6, 12, 6),
+                ItemsPanel = new FuncTemplate<Panel?>(() => new WrapPanel()),
+                ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildItemBadge()),
+                [!ItemsControl.ItemsSourceProperty] = new Binding("Serials"),
+            };
+            Grid.SetColumn(serials, 3);
+            grid.Children.Add(serials);
+            return grid;
+        }
+
         private static Control BuildItemBadge()
         {
             var border = new Border();

@@ -9,7 +9,8 @@ namespace MelroLix.Desktop.Views
 {
     public partial class PurchaseReturnView : UserControl
     {
-        private Control BuildReturnRow()
+        /// <summary>A received invoice in the picker (PurchaseRowVm); a click picks it as the return's source.</summary>
+        private Control BuildInvoiceRow(ViewModels.PurchaseRowVm _)
         {
             // A fully transparent brush rather than none keeps the whole row clickable, including
             // empty space between columns. The top-only border draws one separator line between
@@ -27,15 +28,15 @@ namespace MelroLix.Desktop.Views
             // A missing or non-brush resource leaves the separator brush null.
             row.BorderBrush = this.FindResource("Line2") as IBrush;
             // The row's DataContext is the return item, so the command is taken from the
-            // DataContext of the nearest enclosing UserControl, where the selection command lives.
-            row.Bind(Button.CommandProperty, new Binding("DataContext.SelectReturnCommand")
+            // DataContext of the nearest enclosing UserControl, where the pick command lives.
+            row.Bind(Button.CommandProperty, new Binding("DataContext.PickCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
                     AncestorType = typeof(UserControl)
                 }
             });
-            // A path-less binding yields the row's own DataContext, so the clicked return itself
+            // A path-less binding yields the row's own DataContext, so the clicked invoice itself
             // becomes the command parameter.
             row.Bind(Button.CommandParameterProperty, new Binding());
 
@@ -72,7 +73,7 @@ namespace MelroLix.Desktop.Views
                 FlowDirection = FlowDirection.LeftToRight,
                 HorizontalAlignment = HorizontalAlignment.Right
             };
-            number.Bind(TextBlock.TextProperty, new Binding("ReturnNo"));
+            number.Bind(TextBlock.TextProperty, new Binding("NoText"));
             header.Children.Add(number);
 
             var date = new TextBlock
@@ -91,7 +92,7 @@ namespace MelroLix.Desktop.Views
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
             Grid.SetColumn(supplier, 1);
-            supplier.Bind(TextBlock.TextProperty, new Binding("Supplier.Name"));
+            supplier.Bind(TextBlock.TextProperty, new Binding("Row.SupplierName"));
             grid.Children.Add(supplier);
 
             var invoice = new TextBlock
@@ -100,16 +101,16 @@ namespace MelroLix.Desktop.Views
                 HorizontalAlignment = HorizontalAlignment.Right
             };
             Grid.SetColumn(invoice, 2);
-            invoice.Bind(TextBlock.TextProperty, new Binding("InvoiceNo"));
+            invoice.Bind(TextBlock.TextProperty, new Binding("RefText"));
             grid.Children.Add(invoice);
 
-            var address = new TextBlock
+            var items = new TextBlock
             {
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
-            Grid.SetColumn(address, 3);
-            address.Bind(TextBlock.TextProperty, new Binding("Supplier.Address"));
-            grid.Children.Add(address);
+            Grid.SetColumn(items, 3);
+            items.Bind(TextBlock.TextProperty, new Binding("SubText"));
+            grid.Children.Add(items);
 
             var total = new TextBlock
             {
