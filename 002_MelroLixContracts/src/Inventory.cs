@@ -201,6 +201,13 @@ public class PurchasesPage
 public class PurchaseSummary
 {
     public int Drafts { get; set; }
+    /// Invoices received this month, and their total.
+    public int MonthCount { get; set; }
+    public decimal MonthTotal { get; set; }
+    /// What is owed to suppliers.
+    public decimal Owed { get; set; }
+    /// Approved returns this month.
+    public decimal ReturnsMonth { get; set; }
 }
 
 public class PurchaseRowsPage

@@ -87,6 +87,9 @@ public class Supplier
     public string Name { get; set; } = "";
     public string? Phone { get; set; }
     public string? Address { get; set; }
+    public string? Rc { get; set; }
+    public string? Nif { get; set; }
+    public string? Category { get; set; }
     /// <summary>What the company owes the supplier.</summary>
     public decimal Balance { get; set; }
 }

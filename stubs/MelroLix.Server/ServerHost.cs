@@ -66,6 +66,7 @@ public static class ServerHost
         // Inventory: stock, transfers, counts (issue 7)
 
         // Inventory: purchases and suppliers (issue 7)
+        api.MapPurchases().MapSuppliers().MapSupplierPayment();
 
         // Staff (issue 8)
 

@@ -44,6 +44,7 @@ public partial class Store
         // Inventory: stock, transfers, counts (issue 7)
 
         // Inventory: purchases and suppliers (issue 7)
+        SeedPurchases();
 
         // Staff (issue 8)
 

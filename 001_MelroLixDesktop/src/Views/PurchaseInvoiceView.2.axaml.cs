@@ -36,7 +36,7 @@ namespace MelroLix.Desktop.Views
                 // Binding to the resource observable keeps the brush in step if the "Line"
                 // resource changes at run time.
                 border.Bind(Border.BorderBrushProperty, border.GetResourceObservable("Line"));
-                border.Bind(Border.BackgroundProperty, new Binding("IsActive")
+                border.Bind(Border.BackgroundProperty, new Binding("IsCurrent")
                 {
                     Converter = PConv.TabBg
                 });
@@ -71,7 +71,7 @@ namespace MelroLix.Desktop.Views
                 tab.Children.Add(toggleBtn);
                 // The tab's own DataContext is the invoice item, so the command is taken from the
                 // DataContext of the enclosing UserControl, the view's view model.
-                toggleBtn.Bind(Button.CommandProperty, new Binding("DataContext.SelectCommand")
+                toggleBtn.Bind(Button.CommandProperty, new Binding("DataContext.SelectTabCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                     {
@@ -95,7 +95,7 @@ namespace MelroLix.Desktop.Views
                     Height = 8.0,
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                indicator.Bind(Shape.FillProperty, new Binding("StateBrush"));
+                indicator.Bind(Shape.FillProperty, new Binding("TabDot"));
                 content.Children.Add(indicator);
 
                 TextBlock title = new TextBlock
@@ -105,14 +105,14 @@ namespace MelroLix.Desktop.Views
                     TextTrimming = TextTrimming.CharacterEllipsis,
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                title.Bind(TextBlock.TextProperty, new Binding("DisplayTitle"));
+                title.Bind(TextBlock.TextProperty, new Binding("TabTitle"));
                 content.Children.Add(title);
 
                 TextBlock state = new TextBlock
                 {
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                state.Bind(TextBlock.TextProperty, new Binding("StateLabel"));
+                state.Bind(TextBlock.TextProperty, new Binding("TabSub"));
                 state.Classes.Add("small");
                 content.Children.Add(state);
 
@@ -126,7 +126,7 @@ namespace MelroLix.Desktop.Views
                 tab.Children.Add(closeBtn);
                 // This uses the same ancestor lookup as the select button, with the invoice item
                 // passed as the parameter.
-                closeBtn.Bind(Button.CommandProperty, new Binding("DataContext.CloseFromViewCommand")
+                closeBtn.Bind(Button.CommandProperty, new Binding("DataContext.CloseTabCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                     {
@@ -151,7 +151,7 @@ namespace MelroLix.Desktop.Views
                 Grid.SetRow(line, 1);
                 line.Bind(Border.BackgroundProperty, line.GetResourceObservable("Primary"));
                 // The underline is visible only on the active tab.
-                line.Bind(Visual.IsVisibleProperty, new Binding("IsActive"));
+                line.Bind(Visual.IsVisibleProperty, new Binding("IsCurrent"));
                 rootGrid.Children.Add(line);
 
                 return border;

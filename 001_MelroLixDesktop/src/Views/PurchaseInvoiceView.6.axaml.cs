@@ -13,7 +13,6 @@ namespace MelroLix.Desktop.Views;
 /// </summary>
 public partial class PurchaseInvoiceView : UserControl
 {
-    public PurchaseInvoiceView() => InitializeComponent();
 
     private Button BuildSupplierRow()
     {

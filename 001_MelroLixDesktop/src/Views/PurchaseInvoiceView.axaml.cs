@@ -1,7 +1,9 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
+using MelroLix.Contracts;
 using MelroLix.Desktop.ViewModels;
 
 namespace MelroLix.Desktop.Views;
@@ -13,6 +15,12 @@ public partial class PurchaseInvoiceView : UserControl
     public PurchaseInvoiceView()
     {
         InitializeComponent();
+        // The rows come from the code-built templates (PurchaseInvoiceView.2, .4, .5, .6 and .xaml.cs).
+        TabsList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)TabStripTemplates.BuildPanel());
+        TabsList.ItemTemplate = new FuncDataTemplate<PurchaseDraft>((_, _) => TabStripTemplates.BuildTab());
+        SupplierList.ItemTemplate = new FuncDataTemplate<SupplierDto>((_, _) => BuildSupplierRow());
+        HitsList.ItemTemplate = SearchResultTemplate;
+        LinesList.ItemTemplate = new FuncDataTemplate<PurchaseLineVm>((_, _) => BuildInvoiceLineRow());
 
         DataContextChanged += (_, _) =>
         {

@@ -71,7 +71,7 @@ public partial class PurchaseInvoiceView : UserControl
             FontSize = 14,
             TextWrapping = TextWrapping.Wrap
         };
-        nameText.Bind(TextBlock.TextProperty, new Binding("ItemName"));
+        nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
         details.Children.Add(nameText);
 
         // Left-to-right flow keeps codes and numbers in their natural order inside the
@@ -82,8 +82,8 @@ public partial class PurchaseInvoiceView : UserControl
             HorizontalAlignment = HorizontalAlignment.Right
         };
         codeText.Classes.Add("small");
-        codeText.Bind(TextBlock.TextProperty, new Binding("ItemCode"));
-        codeText.Bind(Visual.IsVisibleProperty, new Binding("HasItemCode"));
+        codeText.Bind(TextBlock.TextProperty, new Binding("Code"));
+        codeText.Bind(Visual.IsVisibleProperty, new Binding("HasCode"));
         details.Children.Add(codeText);
 
         var noSerialText = new TextBlock
@@ -91,15 +91,16 @@ public partial class PurchaseInvoiceView : UserControl
             Text = "· بلا رقم تسلسلي"
         };
         noSerialText.Classes.Add("small");
-        noSerialText.Bind(Visual.IsVisibleProperty, new Binding("IsWithoutSerial"));
+        noSerialText.Bind(Visual.IsVisibleProperty, new Binding("NoSerial"));
         details.Children.Add(noSerialText);
 
-        var adjustSourcesList = new ItemsControl();
-        adjustSourcesList.Bind(ItemsControl.ItemsSourceProperty, new Binding("AdjustSources"));
-        adjustSourcesList.Bind(Visual.IsVisibleProperty, new Binding("HasAdjustSources"));
-        adjustSourcesList.ItemsPanel = AdjustSourcesPanelTemplate;
-        adjustSourcesList.ItemTemplate = AdjustSourceTemplate;
-        details.Children.Add(adjustSourcesList);
+        // The serials entered so far, each with its remove button.
+        var serialsList = new ItemsControl();
+        serialsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Serials"));
+        serialsList.Bind(Visual.IsVisibleProperty, new Binding("TracksSerial"));
+        serialsList.ItemsPanel = LineNumbersPanel();
+        serialsList.ItemTemplate = LineNumberChip();
+        details.Children.Add(serialsList);
 
         var serialBox = new TextBox
         {
@@ -112,9 +113,9 @@ public partial class PurchaseInvoiceView : UserControl
             BorderBrush = ResourceBrush("Gold"),
             Margin = new Thickness(0, 4, 0, 0)
         };
-        serialBox.Bind(TextBox.TextProperty, new Binding("Serial"));
-        serialBox.Bind(TextBox.WatermarkProperty, new Binding("SerialWatermark"));
-        serialBox.Bind(Visual.IsVisibleProperty, new Binding("IsSerialTracked"));
+        serialBox.Bind(TextBox.TextProperty, new Binding("SerialEntry"));
+        serialBox.Bind(TextBox.WatermarkProperty, new Binding("NextSerialHint"));
+        serialBox.Bind(Visual.IsVisibleProperty, new Binding("ShowSerialEntry"));
         ToolTip.SetTip(serialBox, "امسح الرقم التسلسلي بالقارئ أو اكتبه ثم Enter");
         var enterBinding = new KeyBinding
         {
@@ -123,7 +124,7 @@ public partial class PurchaseInvoiceView : UserControl
         // A KeyBinding is not part of the visual tree and inherits no DataContext. The anchor lets
         // the binding find it through the serial box, and the weak reference keeps the binding
         // from holding the box alive.
-        enterBinding.Bind(KeyBinding.CommandProperty, new Binding("CommitSerialCommand") { DefaultAnchor = new WeakReference(serialBox) });
+        enterBinding.Bind(KeyBinding.CommandProperty, new Binding("AddSerialCommand") { DefaultAnchor = new WeakReference(serialBox) });
         // Enter commits only while the serial box has focus, so a scanner that ends its input with
         // Enter triggers the commit.
         serialBox.KeyBindings.Add(enterBinding);
@@ -154,7 +155,7 @@ public partial class PurchaseInvoiceView : UserControl
             Content = new Icon { Kind = "plus", Width = 13, Height = 13 }
         };
         increaseButton.Classes.Add("step");
-        increaseButton.Bind(Button.CommandProperty, new Binding("IncreaseQtyCommand"));
+        increaseButton.Bind(Button.CommandProperty, new Binding("IncCommand"));
         // No column is set, so the increase button sits in the first Auto column.
         qtyGrid.Children.Add(increaseButton);
 
@@ -168,7 +169,7 @@ public partial class PurchaseInvoiceView : UserControl
             FontWeight = FontWeight.Bold
         };
         Grid.SetColumn(qtyBox, 1);
-        qtyBox.Bind(TextBox.TextProperty, new Binding("QtyRaw"));
+        qtyBox.Bind(TextBox.TextProperty, new Binding("Qty"));
         qtyGrid.Children.Add(qtyBox);
 
         var decreaseButton = new Button
@@ -177,7 +178,7 @@ public partial class PurchaseInvoiceView : UserControl
         };
         Grid.SetColumn(decreaseButton, 2);
         decreaseButton.Classes.Add("step");
-        decreaseButton.Bind(Button.CommandProperty, new Binding("DecreaseQtyCommand"));
+        decreaseButton.Bind(Button.CommandProperty, new Binding("DecCommand"));
         qtyGrid.Children.Add(decreaseButton);
 
         // Cost price
@@ -190,7 +191,7 @@ public partial class PurchaseInvoiceView : UserControl
             FontWeight = FontWeight.SemiBold
         };
         Grid.SetColumn(costBox, 3);
-        costBox.Bind(TextBox.TextProperty, new Binding("CostPriceRaw"));
+        costBox.Bind(TextBox.TextProperty, new Binding("Cost"));
         grid.Children.Add(costBox);
 
         // Line total
@@ -203,7 +204,7 @@ public partial class PurchaseInvoiceView : UserControl
             Margin = new Thickness(12, 0, 12, 0)
         };
         Grid.SetColumn(totalText, 4);
-        totalText.Bind(TextBlock.TextProperty, new Binding("LineTotalText"));
+        totalText.Bind(TextBlock.TextProperty, new Binding("ValueText"));
         grid.Children.Add(totalText);
 
         // Delete line
