@@ -1,7 +1,8 @@
 /*
- * Code-behind that loads the purchases page markup, whose toolbar shows the bound purchase count.
+ * Code-behind of the purchases desk (PurchasesView.Desk.axaml); the returns rows come from PurchasesView.4.
  */
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using MelroLix.Desktop.ViewModels;
 
 namespace MelroLix.Desktop.Views;
@@ -12,5 +13,6 @@ public partial class PurchasesView : UserControl
     {
         // Builds the controls from the markup; without this call the view stays empty.
         InitializeComponent();
+        ReturnsList.ItemTemplate = new FuncDataTemplate<ReturnRowVm>((_, _) => BuildReturnRow());
     }
 }
