@@ -349,9 +349,9 @@ public partial class PurchaseInvoiceViewModel : ViewModelBase, ILeaveGuard
     }
 
     /// <summary>
-    /// Leaving never prompts, because drafts persist on the server.
+    /// Leaving with a draft changed since its last save asks through the leave prompt; saved drafts stay on the server.
     /// </summary>
-    public bool AskOnLeave => false; // المسودات تبقى في قاعدة البيانات
+    public bool AskOnLeave => Tabs.Any(t => t.State == "dirty");
     public async Task<bool> KeepAsync()
     {
         // Snapshot via ToList. Only "dirty" drafts are saved; failures stay quiet and leaving
@@ -364,7 +364,12 @@ public partial class PurchaseInvoiceViewModel : ViewModelBase, ILeaveGuard
         return true;
     }
 
-    public Task DiscardAsync() => Task.CompletedTask;
+    /// <summary>Leaves without saving: the pending autosaves are dropped.</summary>
+    public Task DiscardAsync()
+    {
+        foreach (var d in Tabs) d.Autosave.Cancel();
+        return Task.CompletedTask;
+    }
 
     // ── المورد ───────────────────────────────────────────────────────────────
     [RelayCommand]
