@@ -139,6 +139,28 @@ public class PurchasesTests
     }
 
     [AvaloniaFact]
+    public async Task Receiving_a_serial_already_in_stock_is_refused_with_the_servers_message()
+    {
+        var (stand, shell, desk) = await DeskAsync();
+        await using var _ = stand;
+        desk.NewInvoiceCommand.Execute(null);
+        var inv = Assert.IsType<PurchaseInvoiceViewModel>(shell.Page);
+        await Stand.Until(() => inv.Current?.Warehouse != null);
+        inv.PickSupplierCommand.Execute(stand.Store.SupplierDto(stand.Store.Supplier(Atlas)!));
+        inv.ItemQuery = "FR-350";
+        await inv.AddSelectedAsync();
+        var line = Assert.Single(inv.Current!.Lines);
+        Assert.Equal("60,000.00", line.Cost); // the last cost paid
+        line.SerialEntry = "fr350-a1001";
+        line.AddSerial();
+        await inv.ReceiveCommand.ExecuteAsync(null);
+        Assert.Equal("الرقم التسلسلي FR350-A1001 موجود في المخزن من قبل.", inv.Error);
+        Assert.DoesNotContain(stand.Store.Purchases, p => p.Status == "Approved" && p.Id != ReceivedId);
+        Assert.Contains(inv.Current, inv.Tabs);
+        Assert.Single(stand.Store.PurchasedUnits, u => u.Serial == "FR350-A1001");
+    }
+
+    [AvaloniaFact]
     public async Task Leaving_a_changed_draft_asks_through_the_leave_prompt()
     {
         var (stand, shell, desk) = await DeskAsync();
@@ -170,6 +192,10 @@ public class PurchasesTests
         Assert.Contains("فاتورة شراء " + detail.P.No, texts);
         Assert.Contains("FR350-A1002", texts);
         w.Close();
+
+        // Printing asks the stand-in for the "purchase" page (opening the browser is the system's part).
+        await detail.PrintCommand.ExecuteAsync(null);
+        Assert.Contains(stand.Store.PrintedPages.Values, h => h.Contains("فاتورة شراء " + detail.P.No) && h.Contains("FR350-A1002"));
 
         detail.ReturnCommand.Execute(null);
         var ret = Assert.IsType<PurchaseReturnViewModel>(shell.Page);
