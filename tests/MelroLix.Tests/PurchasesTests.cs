@@ -246,6 +246,33 @@ public class PurchasesTests
     }
 
     [AvaloniaFact]
+    public async Task A_return_draft_autosaves_from_the_returns_tab_and_cancels()
+    {
+        var (stand, shell, desk) = await DeskAsync();
+        await using var _ = stand;
+        desk.NewReturnCommand.Execute(null);
+        var ret = Assert.IsType<PurchaseReturnViewModel>(shell.Page);
+        await Stand.Until(() => ret.Picking && ret.PickRows.Count == 1);
+        await ret.PickCommand.ExecuteAsync(ret.PickRows[0]);
+        ret.Lines.First(l => !l.L.TracksSerial).IncCommand.Execute(null);
+        await Stand.Until(() => ret.State == "saved", 6000);
+        var draft = stand.Store.PurchaseReturns.Single();
+        Assert.Equal(("Draft", 1), (draft.Status, draft.Lines.Single().Quantity));
+        Assert.True(ret.CanCancel);
+
+        await ret.CancelCommand.ExecuteAsync(null);
+        Assert.Equal("Cancelled", draft.Status);
+        Assert.All(stand.Store.PurchasedUnits, u => Assert.Equal("InStock", u.State));
+        var back = Assert.IsType<PurchasesViewModel>(shell.Page);
+        back.SetTabCommand.Execute("returns");
+        await Stand.Until(() => back.Returns.Count == 1);
+        Assert.Equal("ملغى", back.Returns[0].BadgeText);
+        var texts = Texts(shell, out var w);
+        Assert.Contains(draft.No, texts); // the returns row (PurchasesView.4)
+        w.Close();
+    }
+
+    [AvaloniaFact]
     public async Task The_supplier_form_warns_of_a_similar_name_and_the_new_supplier_shows_in_the_list()
     {
         var (stand, shell, desk) = await DeskAsync();

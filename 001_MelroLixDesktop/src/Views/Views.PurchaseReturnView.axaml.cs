@@ -97,6 +97,8 @@ namespace MelroLix.Desktop.Views
 
             var invoice = new TextBlock
             {
+                Margin = new Thickness(12, 0, 12, 0),
+                VerticalAlignment = VerticalAlignment.Center,
                 FlowDirection = FlowDirection.LeftToRight,
                 HorizontalAlignment = HorizontalAlignment.Right
             };
