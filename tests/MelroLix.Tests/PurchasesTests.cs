@@ -136,6 +136,12 @@ public class PurchasesTests
         Assert.Null(inv.Error);
         Assert.Equal("Cancelled", stand.Store.Purchases.Single(p => p.Id == DraftId).Status);
         Assert.DoesNotContain(inv.Tabs, t => t.Id == DraftId);
+
+        // "All drafts" opens the desk on its drafts tab (shell.OpenPurchases).
+        inv.AllDraftsCommand.Execute(null);
+        var drafts = Assert.IsType<PurchasesViewModel>(shell.Page);
+        Assert.True(drafts.IsDrafts);
+        await Stand.Until(() => drafts.HasNoRows && drafts.Total == 0);
     }
 
     [AvaloniaFact]
