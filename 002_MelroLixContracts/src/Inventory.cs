@@ -201,6 +201,13 @@ public class PurchasesPage
 public class PurchaseSummary
 {
     public int Drafts { get; set; }
+    /// Invoices received this month, and their total.
+    public int MonthCount { get; set; }
+    public decimal MonthTotal { get; set; }
+    /// What is owed to suppliers.
+    public decimal Owed { get; set; }
+    /// Approved returns this month.
+    public decimal ReturnsMonth { get; set; }
 }
 
 public class PurchaseRowsPage
@@ -322,6 +329,9 @@ public class PurchaseReturnDto
 public class PurchaseReturnLineDto
 {
     public Guid PurchaseLineId { get; set; }
+    public string ItemName { get; set; } = "";
+    public decimal LandedCost { get; set; }
+    public List<string> Serials { get; set; } = new();
     public int Quantity { get; set; }
     public List<Guid> UnitIds { get; set; } = new();
 }
@@ -334,6 +344,7 @@ public class ReturnablePurchase
     public string SupplierName { get; set; } = "";
     /// yyyy-MM-dd
     public string Date { get; set; } = "";
+    public string Warehouse { get; set; } = "";
     public decimal Total { get; set; }
     public decimal TransportCost { get; set; }
     public decimal SupplierBalance { get; set; }
