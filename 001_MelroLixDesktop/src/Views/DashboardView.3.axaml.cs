@@ -5,8 +5,6 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
-using MelroLix.Contracts.Models;
-using MelroLix.Desktop.Models;
 using MelroLix.Desktop.Services;
 using MelroLix.Desktop.ViewModels;
 
@@ -42,7 +40,7 @@ public partial class DashboardView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         // Bindings resolve against each row's DataContext, not the template's item argument.
-        dot.Bind(Shape.FillProperty, new Binding("Brush"));
+        dot.Bind(Shape.FillProperty, new Binding("Color"));
         row.Children.Add(dot);
 
         var label = new TextBlock
@@ -59,7 +57,7 @@ public partial class DashboardView : UserControl
             FontSize = 12.5
         };
         Grid.SetColumn(value, 2);
-        value.Bind(TextBlock.TextProperty, new Binding("ValueText"));
+        value.Bind(TextBlock.TextProperty, new Binding("Pct"));
         value.Classes.Add("num");
         row.Children.Add(value);
 
@@ -81,7 +79,7 @@ public partial class DashboardView : UserControl
             FontSize = 12.5,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        label.Bind(TextBlock.TextProperty, new Binding("Label"));
+        label.Bind(TextBlock.TextProperty, new Binding("Name"));
         row.Children.Add(label);
 
         var track = new Border
@@ -126,7 +124,7 @@ public partial class DashboardView : UserControl
             HorizontalAlignment = HorizontalAlignment.Right
         };
         Grid.SetColumn(value, 2);
-        value.Bind(TextBlock.TextProperty, new Binding("ValueText"));
+        value.Bind(TextBlock.TextProperty, new Binding("Amount"));
         value.Classes.Add("num");
         row.Children.Add(value);
 

@@ -15,11 +15,9 @@ public partial class DashboardView : UserControl
     /// Matches any item type and builds a new row per item. All bindings resolve against the row's
     /// DataContext, so items need Icon, Title, Subtitle, RejectCommand and ApproveCommand.
     /// </summary>
-    internal static readonly IDataTemplate RequestItemTemplate =
+    public static readonly IDataTemplate RequestItemTemplate =
         new FuncDataTemplate<object>((_, _) => BuildRequestItem());
 
-    public DashboardView() { InitializeComponent(); }
-    private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
 
     private static Control BuildRequestItem()
     {
