@@ -54,6 +54,7 @@ public static class ServerHost
 
         // Each area maps its endpoints in its own file (an extension method on the api group).
         // Shell (issue 3)
+        api.MapShell();
 
         // Customers (issue 4)
 

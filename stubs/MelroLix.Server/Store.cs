@@ -32,6 +32,7 @@ public partial class Store
         Seed();
         // Each area seeds its own data in its own file (Store.<Area>.cs).
         // Shell (issue 3)
+        SeedShell();
 
         // Customers (issue 4)
 
