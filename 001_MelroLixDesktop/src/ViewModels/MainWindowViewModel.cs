@@ -41,13 +41,20 @@ public partial class MainWindowViewModel : ViewModelBase
 
     public void SignedIn()
     {
-        // Posted to the UI thread, so Content changes there whatever thread raises the event.
-        Api.SessionExpired += () => Dispatcher.UIThread.Post(() =>
-        {
-            Content = new LoginViewModel(this) { Error = "انتهت الجلسة. سجّل الدخول من جديد." };
-        });
+        // One handler per client, however many times the user signs in on it.
+        Api.SessionExpired -= OnSessionExpired;
+        Api.SessionExpired += OnSessionExpired;
         Content = new ShellViewModel(this);
     }
+
+    // Posted to the UI thread, so Content changes there whatever thread raises the event. Only a
+    // shell is left (a late refusal must not reset the sign-in screen), and its agent stops.
+    private void OnSessionExpired() => Dispatcher.UIThread.Post(() =>
+    {
+        if (Content is not ShellViewModel shell) return;
+        shell.Recorder?.Dispose();
+        Content = new LoginViewModel(this) { Error = "انتهت الجلسة. سجّل الدخول من جديد." };
+    });
 
     public async Task SignOutAsync()
     {
