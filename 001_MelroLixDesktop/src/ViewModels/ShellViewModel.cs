@@ -415,6 +415,8 @@ public partial class ShellViewModel : ViewModelBase
             await Api.SwitchCompanyAsync(newValue.Id);
             // User is read through Api, so bindings are told to fetch it again after the switch.
             OnPropertyChanged(nameof(User));
+            // The review badge counts the new company's files.
+            RefreshReviewCount();
             // Rebuilds the highlighted screen for the new company, or the dashboard when nothing
             // is highlighted. This goes through Go, so unsaved work is still asked about first.
             Navigate(AllItems.FirstOrDefault(i => i.IsActive)?.Key ?? "dash");
