@@ -37,6 +37,13 @@ public partial class Store
     {
         Releases.Add(NewRelease("1.0.0", Today.AddMonths(-2), "أول إصدار للبرنامج على سطح المكتب.", "البحث السريع عن العملاء من أعلى الشاشة."));
         Releases.Add(NewRelease("1.1.0", Today.AddDays(-3), "لوحة القيادة تعرض نسبة التحصيل لآخر 6 أشهر.", "طباعة كشف حساب المورد."));
+        // Sets the shops' rules but not their cameras: the shop settings screen.
+        Users.Add(new User
+        {
+            Id = SeedIds.Id(4, 3), Username = "manager", Password = "manager123", FullName = "نادية بوزيد", Role = "Manager",
+            CompanyIds = { SeedIds.Company1 }, DefaultCompanyId = SeedIds.Company1, EmployeeId = SeedIds.Id(5, 5),
+            Permissions = { "dashboard.view", "customers.view", "customers.approve", "orders.approve", "settings.manage", "scope.all_shops" }
+        });
         DeviceRequests.Add(new DeviceRequest
         {
             Id = SeedIds.Id(12, 1), CompanyId = SeedIds.Company1, DeviceName = "PC-ORAN-02", RequestedBy = "ليلى مرابط",

@@ -365,8 +365,7 @@ public class ShellTests
     public async Task Shop_settings_save_the_statement_rule_and_it_stays_after_reload()
     {
         await using var stand = await Stand.StartAsync();
-        stand.Store.Users.First(u => u.Username == "admin").Permissions.Remove("shops.setup");
-        var shell = await stand.SignInAsync();
+        var shell = await stand.SignInAsync("manager", "manager123");
         shell.Navigate("shops");
         var page = Assert.IsType<ShopSettingsViewModel>(shell.Page);
         await Stand.Until(() => page.Shops.Count == 2);
