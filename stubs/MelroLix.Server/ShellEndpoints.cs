@@ -32,7 +32,7 @@ public static class ShellEndpoints
                     .OrderBy(c => c.FullName).ToList();
                 return new PagedResult<CustomerListItem>
                 {
-                    Items = found.Skip(skip).Take(size).Select(store.ListItem).ToList(),
+                    Items = found.Skip(skip).Take(size).Select(c => ListItem(store, c)).ToList(),
                     Total = found.Count,
                 };
             }
@@ -134,6 +134,26 @@ public static class ShellEndpoints
             && new string((c.Phone ?? "").Where(char.IsDigit).ToArray()).Contains(digits);
     }
 
+    /// <summary>The customer's open instalments (of invoices not cancelled). Call under the lock.</summary>
+    private static IEnumerable<Installment> OpenInstallments(Store store, Guid customerId) =>
+        store.Invoices.Where(i => i.CustomerId == customerId && !i.Cancelled).SelectMany(i => i.Installments).Where(x => x.Remaining > 0);
+
+    private static decimal Balance(Store store, Guid customerId) => OpenInstallments(store, customerId).Sum(x => x.Remaining);
+
+    /// <summary>What fell due before today and is still unpaid.</summary>
+    private static decimal Overdue(Store store, Guid customerId) => OpenInstallments(store, customerId).Where(x => x.DueDate < store.Today).Sum(x => x.Remaining);
+
+    private static CustomerListItem ListItem(Store store, Customer c)
+    {
+        var overdue = Overdue(store, c.Id);
+        return new CustomerListItem
+        {
+            Id = c.Id, FullName = c.FullName, AccountNo = c.AccountNo, Phone = c.Phone, EmployerName = c.EmployerName,
+            AreaName = c.AreaName, Balance = Balance(store, c.Id), Overdue = overdue,
+            Status = overdue > 0 ? "Late" : "Regular", StatusLabel = overdue > 0 ? "متأخر" : "منتظم",
+        };
+    }
+
     private static ShopDto ToDto(Shop x) => new()
     {
         Id = x.Id, Name = x.Name, Code = x.Code, Wilaya = x.Wilaya, AllowOrderWithoutStatement = x.AllowOrderWithoutStatement,
@@ -215,7 +235,7 @@ public static class ShellEndpoints
             "<h2>الدفعات</h2>" + Table(["التاريخ", "المبلغ", "المصدر"],
                 store.Payments.Where(p => p.CustomerId == c.Id).OrderBy(p => p.Date)
                     .Select(p => new object?[] { p.Date.ToString("yyyy-MM-dd"), Money(p.Amount), p.Source })) +
-            $"<p>الرصيد المتبقي: {H(Money(store.Balance(c.Id)))} · منه متأخر: {H(Money(store.Overdue(c.Id)))}</p>";
+            $"<p>الرصيد المتبقي: {H(Money(Balance(store, c.Id)))} · منه متأخر: {H(Money(Overdue(store, c.Id)))}</p>";
     }
 
     private static string InvoicePage(Store store, Invoice i) =>

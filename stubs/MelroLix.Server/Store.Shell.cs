@@ -1,8 +1,6 @@
-// Stand-in of the program's server: the shell's data (program releases, devices waiting for approval) and the customer
-// figures the shell's endpoints compute from invoices and instalments.
+// Stand-in of the program's server: the shell's data (program releases, devices waiting for approval).
 using System.Security.Cryptography;
 using System.Text;
-using MelroLix.Contracts;
 
 namespace MelroLix.Server;
 
@@ -61,24 +59,4 @@ public partial class Store
     }
 
     public static string Sha256(byte[] data) => Convert.ToHexString(SHA256.HashData(data)).ToLowerInvariant();
-
-    /// <summary>The customer's open instalments (of invoices not cancelled). Call under the lock.</summary>
-    public IEnumerable<Installment> OpenInstallments(Guid customerId) =>
-        Invoices.Where(i => i.CustomerId == customerId && !i.Cancelled).SelectMany(i => i.Installments).Where(x => x.Remaining > 0);
-
-    public decimal Balance(Guid customerId) => OpenInstallments(customerId).Sum(x => x.Remaining);
-
-    /// <summary>What fell due before today and is still unpaid.</summary>
-    public decimal Overdue(Guid customerId) => OpenInstallments(customerId).Where(x => x.DueDate < Today).Sum(x => x.Remaining);
-
-    public CustomerListItem ListItem(Customer c)
-    {
-        var overdue = Overdue(c.Id);
-        return new CustomerListItem
-        {
-            Id = c.Id, FullName = c.FullName, AccountNo = c.AccountNo, Phone = c.Phone, EmployerName = c.EmployerName,
-            AreaName = c.AreaName, Balance = Balance(c.Id), Overdue = overdue,
-            Status = overdue > 0 ? "Late" : "Regular", StatusLabel = overdue > 0 ? "متأخر" : "منتظم",
-        };
-    }
 }
