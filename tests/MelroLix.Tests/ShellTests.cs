@@ -309,6 +309,22 @@ public class ShellTests
         Assert.Null(await Updater.FetchAsync(stand.Url));
     }
 
+    private sealed class CancelAtFirst(CancellationTokenSource cts) : IProgress<(long Done, long Total)>
+    {
+        public void Report((long Done, long Total) value) => cts.Cancel();
+    }
+
+    [AvaloniaFact]
+    public async Task Cancelling_a_download_stops_it_and_leaves_no_file()
+    {
+        await using var stand = await Stand.StartAsync();
+        var manifest = (await Updater.CheckAsync(stand.Url))!;
+        var file = Path.Combine(Path.GetTempPath(), $"MelroLix-{manifest.Version}-setup.exe");
+        using var cts = new CancellationTokenSource();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => Updater.DownloadAsync(stand.Url, manifest, new CancelAtFirst(cts), cts.Token));
+        Assert.False(File.Exists(file));
+    }
+
     [AvaloniaFact]
     public async Task After_an_update_the_dialog_tells_what_is_new_in_the_running_version()
     {
