@@ -30,32 +30,6 @@ public static class SaleSupportEndpoints
 
     public static RouteGroupBuilder MapSaleCustomerLookup(this RouteGroupBuilder api)
     {
-        api.MapGet("customers", (string? q, int? page, int? pageSize, Session s, Store st) =>
-        {
-            lock (st.Sync)
-            {
-                var size = Math.Clamp(pageSize ?? 20, 1, 200);
-                var term = q?.Trim() ?? "";
-                var found = st.Customers.Where(c => c.CompanyId == s.CompanyId && (term.Length == 0
-                        || c.FullName.Contains(term, StringComparison.OrdinalIgnoreCase) || c.AccountNo.Contains(term)
-                        || (c.Phone ?? "").Replace(" ", "").Contains(term.Replace(" ", "")) || (c.NationalId ?? "").Contains(term)))
-                    .OrderBy(c => c.FullName, StringComparer.Ordinal).ToList();
-                return new PagedResult<CustomerListItem>
-                {
-                    Total = found.Count,
-                    Items = found.Skip((Math.Max(page ?? 1, 1) - 1) * size).Take(size).Select(c =>
-                    {
-                        var overdue = Sales.Overdue(st, c.Id);
-                        return new CustomerListItem
-                        {
-                            Id = c.Id, FullName = c.FullName, AccountNo = c.AccountNo, Phone = c.Phone, EmployerName = c.EmployerName, AreaName = c.AreaName,
-                            Status = overdue > 0 ? "Late" : "Regular", StatusLabel = overdue > 0 ? "متأخر" : "منتظم", Balance = Sales.Balance(st, c.Id), Overdue = overdue,
-                        };
-                    }).ToList(),
-                };
-            }
-        });
-
         api.MapGet("customers/{id:guid}", (Guid id, Session s, Store st) =>
         {
             lock (st.Sync)

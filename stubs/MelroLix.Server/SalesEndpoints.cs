@@ -18,6 +18,14 @@ public static class SalesEndpoints
 
     public static RouteGroupBuilder MapSales(this RouteGroupBuilder api)
     {
+        Approvals.Sources["order"] = (st, s) => !s.Can("orders.approve") ? [] :
+            st.Orders.Where(o => o.CompanyId == s.CompanyId && o.Status == "Pending").Select(o => new ApprovalItem
+            {
+                Kind = "order", Id = o.Id, Title = "طلب بيع " + o.No + " · " + st.Customer(o.CustomerId)?.FullName, Subtitle = o.CreatedBy,
+                Amount = o.Total, ShopName = st.Shop(o.ShopId)?.Name, CreatedAt = o.CreatedAt,
+                ProposedDiscount = o.ProposedDiscount > 0 ? o.ProposedDiscount : null,
+            });
+
         api.MapGet("items", (Guid? shopId, int? months, string? q, Session s, Store st) =>
         {
             lock (st.Sync)

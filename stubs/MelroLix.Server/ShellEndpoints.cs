@@ -6,7 +6,7 @@ using static MelroLix.Server.PrintPages;
 namespace MelroLix.Server;
 
 /// <summary>
-/// The pending items api/approvals lists, by kind ("order", "request", "device"). Each area adds its kind in its Map
+/// The pending items api/approvals lists, by kind ("order", "request"). Each area adds its kind in its Map
 /// method: `Approvals.Sources["order"] = (store, session) => items` (called under the store's lock; return only the
 /// items of the session's company that its user may decide).
 /// </summary>
@@ -48,30 +48,10 @@ public static class ShellEndpoints
             lock (store.Sync) return Dashboard(store, s);
         }).Need("dashboard.view");
 
-        Approvals.Sources["device"] = (store, s) => !s.Can("settings.manage") ? [] :
-            store.DeviceRequests.Where(d => d.CompanyId == s.CompanyId && d.State == "Pending").Select(d => new ApprovalItem
-            {
-                Kind = "device", Id = d.Id, Title = "جهاز جديد: " + d.DeviceName, Subtitle = "طلبه " + d.RequestedBy,
-                ShopName = store.Shop(d.ShopId)?.Name, CreatedAt = d.CreatedAt,
-            });
-
         api.MapGet("approvals", (Session s, Store store) =>
         {
             lock (store.Sync) return Approvals.Pending(store, s);
         });
-
-        api.MapPost("approvals/device/{id:guid}/{decision}", (Guid id, string decision, DecisionRequest req, Session s, Store store) =>
-        {
-            if (decision is not ("approve" or "reject")) return Err.NotFound();
-            lock (store.Sync)
-            {
-                var d = store.DeviceRequests.FirstOrDefault(x => x.Id == id && x.CompanyId == s.CompanyId);
-                if (d == null) return Err.NotFound("طلب الجهاز غير موجود.");
-                if (d.State != "Pending") return Err.Bad("already_decided", "تم البت في هذا الطلب من قبل.");
-                d.State = decision == "approve" ? "Approved" : "Rejected";
-                return Results.NoContent();
-            }
-        }).Need("settings.manage");
 
         api.MapGet("shops", (Session s, Store store) =>
         {

@@ -44,6 +44,13 @@ public static class StaffEndpoints
 
     public static RouteGroupBuilder MapStaff(this RouteGroupBuilder api)
     {
+        Approvals.Sources["request"] = (store, s) => Requests(store, s).Where(q => q.R.Status == "Pending" && Store.CanDecide(s.User, q))
+            .Select(q => new ApprovalItem
+            {
+                Kind = "request", Id = q.R.Id, Title = q.R.TypeLabel + " · " + q.R.EmployeeName, Subtitle = q.R.Reason ?? "",
+                ShopName = q.R.ShopName, CreatedAt = q.R.CreatedAt,
+            });
+
         // ----- attendance: one day
         api.MapGet("staff/day", (Guid? shopId, string? date, Session s, Store store) =>
         {

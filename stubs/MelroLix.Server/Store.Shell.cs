@@ -1,4 +1,4 @@
-// Stand-in of the program's server: the shell's data (program releases, devices waiting for approval).
+// Stand-in of the program's server: the shell's data (program releases).
 using System.Security.Cryptography;
 using System.Text;
 
@@ -13,23 +13,9 @@ public class Release
     public byte[] Package { get; set; } = Array.Empty<byte>();
 }
 
-/// <summary>A computer that asked to use the program for a shop; a manager approves or rejects it.</summary>
-public class DeviceRequest
-{
-    public Guid Id { get; set; }
-    public Guid CompanyId { get; set; }
-    public string DeviceName { get; set; } = "";
-    public string RequestedBy { get; set; } = "";
-    public Guid? ShopId { get; set; }
-    public DateTimeOffset CreatedAt { get; set; }
-    /// <summary>Pending, Approved or Rejected.</summary>
-    public string State { get; set; } = "Pending";
-}
-
 public partial class Store
 {
     public List<Release> Releases { get; } = new();
-    public List<DeviceRequest> DeviceRequests { get; } = new();
 
     private void SeedShell()
     {
@@ -41,11 +27,6 @@ public partial class Store
             Id = SeedIds.Id(4, 3), Username = "manager", Password = "manager123", FullName = "نادية بوزيد", Role = "Manager",
             CompanyIds = { SeedIds.Company1 }, DefaultCompanyId = SeedIds.Company1, EmployeeId = SeedIds.Id(5, 5),
             Permissions = { "dashboard.view", "customers.view", "customers.approve", "orders.approve", "settings.manage", "scope.all_shops" }
-        });
-        DeviceRequests.Add(new DeviceRequest
-        {
-            Id = SeedIds.Id(12, 1), CompanyId = SeedIds.Company1, DeviceName = "PC-ORAN-02", RequestedBy = "ليلى مرابط",
-            ShopId = SeedIds.ShopOran, CreatedAt = Now.AddHours(-5),
         });
     }
 

@@ -365,15 +365,15 @@ public class ShellTests
         Assert.Contains(dash.Greeting, texts());
         Assert.Contains("متجر وهران", texts());
 
-        var row = Assert.Single(dash.Approvals);
-        Assert.Equal("جهاز جديد: PC-ORAN-02", row.Title);
+        // Pending orders and staff requests, from the other areas' data.
+        var row = dash.Approvals.First(r => r.Item.Kind == "request");
         Assert.Contains(row.Title, texts());
+        var count = dash.Approvals.Count;
         await (approve ? row.ApproveCommand : row.RejectCommand).ExecuteAsync(null);
         await Stand.Until(() => !dash.IsBusy);
-        Assert.Empty(dash.Approvals);
-        Assert.Equal("0", dash.PendingCount);
-        Assert.Equal(approve ? "Approved" : "Rejected", store.DeviceRequests.Single().State);
-        Assert.Contains("لا توجد طلبات معلّقة", texts());
+        Assert.DoesNotContain(dash.Approvals, r => r.Item.Id == row.Item.Id);
+        Assert.NotEqual(count.ToString(), dash.PendingCount);
+        Assert.NotEqual("Pending", store.StaffRequests.Single(q => q.R.Id == row.Item.Id).R.Status);
         w.Close();
     }
 
