@@ -62,6 +62,7 @@ public static class ServerHost
         // Finance: deductions (issue 6)
 
         // Finance: vouchers, late, cash, journal (issue 6)
+        api.MapFinance().MapFollowUp().MapVoucherPickers();
 
         // Inventory: stock, transfers, counts (issue 7)
 

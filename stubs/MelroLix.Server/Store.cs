@@ -40,6 +40,7 @@ public partial class Store
         // Finance: deductions (issue 6)
 
         // Finance: vouchers, late, cash, journal (issue 6)
+        SeedFinance();
 
         // Inventory: stock, transfers, counts (issue 7)
 

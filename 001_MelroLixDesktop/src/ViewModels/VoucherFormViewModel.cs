@@ -120,8 +120,7 @@ public partial class VoucherFormViewModel : ViewModelBase
     {
         try
         {
-            // The supplier list is taken from the purchases page that is filtered to drafts.
-            foreach (var s in (await shell.Api.GetAsync<PurchasesPage>("api/purchases?status=Draft")).Suppliers) Suppliers.Add(s);
+            foreach (var s in await shell.Api.GetAsync<List<SupplierDto>>("api/suppliers")) Suppliers.Add(s);
         }
         catch (ApiException ex) { Error = ex.Message; }
     }
