@@ -9,8 +9,7 @@ using Avalonia.Media;
 using MelroLix.Contracts;
 using MelroLix.Desktop.Controls;
 using MelroLix.Desktop.ViewModels;
-namespace MelroLix.Desktop.Views{public partial class JournalView:UserControl{public JournalView()
-{AvaloniaXamlLoader.Load(this);}
+namespace MelroLix.Desktop.Views{public partial class JournalView:UserControl{
 
 private static Control BuildLineRow()
 {

@@ -13,14 +13,9 @@ namespace MelroLix.Desktop.Views;
 /// <summary>يومية — كاش وحسابات (XAML بدون IDs).</summary>
 public partial class JournalView : UserControl
 {
-    public JournalView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
-    /// Builds one entry card. Every binding is relative to the row's DataContext, which must expose
-    /// IsVoid, Entry, DateText, SourceText, TotalText and Lines.
+    /// Builds one entry card. Every binding is relative to the row's DataContext, an EntryRow:
+    /// Cancelled, E, Date, Meta, Total and Lines.
     /// </summary>
     private Control BuildEntryRow()
     {
@@ -30,8 +25,8 @@ public partial class JournalView : UserControl
             BorderThickness = new Thickness(0, 1, 0, 0),
             Padding = new Thickness(16, 10, 16, 10),
         };
-        // Opacity follows IsVoid through Faded, so the card fades when the row is void.
-        card.Bind(Visual.OpacityProperty, new Binding("IsVoid") { Converter = Conv.Faded });
+        // Opacity follows Cancelled through Faded, so a reversed entry fades.
+        card.Bind(Visual.OpacityProperty, new Binding("Cancelled") { Converter = Conv.Faded });
 
         // The star middle column absorbs leftover width, so a long description trims with an
         // ellipsis instead of pushing the badge and total out.
@@ -46,7 +41,7 @@ public partial class JournalView : UserControl
             Foreground = this.FindResource("Primary") as IBrush,
             VerticalAlignment = VerticalAlignment.Center,
         };
-        number.Bind(TextBlock.TextProperty, new Binding("Entry.Number"));
+        number.Bind(TextBlock.TextProperty, new Binding("E.No"));
         header.Children.Add(number);
 
         var middle = new StackPanel { Margin = new Thickness(12, 0, 12, 0) };
@@ -57,16 +52,16 @@ public partial class JournalView : UserControl
             FontWeight = FontWeight.SemiBold,
             TextTrimming = TextTrimming.CharacterEllipsis,
         };
-        description.Bind(TextBlock.TextProperty, new Binding("Entry.Description"));
+        description.Bind(TextBlock.TextProperty, new Binding("E.Description"));
         middle.Children.Add(description);
 
         var meta = new TextBlock();
         meta.Classes.Add("small");
         var date = new Run();
-        // OneWay keeps the Run from writing back into DateText.
-        date.Bind(Run.TextProperty, new Binding("DateText") { Mode = BindingMode.OneWay });
+        // OneWay keeps the Run from writing back into Date.
+        date.Bind(Run.TextProperty, new Binding("Date") { Mode = BindingMode.OneWay });
         var source = new Run();
-        source.Bind(Run.TextProperty, new Binding("SourceText") { Mode = BindingMode.OneWay });
+        source.Bind(Run.TextProperty, new Binding("Meta") { Mode = BindingMode.OneWay });
         meta.Inlines = new InlineCollection { date, new Run("  ·  "), source };
         middle.Children.Add(meta);
         header.Children.Add(middle);
@@ -80,7 +75,7 @@ public partial class JournalView : UserControl
         Grid.SetColumn(side, 2);
 
         var badge = new StatusBadge();
-        badge.Bind(StatusBadge.StatusProperty, new Binding("Entry.Status"));
+        badge.Bind(StatusBadge.StatusProperty, new Binding("E.Status"));
         side.Children.Add(badge);
 
         // Left-to-right for the same reason as the number.
@@ -89,7 +84,7 @@ public partial class JournalView : UserControl
             FontWeight = FontWeight.Bold,
             FlowDirection = FlowDirection.LeftToRight,
         };
-        total.Bind(TextBlock.TextProperty, new Binding("TotalText"));
+        total.Bind(TextBlock.TextProperty, new Binding("Total"));
         side.Children.Add(total);
         header.Children.Add(side);
 
@@ -97,7 +92,7 @@ public partial class JournalView : UserControl
         var lines = new ItemsControl
         {
             Margin = new Thickness(0),
-            ItemTemplate = new FuncDataTemplate<LineRowJ>((_, _) => BuildLineRow()),
+            ItemTemplate = new FuncDataTemplate<LineRowJ>((_, _) => BuildEntryLine()),
         };
         lines.Bind(ItemsControl.ItemsSourceProperty, new Binding("Lines"));
 

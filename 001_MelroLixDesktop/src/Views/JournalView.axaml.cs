@@ -15,6 +15,9 @@ namespace MelroLix.Desktop.Views
 {
     public partial class JournalView : UserControl
     {
+        /// <summary>There is no markup: the layout is built in code.</summary>
+        private void InitializeComponent(bool loadXaml = true) => BuildLayout();
+
         /// <summary>
         /// Order matters: the DockPanel stacks Top-docked children in the order they are added, and
         /// the last child (the body, which is not docked) fills whatever space is left. Anything
@@ -89,9 +92,8 @@ namespace MelroLix.Desktop.Views
             };
             Grid.SetColumn(newEntry, 1);
             // Binding paths here and below are plain strings resolved against the DataContext at
-            // runtime. A renamed view-model member fails silently and is not caught at compile
-            // time.
-            newEntry.Bind(Button.CommandProperty, new Binding("NewEntryCommand"));
+            // runtime, so each one must name a JournalViewModel member exactly.
+            newEntry.Bind(Button.CommandProperty, new Binding("StartAddCommand"));
             header.Children.Add(newEntry);
 
             return header;
@@ -108,7 +110,7 @@ namespace MelroLix.Desktop.Views
             };
             DockPanel.SetDock(notice, Dock.Top);
             // IsNotNull means an empty string still shows the banner. Only null hides it.
-            notice.Bind(IsVisibleProperty, new Binding("Notice") { Converter = ObjectConverters.IsNotNull });
+            notice.Bind(IsVisibleProperty, new Binding("Toast") { Converter = ObjectConverters.IsNotNull });
 
             var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
             row.Children.Add(new Icon { Kind = "circle-check", Foreground = Resource("Ok") as IBrush });
@@ -118,7 +120,7 @@ namespace MelroLix.Desktop.Views
                 Foreground = Resource("Ok") as IBrush,
                 FontWeight = FontWeight.SemiBold
             };
-            text.Bind(TextBlock.TextProperty, new Binding("Notice"));
+            text.Bind(TextBlock.TextProperty, new Binding("Toast"));
             row.Children.Add(text);
 
             notice.Child = row;
@@ -169,7 +171,7 @@ namespace MelroLix.Desktop.Views
                 BorderBrush = Resource("Blue200") as IBrush
             };
             DockPanel.SetDock(composer, Dock.Top);
-            composer.Bind(IsVisibleProperty, new Binding("IsComposing"));
+            composer.Bind(IsVisibleProperty, new Binding("Adding"));
 
             var content = new StackPanel { Spacing = 10 };
 
@@ -177,17 +179,17 @@ namespace MelroLix.Desktop.Views
             titleRow.Children.Add(new TextBlock { Text = "قيد يدوي", Classes = { "h3" } });
             var close = new Button { Classes = { "sm" }, Content = "إغلاق" };
             Grid.SetColumn(close, 1);
-            close.Bind(Button.CommandProperty, new Binding("CancelEntryCommand"));
+            close.Bind(Button.CommandProperty, new Binding("CancelAddCommand"));
             titleRow.Children.Add(close);
             content.Children.Add(titleRow);
 
             var memo = new TextBox { Watermark = "البيان، مثل: إثبات أجور الشهر" };
-            memo.Bind(TextBox.TextProperty, new Binding("Memo"));
+            memo.Bind(TextBox.TextProperty, new Binding("NewDescription"));
             content.Children.Add(memo);
 
             var lines = new ItemsControl();
-            lines.Bind(ItemsControl.ItemsSourceProperty, new Binding("DraftLines"));
-            lines.ItemTemplate = new FuncDataTemplate<DraftLine>(BuildDraftLine);
+            lines.Bind(ItemsControl.ItemsSourceProperty, new Binding("Draft"));
+            lines.ItemTemplate = new FuncDataTemplate<DraftLine>((_, _) => BuildLineRow());
             content.Children.Add(lines);
 
             var actions = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto") };
@@ -203,8 +205,8 @@ namespace MelroLix.Desktop.Views
             Grid.SetColumn(balance, 1);
             // Conv.OkStatus maps the IsBalanced bool to a badge status. BalanceText supplies the
             // wording separately.
-            balance.Bind(StatusBadge.StatusProperty, new Binding("IsBalanced") { Converter = Conv.OkStatus });
-            balance.Bind(StatusBadge.TextProperty, new Binding("BalanceText"));
+            balance.Bind(StatusBadge.StatusProperty, new Binding("DraftOk") { Converter = Conv.OkStatus });
+            balance.Bind(StatusBadge.TextProperty, new Binding("DraftBalance"));
             actions.Children.Add(balance);
 
             var post = new Button
@@ -213,10 +215,10 @@ namespace MelroLix.Desktop.Views
                 Content = new TextBlock { Text = "تسجيل القيد", Foreground = White() }
             };
             Grid.SetColumn(post, 2);
-            post.Bind(Button.CommandProperty, new Binding("PostEntryCommand"));
+            post.Bind(Button.CommandProperty, new Binding("SaveEntryCommand"));
             // The button is usable only when both this binding and the command's CanExecute allow
             // it, because Avalonia's Button also disables itself when CanExecute is false.
-            post.Bind(IsEnabledProperty, new Binding("IsBalanced"));
+            post.Bind(IsEnabledProperty, new Binding("DraftOk"));
             actions.Children.Add(post);
 
             content.Children.Add(actions);
@@ -255,7 +257,7 @@ namespace MelroLix.Desktop.Views
                 Content = text,
                 CommandParameter = kind
             };
-            option.Bind(Button.CommandProperty, new Binding("FilterCommand"));
+            option.Bind(Button.CommandProperty, new Binding("SetSourceCommand"));
             return option;
         }
 
@@ -277,11 +279,11 @@ namespace MelroLix.Desktop.Views
             var period = new Run();
             // PeriodLabel is display-only, so the binding is explicitly one-way and never writes
             // back.
-            period.Bind(Run.TextProperty, new Binding("PeriodLabel") { Mode = BindingMode.OneWay });
+            period.Bind(Run.TextProperty, new Binding("MonthTitle") { Mode = BindingMode.OneWay });
             title.Inlines.Add(period);
             titles.Children.Add(title);
             var summary = new TextBlock { Classes = { "small" } };
-            summary.Bind(TextBlock.TextProperty, new Binding("EntriesSummary"));
+            summary.Bind(TextBlock.TextProperty, new Binding("LockText"));
             titles.Children.Add(summary);
             top.Children.Add(titles);
 
@@ -343,7 +345,7 @@ namespace MelroLix.Desktop.Views
                 Classes = { "square" },
                 Content = new Icon { Kind = "chevron-right", Width = 14, Height = 14 }
             };
-            previous.Bind(Button.CommandProperty, new Binding("PreviousPageCommand"));
+            previous.Bind(Button.CommandProperty, new Binding("PrevCommand"));
             pager.Children.Add(previous);
 
             var next = new Button
@@ -351,7 +353,7 @@ namespace MelroLix.Desktop.Views
                 Classes = { "square" },
                 Content = new Icon { Kind = "chevron-left", Width = 14, Height = 14 }
             };
-            next.Bind(Button.CommandProperty, new Binding("NextPageCommand"));
+            next.Bind(Button.CommandProperty, new Binding("NextCommand"));
             pager.Children.Add(next);
 
             bottom.Children.Add(pager);
@@ -359,7 +361,7 @@ namespace MelroLix.Desktop.Views
 
             var entries = new ItemsControl();
             entries.Bind(ItemsControl.ItemsSourceProperty, new Binding("Entries"));
-            entries.ItemTemplate = new FuncDataTemplate<EntryRow>(BuildEntryRow);
+            entries.ItemTemplate = new FuncDataTemplate<EntryRow>((_, _) => BuildEntryRow());
             dock.Children.Add(new ScrollViewer { Content = entries });
 
             card.Child = dock;
@@ -370,14 +372,14 @@ namespace MelroLix.Desktop.Views
         {
             var card = new Border { Classes = { "card" }, Padding = new Thickness(16, 14, 16, 14) };
             // The whole closing card is hidden unless CanClosePeriods is true.
-            card.Bind(IsVisibleProperty, new Binding("CanClosePeriods"));
+            card.Bind(IsVisibleProperty, new Binding("CanClose"));
 
             var content = new StackPanel { Spacing = 8 };
 
             var title = new TextBlock { Classes = { "h3" } };
             title.Inlines.Add(new Run { Text = "إقفال " });
             var period = new Run();
-            period.Bind(Run.TextProperty, new Binding("PeriodLabel") { Mode = BindingMode.OneWay });
+            period.Bind(Run.TextProperty, new Binding("MonthTitle") { Mode = BindingMode.OneWay });
             title.Inlines.Add(period);
             content.Children.Add(title);
 
@@ -394,10 +396,10 @@ namespace MelroLix.Desktop.Views
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Content = IconLabel("lock", 15, "إقفال الشهر")
             };
-            closeMonth.Bind(Button.CommandProperty, new Binding("ClosePeriodCommand"));
+            closeMonth.Bind(Button.CommandProperty, new Binding("LockCommand"));
             // The "!" prefix negates the bool. With the reopen button bound to the plain value,
             // exactly one of the two buttons shows for a given IsPeriodClosed.
-            closeMonth.Bind(IsVisibleProperty, new Binding("!IsPeriodClosed"));
+            closeMonth.Bind(IsVisibleProperty, new Binding("!IsLocked"));
             content.Children.Add(closeMonth);
 
             var reopen = new Button
@@ -405,14 +407,14 @@ namespace MelroLix.Desktop.Views
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Content = "إعادة فتح الشهر"
             };
-            reopen.Bind(Button.CommandProperty, new Binding("BeginReopenCommand"));
-            reopen.Bind(IsVisibleProperty, new Binding("IsPeriodClosed"));
+            reopen.Bind(Button.CommandProperty, new Binding("AskReopenCommand"));
+            reopen.Bind(IsVisibleProperty, new Binding("IsLocked"));
             content.Children.Add(reopen);
 
             var reopenForm = new StackPanel { Spacing = 6 };
             // Visibility follows IsReopening on its own and is not tied to IsPeriodClosed in this
             // view.
-            reopenForm.Bind(IsVisibleProperty, new Binding("IsReopening"));
+            reopenForm.Bind(IsVisibleProperty, new Binding("Reopening"));
 
             var reason = new TextBox { Watermark = "سبب إعادة الفتح (يبقى مسجلاً)" };
             reason.Bind(TextBox.TextProperty, new Binding("ReopenReason"));
@@ -424,7 +426,7 @@ namespace MelroLix.Desktop.Views
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Content = "تأكيد إعادة الفتح"
             };
-            confirm.Bind(Button.CommandProperty, new Binding("ConfirmReopenCommand"));
+            confirm.Bind(Button.CommandProperty, new Binding("ReopenCommand"));
             reopenForm.Children.Add(confirm);
 
             content.Children.Add(reopenForm);
@@ -475,7 +477,7 @@ namespace MelroLix.Desktop.Views
             content.Children.Add(head);
 
             var rows = new ItemsControl();
-            rows.Bind(ItemsControl.ItemsSourceProperty, new Binding("TrialBalance"));
+            rows.Bind(ItemsControl.ItemsSourceProperty, new Binding("Trial"));
             rows.ItemTemplate = new FuncDataTemplate<TrialRow>(BuildTrialRow);
             content.Children.Add(rows);
 
@@ -490,8 +492,8 @@ namespace MelroLix.Desktop.Views
                 VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(12, 0, 12, 0)
             });
-            totals.Children.Add(TotalCell("TotalDebit", 1));
-            totals.Children.Add(TotalCell("TotalCredit", 2));
+            totals.Children.Add(TotalCell("TrialDebit", 1));
+            totals.Children.Add(TotalCell("TrialCredit", 2));
             content.Children.Add(totals);
 
             card.Child = content;
