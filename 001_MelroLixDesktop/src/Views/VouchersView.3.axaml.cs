@@ -10,6 +10,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -19,6 +20,10 @@ namespace MelroLix.Desktop.Views
 {
     public partial class VouchersView
     {
+        /// <summary>The row template of the voucher list.</summary>
+        public static readonly IDataTemplate VoucherItemTemplate =
+            new FuncDataTemplate<MelroLix.Desktop.ViewModels.VoucherRow>((_, _) => BuildVoucherItem());
+
         /// <summary>
         /// Returns a fresh, independent tree on every call, so it can serve as a per-item template;
         /// the caller supplies the data context.
@@ -52,7 +57,7 @@ namespace MelroLix.Desktop.Views
                 VerticalAlignment = VerticalAlignment.Top
             };
             var kindIcon = new Icon { Width = 18, Height = 18, Foreground = FindBrush("Primary") };
-            kindIcon.Bind(Icon.KindProperty, new Binding("IconKind"));
+            kindIcon.Bind(Icon.KindProperty, new Binding("Icon"));
             iconBox.Child = kindIcon;
             header.Children.Add(iconBox);
 
@@ -68,7 +73,7 @@ namespace MelroLix.Desktop.Views
             titleLine.Children.Add(title);
 
             var status = new StatusBadge();
-            status.Bind(StatusBadge.StatusProperty, new Binding("Voucher.Status"));
+            status.Bind(StatusBadge.StatusProperty, new Binding("V.Status"));
             titleLine.Children.Add(status);
 
             // Left-to-right flow is forced on the number so its digits and separators keep their
@@ -79,7 +84,7 @@ namespace MelroLix.Desktop.Views
                 VerticalAlignment = VerticalAlignment.Center
             };
             number.Classes.Add("small");
-            number.Bind(TextBlock.TextProperty, new Binding("Voucher.Number"));
+            number.Bind(TextBlock.TextProperty, new Binding("V.No"));
             titleLine.Children.Add(number);
 
             var details = new TextBlock
@@ -91,9 +96,9 @@ namespace MelroLix.Desktop.Views
             var party = new Run();
             // Both runs are bound one-way because the details line only displays party and date
             // and never writes back to the source.
-            party.Bind(Run.TextProperty, new Binding("PartyName") { Mode = BindingMode.OneWay });
+            party.Bind(Run.TextProperty, new Binding("Boxes") { Mode = BindingMode.OneWay });
             var date = new Run();
-            date.Bind(Run.TextProperty, new Binding("Voucher.Date") { Mode = BindingMode.OneWay });
+            date.Bind(Run.TextProperty, new Binding("Meta") { Mode = BindingMode.OneWay });
             // Party and date share one TextBlock with a fixed separator run between them, so the
             // whole line trims as one unit when space runs short.
             details.Inlines = new InlineCollection
@@ -106,7 +111,7 @@ namespace MelroLix.Desktop.Views
 
             var description = new TextBlock { Margin = new Thickness(0, 2, 0, 0) };
             description.Classes.Add("small");
-            description.Bind(TextBlock.TextProperty, new Binding("Description"));
+            description.Bind(TextBlock.TextProperty, new Binding("V.Description"));
             info.Children.Add(description);
 
             var amounts = new StackPanel
@@ -131,22 +136,23 @@ namespace MelroLix.Desktop.Views
 
             var amount = new TextBlock { FontSize = 17, FontWeight = FontWeight.Bold };
             amount.Bind(TextBlock.TextProperty, new Binding("AmountText"));
-            // Amount and currency both take AmountBrush, so their colour is chosen by the data
+            // Amount and sign both take AmountColor, so their colour is chosen by the data
             // object, not here.
-            amount.Bind(TextBlock.ForegroundProperty, new Binding("AmountBrush"));
-            amountLine.Children.Add(amount);
+            amount.Bind(TextBlock.ForegroundProperty, new Binding("AmountColor"));
 
-            var currency = new TextBlock { FontSize = 17, FontWeight = FontWeight.Bold };
-            currency.Bind(TextBlock.TextProperty, new Binding("CurrencyText"));
-            currency.Bind(TextBlock.ForegroundProperty, new Binding("AmountBrush"));
-            amountLine.Children.Add(currency);
+            // AmountText carries its currency; the sign (in or out) goes before it.
+            var sign = new TextBlock { FontSize = 17, FontWeight = FontWeight.Bold };
+            sign.Bind(TextBlock.TextProperty, new Binding("Sign"));
+            sign.Bind(TextBlock.ForegroundProperty, new Binding("AmountColor"));
+            amountLine.Children.Add(sign);
+            amountLine.Children.Add(amount);
 
             var amountNote = new TextBlock { HorizontalAlignment = HorizontalAlignment.Right };
             amountNote.Classes.Add("small");
-            amountNote.Bind(TextBlock.TextProperty, new Binding("AmountNote"));
-            // The note is hidden while HasAmountNote is false, so a row without a note leaves no
+            amountNote.Bind(TextBlock.TextProperty, new Binding("Dzd"));
+            // The note is hidden while Foreign is false, so a row without a note leaves no
             // empty line under the amount.
-            amountNote.Bind(Visual.IsVisibleProperty, new Binding("HasAmountNote"));
+            amountNote.Bind(Visual.IsVisibleProperty, new Binding("Foreign"));
             amounts.Children.Add(amountNote);
 
             var actions = new StackPanel
@@ -174,9 +180,9 @@ namespace MelroLix.Desktop.Views
             rejectButton.Classes.Add("sm");
             rejectButton.Classes.Add("danger");
             rejectButton.Bind(Button.CommandProperty, new Binding("RejectCommand"));
-            // Reject and approve are both bound to IsPending, so they always appear and disappear
-            // together.
-            rejectButton.Bind(Visual.IsVisibleProperty, new Binding("IsPending"));
+            // Reject and approve are both bound to CanDecide (pending, and the user may approve), so
+            // they always appear and disappear together.
+            rejectButton.Bind(Visual.IsVisibleProperty, new Binding("CanDecide"));
             actions.Children.Add(rejectButton);
 
             var approveContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 5 };
@@ -186,14 +192,14 @@ namespace MelroLix.Desktop.Views
             approveButton.Classes.Add("sm");
             approveButton.Classes.Add("primary");
             approveButton.Bind(Button.CommandProperty, new Binding("ApproveCommand"));
-            approveButton.Bind(Visual.IsVisibleProperty, new Binding("IsPending"));
+            approveButton.Bind(Visual.IsVisibleProperty, new Binding("CanDecide"));
             actions.Children.Add(approveButton);
 
-            // This button only runs CancelCommand; the cancellation itself runs from the confirm
-            // button in the strip below, which shows only while IsCancelling is true.
+            // This button only runs AskCancelCommand; the cancellation itself runs from the confirm
+            // button in the strip below, which shows only while Cancelling is true.
             var cancelButton = new Button { Content = "إلغاء" };
             cancelButton.Classes.Add("sm");
-            cancelButton.Bind(Button.CommandProperty, new Binding("CancelCommand"));
+            cancelButton.Bind(Button.CommandProperty, new Binding("AskCancelCommand"));
             cancelButton.Bind(Visual.IsVisibleProperty, new Binding("CanCancel"));
             actions.Children.Add(cancelButton);
 
@@ -205,13 +211,13 @@ namespace MelroLix.Desktop.Views
                 ColumnDefinitions = new ColumnDefinitions("*,Auto"),
                 Margin = new Thickness(50, 0, 0, 0)
             };
-            cancelPanel.Bind(Visual.IsVisibleProperty, new Binding("IsCancelling"));
+            cancelPanel.Bind(Visual.IsVisibleProperty, new Binding("Cancelling"));
             content.Children.Add(cancelPanel);
 
             var reasonBox = new TextBox { Watermark = "سبب الإلغاء (إلزامي). يُلغى القيد ويُعاد توزيع الدفعة إن وُجدت." };
-            // TextBox text binds two-way by default, so the typed reason flows into CancelReason;
+            // TextBox text binds two-way by default, so the typed reason flows into Reason;
             // nothing in this view checks the text before ConfirmCancelCommand runs.
-            reasonBox.Bind(TextBox.TextProperty, new Binding("CancelReason"));
+            reasonBox.Bind(TextBox.TextProperty, new Binding("Reason"));
             cancelPanel.Children.Add(reasonBox);
 
             var confirmButton = new Button
