@@ -11,13 +11,18 @@ namespace MelroLix.Desktop.Views;
 
 public partial class LateView : UserControl
 {
-    public LateView() => AvaloniaXamlLoader.Load(this);
-
     /// <summary>
     /// Both template arguments are ignored; every card is built identically and gets its values
     /// only through bindings to the DataContext it is given.
     /// </summary>
     internal static FuncDataTemplate<object> LateItemTemplate { get; } = new((_, _) => BuildLateItem());
+
+    /// <summary>Who has to act, from the reason's who kind.</summary>
+    private static readonly Avalonia.Data.Converters.IValueConverter WhoText =
+        new Avalonia.Data.Converters.FuncValueConverter<string?, string>(k => k switch
+        {
+            "customer" => "على العميل", "company" => "على الشركة", "post" => "على البريد", _ => "على المتجر"
+        });
 
     private static Control BuildLateItem()
     {
@@ -35,20 +40,20 @@ public partial class LateView : UserControl
             VerticalContentAlignment = VerticalAlignment.Stretch
         };
         // The card's DataContext is the item, so the command is looked up on the nearest enclosing
-        // UserControl's DataContext instead; without this the OpenCommand path would not resolve
-        // against the item.
-        button.Bind(Button.CommandProperty, new Binding("DataContext.OpenCommand")
+        // UserControl's DataContext instead; without this the SetReasonCommand path would not
+        // resolve against the item.
+        button.Bind(Button.CommandProperty, new Binding("DataContext.SetReasonCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
         });
-        // This path resolves against the item's DataContext, so each click passes that entry's
-        // identifier.
-        button.Bind(Button.CommandParameterProperty, new Binding("Item.Id"));
+        // This path resolves against the item's DataContext, so each click passes that reason's
+        // key.
+        button.Bind(Button.CommandParameterProperty, new Binding("R.Key"));
 
         var card = new Border { Padding = new Thickness(13, 11, 13, 11) };
         card.Classes.Add("card");
-        card.Bind(Border.BorderThicknessProperty, new Binding("CardBorderThickness"));
-        card.Bind(Border.BorderBrushProperty, new Binding("CardBorderBrush"));
+        card.Bind(Border.BorderThicknessProperty, new Binding("BorderWidth"));
+        card.Bind(Border.BorderBrushProperty, new Binding("Border"));
         button.Content = card;
 
         var stack = new StackPanel();
@@ -65,8 +70,8 @@ public partial class LateView : UserControl
             VerticalAlignment = VerticalAlignment.Top,
             Margin = new Thickness(0, 1, 0, 0)
         };
-        icon.Bind(Icon.KindProperty, new Binding("IconKind"));
-        icon.Bind(Icon.ForegroundProperty, new Binding("IconBrush"));
+        icon.Bind(Icon.KindProperty, new Binding("Icon"));
+        icon.Bind(Icon.ForegroundProperty, new Binding("Fg"));
         header.Children.Add(icon);
 
         var title = new TextBlock
@@ -77,7 +82,7 @@ public partial class LateView : UserControl
             FontWeight = FontWeight.Normal
         };
         Grid.SetColumn(title, 1);
-        title.Bind(TextBlock.TextProperty, new Binding("Item.Title"));
+        title.Bind(TextBlock.TextProperty, new Binding("R.Label"));
         // A resource observable rather than a fixed brush, so the title colour follows changes to
         // the "Muted" resource.
         title.Bind(TextBlock.ForegroundProperty, title.GetResourceObservable("Muted"));
@@ -90,7 +95,7 @@ public partial class LateView : UserControl
             HorizontalAlignment = HorizontalAlignment.Left
         };
         amount.Classes.Add("big");
-        amount.Bind(TextBlock.TextProperty, new Binding("AmountText"));
+        amount.Bind(TextBlock.TextProperty, new Binding("Amount"));
         stack.Children.Add(amount);
 
         // Forced left-to-right so the text keeps that order even when the surrounding layout is
@@ -101,7 +106,7 @@ public partial class LateView : UserControl
             HorizontalAlignment = HorizontalAlignment.Left
         };
         detail.Classes.Add("small");
-        detail.Bind(TextBlock.TextProperty, new Binding("DateText"));
+        detail.Bind(TextBlock.TextProperty, new Binding("Count") { StringFormat = "{0} عملاء" });
         stack.Children.Add(detail);
 
         // Left alignment sizes the badge to its content instead of spanning the card.
@@ -112,20 +117,20 @@ public partial class LateView : UserControl
             Margin = new Thickness(0, 6, 0, 0),
             HorizontalAlignment = HorizontalAlignment.Left
         };
-        badge.Bind(Border.BackgroundProperty, new Binding("BadgeBackground"));
+        badge.Bind(Border.BackgroundProperty, new Binding("WhoBg"));
         stack.Children.Add(badge);
 
         var badgeContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
         badge.Child = badgeContent;
 
         var badgeIcon = new Icon { Width = 12, Height = 12 };
-        badgeIcon.Bind(Icon.KindProperty, new Binding("BadgeIcon"));
-        badgeIcon.Bind(Icon.ForegroundProperty, new Binding("BadgeForeground"));
+        badgeIcon.Bind(Icon.KindProperty, new Binding("WhoIcon"));
+        badgeIcon.Bind(Icon.ForegroundProperty, new Binding("WhoFg"));
         badgeContent.Children.Add(badgeIcon);
 
         var badgeText = new TextBlock { FontSize = 11, FontWeight = FontWeight.SemiBold };
-        badgeText.Bind(TextBlock.TextProperty, new Binding("Item.StatusText"));
-        badgeText.Bind(TextBlock.ForegroundProperty, new Binding("BadgeForeground"));
+        badgeText.Bind(TextBlock.TextProperty, new Binding("R.WhoKind") { Converter = WhoText });
+        badgeText.Bind(TextBlock.ForegroundProperty, new Binding("WhoFg"));
         badgeContent.Children.Add(badgeText);
 
         return button;

@@ -10,7 +10,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.Input;
-using MelroLix.Model;
 using MelroLix.Desktop.Services;
 using MelroLix.Desktop.ViewModels;
 namespace MelroLix.Desktop.Views;
@@ -39,20 +38,20 @@ public partial class LateView : UserControl
                 CornerRadius = new CornerRadius(20)
             };
             button.Classes.Add("sm");
-            button.Bind(Button.BackgroundProperty, new Binding("ChipBackground"));
-            button.Bind(Button.BorderBrushProperty, new Binding("ChipBorder"));
+            button.Bind(Button.BackgroundProperty, new Binding("Bg"));
+            button.Bind(Button.BorderBrushProperty, new Binding("Border"));
             // The button's own DataContext is the entry, so the command is looked up on the
             // nearest UserControl ancestor's DataContext; a UserControl nested between them would
             // be found first.
-            button.Bind(Button.CommandProperty, new Binding("DataContext.SelectCommand")
+            button.Bind(Button.CommandProperty, new Binding("DataContext.SetReasonCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
                     AncestorType = typeof(UserControl)
                 }
             });
-            // The command receives the entry's Value, not the chip item itself.
-            button.Bind(Button.CommandParameterProperty, new Binding("Value"));
+            // The command receives the entry's Key, not the chip item itself.
+            button.Bind(Button.CommandParameterProperty, new Binding("Key"));
 
             var content = new StackPanel
             {
@@ -64,21 +63,21 @@ public partial class LateView : UserControl
             var label = new TextBlock();
             content.Children.Add(label);
             label.Bind(TextBlock.TextProperty, new Binding("Label"));
-            label.Bind(TextBlock.ForegroundProperty, new Binding("Foreground"));
+            label.Bind(TextBlock.ForegroundProperty, new Binding("Fg"));
             label.FontSize = 12.5;
 
             var badge = new Border();
             content.Children.Add(badge);
-            badge.Bind(Border.BackgroundProperty, new Binding("BadgeBackground"));
+            badge.Bind(Border.BackgroundProperty, new Binding("PillBg"));
             badge.CornerRadius = new CornerRadius(10);
             badge.Padding = new Thickness(6, 0);
             badge.VerticalAlignment = VerticalAlignment.Center;
 
             var badgeText = new TextBlock();
             badge.Child = badgeText;
-            badgeText.Bind(TextBlock.TextProperty, new Binding("Count"));
+            badgeText.Bind(TextBlock.TextProperty, new Binding("CountText"));
             badgeText.FontSize = 11;
-            badgeText.Bind(TextBlock.ForegroundProperty, new Binding("Foreground"));
+            badgeText.Bind(TextBlock.ForegroundProperty, new Binding("Fg"));
 
             return button;
         }

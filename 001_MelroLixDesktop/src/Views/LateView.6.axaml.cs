@@ -4,8 +4,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using MelroLix.Desktop.ViewModels;
@@ -34,36 +32,25 @@ public partial class LateView : UserControl
                 VerticalContentAlignment = VerticalAlignment.Stretch
             };
 
-            // The command comes from the nearest UserControl's DataContext cast to LateViewModel,
-            // not from the entry, so every card runs the screen's command.
-            var commandBinding = new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                .Ancestor(typeof(UserControl), 0)
-                .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
-                .TypeCast<LateViewModel>()
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.kmn(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
-            button.Bind(Button.CommandProperty, commandBinding);
+            // The command comes from the nearest UserControl's DataContext (the LateViewModel), not
+            // from the entry, so every card runs the screen's command.
+            button.Bind(Button.CommandProperty, new Binding("DataContext.SetBucketCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
+            });
 
             // This path starts from the card's own DataContext, so each card passes its own
-            // entry's value as the parameter.
-            var parameterBinding = new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.kmq(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.kmt(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
-            button.Bind(Button.CommandParameterProperty, parameterBinding);
+            // bucket's key as the parameter.
+            button.Bind(Button.CommandParameterProperty, new Binding("B.Key"));
 
             var card = new Border();
             button.Content = card;
             card.Classes.Add("card");
             card.Padding = new Thickness(14, 12, 14, 12);
 
-            var borderBinding = new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.kml(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
             // Only the thickness goes through the converter, so its result alone decides whether a
             // border shows.
-            borderBinding.Converter = Conv.DueBorder;
-            card.Bind(Border.BorderThicknessProperty, borderBinding);
+            card.Bind(Border.BorderThicknessProperty, new Binding("Selected") { Converter = Conv.DueBorder });
 
             // The brush follows the "Primary" resource and updates when that resource changes.
             card.Bind(Border.BorderBrushProperty, card.GetResourceObservable("Primary"));
@@ -73,20 +60,12 @@ public partial class LateView : UserControl
 
             var caption = new TextBlock();
             panel.Children.Add(caption);
-            var captionBinding = new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.kmq(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.kmw(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
-            caption.Bind(TextBlock.TextProperty, captionBinding);
+            caption.Bind(TextBlock.TextProperty, new Binding("B.Label"));
             caption.Classes.Add("muted");
 
             var figure = new TextBlock();
             panel.Children.Add(figure);
-            var figureBinding = new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.kmq(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.kmz(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
-            figure.Bind(TextBlock.TextProperty, figureBinding);
+            figure.Bind(TextBlock.TextProperty, new Binding("B.Count"));
             figure.Classes.Add("big");
             // As a local value, this overrides any font size from the "big" class style.
             figure.FontSize = 22;
@@ -95,10 +74,7 @@ public partial class LateView : UserControl
 
             var note = new TextBlock();
             panel.Children.Add(note);
-            var noteBinding = new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.knn(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
-            note.Bind(TextBlock.TextProperty, noteBinding);
+            note.Bind(TextBlock.TextProperty, new Binding("Amount"));
             note.Classes.Add("small");
             // This keeps the note left to right even under an inherited right-to-left flow.
             note.FlowDirection = FlowDirection.LeftToRight;

@@ -39,26 +39,5 @@ namespace MelroLix.Desktop.Views
         {
             return new WrapPanel();
         }
-
-        private static Control CreateArchiveButton()
-        {
-            var button = new Button();
-            button.Classes.Add("sm");
-            // Gaps only on the right and bottom, so wrapped buttons stay apart.
-            button.Margin = new Thickness(0, 0, 6, 6);
-            button.Bind(ContentControl.ContentProperty, new Binding());
-            // The button's data context is the entry, so the command comes from the enclosing
-            // UserControl's data context.
-            button.Bind(Button.CommandProperty, new Binding(nameof(DataContext) + "." + nameof(LateViewModel.ArchiveCommand))
-            {
-                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
-                {
-                    AncestorType = typeof(UserControl)
-                }
-            });
-            // A pathless binding passes the entry itself as the item to archive.
-            button.Bind(Button.CommandParameterProperty, new Binding());
-            return button;
-        }
     }
 }

@@ -35,7 +35,7 @@ public partial class LateView
         return text;
     }
 
-    /// <summary>صفّ متأخر واحد: زرّ يحمل العرض المفصَّل والعرض المختصر.</summary>
+    /// <summary>صفّ متأخر واحد: زرّ يحمل تفاصيل العميل.</summary>
     private Control BuildLateRow()
     {
         // A flat button makes the whole row clickable, and its one-pixel bottom border is the
@@ -51,17 +51,12 @@ public partial class LateView
             HorizontalContentAlignment = HorizontalAlignment.Stretch,
             FontWeight = FontWeight.Normal
         };
-        row.Bind(Button.CommandProperty, ViewModel("OpenCommand"));
-        // An empty binding passes the row item itself, so OpenCommand receives the student row
+        row.Bind(Button.CommandProperty, ViewModel("PickCommand"));
+        // An empty binding passes the row item itself, so PickCommand receives the late customer
         // that was clicked.
         row.Bind(Button.CommandParameterProperty, new Binding());
 
-        // A Panel stacks both layouts in the same space. Exactly one of IsDetailed and IsCompact
-        // should be true: both true overlap them, and both false leave an empty row.
-        var panel = new Panel();
-        panel.Children.Add(BuildDetailedRow());
-        panel.Children.Add(BuildCompactRow());
-        row.Content = panel;
+        row.Content = BuildDetailedRow();
         return row;
     }
 
@@ -75,16 +70,15 @@ public partial class LateView
             MinHeight = 54
         };
         grid.Classes.Add("tr");
-        grid.Bind(Visual.IsVisibleProperty, ViewModel("IsDetailed"));
 
-        // الطالب
+        // العميل
         var student = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(12, 0, 12, 0) };
-        var name = Text("StudentName");
+        var name = Text("FullName");
         name.FontWeight = FontWeight.SemiBold;
         name.Margin = new Thickness(0);
         name.TextTrimming = TextTrimming.CharacterEllipsis;
         student.Children.Add(name);
-        var className = Text("ClassName");
+        var className = Text("AccountNo");
         className.Classes.Add("small");
         className.Margin = new Thickness(0);
         student.Children.Add(className);
@@ -116,8 +110,8 @@ public partial class LateView
         {
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(12, 0, 0, 0),
-            ItemsPanel = new FuncTemplate<Panel?>(CreateMonthsPanel),
-            ItemTemplate = new FuncDataTemplate<string>((month, _) => CreateMonthCell(month))
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)CreateMarkerRow()),
+            ItemTemplate = new FuncDataTemplate<string>((_, _) => CreateRecentMarker())
         };
         Grid.SetColumn(months, 2);
         months.Bind(ItemsControl.ItemsSourceProperty, new Binding("RecentMonths"));
@@ -129,7 +123,7 @@ public partial class LateView
         Grid.SetColumn(amount, 3);
         // The leading left-to-right mark keeps the number before "DA" inside right-to-left text.
         // For example, 12345.5 shows as "12,345.50 DA".
-        amount.Bind(TextBlock.TextProperty, new Binding("Amount") { StringFormat = "\u200E{0:#,0.00} DA" });
+        amount.Bind(TextBlock.TextProperty, new Binding("Overdue") { StringFormat = "\u200E{0:#,0.00} DA" });
         amount.Classes.Add("num");
         amount.FontWeight = FontWeight.Bold;
         amount.Foreground = Brush("Late");
@@ -142,8 +136,8 @@ public partial class LateView
         lastPayment.Bind(TextBlock.ForegroundProperty, new Binding("LastPaymentDate") { Converter = Ded.DateFg });
         grid.Children.Add(lastPayment);
 
-        // ولي الأمر
-        var phone = Text("GuardianPhone");
+        // الهاتف
+        var phone = Text("Phone");
         Grid.SetColumn(phone, 5);
         phone.Foreground = Brush("Ink2");
         phone.TextTrimming = TextTrimming.CharacterEllipsis;
@@ -152,110 +146,14 @@ public partial class LateView
         // الملف
         var file = new Panel { Margin = new Thickness(12, 0, 12, 0) };
         Grid.SetColumn(file, 6);
-        // Only one of this badge and the one below is visible, depending on whether FileNumber is
-        // null.
+        // Only one of this badge and the one below is visible, depending on whether the customer
+        // has an open case (Stage is null without one).
         var fileBadge = new StatusBadge { Status = "blue", ShowDot = false };
-        fileBadge.Bind(StatusBadge.TextProperty, new Binding("FileNumber"));
-        fileBadge.Bind(Visual.IsVisibleProperty, new Binding("FileNumber") { Converter = ObjectConverters.IsNotNull });
+        fileBadge.Bind(StatusBadge.TextProperty, new Binding("Stage"));
+        fileBadge.Bind(Visual.IsVisibleProperty, new Binding("Stage") { Converter = ObjectConverters.IsNotNull });
         file.Children.Add(fileBadge);
         var noFile = new StatusBadge { Status = "grey", Text = "دون ملف" };
-        noFile.Bind(Visual.IsVisibleProperty, new Binding("FileNumber") { Converter = ObjectConverters.IsNull });
-        file.Children.Add(noFile);
-        grid.Children.Add(file);
-
-        return grid;
-    }
-
-    private Grid BuildCompactRow()
-    {
-        // Compact rows use a fixed height, while detailed rows have a minimum and can grow.
-        var grid = new Grid
-        {
-            ColumnDefinitions = new ColumnDefinitions("2*,1.1*,0.7*,1*,0.9*,1*,1.2*"),
-            Height = 50
-        };
-        grid.Classes.Add("tr");
-        grid.Bind(Visual.IsVisibleProperty, ViewModel("IsCompact"));
-
-        // الطالب
-        var student = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(12, 0, 12, 0) };
-        var name = Text("StudentName");
-        name.FontWeight = FontWeight.SemiBold;
-        name.Margin = new Thickness(0);
-        student.Children.Add(name);
-        var info = new TextBlock { Margin = new Thickness(0) };
-        info.Classes.Add("small");
-        var className = new Run();
-        // One-way, because the row only displays these values.
-        className.Bind(Run.TextProperty, new Binding("ClassName") { Mode = BindingMode.OneWay });
-        info.Inlines!.Add(className);
-        info.Inlines.Add(new Run { Text = "  ·  " });
-        var code = new Run();
-        code.Bind(Run.TextProperty, new Binding("Code") { Mode = BindingMode.OneWay });
-        info.Inlines.Add(code);
-        student.Children.Add(info);
-        grid.Children.Add(student);
-
-        // ولي الأمر
-        var guardian = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(12, 0, 12, 0) };
-        Grid.SetColumn(guardian, 1);
-        var guardianName = Text("GuardianName");
-        guardianName.Margin = new Thickness(0);
-        guardianName.FontSize = 12;
-        guardian.Children.Add(guardianName);
-        var phone = Text("GuardianPhone");
-        phone.Classes.Add("small");
-        phone.Margin = new Thickness(0);
-        guardian.Children.Add(phone);
-        grid.Children.Add(guardian);
-
-        // المتأخر
-        var period = Text("Period");
-        Grid.SetColumn(period, 2);
-        period.Classes.Add("num");
-        grid.Children.Add(period);
-
-        // المبلغ
-        var amount = new TextBlock();
-        Grid.SetColumn(amount, 3);
-        // This uses the same format and mark as the detailed layout, so amounts read the same in
-        // both layouts.
-        amount.Bind(TextBlock.TextProperty, new Binding("Amount") { StringFormat = "\u200E{0:#,0.00} DA" });
-        amount.Classes.Add("num");
-        amount.FontWeight = FontWeight.Bold;
-        amount.Foreground = Brush("Late");
-        amount.HorizontalAlignment = HorizontalAlignment.Right;
-        grid.Children.Add(amount);
-
-        // السبب
-        var monthsLate = Text("MonthsLate", Conv.MonthsText);
-        Grid.SetColumn(monthsLate, 4);
-        monthsLate.FontWeight = FontWeight.Bold;
-        grid.Children.Add(monthsLate);
-
-        // آخر دفع
-        var lastPayment = new TextBlock();
-        Grid.SetColumn(lastPayment, 5);
-        // When LastPayment is null, the text reads "لم يدفع" instead of staying blank.
-        lastPayment.Bind(TextBlock.TextProperty, new Binding("LastPayment") { TargetNullValue = "لم يدفع" });
-        // Left-to-right keeps the digits and separators in order, and right alignment still pins
-        // the text to the column's right-to-left edge.
-        lastPayment.FlowDirection = FlowDirection.LeftToRight;
-        lastPayment.HorizontalAlignment = HorizontalAlignment.Right;
-        lastPayment.Foreground = Brush("Ink2");
-        grid.Children.Add(lastPayment);
-
-        // الملف
-        var file = new Panel { Margin = new Thickness(12, 0, 12, 0) };
-        Grid.SetColumn(file, 6);
-        var fileBadge = new StatusBadge { Status = "blue", ShowDot = false };
-        fileBadge.Bind(StatusBadge.TextProperty, new Binding("FileNumber"));
-        fileBadge.Bind(Visual.IsVisibleProperty, new Binding("FileNumber") { Converter = ObjectConverters.IsNotNull });
-        file.Children.Add(fileBadge);
-        var noFile = new TextBlock { Text = "دون ملف" };
-        noFile.Classes.Add("small");
-        noFile.Bind(Visual.IsVisibleProperty, new Binding("FileNumber") { Converter = ObjectConverters.IsNull });
-        noFile.Margin = new Thickness(0);
+        noFile.Bind(Visual.IsVisibleProperty, new Binding("Stage") { Converter = ObjectConverters.IsNull });
         file.Children.Add(noFile);
         grid.Children.Add(file);
 
