@@ -163,7 +163,7 @@ public partial class LateView
             Converter = new FuncMultiValueConverter<object?, string>(v => string.Join("  ·  ", v.Where(x => x is string { Length: > 0 }))),
         });
         who.Children.Add(meta);
-        var overdue = new TextBlock { FontWeight = FontWeight.Bold, Foreground = Brush("Late") };
+        var overdue = new TextBlock { FontWeight = FontWeight.Bold, Foreground = AppBrush("Late") };
         overdue.Bind(TextBlock.TextProperty, new Binding("Current.Overdue") { StringFormat = "متأخر \u200E{0:#,0.00} DA" });
         who.Children.Add(overdue);
         top.Children.Add(who);
@@ -233,7 +233,7 @@ public partial class LateView
                 var item = new StackPanel { Margin = new Thickness(0, 6, 0, 0) };
                 item.Children.Add(new TextBlock { Text = n?.Text, TextWrapping = TextWrapping.Wrap, FontWeight = FontWeight.SemiBold });
                 if (n?.PromiseDate is { } d)
-                    item.Children.Add(new TextBlock { Text = $"وعد بدفع {Services.Fmt.Money(n.PromiseAmount ?? 0)} في {Services.Fmt.Date(d)}", Foreground = Brush("Part") });
+                    item.Children.Add(new TextBlock { Text = $"وعد بدفع {Services.Fmt.Money(n.PromiseAmount ?? 0)} في {Services.Fmt.Date(d)}", Foreground = AppBrush("Part") });
                 item.Children.Add(new TextBlock { Classes = { "small" }, Text = $"{n?.By} · {n?.At.LocalDateTime:yyyy-MM-dd HH:mm}" });
                 return item;
             }),
@@ -245,6 +245,9 @@ public partial class LateView
         card.Child = new ScrollViewer { Content = stack };
         return card;
     }
+
+    /// <summary>The layout is built before the view joins the window, so brushes come from the application.</summary>
+    private static IBrush? AppBrush(string key) => Application.Current?.FindResource(key) as IBrush;
 
     private static void Top(DockPanel root, Control c)
     {
@@ -267,8 +270,8 @@ public partial class LateView
     /// <summary>A coloured strip with a bound text (shown while it is not empty) or a fixed one.</summary>
     private Border Banner(string? path, string bg, string fg, string? fixedText = null)
     {
-        var text = new TextBlock { Foreground = Brush(fg), TextWrapping = TextWrapping.Wrap, Text = fixedText };
-        var border = new Border { Background = Brush(bg), CornerRadius = new CornerRadius(10), Padding = new Thickness(12, 9), Margin = new Thickness(0, 0, 0, 10), Child = text };
+        var text = new TextBlock { Foreground = AppBrush(fg), TextWrapping = TextWrapping.Wrap, Text = fixedText };
+        var border = new Border { Background = AppBrush(bg), CornerRadius = new CornerRadius(10), Padding = new Thickness(12, 9), Margin = new Thickness(0, 0, 0, 10), Child = text };
         if (path != null)
         {
             text.Bind(TextBlock.TextProperty, new Binding(path));
@@ -282,7 +285,7 @@ public partial class LateView
         var panel = new StackPanel();
         panel.Children.Add(new TextBlock { Text = caption, Classes = { "muted" } });
         var value = Bound(new TextBlock { Classes = { "big" }, FlowDirection = FlowDirection.LeftToRight, HorizontalAlignment = HorizontalAlignment.Left }, path);
-        if (brush != null) value.Foreground = Brush(brush);
+        if (brush != null) value.Foreground = AppBrush(brush);
         panel.Children.Add(value);
         return panel;
     }
