@@ -17,7 +17,7 @@ var grid=new Grid{ColumnDefinitions=new ColumnDefinitions("*,150,150,Auto"),Marg
 
 // The template ignores the item argument; the built TextBlock binds Code and Name through the
 // DataContext it is given.
-var account=new ComboBox{PlaceholderText="الحساب",Margin=new Thickness(0,0,8,0),ItemTemplate=new FuncDataTemplate<LedgerAccountDto>((item,scope)=>BuildAccountItem())};
+var account=new ComboBox{PlaceholderText="الحساب",Margin=new Thickness(0,0,8,0),HorizontalAlignment=Avalonia.Layout.HorizontalAlignment.Stretch,ItemTemplate=new FuncDataTemplate<LedgerAccountDto>((item,scope)=>BuildAccountItem())};
 // Accounts comes from the enclosing view's DataContext, because each row's own DataContext is its
 // journal line, which has no account list.
 account.Bind(ItemsControl.ItemsSourceProperty,new Binding("DataContext.Accounts"){RelativeSource=new RelativeSource(RelativeSourceMode.FindAncestor){AncestorType=typeof(UserControl)}});

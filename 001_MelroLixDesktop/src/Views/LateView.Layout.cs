@@ -44,26 +44,29 @@ public partial class LateView
         header.Children.Add(actions);
         Top(root, header);
 
-        Top(root, Banner("Toast", "OkBg", "Ok"));
-        Top(root, Banner("Error", "LateBg", "Late"));
+        // Beside everything below the title, the chosen customer's case takes the full height.
+        var main = new DockPanel();
+
+        Top(main, Banner("Toast", "OkBg", "Ok"));
+        Top(main, Banner("Error", "LateBg", "Late"));
         var postLate = Banner(null, "PartBg", "Part", "ملف البريد للشهر الماضي لم يصل بعد: الأسباب قد لا تكون محدّثة.");
         postLate.Bind(IsVisibleProperty, new Binding("PostFileLate"));
-        Top(root, postLate);
+        Top(main, postLate);
         var awaiting = Banner("AwaitingText", "DueBg", "Due");
         awaiting.Bind(IsVisibleProperty, new Binding("HasAwaiting"));
-        Top(root, awaiting);
+        Top(main, awaiting);
 
         // Totals, then the reason cards (when the post files tell them) and the age buckets.
         var totals = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 24, Margin = new Thickness(0, 0, 0, 12) };
         totals.Children.Add(Figure("عملاء متأخرون", "Count", null));
         totals.Children.Add(Figure("المبلغ المتأخر", "Overdue", "Late"));
         totals.Children.Add(Bound(new TextBlock { Classes = { "small" }, VerticalAlignment = VerticalAlignment.Bottom }, "Rule"));
-        Top(root, totals);
+        Top(main, totals);
 
         var reasons = new ItemsControl { ItemsPanel = SingleRowItemsPanel, ItemTemplate = LateItemTemplate, Margin = new Thickness(0, 0, 0, 12) };
         reasons.Bind(ItemsControl.ItemsSourceProperty, new Binding("Reasons"));
         reasons.Bind(IsVisibleProperty, new Binding("HasReasons"));
-        Top(root, reasons);
+        Top(main, reasons);
 
         var buckets = new ItemsControl
         {
@@ -72,7 +75,7 @@ public partial class LateView
             Margin = new Thickness(0, 0, 0, 12),
         };
         buckets.Bind(ItemsControl.ItemsSourceProperty, new Binding("Buckets"));
-        Top(root, buckets);
+        Top(main, buckets);
 
         // Filters: stages, reasons, search and postal account.
         var stages = new ItemsControl
@@ -81,14 +84,14 @@ public partial class LateView
             ItemTemplate = new FuncDataTemplate<StageChip>((_, _) => { var c = (Control)XamlClosure_19.Build_11(null!); c.Margin = new Thickness(0, 0, 6, 6); return c; }),
         };
         stages.Bind(ItemsControl.ItemsSourceProperty, new Binding("Stages"));
-        Top(root, stages);
+        Top(main, stages);
         var chips = new ItemsControl
         {
             ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_19.Build_3(null!)),
             ItemTemplate = new FuncDataTemplate<ReasonChip>((_, _) => (Control)XamlClosure_19.Build_4(null!)),
         };
         chips.Bind(ItemsControl.ItemsSourceProperty, new Binding("ReasonChips"));
-        Top(root, chips);
+        Top(main, chips);
         var search = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Margin = new Thickness(0, 0, 0, 10) };
         var query = new TextBox { Classes = { "search" }, Watermark = "بحث بالاسم أو رقم الحساب أو الهاتف" };
         query.Bind(TextBox.TextProperty, new Binding("Query"));
@@ -100,11 +103,11 @@ public partial class LateView
         postals.Bind(Avalonia.Controls.Primitives.SelectingItemsControl.SelectedItemProperty, new Binding("Postal"));
         postals.Bind(IsVisibleProperty, new Binding("HasPostals"));
         search.Children.Add(postals);
-        Top(root, search);
+        Top(main, search);
 
-        // The list and, beside it, the chosen customer's case.
+        main.Children.Add(BuildList());
         var body = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
-        body.Children.Add(BuildList());
+        body.Children.Add(main);
         var panel = BuildCasePanel();
         Grid.SetColumn(panel, 1);
         body.Children.Add(panel);
