@@ -229,6 +229,11 @@ public class FinanceBooksTests
         var shell = await stand.SignInAsync();
         var j = await OpenAsync<JournalViewModel>(shell, "jrnl", p => p.Data != null);
         Assert.Contains(j.MonthTitle, Shown(j));
+        j.SetSourceCommand.Execute("deduction");
+        var deductions = stand.Store.Journal.Count(e => e.CompanyId == SeedIds.Company1 && e.Source == "deduction" && e.Date.ToString("yyyy-MM") == j.Month);
+        await Stand.Until(() => !j.IsBusy && j.Data!.Total == deductions && j.Entries.All(e => e.E.SourceLabel == "اقتطاع"));
+        j.SetSourceCommand.Execute("");
+        await Stand.Until(() => !j.IsBusy && j.Entries.Any(e => e.E.SourceLabel == "سند"));
         var count = j.Data!.Total;
 
         j.StartAddCommand.Execute(null);
