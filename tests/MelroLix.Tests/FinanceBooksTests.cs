@@ -185,6 +185,25 @@ public class FinanceBooksTests
         Assert.Equal(0, late.Data.OpenCases);
     }
 
+    [AvaloniaTheory]
+    [InlineData(2, true)]  // late: her row from the list
+    [InlineData(3, false)] // not late yet: the panel is built from the file's figures
+    public async Task Follow_up_from_a_customer_file_opens_that_customers_panel(int n, bool listed)
+    {
+        await using var stand = await Stand.StartAsync();
+        var shell = await stand.SignInAsync();
+        var c = stand.Store.Customer(SeedIds.Id(8, n))!;
+        shell.OpenFollowUp(new MelroLix.Contracts.CustomerFile { Id = c.Id, AccountNo = c.AccountNo, FullName = c.FullName, Phone = c.Phone }, call: true);
+        var late = Assert.IsType<LateViewModel>(shell.Page);
+        await Stand.Until(() => !late.IsBusy && late.Current != null && late.Data != null);
+        Assert.Equal(c.Id, late.Current!.CustomerAccountId);
+        Assert.Equal(listed, late.Items.Any(i => i.CustomerAccountId == c.Id));
+        Assert.True(late.HasPanel && late.NoFile && late.CanGoBack);
+        Assert.Equal("call", late.NoteKind);
+        await late.OpenCaseCommand.ExecuteAsync(null);
+        Assert.Equal(c.FullName, late.File!.CustomerName);
+    }
+
     [AvaloniaFact]
     public async Task The_printed_call_list_follows_the_screens_filters()
     {
