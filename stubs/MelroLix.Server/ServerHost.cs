@@ -65,6 +65,7 @@ public static class ServerHost
         api.MapDeductions();
 
         // Finance: vouchers, late, cash, journal (issue 6)
+        api.MapFinance().MapFollowUp().MapVoucherPickers();
 
         // Inventory: stock, transfers, counts (issue 7)
 

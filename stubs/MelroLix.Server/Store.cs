@@ -43,6 +43,7 @@ public partial class Store
         SeedDeductions();
 
         // Finance: vouchers, late, cash, journal (issue 6)
+        SeedFinance();
 
         // Inventory: stock, transfers, counts (issue 7)
 
