@@ -64,6 +64,13 @@ public static class FinanceEndpoints
                     CreatedBy = s.User.FullName,
                 };
                 store.Vouchers.Add(v);
+                // A supplier's payment shows on its statement as waiting until it is approved.
+                if (v.Kind == "Payment" && supplier != null)
+                    store.SupplierMoves.Add(new SupplierLedgerMove
+                    {
+                        SupplierId = supplier.Id, Date = v.Date, Kind = "Payment", Status = "Pending", No = v.No, DocId = v.Id,
+                        Amount = v.AmountDzd, Seq = store.SupplierMoves.Count,
+                    });
                 // A receipt is money in hand: recorded at once. Payments and transfers wait for the finance manager.
                 if (v.Kind == "Receipt") Approve(store, v, s.User.FullName);
                 return Results.Ok(Dto(store, v));
@@ -87,6 +94,7 @@ public static class FinanceEndpoints
                         break;
                     case "reject":
                         v.Status = "Rejected"; v.Note = req?.Note;
+                        store.SupplierMoves.RemoveAll(m => m.DocId == v.Id);
                         break;
                     case "cancel":
                         if (v.Status != "Approved") return Err.Of(409, "not_approved", "لا يُلغى إلا سند معتمد.");
@@ -95,6 +103,7 @@ public static class FinanceEndpoints
                         foreach (var e in store.Journal.Where(e => e.VoucherId == v.Id && !e.Description.StartsWith("إلغاء"))) e.Status = "Cancelled";
                         store.Unallocate(v);
                         if (v.Kind == "Payment" && store.Supplier(v.SupplierId ?? Guid.Empty) is { } sup) sup.Balance += v.AmountDzd;
+                        store.SupplierMoves.RemoveAll(m => m.DocId == v.Id);
                         v.Status = "Cancelled"; v.Note = req.Note;
                         break;
                     default:
@@ -186,46 +195,13 @@ public static class FinanceEndpoints
     }
 
     /// <summary>Minimal customer search and supplier list for the voucher form's pickers.</summary>
-    public static RouteGroupBuilder MapVoucherPickers(this RouteGroupBuilder api)
-    {
-        api.MapGet("customers", (Session s, Store store, string? q, int? page, int? pageSize) =>
-        {
-            lock (store.Sync)
-            {
-                var list = store.Customers.Where(c => c.CompanyId == s.CompanyId && (string.IsNullOrWhiteSpace(q)
-                    || c.FullName.Contains(q.Trim(), StringComparison.OrdinalIgnoreCase) || c.AccountNo.Contains(q.Trim())
-                    || (c.Phone?.Replace(" ", "").Contains(q.Replace(" ", "")) ?? false))).OrderBy(c => c.FullName).ToList();
-                var size = pageSize is > 0 ? pageSize.Value : 40;
-                return Results.Ok(new PagedResult<CustomerListItem>
-                {
-                    Total = list.Count,
-                    Items = list.Skip((Math.Max(page ?? 1, 1) - 1) * size).Take(size).Select(c => new CustomerListItem
-                    {
-                        Id = c.Id, FullName = c.FullName, AccountNo = c.AccountNo, Phone = c.Phone, EmployerName = c.EmployerName,
-                        AreaName = c.AreaName, Status = c.Review, Balance = store.CustomerBalance(c.Id), Overdue = store.CustomerOverdue(c.Id),
-                    }).ToList(),
-                });
-            }
-        });
-
-        api.MapGet("suppliers", (Session s, Store store, string? q) =>
-        {
-            lock (store.Sync)
-                return Results.Ok(store.Suppliers.Where(x => x.CompanyId == s.CompanyId
-                        && (string.IsNullOrWhiteSpace(q) || x.Name.Contains(q.Trim(), StringComparison.OrdinalIgnoreCase) || x.Code.Contains(q.Trim())))
-                    .OrderBy(x => x.Name)
-                    .Select(x => new SupplierDto { Id = x.Id, Name = x.Name, Code = x.Code, Phone = x.Phone, Address = x.Address, Balance = x.Balance })
-                    .ToList());
-        });
-        return api;
-    }
-
     private static void Approve(Store store, Voucher v, string by)
     {
         store.PostVoucher(v, by, reverse: false);
         v.Status = "Approved";
         if (v.Kind == "Receipt" && v.CustomerId != null && v.Category == "تحصيل قسط") store.Allocate(v, by);
         if (v.Kind == "Payment" && store.Supplier(v.SupplierId ?? Guid.Empty) is { } sup) sup.Balance -= v.AmountDzd;
+        if (store.SupplierMoves.FirstOrDefault(m => m.DocId == v.Id) is { } move) { move.Status = "Approved"; move.Debit = v.AmountDzd; }
     }
 
     private static List<LedgerAccountDto> Accounts(Store store, Guid company) =>

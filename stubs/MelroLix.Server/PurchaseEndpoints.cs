@@ -202,38 +202,4 @@ public static class PurchaseEndpoints
         };
         return api;
     }
-
-    /// <summary>Paying a supplier: the payment boxes and a payment voucher that waits for finance's approval. A stand-in
-    /// of finance's own endpoints, for the purchases desk until they join.</summary>
-    public static RouteGroupBuilder MapSupplierPayment(this RouteGroupBuilder api)
-    {
-        api.MapGet("finance/boxes", (Session s, Store store) =>
-        {
-            lock (store.Sync)
-                return new CashSummary
-                {
-                    Boxes = store.PayBoxes.Where(b => b.CompanyId == s.CompanyId)
-                        .Select(b => new CashBoxDto { Id = b.Id, Name = b.Name, Kind = b.Kind, Currency = b.Currency }).ToList(),
-                };
-        }).Need("vouchers.manage");
-
-        api.MapPost("finance/vouchers", (CreateVoucherRequest req, Session s, Store store) =>
-        {
-            lock (store.Sync)
-            {
-                if (req.Amount <= 0) return Err.Bad("bad_amount", "أدخل المبلغ.");
-                if (store.PayBoxes.All(b => b.Id != req.CashBoxId || b.CompanyId != s.CompanyId)) return Err.Bad("no_box", "اختر الصندوق.");
-                if (req.Kind != "Payment" || store.Supplier(req.SupplierId ?? Guid.Empty) is not { } sup || sup.CompanyId != s.CompanyId)
-                    return Err.Bad("bad_voucher", "سند صرف لمورد فقط.");
-                var no = $"V{store.Today.Year}-{store.Next("voucher." + s.CompanyId):D4}";
-                // Pending: the supplier's due drops when finance approves it.
-                store.SupplierMoves.Add(new SupplierLedgerMove
-                {
-                    SupplierId = sup.Id, Date = store.Today, Kind = "Payment", Status = "Pending", No = no, Amount = req.Amount, Seq = store.SupplierMoves.Count,
-                });
-                return Results.Ok(new VoucherDto { Id = Guid.NewGuid(), No = no, Kind = "Payment", Status = "Pending", Amount = req.Amount, AmountDzd = req.Amount });
-            }
-        }).Need("vouchers.manage");
-        return api;
-    }
 }

@@ -65,12 +65,12 @@ public static class ServerHost
         api.MapDeductions();
 
         // Finance: vouchers, late, cash, journal (issue 6)
-        api.MapFinance().MapFollowUp().MapVoucherPickers();
+        api.MapFinance().MapFollowUp();
 
         // Inventory: stock, transfers, counts (issue 7)
 
         // Inventory: purchases and suppliers (issue 7)
-        api.MapPurchases().MapSuppliers().MapSupplierPayment();
+        api.MapPurchases().MapSuppliers();
 
         // Staff (issue 8)
         api.MapStaff().MapWatch();

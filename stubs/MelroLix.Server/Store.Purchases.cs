@@ -82,32 +82,18 @@ public class SupplierLedgerMove
     public int Seq { get; set; }
 }
 
-/// <summary>A payment box, for paying suppliers (finance keeps the real ones).</summary>
-public class PayBox
-{
-    public Guid Id { get; set; }
-    public Guid CompanyId { get; set; }
-    public string Name { get; set; } = "";
-    public string Kind { get; set; } = "Cash";
-    public string Currency { get; set; } = "DZD";
-}
-
 public partial class Store
 {
     public List<Purchase> Purchases { get; } = new();
     public List<PurchasedUnit> PurchasedUnits { get; } = new();
     public List<PurchaseReturn> PurchaseReturns { get; } = new();
     public List<SupplierLedgerMove> SupplierMoves { get; } = new();
-    public List<PayBox> PayBoxes { get; } = new();
 
     private void SeedPurchases()
     {
         // Each seeded balance is a debt carried over from the old program.
         foreach (var s in Suppliers.Where(s => s.Balance != 0))
             AddMove(new SupplierLedgerMove { SupplierId = s.Id, Date = Today.AddYears(-1), Kind = "Opening", Legacy = true, Credit = s.Balance, No = "رصيد سابق" }, 0);
-        PayBoxes.Add(new PayBox { Id = SeedIds.Id(12, 1), CompanyId = SeedIds.Company1, Name = "الصندوق الرئيسي", Kind = "Cash" });
-        PayBoxes.Add(new PayBox { Id = SeedIds.Id(12, 2), CompanyId = SeedIds.Company1, Name = "حساب بنك BNA", Kind = "Bank" });
-        PayBoxes.Add(new PayBox { Id = SeedIds.Id(12, 3), CompanyId = SeedIds.Company2, Name = "صندوق قسنطينة", Kind = "Cash" });
 
         // One received invoice (fridges by serial, cookers without) and one draft, from the first supplier.
         var atlas = Suppliers[0];
