@@ -56,6 +56,7 @@ public static class ServerHost
         // Shell (issue 3)
 
         // Customers (issue 4)
+        api.MapCustomerList(); api.MapCustomers(); api.MapSetup(); api.MapAfterSale(); api.MapCustomerClips();
 
         // Sales (issue 5)
 

@@ -34,6 +34,7 @@ public partial class Store
         // Shell (issue 3)
 
         // Customers (issue 4)
+        SeedCustomers();
 
         // Sales (issue 5)
 
