@@ -224,6 +224,8 @@ public class ReviewQueueItem
     public string FullName { get; set; } = "";
     /// Pending | NeedsInfo (| Rejected | Approved with status=all)
     public string Review { get; set; } = "";
+    public string? ReviewLabel { get; set; }
+    public string? ReviewNote { get; set; }
     public string? ShopName { get; set; }
     public string? CreatedBy { get; set; }
     public DateTimeOffset CreatedAt { get; set; }

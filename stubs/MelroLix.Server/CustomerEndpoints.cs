@@ -358,7 +358,7 @@ public static class CustomerEndpoints
                         var b = Docs(store, c);
                         return new ReviewQueueItem
                         {
-                            Id = c.Id, FullName = c.FullName, Review = c.Review, ShopName = store.Shop(c.ShopId)?.Name, CreatedBy = c.CreatedBy, CreatedAt = c.CreatedAt,
+                            Id = c.Id, FullName = c.FullName, Review = c.Review, ReviewLabel = b.ReviewLabel, ReviewNote = c.ReviewNote, ShopName = store.Shop(c.ShopId)?.Name, CreatedBy = c.CreatedBy, CreatedAt = c.CreatedAt,
                             DocsDone = b.Requirements.Count(r => r.Done), DocsRequired = b.Requirements.Count, Analyzed = b.Analysis != null,
                             High = b.Analysis?.Indicators.Count(i => i.Level == "high") ?? 0, Medium = b.Analysis?.Indicators.Count(i => i.Level == "medium") ?? 0,
                         };

@@ -479,6 +479,7 @@ public class DeductionAttemptRow
     {
         "collected" => "collected", "rejected" => "rejected", _ => "other"
     };
+    public string BadgeText => A.Outcome switch { "collected" => "مقتطع", "rejected" => "مرفوض", _ => "أخرى" };
     public string Day => A.DeductedOn is { Length: > 0 } d ? Fmt.Date(d) : "—";
     public bool InAccounts => A.InAccounts;
     /// <summary>

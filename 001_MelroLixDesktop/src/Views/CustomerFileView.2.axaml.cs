@@ -10,7 +10,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
 using MelroLix.Contracts;
-using MelroLix.Desktop.Api;
 using MelroLix.Desktop.Services;
 using MelroLix.Desktop.ViewModels;
 namespace MelroLix.Desktop.Views;
@@ -42,8 +41,8 @@ public partial class CustomerFileView : UserControl
             Height = 30,
             CornerRadius = new CornerRadius(8, 8, 8, 8)
         };
-        box.Bind(Border.BackgroundProperty, new Binding("Background"));
-        box.Bind(Border.BorderBrushProperty, new Binding("Accent"));
+        box.Bind(Border.BackgroundProperty, new Binding("PillBg"));
+        box.Bind(Border.BorderBrushProperty, new Binding("PillFg"));
         // IsDue changes only the border width; Accent colours border and label alike.
         box.Bind(Border.BorderThicknessProperty, new Binding("IsDue") { Converter = Conv.DueBorder });
 
@@ -54,8 +53,8 @@ public partial class CustomerFileView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center
         };
-        label.Bind(TextBlock.TextProperty, new Binding("Label"));
-        label.Bind(TextBlock.ForegroundProperty, new Binding("Accent"));
+        label.Bind(TextBlock.TextProperty, new Binding("MonthShort"));
+        label.Bind(TextBlock.ForegroundProperty, new Binding("PillFg"));
         box.Child = label;
         cell.Children.Add(box);
 
@@ -66,7 +65,7 @@ public partial class CustomerFileView : UserControl
             Margin = new Thickness(0, 5, 0, 0),
             FlowDirection = FlowDirection.LeftToRight
         };
-        caption.Bind(TextBlock.TextProperty, new Binding("Caption"));
+        caption.Bind(TextBlock.TextProperty, new Binding("Amount"));
         caption.Classes.Add("small");
         cell.Children.Add(caption);
 

@@ -1,5 +1,3 @@
-using MelroLix.Contracts.Customer;
-using MelroLix.Contracts.Orders;
 using MelroLix.Desktop.Controls;
 using MelroLix.Desktop.Services;
 using Avalonia;
@@ -18,13 +16,6 @@ namespace MelroLix.Desktop.Views;
 /// </summary>
 public partial class CustomerFileView : UserControl
 {
-    public CustomerFileView()
-    {
-        // Default ctor for XAML/Design-time.
-        InitializeComponent();
-        DesignerInit();
-    }
-
     private IDataTemplate BuildVisitRowTemplate()
     {
         // The item argument is unused: each cell binds by path, so values come from the row's
@@ -47,15 +38,15 @@ public partial class CustomerFileView : UserControl
         };
         row.Classes.Add("tr");
 
-        var number = NumberCell("Number", 0);
+        var number = NumberCell("Seq", 0);
         row.Children.Add(number);
 
-        var date = NumberCell("Date", 1);
+        var date = NumberCell("Due", 1);
         date.FontWeight = FontWeight.Normal;
         date.HorizontalAlignment = HorizontalAlignment.Right;
         row.Children.Add(date);
 
-        var total = NumberCell("Total", 2);
+        var total = NumberCell("Amount", 2);
         total.HorizontalAlignment = HorizontalAlignment.Right;
         row.Children.Add(total);
 
@@ -63,7 +54,7 @@ public partial class CustomerFileView : UserControl
         paid.HorizontalAlignment = HorizontalAlignment.Right;
         row.Children.Add(paid);
 
-        var balance = NumberCell("Balance", 4);
+        var balance = NumberCell("Remaining", 4);
         balance.HorizontalAlignment = HorizontalAlignment.Right;
         row.Children.Add(balance);
 
@@ -75,7 +66,7 @@ public partial class CustomerFileView : UserControl
         status.Bind(StatusBadge.StatusProperty, new Binding("Status"));
         row.Children.Add(status);
 
-        var time = NumberCell("Time", 6);
+        var time = NumberCell("PaidOn", 6);
         time.FontWeight = FontWeight.Normal;
         // A missing key or a non-brush value gives null through the as cast.
         time.Foreground = this.FindResource("Ink2") as IBrush;
@@ -84,7 +75,7 @@ public partial class CustomerFileView : UserControl
 
         var summary = new TextBlock();
         Grid.SetColumn(summary, 7);
-        summary.Bind(TextBlock.TextProperty, new Binding("Summary"));
+        summary.Bind(TextBlock.TextProperty, new Binding("Source"));
         summary.Foreground = this.FindResource("Ink2") as IBrush;
         // Trimming keeps a long summary inside the last column.
         summary.TextTrimming = TextTrimming.CharacterEllipsis;

@@ -12,12 +12,7 @@ namespace MelroLix.Desktop.Views;
 
 public partial class CustomerFileView : UserControl
 {
-    public CustomerFileView()
-    {
-        InitializeComponent();
-    }
-
-    private partial class XamlClosure_13
+    internal partial class XamlClosure_13
     {
         /// <summary>
         /// Builds one entry card. Every binding here resolves against the card's data context, so
@@ -32,7 +27,7 @@ public partial class CustomerFileView : UserControl
                 Padding = new Thickness(13, 10, 13, 10),
                 Margin = new Thickness(0, 0, 10, 10)
             };
-            card.Bind(Border.BackgroundProperty, new Binding("CardBackground"));
+            card.Bind(Border.BackgroundProperty, new Binding("CardBg"));
             // Following the resource rather than reading it once lets the border update when the
             // "Line" resource changes, such as on a theme switch.
             card.Bind(Border.BorderBrushProperty, card.GetResourceObservable("Line"));
@@ -50,7 +45,7 @@ public partial class CustomerFileView : UserControl
                 CornerRadius = new CornerRadius(10),
                 VerticalAlignment = VerticalAlignment.Center
             };
-            iconHolder.Bind(Border.BackgroundProperty, new Binding("IconBackground"));
+            iconHolder.Bind(Border.BackgroundProperty, new Binding("IconBg"));
             layout.Children.Add(iconHolder);
 
             var icon = new Icon
@@ -58,8 +53,8 @@ public partial class CustomerFileView : UserControl
                 Width = 18,
                 Height = 18
             };
-            icon.Bind(Icon.KindProperty, new Binding("IconKind"));
-            icon.Bind(Icon.ForegroundProperty, new Binding("IconForeground"));
+            icon.Bind(Icon.KindProperty, new Binding("Icon"));
+            icon.Bind(Icon.ForegroundProperty, new Binding("IconFg"));
             iconHolder.Child = icon;
 
             var details = new StackPanel
@@ -83,7 +78,7 @@ public partial class CustomerFileView : UserControl
             {
                 TextWrapping = TextWrapping.Wrap
             };
-            description.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+            description.Bind(TextBlock.TextProperty, new Binding("Meta"));
             description.Classes.Add("small");
             details.Children.Add(description);
 
@@ -102,7 +97,7 @@ public partial class CustomerFileView : UserControl
                 HorizontalAlignment = HorizontalAlignment.Left
             };
             amount.Bind(TextBlock.TextProperty, new Binding("Amount"));
-            amount.Bind(TextBlock.ForegroundProperty, new Binding("AmountForeground"));
+            amount.Bind(TextBlock.ForegroundProperty, new Binding("AmountFg"));
             amountPanel.Children.Add(amount);
 
             var period = new TextBlock

@@ -14,7 +14,7 @@ namespace MelroLix.Desktop.Views;
 
 public partial class CustomerFileView : UserControl
 {
-    private partial class XamlClosure_13
+    internal partial class XamlClosure_13
     {
         /// <summary>
         /// Builds one step card; every Binding path resolves against the item's DataContext, so
@@ -32,9 +32,9 @@ public partial class CustomerFileView : UserControl
                 RadiusY = 11,
                 StrokeThickness = 1
             };
-            card.Bind(Shape.FillProperty, new Binding("CardFill"));
-            card.Bind(Shape.StrokeProperty, new Binding("CardStroke"));
-            card.Bind(Shape.StrokeDashArrayProperty, new Binding("CardDashArray"));
+            card.Bind(Shape.FillProperty, new Binding("CellBg"));
+            card.Bind(Shape.StrokeProperty, new Binding("CellStroke"));
+            card.Bind(Shape.StrokeDashArrayProperty, new Binding("CellDash"));
             root.Children.Add(card);
 
             var content = new StackPanel { Margin = new Thickness(2, 8, 2, 8) };
@@ -46,7 +46,7 @@ public partial class CustomerFileView : UserControl
                 FontWeight = FontWeight.SemiBold,
                 HorizontalAlignment = HorizontalAlignment.Center
             };
-            stepLabel.Bind(TextBlock.TextProperty, new Binding("StepLabel"));
+            stepLabel.Bind(TextBlock.TextProperty, new Binding("Label"));
             // The brush follows the "Muted" resource, so it updates if the resource changes, such
             // as on a theme switch.
             stepLabel.Bind(TextBlock.ForegroundProperty, stepLabel.GetResourceObservable("Muted"));
@@ -61,8 +61,8 @@ public partial class CustomerFileView : UserControl
                 Margin = new Thickness(0, 6, 0, 5),
                 HorizontalAlignment = HorizontalAlignment.Center
             };
-            iconCircle.Bind(Border.BackgroundProperty, new Binding("IconBackground"));
-            iconCircle.Bind(Border.BorderBrushProperty, new Binding("IconBorder"));
+            iconCircle.Bind(Border.BackgroundProperty, new Binding("CircleBg"));
+            iconCircle.Bind(Border.BorderBrushProperty, new Binding("CircleBorder"));
             content.Children.Add(iconCircle);
 
             var icon = new Icon
@@ -71,8 +71,8 @@ public partial class CustomerFileView : UserControl
                 Height = 15,
                 StrokeWidth = 2.4
             };
-            icon.Bind(Icon.KindProperty, new Binding("IconKind"));
-            icon.Bind(Icon.ForegroundProperty, new Binding("IconForeground"));
+            icon.Bind(Icon.KindProperty, new Binding("Icon"));
+            icon.Bind(Icon.ForegroundProperty, new Binding("CircleFg"));
             iconCircle.Child = icon;
 
             var title = new TextBlock
@@ -82,8 +82,8 @@ public partial class CustomerFileView : UserControl
                 HorizontalAlignment = HorizontalAlignment.Center,
                 FlowDirection = FlowDirection.LeftToRight
             };
-            title.Bind(TextBlock.TextProperty, new Binding("Title"));
-            title.Bind(TextBlock.ForegroundProperty, new Binding("TitleForeground"));
+            title.Bind(TextBlock.TextProperty, new Binding("Amount"));
+            title.Bind(TextBlock.ForegroundProperty, new Binding("AmountFg"));
             content.Children.Add(title);
 
             var description = new TextBlock
@@ -95,7 +95,7 @@ public partial class CustomerFileView : UserControl
                 LineHeight = 13,
                 Margin = new Thickness(0, 1, 0, 0)
             };
-            description.Bind(TextBlock.TextProperty, new Binding("Description"));
+            description.Bind(TextBlock.TextProperty, new Binding("Caption"));
             description.Bind(TextBlock.ForegroundProperty, description.GetResourceObservable("Muted"));
             content.Children.Add(description);
 
@@ -110,7 +110,7 @@ public partial class CustomerFileView : UserControl
             };
             activeBar.Bind(Border.BackgroundProperty, activeBar.GetResourceObservable("Blue500"));
             // Only the current step shows the bar.
-            activeBar.Bind(Visual.IsVisibleProperty, new Binding("IsCurrent"));
+            activeBar.Bind(Visual.IsVisibleProperty, new Binding("IsNow"));
             root.Children.Add(activeBar);
 
             return root;

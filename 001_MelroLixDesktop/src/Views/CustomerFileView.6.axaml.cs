@@ -6,7 +6,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using MelroLix.Desktop.Controls;
-using MelroLix.Desktop.Infrastructure;
 
 namespace MelroLix.Desktop.Views;
 
@@ -14,10 +13,9 @@ namespace MelroLix.Desktop.Views;
 // on-hand and status.
 public partial class CustomerFileView : UserControl
 {
-    public CustomerFileView() => InitializeComponent();
 
     // One line of the sheet: unit, quantities, status, matched item and code.
-    private static Control BuildLineRow()
+    internal static Control BuildLineRow()
     {
         // Seven star-sized columns totalling 8.2 stars, so the status column (2*) gets about 24%
         // of the free width. Column indices 0 to 6 used below must stay in step with this list.
@@ -32,25 +30,25 @@ public partial class CustomerFileView : UserControl
         var unit = new TextBlock { FontSize = 12.5 };
         // Bindings are by property name against the row's DataContext, so renaming a property on
         // the line model silently leaves the cell empty.
-        unit.Bind(TextBlock.TextProperty, new Binding("Unit"));
+        unit.Bind(TextBlock.TextProperty, new Binding("Month"));
         grid.Children.Add(unit);
 
         var fileQty = new TextBlock { FontSize = 12.5, HorizontalAlignment = HorizontalAlignment.Right };
         fileQty.Classes.Add("num");
         Grid.SetColumn(fileQty, 1);
-        fileQty.Bind(TextBlock.TextProperty, new Binding("FileQty"));
+        fileQty.Bind(TextBlock.TextProperty, new Binding("Reference"));
         grid.Children.Add(fileQty);
 
         var onHand = new TextBlock { FontSize = 12.5, HorizontalAlignment = HorizontalAlignment.Right };
         onHand.Classes.Add("num");
         Grid.SetColumn(onHand, 2);
-        onHand.Bind(TextBlock.TextProperty, new Binding("OnHand"));
+        onHand.Bind(TextBlock.TextProperty, new Binding("Amount"));
         grid.Children.Add(onHand);
 
         var status = new StatusBadge { Margin = new Thickness(12, 0, 12, 0) };
         Grid.SetColumn(status, 3);
-        status.Bind(StatusBadge.StatusProperty, new Binding("Status"));
-        status.Bind(StatusBadge.TextProperty, new Binding("Match.Label"));
+        status.Bind(StatusBadge.StatusProperty, new Binding("BadgeStatus"));
+        status.Bind(StatusBadge.TextProperty, new Binding("BadgeText"));
         grid.Children.Add(status);
 
         var matchedQty = new TextBlock
@@ -61,7 +59,7 @@ public partial class CustomerFileView : UserControl
         };
         matchedQty.Classes.Add("num");
         Grid.SetColumn(matchedQty, 4);
-        matchedQty.Bind(TextBlock.TextProperty, new Binding("MatchedQty"));
+        matchedQty.Bind(TextBlock.TextProperty, new Binding("Day"));
         grid.Children.Add(matchedQty);
 
         // A Panel stacks its children in the same cell. IsMatched, IsPartialMatch and IsUnmatched
@@ -74,7 +72,7 @@ public partial class CustomerFileView : UserControl
         Grid.SetColumn(match, 5);
 
         var matched = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 5 };
-        matched.Bind(Visual.IsVisibleProperty, new Binding("IsMatched"));
+        matched.Bind(Visual.IsVisibleProperty, new Binding("InAccounts"));
         var linkIcon = new Icon { Kind = "link-2", Width = 14, Height = 14 };
         UseResource(linkIcon, Icon.ForegroundProperty, "Ok");
         matched.Children.Add(linkIcon);
@@ -85,7 +83,7 @@ public partial class CustomerFileView : UserControl
             Margin = new Thickness(0),
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        matchedName.Bind(TextBlock.TextProperty, new Binding("Match.ItemName"));
+        matchedName.Bind(TextBlock.TextProperty, new Binding("A.AccountsLabel"));
         UseResource(matchedName, TextBlock.ForegroundProperty, "Ok");
         matched.Children.Add(matchedName);
         match.Children.Add(matched);
@@ -96,15 +94,15 @@ public partial class CustomerFileView : UserControl
             Margin = new Thickness(0),
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        partialName.Bind(TextBlock.TextProperty, new Binding("Match.ItemName"));
-        partialName.Bind(Visual.IsVisibleProperty, new Binding("IsPartialMatch"));
+        partialName.Bind(TextBlock.TextProperty, new Binding("A.AccountsLabel"));
+        partialName.Bind(Visual.IsVisibleProperty, new Binding("NotInAccounts"));
         UseResource(partialName, TextBlock.ForegroundProperty, "Part");
         // The name is trimmed with an ellipsis, so the tooltip carries the full text.
-        partialName.Bind(ToolTip.TipProperty, new Binding("Match.ItemName"));
+        partialName.Bind(ToolTip.TipProperty, new Binding("A.AccountsLabel"));
         match.Children.Add(partialName);
 
         var unmatched = new TextBlock { Text = "—", Margin = new Thickness(0) };
-        unmatched.Bind(Visual.IsVisibleProperty, new Binding("IsUnmatched"));
+        unmatched.Bind(Visual.IsVisibleProperty, new Binding("NoAccounts"));
         UseResource(unmatched, TextBlock.ForegroundProperty, "Muted");
         match.Children.Add(unmatched);
         grid.Children.Add(match);
@@ -127,7 +125,7 @@ public partial class CustomerFileView : UserControl
             Margin = new Thickness(0),
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        code.Bind(TextBlock.TextProperty, new Binding("Code"));
+        code.Bind(TextBlock.TextProperty, new Binding("File"));
         UseResource(code, TextBlock.ForegroundProperty, "Muted");
         codeCell.Children.Add(code);
 
@@ -146,7 +144,7 @@ public partial class CustomerFileView : UserControl
             Margin = new Thickness(0),
             FlowDirection = FlowDirection.LeftToRight
         };
-        copiesText.Bind(TextBlock.TextProperty, new Binding("CopiesLabel"));
+        copiesText.Bind(TextBlock.TextProperty, new Binding("Copies"));
         UseResource(copiesText, TextBlock.ForegroundProperty, "Ink2");
         copies.Child = copiesText;
         codeCell.Children.Add(copies);

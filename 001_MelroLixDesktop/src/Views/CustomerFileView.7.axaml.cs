@@ -46,7 +46,7 @@ namespace MelroLix.Desktop.Views
                     HorizontalAlignment = HorizontalAlignment.Right
                 };
                 Grid.SetColumn(paid, 1);
-                paid.Bind(TextBlock.TextProperty, new Binding("Paid"));
+                paid.Bind(TextBlock.TextProperty, new Binding("Source"));
                 paid.Classes.Add("num");
                 grid.Children.Add(paid);
 
@@ -57,7 +57,7 @@ namespace MelroLix.Desktop.Views
 
                 var note = new TextBlock();
                 Grid.SetColumn(note, 3);
-                note.Bind(TextBlock.TextProperty, new Binding("Note"));
+                note.Bind(TextBlock.TextProperty, new Binding("Reference"));
                 note.Classes.Add("small");
                 grid.Children.Add(note);
 
@@ -107,11 +107,11 @@ namespace MelroLix.Desktop.Views
                 {
                     FontWeight = FontWeight.Bold
                 };
-                title.Bind(TextBlock.TextProperty, new Binding("Title"));
+                title.Bind(TextBlock.TextProperty, new Binding("Label"));
                 texts.Children.Add(title);
 
                 var subtitle = new TextBlock();
-                subtitle.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+                subtitle.Bind(TextBlock.TextProperty, new Binding("Meta"));
                 subtitle.Classes.Add("small");
                 texts.Children.Add(subtitle);
 

@@ -1,14 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.Json;
-using MelroLix.Contracts.Dtos.Customers;
-using MelroLix.Contracts.Dtos.Invoices;
-using MelroLix.Contracts.Dtos.Payments;
-using MelroLix.Contracts.Dtos.Prescriptions;
-using MelroLix.Contracts.Dtos.Repairs;
-using MelroLix.Contracts.Dtos.VisionProfiles;
 using MelroLix.Desktop;
-using MelroLix.Desktop.Api;
 using MelroLix.Desktop.Controls;
 using Avalonia;
 using Avalonia.Controls;
@@ -24,12 +17,7 @@ namespace MelroLix.Desktop.Views;
 
 public partial class CustomerFileView : UserControl
 {
-    public CustomerFileView()
-    {
-        InitializeComponent();
-    }
-
-    private static class ItemTemplates
+    internal static class ItemTemplates
     {
         public static Control BuildSegmentBar()
         {
@@ -48,7 +36,7 @@ public partial class CustomerFileView : UserControl
         public static Control BuildItemButton()
         {
             var button = new Button();
-            button.Bind(Button.CommandProperty, new Binding("OpenCommand"));
+            button.Bind(Button.CommandProperty, new Binding("SelectCommand"));
             button.Padding = new Thickness(14, 12, 14, 12);
             button.Margin = new Thickness(0, 10, 0, 0);
             button.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -76,17 +64,17 @@ public partial class CustomerFileView : UserControl
                 FlowDirection = FlowDirection.LeftToRight,
                 HorizontalAlignment = HorizontalAlignment.Right
             };
-            title.Bind(TextBlock.TextProperty, new Binding("Customer.Name"));
+            title.Bind(TextBlock.TextProperty, new Binding("Invoice.Description"));
             header.Children.Add(title);
 
             var badge = new StatusBadge();
             Grid.SetColumn(badge, 1);
-            badge.Bind(StatusBadge.StatusProperty, new Binding("Status"));
-            badge.Bind(StatusBadge.TextProperty, new Binding("StatusText"));
+            badge.Bind(StatusBadge.StatusProperty, new Binding("BadgeStatus"));
+            badge.Bind(StatusBadge.TextProperty, new Binding("BadgeText"));
             header.Children.Add(badge);
 
             var subtitle = new TextBlock { Margin = new Thickness(0, 2, 0, 0) };
-            subtitle.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+            subtitle.Bind(TextBlock.TextProperty, new Binding("Meta"));
             subtitle.Classes.Add("small");
 
             // With Maximum at 100, Progress reads as a percentage: a Progress of 45 fills 45% of
@@ -104,7 +92,7 @@ public partial class CustomerFileView : UserControl
 
             var footer = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
             var stage = new TextBlock();
-            stage.Bind(TextBlock.TextProperty, new Binding("StageText"));
+            stage.Bind(TextBlock.TextProperty, new Binding("PaidText"));
             stage.Classes.Add("small");
             footer.Children.Add(stage);
 
@@ -112,7 +100,7 @@ public partial class CustomerFileView : UserControl
             // surrounding direction.
             var date = new TextBlock { FlowDirection = FlowDirection.LeftToRight };
             Grid.SetColumn(date, 1);
-            date.Bind(TextBlock.TextProperty, new Binding("DateText"));
+            date.Bind(TextBlock.TextProperty, new Binding("Count"));
             date.Classes.Add("small");
             footer.Children.Add(date);
 
