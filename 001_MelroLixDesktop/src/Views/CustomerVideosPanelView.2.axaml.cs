@@ -517,11 +517,11 @@ public partial class CustomerVideosPanelView : UserControl
         // neighbours end up 8 apart (4 + 4) with both outer edges flush.
         var facts = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*,*,*") };
 
-        var dateValue = BoundText("Clip.DateText");
+        var dateValue = BoundText("DateText");
         dateValue.FontWeight = FontWeight.Bold;
         facts.Children.Add(Pill(BoundText("DateLabel"), dateValue, new Thickness(0, 0, 4, 0)));
 
-        var durationValue = BoundText("Clip.DurationText");
+        var durationValue = BoundText("DurationText");
         durationValue.FontWeight = FontWeight.Bold;
         var durationPill = Pill(BoundText("DurationLabel"), durationValue, new Thickness(4, 0, 4, 0));
         Grid.SetColumn(durationPill, 1);
@@ -645,7 +645,7 @@ public partial class CustomerVideosPanelView : UserControl
 
         var clips = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<VideoClipItem>((_, _) => BuildClipRow())
+            ItemTemplate = new FuncDataTemplate<VideoClipItem>((_, _) => (Control)XamlClosure_15.Build_1(null!))
         };
         // Clips resolves against the panel view model, since the list sits outside the details
         // stack that is rebound to Selected.

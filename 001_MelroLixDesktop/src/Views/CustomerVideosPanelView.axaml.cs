@@ -6,8 +6,8 @@ namespace MelroLix.Desktop.Views
     {
         public CustomerVideosPanelView()
         {
-            // Loads the paired AXAML layout; without it the panel stays empty.
-            InitializeComponent();
+            // The layout is built in code (BuildLayout).
+            BuildLayout();
         }
     }
 }
