@@ -38,7 +38,7 @@ public static class AfterSaleEndpoints
             Id = a.Id, No = a.No, Kind = a.Kind, KindLabel = Kinds[a.Kind], Status = a.Status, CustomerAccountId = a.CustomerId,
             CustomerName = c?.FullName ?? "", AccountNo = c?.AccountNo, InvoiceNo = inv?.No, ItemName = inv?.Lines.FirstOrDefault(l => l.Id == a.LineId)?.ItemName,
             Amount = a.Amount, Months = a.Months, Reason = a.Reason, CreatedBy = a.CreatedBy, DecidedBy = a.DecidedBy,
-            Effect = a.Status == "Pending" ? Effect(store, a) : null, Result = a.Result,
+            Effect = Effect(store, a), Result = a.Result,
         };
     }
 

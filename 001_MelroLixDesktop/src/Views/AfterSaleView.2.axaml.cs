@@ -27,7 +27,7 @@ namespace MelroLix.Desktop.Views
                 };
                 // The item's own DataContext is the record, so the command is looked up on the
                 // DataContext of the enclosing UserControl.
-                button.Bind(Button.CommandProperty, new Binding("DataContext.OpenPreviousCommand")
+                button.Bind(Button.CommandProperty, new Binding("DataContext.PickCustomerCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                     {
@@ -43,19 +43,19 @@ namespace MelroLix.Desktop.Views
                 button.Content = text;
 
                 Run clientRun = new Run { FontWeight = FontWeight.SemiBold };
-                clientRun.Bind(Run.TextProperty, new Binding("TopClientName"));
+                clientRun.Bind(Run.TextProperty, new Binding("FullName"));
                 text.Inlines.Add(clientRun);
 
                 text.Inlines.Add(new Run { Text = "  ·  " });
 
                 Run productRun = new Run();
-                productRun.Bind(Run.TextProperty, new Binding("TopProductDescription"));
+                productRun.Bind(Run.TextProperty, new Binding("AccountNo"));
                 text.Inlines.Add(productRun);
 
                 text.Inlines.Add(new Run { Text = "  ·  " });
 
                 Run totalRun = new Run();
-                totalRun.Bind(Run.TextProperty, new Binding("TotalSummary"));
+                totalRun.Bind(Run.TextProperty, new Binding("Balance"));
                 text.Inlines.Add(totalRun);
 
                 return button;
@@ -69,13 +69,13 @@ namespace MelroLix.Desktop.Views
                 TextBlock text = new TextBlock();
 
                 Run labelRun = new Run { FontWeight = FontWeight.Bold };
-                labelRun.Bind(Run.TextProperty, new Binding("RecordLabel"));
+                labelRun.Bind(Run.TextProperty, new Binding("No"));
                 text.Inlines.Add(labelRun);
 
                 text.Inlines.Add(new Run { Text = "  ·  " });
 
                 Run typeRun = new Run();
-                typeRun.Bind(Run.TextProperty, new Binding("RecordTypeArabic"));
+                typeRun.Bind(Run.TextProperty, new Binding("Description"));
                 text.Inlines.Add(typeRun);
 
                 text.Inlines.Add(new Run { Text = "  ·  متبقٍّ " });
@@ -98,13 +98,13 @@ namespace MelroLix.Desktop.Views
                 TextBlock text = new TextBlock();
 
                 Run labelRun = new Run();
-                labelRun.Bind(Run.TextProperty, new Binding("RecordLabel"));
+                labelRun.Bind(Run.TextProperty, new Binding("ItemName"));
                 text.Inlines.Add(labelRun);
 
                 text.Inlines.Add(new Run { Text = "  ·  " });
 
                 Run receiptRun = new Run();
-                receiptRun.Bind(Run.TextProperty, new Binding("ReceiptTypeArabic")
+                receiptRun.Bind(Run.TextProperty, new Binding("UnitPrice")
                 {
                     StringFormat = "\u200E{0:#,0.00} DA",
                     Mode = BindingMode.OneWay

@@ -17,6 +17,11 @@ namespace MelroLix.Desktop.Views;
 
 public partial class AfterSaleView : UserControl
 {
+    public AfterSaleView() => InitializeComponent();
+
+    /// <summary>The layout is built in code; the service provider is only handed on to the row builders, which ignore it.</summary>
+    private void InitializeComponent() => Populate(null!, this);
+
     /// <summary>
     /// Builds the whole view in code. Every binding names a view-model property as a string and
     /// resolves it against the DataContext at run time. Renaming a property on the view model
@@ -150,7 +155,7 @@ public partial class AfterSaleView : UserControl
         {
             Classes = { "primary" },
             VerticalAlignment = VerticalAlignment.Bottom,
-            [!Button.CommandProperty] = new Binding("NewRequestCommand"),
+            [!Button.CommandProperty] = new Binding("StartCreateCommand"),
             Content = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
@@ -168,7 +173,7 @@ public partial class AfterSaleView : UserControl
         // Success notice
         var noticeText = new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Notice"),
+            [!TextBlock.TextProperty] = new Binding("Toast"),
             FontWeight = FontWeight.SemiBold,
             TextWrapping = TextWrapping.Wrap
         };
@@ -181,7 +186,7 @@ public partial class AfterSaleView : UserControl
             CornerRadius = new CornerRadius(10),
             Padding = new Thickness(12, 9, 12, 9),
             Margin = new Thickness(0, 0, 0, 12),
-            [!Visual.IsVisibleProperty] = new Binding("Notice") { Converter = ObjectConverters.IsNotNull },
+            [!Visual.IsVisibleProperty] = new Binding("Toast") { Converter = ObjectConverters.IsNotNull },
             Child = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
@@ -229,7 +234,7 @@ public partial class AfterSaleView : UserControl
             Classes = { "card" },
             Padding = new Thickness(18, 16, 18, 16),
             Margin = new Thickness(0, 0, 0, 14),
-            [!Visual.IsVisibleProperty] = new Binding("IsFormOpen"),
+            [!Visual.IsVisibleProperty] = new Binding("Creating"),
             Child = formStack
         };
         // A distinct border brush sets the open form apart from the list card below it.
@@ -241,7 +246,7 @@ public partial class AfterSaleView : UserControl
         {
             Classes = { "sm" },
             Content = "إغلاق",
-            [!Button.CommandProperty] = new Binding("CloseFormCommand")
+            [!Button.CommandProperty] = new Binding("CancelCreateCommand")
         };
         Grid.SetColumn(closeButton, 1);
 
@@ -300,12 +305,12 @@ public partial class AfterSaleView : UserControl
                                     {
                                         // The pill is hidden while no customer is selected, so a
                                         // null SelectedCustomer only leaves this text empty.
-                                        [!TextBlock.TextProperty] = new Binding("SelectedCustomer.Name"),
+                                        [!TextBlock.TextProperty] = new Binding("Customer.FullName"),
                                         FontWeight = FontWeight.Bold
                                     },
                                     new TextBlock
                                     {
-                                        [!TextBlock.TextProperty] = new Binding("SelectedCustomerDetails"),
+                                        [!TextBlock.TextProperty] = new Binding("CustomerMeta"),
                                         Classes = { "small" }
                                     }
                                 }
@@ -326,14 +331,14 @@ public partial class AfterSaleView : UserControl
         // two equal columns next to the customer column.
         var invoiceColumn = new StackPanel
         {
-            [!Visual.IsVisibleProperty] = new Binding("ShowInvoicePicker"),
+            [!Visual.IsVisibleProperty] = new Binding("NeedsInvoice"),
             Children =
             {
                 FieldLabel("الفاتورة"),
                 new ComboBox
                 {
                     [!ItemsControl.ItemsSourceProperty] = new Binding("Invoices"),
-                    [!ComboBox.SelectedItemProperty] = new Binding("SelectedInvoice"),
+                    [!ComboBox.SelectedItemProperty] = new Binding("Invoice"),
                     PlaceholderText = "اختر الفاتورة",
                     ItemTemplate = new FuncDataTemplate<InvoiceSummary>((_, _) => (Control)XamlClosure_3.Build_2(serviceProvider))
                 }
@@ -391,8 +396,8 @@ public partial class AfterSaleView : UserControl
                         FieldLabel("الصنف المردود"),
                         new ComboBox
                         {
-                            [!ItemsControl.ItemsSourceProperty] = new Binding("InvoiceLines"),
-                            [!ComboBox.SelectedItemProperty] = new Binding("SelectedLine"),
+                            [!ItemsControl.ItemsSourceProperty] = new Binding("Lines"),
+                            [!ComboBox.SelectedItemProperty] = new Binding("Line"),
                             ItemTemplate = new FuncDataTemplate<InvoiceLineDto>((_, _) => (Control)XamlClosure_3.Build_3(serviceProvider))
                         }
                     }
@@ -401,7 +406,7 @@ public partial class AfterSaleView : UserControl
                 {
                     Width = 280,
                     Margin = new Thickness(0, 0, 10, 0),
-                    [!Visual.IsVisibleProperty] = new Binding("ShowAmount"),
+                    [!Visual.IsVisibleProperty] = new Binding("NeedsAmount"),
                     Children =
                     {
                         new TextBlock
@@ -416,7 +421,7 @@ public partial class AfterSaleView : UserControl
                         },
                         new TextBox
                         {
-                            [!TextBox.TextProperty] = new Binding("AmountText"),
+                            [!TextBox.TextProperty] = new Binding("Amount"),
                             FlowDirection = FlowDirection.LeftToRight
                         }
                     }
@@ -431,7 +436,7 @@ public partial class AfterSaleView : UserControl
                         FieldLabel("عدد الأقساط الجديد"),
                         new TextBox
                         {
-                            [!TextBox.TextProperty] = new Binding("InstallmentsText"),
+                            [!TextBox.TextProperty] = new Binding("Months"),
                             FlowDirection = FlowDirection.LeftToRight
                         }
                     }
@@ -446,7 +451,7 @@ public partial class AfterSaleView : UserControl
                         FieldLabel("أول استحقاق (اختياري)"),
                         new TextBox
                         {
-                            [!TextBox.TextProperty] = new Binding("FirstDueText"),
+                            [!TextBox.TextProperty] = new Binding("FirstDue"),
                             FlowDirection = FlowDirection.LeftToRight,
                             Watermark = "yyyy-MM-dd"
                         }
@@ -534,13 +539,13 @@ public partial class AfterSaleView : UserControl
                 {
                     // One-way, because the count is shown only. If Pending is null, the run stays
                     // empty rather than failing.
-                    [!Run.TextProperty] = new Binding("Pending.Count") { Mode = BindingMode.OneWay },
+                    [!Run.TextProperty] = new Binding("Data.PendingCount") { Mode = BindingMode.OneWay },
                     FontWeight = FontWeight.Bold
                 },
                 new Run { Text = " طلباً بانتظار الاعتماد · " },
                 new Run
                 {
-                    [!Run.TextProperty] = new Binding("Pending.Total") { StringFormat = "\u200E{0:#,0.00} DA", Mode = BindingMode.OneWay }
+                    [!Run.TextProperty] = new Binding("Data.PendingTotal") { StringFormat = "\u200E{0:#,0.00} DA", Mode = BindingMode.OneWay }
                 }
             }
         };
@@ -583,8 +588,8 @@ public partial class AfterSaleView : UserControl
                 {
                     Content = new ItemsControl
                     {
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("Rows"),
-                        ItemTemplate = new FuncDataTemplate<AfterSaleRow>((_, _) => (Control)XamlClosure_3.Build_4(serviceProvider))
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("Items"),
+                        ItemTemplate = new FuncDataTemplate<AfterSaleRow>((_, _) => BuildItem())
                     }
                 }
             }

@@ -47,7 +47,7 @@ public partial class AfterSaleView : UserControl
                         VerticalAlignment = VerticalAlignment.Top,
                         Child = new Icon
                         {
-                            [!Icon.KindProperty] = new Avalonia.Data.Binding("Kind"),
+                            [!Icon.KindProperty] = new Avalonia.Data.Binding("Icon"),
                             Width = 18, Height = 18,
                             Foreground = (Avalonia.Media.IBrush)Application.Current.FindResource("Primary")!,
                         },
@@ -73,17 +73,17 @@ public partial class AfterSaleView : UserControl
                                         // link class gives it text styling instead of a button
                                         // frame.
                                         Classes = { "link" },
-                                        [!Button.CommandProperty] = new Avalonia.Data.Binding("OpenCommand"),
+                                        [!Button.CommandProperty] = new Avalonia.Data.Binding("OpenCustomerCommand"),
                                         Content = new TextBlock
                                         {
-                                            [!TextBlock.TextProperty] = new Avalonia.Data.Binding("Code"),
+                                            [!TextBlock.TextProperty] = new Avalonia.Data.Binding("Title"),
                                             FontWeight = Avalonia.Media.FontWeight.Bold, FontSize = 13.5,
                                             Foreground = (Avalonia.Media.IBrush)Application.Current.FindResource("Ink")!,
                                         },
                                     },
                                     new StatusBadge
                                     {
-                                        [!StatusBadge.StatusProperty] = new Avalonia.Data.Binding("State"),
+                                        [!StatusBadge.StatusProperty] = new Avalonia.Data.Binding("O.Status"),
                                     },
                                 },
                             },
@@ -103,7 +103,7 @@ public partial class AfterSaleView : UserControl
                                     },
                                     new Avalonia.Controls.Documents.Run
                                     {
-                                        [!Avalonia.Controls.Documents.Run.TextProperty] = new Avalonia.Data.Binding("DefectReason") { Mode = Avalonia.Data.BindingMode.OneWay },
+                                        [!Avalonia.Controls.Documents.Run.TextProperty] = new Avalonia.Data.Binding("O.Reason") { Mode = Avalonia.Data.BindingMode.OneWay },
                                     },
                                 },
                             },
@@ -115,7 +115,7 @@ public partial class AfterSaleView : UserControl
                                 HorizontalAlignment = HorizontalAlignment.Left,
                                 Child = new TextBlock
                                 {
-                                    [!TextBlock.TextProperty] = new Avalonia.Data.Binding("ClaimNo"),
+                                    [!TextBlock.TextProperty] = new Avalonia.Data.Binding("O.Effect"),
                                     FontSize         = 12,
                                     Foreground       = (Avalonia.Media.IBrush)Application.Current.FindResource("Gold600")!,
                                     TextWrapping     = Avalonia.Media.TextWrapping.Wrap,
@@ -123,7 +123,7 @@ public partial class AfterSaleView : UserControl
                             },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Avalonia.Data.Binding("SubTitle"),
+                                [!TextBlock.TextProperty] = new Avalonia.Data.Binding("Meta"),
                                 Classes = { "small" },
                             },
                         },
@@ -131,7 +131,7 @@ public partial class AfterSaleView : UserControl
                     new TextBlock
                     {
                         [Grid.ColumnProperty]  = 2,
-                        [!TextBlock.TextProperty] = new Avalonia.Data.Binding("FormattedTotal"),
+                        [!TextBlock.TextProperty] = new Avalonia.Data.Binding("AmountText"),
                         FontSize      = 17, FontWeight = Avalonia.Media.FontWeight.Bold,
                         FlowDirection = Avalonia.Media.FlowDirection.LeftToRight,
                         VerticalAlignment = VerticalAlignment.Center,
@@ -159,13 +159,13 @@ public partial class AfterSaleView : UserControl
                                 Classes = { "sm", "danger" },
                                 Content = "رفض",
                                 [!Button.CommandProperty]  = new Avalonia.Data.Binding("RejectCommand"),
-                                [!Button.IsVisibleProperty] = new Avalonia.Data.Binding("CanApprove"),
+                                [!Button.IsVisibleProperty] = new Avalonia.Data.Binding("CanDecide"),
                             },
                             new Button
                             {
                                 Classes = { "sm", "primary" },
                                 [!Button.CommandProperty]  = new Avalonia.Data.Binding("ApproveCommand"),
-                                [!Button.IsVisibleProperty] = new Avalonia.Data.Binding("CanApprove"),
+                                [!Button.IsVisibleProperty] = new Avalonia.Data.Binding("CanDecide"),
                                 Content = new StackPanel
                                 {
                                     Orientation = Orientation.Horizontal, Spacing = 5,
