@@ -80,6 +80,8 @@ public partial class NewCustomerViewModel : ViewModelBase
         // The card is a stranger until its documents exist: go straight to the
         // "توثيق الملف" tab so the next step is the obvious one.
         shell.Back();
+        // The list under this form shows the new customer when the user comes back to it.
+        if (shell.Page is CustomersViewModel list) await list.LoadCommand.ExecuteAsync(null);
         shell.OpenCustomer(created.Id, "docs");
     });
 
