@@ -17,6 +17,8 @@ public static class CustomerEndpoints
         "Cash" => "نقداً", "Deduction" => "اقتطاع بريدي", "Transfer" => "تحويل", "Cheque" => "صك", _ => source,
     };
 
+    static readonly string[] MonthNames = { "جانفي", "فيفري", "مارس", "أفريل", "ماي", "جوان", "جويلية", "أوت", "سبتمبر", "أكتوبر", "نوفمبر", "ديسمبر" };
+
     static string InstallmentStatus(Store store, Installment i) =>
         i.Remaining <= 0 ? "Paid" : i.DueDate < store.Today ? "Late" : i.Paid > 0 ? "PartiallyPaid" : "Due";
 
@@ -185,7 +187,7 @@ public static class CustomerEndpoints
             var day = tries.FirstOrDefault(t => t.DeductedOn != null)?.DeductedOn;
             dto.Months.Add(new DeductionMonthCellDto
             {
-                Label = new DateTime(year, int.Parse(m[5..]), 1).ToString("MMM", new CultureInfo("ar-DZ")), Status = status, Collected = collected, Expected = expected,
+                Label = MonthNames[int.Parse(m[5..]) - 1], Status = status, Collected = collected, Expected = expected,
                 Caption = tries.Count == 0 ? "—" : string.Join(" · ", tries.Select(t => t.Outcome switch { "collected" => "مقتطع", "rejected" => "مرفوض", _ => "جزئي" })),
                 Day = day?.Day.ToString(CultureInfo.InvariantCulture),
             });
@@ -193,7 +195,7 @@ public static class CustomerEndpoints
         foreach (var a in attempts)
             dto.Attempts.Add(new DeductionAttemptDto
             {
-                Month = a.Month, MonthLabel = a.Month, Reference = a.Reference, Amount = a.Amount, Outcome = a.Outcome,
+                Month = a.Month, MonthLabel = MonthNames[int.Parse(a.Month[5..]) - 1] + " " + a.Month[..4], Reference = a.Reference, Amount = a.Amount, Outcome = a.Outcome,
                 DeductedOn = a.DeductedOn?.ToString("yyyy-MM-dd"), InAccounts = a.InAccounts, AccountsLabel = a.InAccounts ? "مسجل في الحسابات" : "",
                 FileName = a.FileName, Copies = a.Copies,
             });

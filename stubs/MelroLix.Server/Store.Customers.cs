@@ -190,7 +190,7 @@ public partial class Store
                 MonthlyAmount = inv.Installments[0].Amount
             };
             DeductionOrders.Add(order);
-            foreach (var ins in inv.Installments.Where(i => i.DueDate <= Today))
+            foreach (var ins in inv.Installments.Where(i => i.DueDate < Today))
             {
                 InstallmentPayments[(inv.Id, ins.Seq)] = (ins.DueDate, "Deduction");
                 var outcome = ins.Paid >= ins.Amount ? "collected" : "rejected";

@@ -114,7 +114,9 @@ public partial class AfterSaleViewModel : ViewModelBase
     [RelayCommand] private void Back() => shell.Back();
 
     [RelayCommand]
-    private Task LoadAsync() => RunAsync(async () =>
+    private async Task LoadAsync()
+    {
+        await RunAsync(async () =>
     {
         // The "All" filter sends an empty status.
         Data = await shell.Api.GetAsync<AfterSalePage>(
@@ -124,9 +126,10 @@ public partial class AfterSaleViewModel : ViewModelBase
         {
             Items.Add(new AfterSaleRow(d, this));
         }
-        // IsEmpty is computed, so its change has to be raised by hand.
-        OnPropertyChanged(nameof(IsEmpty));
     });
+        // IsEmpty is computed from IsBusy too, so its change is raised by hand once the run is over.
+        OnPropertyChanged(nameof(IsEmpty));
+    }
 
     partial void OnCustomerQueryChanged(String value)
         => typing.Run(SearchAsync);

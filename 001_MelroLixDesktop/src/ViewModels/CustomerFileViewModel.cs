@@ -49,6 +49,8 @@ public partial class CustomerFileViewModel : ViewModelBase
         });
         Docs = new CustomerDocsPanel(shell, id, b =>
         {
+            // The tab's count follows every upload and removal.
+            OnPropertyChanged(nameof(DocsTabText));
             // مراجعة الإدارة تتغيّر من داخل تبويب الوثائق: انعكس الشريط والقفلُ فوراً.
             if (File is null || File.Review == b.Review) return;
             File.Review = b.Review;

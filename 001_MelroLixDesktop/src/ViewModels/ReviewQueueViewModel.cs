@@ -33,12 +33,14 @@ public partial class ReviewQueueViewModel : ViewModelBase
         + $"{Items.Count(i => i.Item.Review == "NeedsInfo")} أُعيد للمحل";
 
     /// <summary>
-    /// Also depends on IsBusy, but it is only re-raised after a load.
+    /// Also depends on IsBusy, so it is re-raised once a load is over.
     /// </summary>
     public bool IsEmpty => Items.Count == 0 && !IsBusy;
 
     [RelayCommand]
-    private Task LoadAsync() => RunAsync(async () =>
+    private async Task LoadAsync()
+    {
+        await RunAsync(async () =>
     {
         var rows = await shell.Api.GetAsync<System.Collections.Generic.List<ReviewQueueItem>>(
             $"api/customers/review?status={(ShowAll ? "all" : "open")}");
@@ -47,8 +49,9 @@ public partial class ReviewQueueViewModel : ViewModelBase
         // Summary and IsEmpty are computed properties, so the view only learns of their new values
         // through these explicit notifications.
         OnPropertyChanged(nameof(Summary));
-        OnPropertyChanged(nameof(IsEmpty));
     });
+        OnPropertyChanged(nameof(IsEmpty));
+    }
 
     /// <summary>
     /// Turning ShowAll on or off refetches the queue with the matching status filter.
