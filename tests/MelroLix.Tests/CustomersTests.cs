@@ -299,8 +299,8 @@ public class CustomersTests
         await Stand.Until(() => badge.Count == null);
 
         shell.Back();
-        await queue.LoadCommand.ExecuteAsync(null);
-        Assert.Empty(queue.Items);
+        await Stand.Until(() => queue.Items.Count == 0 && !queue.IsBusy);
+        Assert.True(queue.IsEmpty);
         queue.ShowAll = true;
         await Stand.Until(() => queue.Items.Count == 1 && !queue.IsBusy);
         Assert.Equal(("Rejected", "ينقص كشف الراتب"), (queue.Items[0].Item.Review, queue.Items[0].Item.ReviewNote));

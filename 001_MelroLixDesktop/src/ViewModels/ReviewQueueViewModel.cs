@@ -21,6 +21,8 @@ public partial class ReviewQueueViewModel : ViewModelBase
         this.shell = shell;
         // The first load is not awaited; the queue fills after the constructor returns.
         _ = LoadAsync();
+        // Coming back from a file reloads the queue, so a decision taken there shows here.
+        shell.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(ShellViewModel.Page) && shell.Page == this) _ = LoadAsync(); };
     }
 
     /// <summary>
