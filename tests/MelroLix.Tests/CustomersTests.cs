@@ -135,6 +135,7 @@ public class CustomersTests
         var file = await OpenFile(shell, OnTime);
         var invoice = file.SelectedInvoice!.Id;
         var clips = stand.Store.SaleClips.Count;
+        Assert.Contains("طباعة الفاتورة", Shown(file));
         await file.PrintInvoiceCommand.ExecuteAsync(null);
         var clip = stand.Store.SaleClips.Last();
         Assert.Equal(clips + 1, stand.Store.SaleClips.Count);
