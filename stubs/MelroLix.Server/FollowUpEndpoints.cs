@@ -182,7 +182,7 @@ public static class FollowUpEndpoints
         foreach (var c in store.Customers.Where(c => c.CompanyId == company))
         {
             var due = store.Invoices.Where(i => i.CustomerId == c.Id && !i.Cancelled).SelectMany(i => i.Installments)
-                .Where(x => x.DueDate <= today && x.Remaining > 0).OrderBy(x => x.DueDate).ToList();
+                .Where(x => x.DueDate < today && x.Remaining > 0).OrderBy(x => x.DueDate).ToList();
             if (due.Count == 0) continue;
             var lastPaid = store.Payments.Where(p => p.CustomerId == c.Id).Select(p => p.Date).DefaultIfEmpty().Max();
             if (lastPaid > today.AddMonths(-Store.LateThresholdMonths)) continue;

@@ -14,9 +14,8 @@ public static class Sales
     static string Money(decimal v) => v.ToString("#,0.##", Inv) + " DA";
 
     public static IEnumerable<Invoice> InvoicesOf(Store st, Guid customerId) => st.Invoices.Where(i => i.CustomerId == customerId && !i.Cancelled);
-    public static decimal Balance(Store st, Guid customerId) => InvoicesOf(st, customerId).SelectMany(i => i.Installments).Sum(x => x.Remaining);
-    public static decimal Overdue(Store st, Guid customerId) =>
-        InvoicesOf(st, customerId).SelectMany(i => i.Installments).Where(x => x.DueDate < st.Today).Sum(x => x.Remaining);
+    public static decimal Balance(Store st, Guid customerId) => st.CustomerBalance(customerId);
+    public static decimal Overdue(Store st, Guid customerId) => st.CustomerOverdue(customerId);
 
     /// <summary>The first instalment falls on the deduction day of next month.</summary>
     public static DateOnly FirstDue(Store st, Guid companyId)

@@ -57,9 +57,10 @@ public static class ServerHost
         api.MapShell();
 
         // Customers (issue 4)
+        api.MapCustomerList(); api.MapCustomers(); api.MapSetup(); api.MapAfterSale(); api.MapCustomerClips();
 
         // Sales (issue 5)
-        api.MapSales().MapSaleSetup().MapSaleCustomerLookup();
+        api.MapSales();
 
         // Finance: deductions (issue 6)
         api.MapDeductions();

@@ -22,27 +22,6 @@ public static class ShellEndpoints
 {
     public static RouteGroupBuilder MapShell(this RouteGroupBuilder api)
     {
-        api.MapGet("customers", (Session s, Store store, int? page, int? pageSize, string? q) =>
-        {
-            var size = Math.Clamp(pageSize ?? 30, 1, 100);
-            var skip = (Math.Max(1, page ?? 1) - 1) * size;
-            lock (store.Sync)
-            {
-                var found = store.Customers.Where(c => c.CompanyId == s.CompanyId && Matches(c, q?.Trim() ?? ""))
-                    .OrderBy(c => c.FullName).ToList();
-                return new PagedResult<CustomerListItem>
-                {
-                    Items = found.Skip(skip).Take(size).Select(c => ListItem(store, c)).ToList(),
-                    Total = found.Count,
-                };
-            }
-        });
-
-        api.MapGet("customers/review/count", (Session s, Store store) =>
-        {
-            lock (store.Sync) return store.Customers.Count(c => c.CompanyId == s.CompanyId && c.Review == "Pending");
-        }).Need("customers.approve");
-
         api.MapGet("dashboard", (Session s, Store store) =>
         {
             lock (store.Sync) return Dashboard(store, s);
@@ -103,35 +82,6 @@ public static class ShellEndpoints
                 [[x.Code, x.Phone, x.Address, Money(x.Balance)]])
             : null;
         return api;
-    }
-
-    private static bool Matches(Customer c, string q)
-    {
-        if (q.Length == 0) return true;
-        if (c.FullName.Contains(q, StringComparison.CurrentCultureIgnoreCase) || c.AccountNo.Contains(q)) return true;
-        var digits = new string(q.Where(char.IsDigit).ToArray());
-        return digits.Length > 0 && digits.Length == q.Count(ch => !char.IsWhiteSpace(ch))
-            && new string((c.Phone ?? "").Where(char.IsDigit).ToArray()).Contains(digits);
-    }
-
-    /// <summary>The customer's open instalments (of invoices not cancelled). Call under the lock.</summary>
-    private static IEnumerable<Installment> OpenInstallments(Store store, Guid customerId) =>
-        store.Invoices.Where(i => i.CustomerId == customerId && !i.Cancelled).SelectMany(i => i.Installments).Where(x => x.Remaining > 0);
-
-    private static decimal Balance(Store store, Guid customerId) => OpenInstallments(store, customerId).Sum(x => x.Remaining);
-
-    /// <summary>What fell due before today and is still unpaid.</summary>
-    private static decimal Overdue(Store store, Guid customerId) => OpenInstallments(store, customerId).Where(x => x.DueDate < store.Today).Sum(x => x.Remaining);
-
-    private static CustomerListItem ListItem(Store store, Customer c)
-    {
-        var overdue = Overdue(store, c.Id);
-        return new CustomerListItem
-        {
-            Id = c.Id, FullName = c.FullName, AccountNo = c.AccountNo, Phone = c.Phone, EmployerName = c.EmployerName,
-            AreaName = c.AreaName, Balance = Balance(store, c.Id), Overdue = overdue,
-            Status = overdue > 0 ? "Late" : "Regular", StatusLabel = overdue > 0 ? "متأخر" : "منتظم",
-        };
     }
 
     private static ShopDto ToDto(Shop x) => new()
@@ -215,7 +165,7 @@ public static class ShellEndpoints
             "<h2>الدفعات</h2>" + Table(["التاريخ", "المبلغ", "المصدر"],
                 store.Payments.Where(p => p.CustomerId == c.Id).OrderBy(p => p.Date)
                     .Select(p => new object?[] { p.Date.ToString("yyyy-MM-dd"), Money(p.Amount), p.Source })) +
-            $"<p>الرصيد المتبقي: {H(Money(Balance(store, c.Id)))} · منه متأخر: {H(Money(Overdue(store, c.Id)))}</p>";
+            $"<p>الرصيد المتبقي: {H(Money(store.CustomerBalance(c.Id)))} · منه متأخر: {H(Money(store.CustomerOverdue(c.Id)))}</p>";
     }
 
     private static string InvoicePage(Store store, Invoice i) =>

@@ -2,13 +2,6 @@
 // files and bank/postal statements, each line matched to a customer by its deduction account (or suggested by name).
 namespace MelroLix.Server;
 
-public class PostalAccount
-{
-    public Guid Id { get; set; }
-    public Guid CompanyId { get; set; }
-    public string Name { get; set; } = "";
-}
-
 public class DeductionBatch
 {
     public Guid Id { get; set; }
@@ -50,7 +43,6 @@ public class DeductionLine
 
 public partial class Store
 {
-    public List<PostalAccount> PostalAccounts { get; } = new();
     public List<DeductionBatch> DeductionBatches { get; } = new();
 
     public static readonly string[] MonthNames =
@@ -60,9 +52,6 @@ public partial class Store
 
     private void SeedDeductions()
     {
-        PostalAccounts.Add(new PostalAccount { Id = SeedIds.Id(12, 1), CompanyId = SeedIds.Company1, Name = "CCP Alger Centre" });
-        PostalAccounts.Add(new PostalAccount { Id = SeedIds.Id(12, 2), CompanyId = SeedIds.Company1, Name = "CCP Oran" });
-        PostalAccounts.Add(new PostalAccount { Id = SeedIds.Id(12, 3), CompanyId = SeedIds.Company2, Name = "CCP Constantine" });
 
         // Last month's file is approved; this month's waits for review. Each line is the customer's instalment due that
         // month as the post office reported it.

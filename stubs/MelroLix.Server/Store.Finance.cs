@@ -249,7 +249,7 @@ public partial class Store
 
     /// <summary>Instalments the customer should have paid by today and did not.</summary>
     public decimal CustomerOverdue(Guid customer) => Invoices.Where(i => i.CustomerId == customer && !i.Cancelled)
-        .SelectMany(i => i.Installments).Where(x => x.DueDate <= Today).Sum(x => x.Remaining);
+        .SelectMany(i => i.Installments).Where(x => x.DueDate < Today).Sum(x => x.Remaining);
 
     public decimal CustomerBalance(Guid customer) => Invoices.Where(i => i.CustomerId == customer && !i.Cancelled)
         .SelectMany(i => i.Installments).Sum(x => x.Remaining);

@@ -35,6 +35,7 @@ public partial class Store
         SeedShell();
 
         // Customers (issue 4)
+        SeedCustomers();
 
         // Sales (issue 5)
         SeedSales();

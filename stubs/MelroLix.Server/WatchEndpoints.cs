@@ -139,26 +139,6 @@ public static class WatchEndpoints
     /// <summary>Keep and fetch a watch clip. When the cameras area's clip store lands, these answer from it instead.</summary>
     public static RouteGroupBuilder MapWatchClips(this RouteGroupBuilder api)
     {
-        api.MapPost("videos/{id:guid}/keep", (Guid id, bool keep, Session s, Store store) =>
-        {
-            lock (store.Sync)
-            {
-                var c = store.WatchClips.FirstOrDefault(x => x.Id == id && store.Shop(x.ShopId)?.CompanyId == s.CompanyId);
-                if (c == null) return Err.NotFound("المقطع غير موجود.");
-                c.Keep = keep;
-                return Results.Ok(ClipDto(store, c));
-            }
-        });
-
-        api.MapGet("videos/{id:guid}/file", (Guid id, Session s, Store store) =>
-        {
-            lock (store.Sync)
-            {
-                var c = store.WatchClips.FirstOrDefault(x => x.Id == id && store.Shop(x.ShopId)?.CompanyId == s.CompanyId);
-                if (c == null) return Err.NotFound("المقطع غير موجود.");
-                return c.Bytes == null ? Err.Of(409, "not_ready", "المقطع لم يصل بعد.") : Results.Bytes(c.Bytes, "video/mp4");
-            }
-        });
         return api;
     }
 

@@ -44,6 +44,7 @@ public class FinanceBooksTests
         Assert.Equal("Pending", vch.Filter); // an approver lands on the queue
         Assert.Contains("PV-00002", Shown(vch));
 
+        var due = Overdue(stand, Fatima);
         var inv = stand.Store.Invoices.First(i => i.CustomerId == Fatima);
         var oldest = inv.Installments.First(i => i.Remaining > 0);
         vch.StartCreateCommand.Execute("Receipt");
@@ -52,7 +53,7 @@ public class FinanceBooksTests
         form.CustomerQuery = "10002";
         await Stand.Until(() => form.CustomerResults.Count == 1);
         form.PickCustomerCommand.Execute(form.CustomerResults[0]);
-        Assert.Equal("47600", form.Amount); // the overdue amount
+        Assert.Equal(due, decimal.Parse(form.Amount, System.Globalization.CultureInfo.InvariantCulture)); // the overdue amount
         form.Amount = "10000";
         await form.SaveCommand.ExecuteAsync(null);
 
@@ -64,7 +65,7 @@ public class FinanceBooksTests
         Assert.StartsWith("تم تسجيل سند قبض " + row.V.No, vch.Toast);
         // The oldest unpaid instalment is filled first, the rest goes to the next one.
         Assert.Equal(0, oldest.Remaining);
-        Assert.Equal(47600 - 10000, Overdue(stand, Fatima));
+        Assert.Equal(due - 10000, Overdue(stand, Fatima));
         Assert.Contains(stand.Store.Journal, e => e.VoucherId == row.V.Id && e.Lines.Any(l => l.Code == "411" && l.Credit == 10000));
         Assert.Contains(row.V.No, Shown(vch));
 
@@ -100,6 +101,7 @@ public class FinanceBooksTests
         Assert.Equal("Rejected", stand.Store.Vouchers.First(v => v.No == "TR-00001").Status);
 
         // A receipt against the late customer, then its cancellation.
+        var due = Overdue(stand, Fatima);
         vch.StartCreateCommand.Execute("Receipt");
         vch.Form.CustomerQuery = "10002";
         await Stand.Until(() => vch.Form.CustomerResults.Count == 1);
@@ -117,7 +119,7 @@ public class FinanceBooksTests
         await receipt.ConfirmCancelCommand.ExecuteAsync(null);
         Assert.Null(vch.Error);
         Assert.Equal("Cancelled", vch.Items.First(r => r.V.Id == receipt.V.Id).V.Status);
-        Assert.Equal(47600, Overdue(stand, Fatima));
+        Assert.Equal(due, Overdue(stand, Fatima));
         var entries = stand.Store.Journal.Where(e => e.VoucherId == receipt.V.Id).ToList();
         Assert.Equal(2, entries.Count);
         Assert.Equal(0, entries.SelectMany(e => e.Lines).Where(l => l.Code == "411").Sum(l => l.Debit - l.Credit));

@@ -202,7 +202,7 @@ public class ReconcileTests
         Assert.False(vm.Importing);
         Assert.Equal(11000, vm.Month!.Collected.Amount + vm.Month.Rejected.Amount);
         Assert.Equal(1, vm.Month.RejectedLines);
-        Assert.Equal(SeedIds.Id(12, 2), stand.Store.DeductionBatches.Last().PostalAccountId);
+        Assert.Equal(stand.Store.PostalAccounts.Single(p => p.Name == "CCP Oran").Id, stand.Store.DeductionBatches.Last().PostalAccountId);
         w.Close();
     }
 

@@ -384,7 +384,7 @@ public class StaffTests
         await tile.KeepCommand.ExecuteAsync(null);
         Assert.True(clip.Keep);
         await tile.PlayCommand.ExecuteAsync(null);
-        Assert.Equal(clip.Bytes, File.ReadAllBytes(Path.Combine(Path.GetTempPath(), $"melrolix-clip-{clip.Id:N}.mp4")));
+        Assert.Equal(clip.Bytes, File.ReadAllBytes(Path.Combine(Path.GetTempPath(), "MelroLix-Clips", $"{clip.Id:N}.mp4")));
 
         var first = vm.Selected!;
         vm.Note = "تحقق مع زبون";

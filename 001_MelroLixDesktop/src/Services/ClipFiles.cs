@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading.Tasks;
 using MelroLix.Contracts;
 
@@ -11,12 +12,14 @@ namespace MelroLix.Desktop.Services;
 /// </summary>
 public static class ClipFiles
 {
-    /// <summary>The clip's file in the temp folder, downloaded unless already there (or refresh asks again).</summary>
+    /// <summary>The clip's file in the temp folder, downloaded when missing or when refresh is asked.</summary>
     public static async Task<string> FetchAsync(ApiClient api, VideoClipDto clip, bool refresh)
     {
-        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"melrolix-clip-{clip.Id:N}.mp4");
-        if (refresh || !System.IO.File.Exists(path))
-            await System.IO.File.WriteAllBytesAsync(path, await api.GetBytesAsync($"api/videos/{clip.Id}/file"));
+        var dir = Path.Combine(Path.GetTempPath(), "MelroLix-Clips");
+        Directory.CreateDirectory(dir);
+        var path = Path.Combine(dir, $"{clip.Id:N}.mp4");
+        if (refresh || !File.Exists(path))
+            await File.WriteAllBytesAsync(path, await api.GetBytesAsync($"api/videos/{clip.Id}/file"));
         return path;
     }
 

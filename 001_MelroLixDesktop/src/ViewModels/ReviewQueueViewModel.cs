@@ -21,6 +21,8 @@ public partial class ReviewQueueViewModel : ViewModelBase
         this.shell = shell;
         // The first load is not awaited; the queue fills after the constructor returns.
         _ = LoadAsync();
+        // Coming back from a file reloads the queue, so a decision taken there shows here.
+        shell.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(ShellViewModel.Page) && shell.Page == this) _ = LoadAsync(); };
     }
 
     /// <summary>
@@ -33,12 +35,14 @@ public partial class ReviewQueueViewModel : ViewModelBase
         + $"{Items.Count(i => i.Item.Review == "NeedsInfo")} أُعيد للمحل";
 
     /// <summary>
-    /// Also depends on IsBusy, but it is only re-raised after a load.
+    /// Also depends on IsBusy, so it is re-raised once a load is over.
     /// </summary>
     public bool IsEmpty => Items.Count == 0 && !IsBusy;
 
     [RelayCommand]
-    private Task LoadAsync() => RunAsync(async () =>
+    private async Task LoadAsync()
+    {
+        await RunAsync(async () =>
     {
         var rows = await shell.Api.GetAsync<System.Collections.Generic.List<ReviewQueueItem>>(
             $"api/customers/review?status={(ShowAll ? "all" : "open")}");
@@ -47,8 +51,9 @@ public partial class ReviewQueueViewModel : ViewModelBase
         // Summary and IsEmpty are computed properties, so the view only learns of their new values
         // through these explicit notifications.
         OnPropertyChanged(nameof(Summary));
-        OnPropertyChanged(nameof(IsEmpty));
     });
+        OnPropertyChanged(nameof(IsEmpty));
+    }
 
     /// <summary>
     /// Turning ShowAll on or off refetches the queue with the matching status filter.
