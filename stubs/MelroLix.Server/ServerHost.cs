@@ -70,6 +70,7 @@ public static class ServerHost
         // Staff (issue 8)
 
         // Shops and cameras (issue 9)
+        api.MapCameras();
 
         return app;
     }

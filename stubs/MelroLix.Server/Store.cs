@@ -48,6 +48,7 @@ public partial class Store
         // Staff (issue 8)
 
         // Shops and cameras (issue 9)
+        SeedCameras();
     }
 
     /// <summary>Next number of a series ("invoice", "voucher", ...), for document numbers. Call under the lock.</summary>

@@ -14,6 +14,10 @@ namespace MelroLix.Desktop.Services
         /// A value saved in the settings file overrides this default on load.
         /// </summary>
         public string ServerUrl { get; set; } = DefaultServerUrl;
+        /// <summary>The map's tiles and place search ({MapUrl}/tiles/z/x/y.png, {MapUrl}/search?q=); blank: the
+        /// server's own (api/maps).</summary>
+        public string? MapUrl { get; set; }
+        public string MapBase() => string.IsNullOrWhiteSpace(MapUrl) ? ServerUrl.TrimEnd('/') + "/api/maps" : MapUrl.TrimEnd('/');
         public string? LastUsername { get; set; }
         public Guid? LastCompanyId { get; set; }
 

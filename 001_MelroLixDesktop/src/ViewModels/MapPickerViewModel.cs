@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Net.Http;
+using System.Net.Http.Json;
+using MelroLix.Desktop.Services;
 using System.Globalization;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -12,8 +16,7 @@ public record PlaceHit(string Name, string Detail, double Lat, double Lng);
 
 /// <summary>
 /// Picking a shop's or warehouse's point and attendance radius on a map. Save hands back
-/// (lat, lng, radius); Cancel closes without change. The place search comes with the cameras
-/// issue.
+/// (lat, lng, radius); Cancel closes without change.
 /// </summary>
 public partial class MapPickerViewModel : ViewModelBase
 {
@@ -74,8 +77,28 @@ public partial class MapPickerViewModel : ViewModelBase
 
     public bool HasSearchMessage => !string.IsNullOrEmpty(SearchMessage);
 
+    private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(10) };
+
+    /// <summary>Asks the geocoder (the map address in the settings: {MapBase}/search?q=) for places by name.</summary>
     [RelayCommand]
-    private Task Search() => throw new NotImplementedException();
+    private async Task Search()
+    {
+        var q = Query.Trim();
+        CloseHits();
+        SearchMessage = null;
+        if (q.Length < 2) { SearchMessage = "اكتب حرفين على الأقل من اسم المكان."; return; }
+        IsSearching = true;
+        try
+        {
+            var url = AppSettings.Load().MapBase() + "/search?q=" + Uri.EscapeDataString(q);
+            var found = await Http.GetFromJsonAsync<List<PlaceHit>>(url, ApiClient.Json) ?? new();
+            foreach (var h in found) Hits.Add(h);
+            OnPropertyChanged(nameof(HasHits));
+            if (found.Count == 0) SearchMessage = $"لم نجد «{q}». جرّب اسماً آخر أو اضغط على المكان في الخريطة.";
+        }
+        catch (Exception) { SearchMessage = "تعذّر البحث: لا اتصال بخدمة الخريطة."; }
+        finally { IsSearching = false; }
+    }
 
     [RelayCommand]
     private void CloseHits()

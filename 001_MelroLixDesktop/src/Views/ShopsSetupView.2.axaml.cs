@@ -1,21 +1,17 @@
 /*
  * Builds, in code, one shop-list entry: a stretched button whose grid holds a tinted icon box and
- * a name-and-status stack. Data-driven values go through CreateBinding, which turns one property
- * accessor into a compiled binding resolved against the entry's data context, while icon brushes
- * come from theme resources.
+ * a name-and-status stack. Data-driven values go through CreateBinding, a binding to one property
+ * of the entry's data context (a PlaceRow), while icon brushes come from theme resources.
  */
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
+using Avalonia.Data;
 using Avalonia.Data.Converters;
-using Avalonia.Data.Core;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
 using MelroLix.Desktop.Controls;
 using MelroLix.Desktop.ViewModels;
-using CompiledAvaloniaXaml;
 
 namespace MelroLix.Desktop.Views;
 
@@ -31,11 +27,11 @@ public partial class ShopsSetupView : UserControl
             Padding = new Thickness(10, 8, 10, 8),
             Margin = new Thickness(0, 0, 0, 4)
         };
-        button.Bind(Button.CommandProperty, CreateBinding(XamlIlHelpers.nwc()));
+        button.Bind(Button.CommandProperty, CreateBinding("SelectCommand"));
         // Background and border brush read the same property through two different converters, so
         // one value drives both the row fill and the outline.
-        button.Bind(Button.BackgroundProperty, CreateBinding(XamlIlHelpers.nwf(), WConv.RowSelected));
-        button.Bind(Button.BorderBrushProperty, CreateBinding(XamlIlHelpers.nwf(), WConv.CardSelected));
+        button.Bind(Button.BackgroundProperty, CreateBinding("IsSelected", WConv.RowSelected));
+        button.Bind(Button.BorderBrushProperty, CreateBinding("IsSelected", WConv.CardSelected));
 
         // With "Auto,*" the 34-pixel icon box keeps only its own width and the details column
         // takes the rest of the stretched button.
@@ -61,7 +57,7 @@ public partial class ShopsSetupView : UserControl
             Width = 17,
             Height = 17
         };
-        icon.Bind(Icon.KindProperty, CreateBinding(XamlIlHelpers.nwh()));
+        icon.Bind(Icon.KindProperty, CreateBinding("Icon"));
         icon.Bind(Icon.ForegroundProperty, icon.GetResourceObservable("Primary"));
         iconBox.Child = icon;
 
@@ -78,7 +74,7 @@ public partial class ShopsSetupView : UserControl
         {
             FontWeight = FontWeight.Bold
         };
-        nameText.Bind(TextBlock.TextProperty, CreateBinding(XamlIlHelpers.nwj()));
+        nameText.Bind(TextBlock.TextProperty, CreateBinding("Name"));
         details.Children.Add(nameText);
 
         var statusRow = new StackPanel
@@ -93,30 +89,18 @@ public partial class ShopsSetupView : UserControl
             Width = 7,
             Height = 7
         };
-        statusDot.Bind(Shape.FillProperty, CreateBinding(XamlIlHelpers.nwl()));
+        statusDot.Bind(Shape.FillProperty, CreateBinding("Dot"));
         statusRow.Children.Add(statusDot);
 
         var statusText = new TextBlock();
-        statusText.Bind(TextBlock.TextProperty, CreateBinding(XamlIlHelpers.nwn()));
+        statusText.Bind(TextBlock.TextProperty, CreateBinding("Meta"));
         statusText.Classes.Add("small");
         statusRow.Children.Add(statusText);
 
         return button;
     }
 
-    private static CompiledBindingExtension CreateBinding(IPropertyInfo property, IValueConverter converter = null)
-    {
-        // A single property step read through an INotifyPropertyChanged accessor, so the target
-        // updates when that property raises change notification.
-        var path = new CompiledBindingPathBuilder(1)
-            .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-            .Build();
-        var binding = new CompiledBindingExtension(path);
+    private static Binding CreateBinding(string path, IValueConverter? converter = null) =>
         // With no converter the raw property value reaches the target.
-        if (converter != null)
-        {
-            binding.Converter = converter;
-        }
-        return binding;
-    }
+        new Binding(path) { Converter = converter };
 }

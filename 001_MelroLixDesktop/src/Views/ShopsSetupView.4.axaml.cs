@@ -102,8 +102,8 @@ public partial class ShopsSetupView : UserControl
 				VerticalAlignment = VerticalAlignment.Top,
 				Margin = new Thickness(0, 2, 0, 0)
 			};
-			icon.Bind(Icon.KindProperty, new Binding("Kind"));
-			icon.Bind(Icon.ForegroundProperty, new Binding("Foreground"));
+			icon.Bind(Icon.KindProperty, new Binding("Icon"));
+			icon.Bind(Icon.ForegroundProperty, new Binding("Color"));
 			grid.Children.Add(icon);
 
 			var details = new StackPanel
@@ -118,22 +118,22 @@ public partial class ShopsSetupView : UserControl
 				FontWeight = FontWeight.SemiBold,
 				FontSize = 12.5
 			};
-			name.Bind(TextBlock.TextProperty, new Binding("Name"));
+			name.Bind(TextBlock.TextProperty, new Binding("Title"));
 			details.Children.Add(name);
 
 			var address = new TextBlock
 			{
 				TextWrapping = TextWrapping.Wrap
 			};
-			address.Bind(TextBlock.TextProperty, new Binding("Address"));
+			address.Bind(TextBlock.TextProperty, new Binding("Meta"));
 			address.Classes.Add("small");
 			details.Children.Add(address);
 
 			var retryButton = new Button();
 			Grid.SetColumn(retryButton, 2);
 			retryButton.Classes.Add("square");
-			retryButton.Bind(Visual.IsVisibleProperty, new Binding("CanRetrySetup"));
-			retryButton.Bind(Button.CommandProperty, new Binding("RetrySetupCommand"));
+			retryButton.Bind(Visual.IsVisibleProperty, new Binding("CanRetry"));
+			retryButton.Bind(Button.CommandProperty, new Binding("RetryCommand"));
 			// The kind is fixed rather than bound, so every row shows the same glyph.
 			retryButton.Content = new Icon
 			{
