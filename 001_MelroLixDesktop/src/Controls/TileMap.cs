@@ -41,6 +41,9 @@ namespace MelroLix.Desktop.Controls
             ClipToBoundsProperty.OverrideDefaultValue<TileMap>(true);
         }
 
+        // A map is not mirrored in a right-to-left window: east stays on the right.
+        public TileMap() => FlowDirection = FlowDirection.LeftToRight;
+
         private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(10) };
         private readonly Dictionary<(int Z, int X, int Y), Bitmap?> tiles = new();
         private readonly string tileBase = AppSettings.Load().MapBase();

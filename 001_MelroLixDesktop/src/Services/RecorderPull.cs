@@ -43,8 +43,7 @@ public static class Rtsp
 }
 
 /// <summary>
-/// Pulls clips from the shop's recorder with ffmpeg and checks the connection to it. The pull
-/// and the check come with the cameras issue.
+/// Pulls clips from the shop's recorder with ffmpeg and checks the connection to it.
 /// </summary>
 public static class RecorderPull
 {

@@ -10,8 +10,6 @@ namespace MelroLix.Desktop.Views;
 
 public partial class CamTestView : UserControl
 {
-    public CamTestView() => InitializeComponent();
-
     private static ITemplate<Panel?> CreateCameraItemsPanel() =>
         new FuncTemplate<Panel?>(() => new WrapPanel());
 
@@ -33,7 +31,7 @@ public partial class CamTestView : UserControl
         border.Bind(Border.BorderBrushProperty, border.GetResourceObservable("Line"));
 
         var checkBox = new CheckBox();
-        checkBox.Bind(CheckBox.IsCheckedProperty, new Binding("IsSelected"));
+        checkBox.Bind(CheckBox.IsCheckedProperty, new Binding("IsChecked"));
         border.Child = checkBox;
 
         var content = new StackPanel
@@ -56,7 +54,7 @@ public partial class CamTestView : UserControl
             FlowDirection = FlowDirection.LeftToRight,
             VerticalAlignment = VerticalAlignment.Center
         };
-        statusText.Bind(TextBlock.TextProperty, new Binding("Status"));
+        statusText.Bind(TextBlock.TextProperty, new Binding("ChannelText"));
         statusText.Classes.Add("small");
         content.Children.Add(statusText);
 

@@ -12,11 +12,6 @@ namespace MelroLix.Desktop.Views;
 
 public partial class CamTestView : UserControl
 {
-    public CamTestView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Five fixed columns fill row by row, so eleven items take three rows with a single tile in
     /// the last.
@@ -39,9 +34,8 @@ public partial class CamTestView : UserControl
                 Padding = new Thickness(0, 2, 0, 2),
                 Margin = new Thickness(2, 0, 2, 0)
             };
-            // These paths resolve against the tile's DataContext, which is the bound item, so
-            // every item type shown needs Background, Label and Foreground properties.
-            border.Bind(Border.BackgroundProperty, new Binding("Background"));
+            // These paths resolve against the tile's DataContext, a StepChip (Bg, Label, Fg).
+            border.Bind(Border.BackgroundProperty, new Binding("Bg"));
 
             var text = new TextBlock
             {
@@ -50,7 +44,7 @@ public partial class CamTestView : UserControl
                 HorizontalAlignment = HorizontalAlignment.Center
             };
             text.Bind(TextBlock.TextProperty, new Binding("Label"));
-            text.Bind(TextBlock.ForegroundProperty, new Binding("Foreground"));
+            text.Bind(TextBlock.ForegroundProperty, new Binding("Fg"));
 
             border.Child = text;
             return border;

@@ -1,7 +1,9 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Media;
 using Avalonia.Threading;
+using MelroLix.Desktop.ViewModels;
 
 namespace MelroLix.Desktop.Views;
 
@@ -12,5 +14,10 @@ public partial class CamTestView : UserControl
     {
         // Loads the paired .axaml layout; without it the view shows nothing.
         InitializeComponent();
+        // The lists' rows are built in code in the other pieces of this class.
+        CamerasList.ItemsPanel = CreateCameraItemsPanel();
+        CamerasList.ItemTemplate = CreateCameraItemTemplate();
+        TimesList.ItemTemplate = new FuncDataTemplate<TimeRow>((_, _) => (Control)XamlClosure_7.Build_3(null!));
+        ResultsList.ItemTemplate = new FuncDataTemplate<TestClipRow>((_, _) => (Control)XamlClosure_7.Build_5(null!));
     }
 }

@@ -30,11 +30,11 @@ public partial class CamTestView : UserControl
 
             var cameraBox = new ComboBox
             {
-                [!ItemsControl.ItemsSourceProperty] = new Binding("DataContext.CameraDevices")
+                [!ItemsControl.ItemsSourceProperty] = new Binding("DataContext.Days")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
                 },
-                [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedCamera"),
+                [!SelectingItemsControl.SelectedItemProperty] = new Binding("Day"),
                 HorizontalAlignment = HorizontalAlignment.Stretch
             };
             // No column is set, so the camera box sits in column 0.
@@ -52,7 +52,7 @@ public partial class CamTestView : UserControl
 
             var startBox = new TextBox
             {
-                [!TextBox.TextProperty] = new Binding("ScheduleStart"),
+                [!TextBox.TextProperty] = new Binding("From"),
                 FlowDirection = FlowDirection.LeftToRight,
                 HorizontalContentAlignment = HorizontalAlignment.Center
             };
@@ -71,7 +71,7 @@ public partial class CamTestView : UserControl
 
             var endBox = new TextBox
             {
-                [!TextBox.TextProperty] = new Binding("ScheduleEnd"),
+                [!TextBox.TextProperty] = new Binding("To"),
                 FlowDirection = FlowDirection.LeftToRight,
                 HorizontalContentAlignment = HorizontalAlignment.Center
             };
@@ -80,7 +80,7 @@ public partial class CamTestView : UserControl
 
             var timeLeftText = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("TimeLeft"),
+                [!TextBlock.TextProperty] = new Binding("Duration"),
                 Classes = { "small" },
                 VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(10, 0, 10, 0)
@@ -91,7 +91,7 @@ public partial class CamTestView : UserControl
             var clearButton = new Button
             {
                 Classes = { "square" },
-                [!Button.CommandProperty] = new Binding("ClearCommand"),
+                [!Button.CommandProperty] = new Binding("RemoveCommand"),
                 Content = new Icon
                 {
                     Kind = "x",
