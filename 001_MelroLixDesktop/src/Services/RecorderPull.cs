@@ -125,6 +125,7 @@ public static class RecorderPull
                 progress(Math.Clamp(us / 1e6 / seconds, 0, 1));
         }, ct);
         long bytes = File.Exists(outputPath) ? new FileInfo(outputPath).Length : 0;
+        if (ct.IsCancellationRequested) return new PullResult { Kind = "cancelled", Message = "أُوقف السحب." };
         if (run.Code == 0 && bytes > 0) { progress?.Invoke(1); return new PullResult { Ok = true, Kind = "ok", Bytes = bytes }; }
         return Failure(run, cfg, bytes);
     }
