@@ -98,6 +98,9 @@ public static class CameraEndpoints
         });
         v.MapPut("{id:guid}/file", async (Guid id, HttpRequest req, Session s, Store store) =>
         {
+            // A clip of several minutes is larger than the server's default body limit.
+            if (req.HttpContext.Features.Get<Microsoft.AspNetCore.Http.Features.IHttpMaxRequestBodySizeFeature>() is { IsReadOnly: false } limit)
+                limit.MaxRequestBodySize = 1L << 30;
             using var ms = new MemoryStream();
             await req.Body.CopyToAsync(ms);
             lock (store.Sync)

@@ -113,7 +113,9 @@ public static class RecorderPull
             "-rtsp_transport", "tcp", "-timeout", "10000000",
             "-i", Rtsp.Url(cfg, channel, Rtsp.RecorderTime(cfg, startAt), Rtsp.RecorderTime(cfg, endAt)),
             "-t", seconds.ToString("0.###", CultureInfo.InvariantCulture),
+            // About 6 MB for five minutes at 480p, 12 MB at 720p, whatever the picture.
             "-vf", $"scale=-2:'min({height},ih)'", "-c:v", "libx264", "-preset", "veryfast", "-crf", "28",
+            "-maxrate", $"{height / 3}k", "-bufsize", $"{height * 2 / 3}k",
         };
         args.AddRange(audio ? new[] { "-c:a", "aac", "-b:a", "64k" } : new[] { "-an" });
         args.AddRange(new[] { "-movflags", "+faststart", "-f", "mp4", outputPath });
