@@ -150,9 +150,9 @@ public static class CameraEndpoints
                 var kept = mine.Where(c => c.Data != null && !c.IsTest).ToList();
                 long used = mine.Sum(c => (long)(c.Data?.Length ?? 0));
                 long avg = kept.Count > 0 ? kept.Sum(c => (long)c.Data!.Length) / kept.Count : 6L * 1024 * 1024;
-                var free = Math.Max(0, store.VideoQuotaBytes - used);
+                // The page reads both per GB: "1 GB ≈ N sales ≈ D days".
                 var sales = Math.Max(1, (int)Math.Ceiling(mine.Count(c => c.Kind == "Sale" && !c.IsTest && c.MomentAt > store.Now.AddDays(-30)) / 30.0));
-                var capacity = (int)Math.Min(int.MaxValue, free / Math.Max(1, avg));
+                var capacity = (int)((1L << 30) / Math.Max(1, avg));
                 return new VideoStorageDto
                 {
                     UsedBytes = used, QuotaBytes = store.VideoQuotaBytes, Clips = kept.Count,

@@ -419,6 +419,8 @@ public partial class ShopsSetupViewModel : ViewModelBase
                         new DvrPingRequest { Ok = r.Ok, Error = r.Error });
                 }
                 catch { }
+                // This computer's own recorder agent pulls what is queued now, not after its start-up pause.
+                if (r.Ok && shell.Recorder?.ShopId == s.Id) _ = shell.Recorder.RunOnceAsync();
             }
 
             // The suggested offset changes only the form. It is not stored until the cameras are
