@@ -77,6 +77,7 @@ public static class ServerHost
         api.MapStaff().MapWatch();
 
         // Shops and cameras (issue 9)
+        api.MapCameras();
 
         return app;
     }

@@ -55,6 +55,7 @@ public partial class Store
         SeedStaff();
 
         // Shops and cameras (issue 9)
+        SeedCameras();
     }
 
     /// <summary>Next number of a series ("invoice", "voucher", ...), for document numbers. Call under the lock.</summary>
