@@ -41,6 +41,8 @@ public class StockItemDto
     public int SoldMonth { get; set; }
     /// A StatusBadge key for the stock level.
     public string Status { get; set; } = "";
+    /// The stock level in words, shown on the badge.
+    public string StatusText { get; set; } = "";
     /// The warehouses that hold the most units.
     public List<WarehouseQty> Top { get; set; } = new();
 }
@@ -77,6 +79,7 @@ public class TransferDto
     public string To { get; set; } = "";
     public int Units { get; set; }
     public int ReceivedUnits { get; set; }
+    public string Note { get; set; } = "";
     public string SentBy { get; set; } = "";
     public DateTimeOffset SentAt { get; set; }
     public List<StockUnitDto> Lines { get; set; } = new();
@@ -117,6 +120,12 @@ public class StocktakeLineDto
     public string Code { get; set; } = "";
     public int Expected { get; set; }
     public int? Counted { get; set; }
+}
+
+/// Starts a desk stocktake of a warehouse.
+public class CreateCountRequest
+{
+    public Guid WarehouseId { get; set; }
 }
 
 public class SaveCountRequest

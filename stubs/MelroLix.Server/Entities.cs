@@ -71,6 +71,8 @@ public class Item
     /// <summary>Arabic category name (تبريد, مطبخ, تلفاز, هواتف, حواسيب pick the icon in the program).</summary>
     public string Category { get; set; } = "";
     public bool TracksSerial { get; set; }
+    public string? Brand { get; set; }
+    public string? Barcode { get; set; }
     public decimal Cost { get; set; }
     public decimal CashPrice { get; set; }
     /// <summary>Instalment price by number of months.</summary>

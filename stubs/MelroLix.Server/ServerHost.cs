@@ -64,6 +64,7 @@ public static class ServerHost
         // Finance: vouchers, late, cash, journal (issue 6)
 
         // Inventory: stock, transfers, counts (issue 7)
+        api.MapStock().MapCounts().MapQuickItem();
 
         // Inventory: purchases and suppliers (issue 7)
 

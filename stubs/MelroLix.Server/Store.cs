@@ -42,6 +42,7 @@ public partial class Store
         // Finance: vouchers, late, cash, journal (issue 6)
 
         // Inventory: stock, transfers, counts (issue 7)
+        SeedStock();
 
         // Inventory: purchases and suppliers (issue 7)
 
