@@ -89,7 +89,7 @@ public partial class CountsViewModel : ViewModelBase
     private Task CreateAsync() => RunAsync(async () =>
     {
         if (NewWarehouse is null) return;
-        var s = await shell.Api.PostAsync<StocktakeDto>("api/stock/counts", new CreateTransferRequest { FromWarehouseId = NewWarehouse.Id });
+        var s = await shell.Api.PostAsync<StocktakeDto>("api/stock/counts", new CreateCountRequest { WarehouseId = NewWarehouse.Id });
         Toast = "بدأ الجرد " + s.No + " في " + s.Warehouse + ". أدخل العدد الفعلي لكل صنف ثم احفظ.";
         // With Detail cleared, LoadAsync opens a count itself; the OpenAsync after it makes the
         // new count the one shown.

@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
@@ -68,7 +69,7 @@ public partial class CountReviewView : UserControl
         titles.Children.Add(title);
         var subtitle = new TextBlock();
         subtitle.Classes.Add("muted");
-        subtitle[!TextBlock.TextProperty] = new Binding("Subtitle");
+        subtitle[!TextBlock.TextProperty] = new Binding("Sub");
         titles.Children.Add(subtitle);
         header.Children.Add(titles);
         root.Children.Add(header);
@@ -83,9 +84,9 @@ public partial class CountReviewView : UserControl
         };
         DockPanel.SetDock(okBanner, Dock.Top);
         // IsNotNull shows the banner for any non-null Notice, including an empty string.
-        okBanner[!Visual.IsVisibleProperty] = new Binding("Notice") { Converter = ObjectConverters.IsNotNull };
+        okBanner[!Visual.IsVisibleProperty] = new Binding("Toast") { Converter = ObjectConverters.IsNotNull };
         var okText = new TextBlock { Foreground = Res("Ok"), FontWeight = FontWeight.SemiBold };
-        okText[!TextBlock.TextProperty] = new Binding("Notice");
+        okText[!TextBlock.TextProperty] = new Binding("Toast");
         okBanner.Child = new StackPanel
         {
             Orientation = Orientation.Horizontal,
@@ -123,26 +124,26 @@ public partial class CountReviewView : UserControl
         };
         DockPanel.SetDock(statsRow, Dock.Top);
         var pills = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
-        pills.Children.Add(Pill(new Icon { Kind = "package", Width = 15, Height = 15 }, "Stats.Items.Count", "صنفاً"));
-        pills.Children.Add(Pill(Dot("Ok"), "Stats.Matched", "مطابق"));
-        pills.Children.Add(Pill(Dot("Late"), "Stats.Short", "نقص", Res("Late")));
-        pills.Children.Add(Pill(Dot("Due"), "Stats.Over", "زيادة", Res("Due")));
+        pills.Children.Add(Pill(new Icon { Kind = "package", Width = 15, Height = 15 }, "Data.Lines.Count", "صنفاً"));
+        pills.Children.Add(Pill(Dot("Ok"), "Data.Matching", "مطابق"));
+        pills.Children.Add(Pill(Dot("Late"), "Data.Short", "نقص", Res("Late")));
+        pills.Children.Add(Pill(Dot("Due"), "Data.Over", "زيادة", Res("Due")));
         pills.Children.Add(Pill(new Icon
         {
             Kind = "users",
             Width = 15,
             Height = 15,
             Foreground = new ImmutableSolidColorBrush(0xFF7C3AED)
-        }, "Stats.Twice", "عُدّت مرتين"));
+        }, "Data.Twice", "عُدّت مرتين"));
         // The BorderBrush and Background set below are local values, so they override what the
         // "pill" style sets for this one pill.
         var conflictPill = Pill(new Icon { Kind = "git-compare", Width = 15, Height = 15, Foreground = Res("Part") },
-            "Stats.Conflicts", "اختلاف بين العدّين", Res("Part"));
+            "Data.Disagree", "اختلاف بين العدّين", Res("Part"));
         conflictPill.BorderBrush = Res("Gold");
         conflictPill.Background = Res("Gold100");
         pills.Children.Add(conflictPill);
         pills.Children.Add(Pill(new Icon { Kind = "clock", Width = 15, Height = 15, Foreground = Res("Muted") },
-            "Stats.Uncounted", "لم يُعدّ"));
+            "Data.NotCounted", "لم يُعدّ"));
         statsRow.Children.Add(pills);
 
         var filter = new Border
@@ -171,15 +172,15 @@ public partial class CountReviewView : UserControl
             Margin = new Thickness(0, 0, 0, 10)
         };
         DockPanel.SetDock(unknownBox, Dock.Top);
-        unknownBox[!Visual.IsVisibleProperty] = new Binding("HasUnknowns");
+        unknownBox[!Visual.IsVisibleProperty] = new Binding("HasUnknown");
         // Both templates ignore their arguments. The control the item template returns receives
         // each UnknownRow as its DataContext.
         var unknownList = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(() => CreateUnknownsPanel()),
-            ItemTemplate = new FuncDataTemplate<UnknownRow>((_, _) => CreateUnknownItem())
+            ItemsPanel = PhotoItemsPanel,
+            ItemTemplate = new FuncDataTemplate<UnknownRow>((_, _) => BuildPhotoItem())
         };
-        unknownList[!ItemsControl.ItemsSourceProperty] = new Binding("Unknowns");
+        unknownList[!ItemsControl.ItemsSourceProperty] = new Binding("Unknown");
         unknownBox.Child = new StackPanel
         {
             Orientation = Orientation.Horizontal,
@@ -208,7 +209,7 @@ public partial class CountReviewView : UserControl
         };
         DockPanel.SetDock(footer, Dock.Bottom);
         // Hiding the footer when CanEdit is false removes save, recount and approve together.
-        footer[!Visual.IsVisibleProperty] = new Binding("CanEdit");
+        footer[!Visual.IsVisibleProperty] = new Binding("Editable");
         var footerGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto,Auto,Auto") };
 
         var conflictNote = new Border
@@ -220,7 +221,7 @@ public partial class CountReviewView : UserControl
             Padding = new Thickness(12, 7, 12, 7),
             HorizontalAlignment = HorizontalAlignment.Left
         };
-        conflictNote[!Visual.IsVisibleProperty] = new Binding("HasConflicts");
+        conflictNote[!Visual.IsVisibleProperty] = new Binding("Blocked");
         var conflictText = new TextBlock
         {
             Foreground = new ImmutableSolidColorBrush(0xFF8A5606),
@@ -228,7 +229,7 @@ public partial class CountReviewView : UserControl
             TextWrapping = TextWrapping.Wrap,
             MaxWidth = 520
         };
-        conflictText[!TextBlock.TextProperty] = new Binding("Stats.ConflictNote");
+        conflictText[!TextBlock.TextProperty] = new Binding("Data.BlockReason");
         conflictNote.Child = new StackPanel
         {
             Orientation = Orientation.Horizontal,
@@ -284,10 +285,10 @@ public partial class CountReviewView : UserControl
         Grid.SetColumn(approve, 3);
         approve.Classes.Add("primary");
         approve[!Button.CommandProperty] = new Binding("ApproveCommand");
-        approve[!Visual.IsVisibleProperty] = new Binding("ShowApprove");
+        approve[!Visual.IsVisibleProperty] = new Binding("CanApprove");
         // Approve is shown by ShowApprove but enabled by Stats.CanApprove. It can be visible and
         // still disabled.
-        approve[!InputElement.IsEnabledProperty] = new Binding("Stats.CanApprove");
+        approve[!InputElement.IsEnabledProperty] = new Binding("Data.CanApprove");
         approve.Content = new StackPanel
         {
             Orientation = Orientation.Horizontal,
@@ -335,7 +336,7 @@ public partial class CountReviewView : UserControl
 
         var lines = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<ReviewLine>((_, _) => CreateReviewLineItem())
+            ItemTemplate = new FuncDataTemplate<ReviewLine>((_, _) => BuildCountRow())
         };
         lines[!ItemsControl.ItemsSourceProperty] = new Binding("Lines");
         // The ScrollViewer is added after the footer and the table header, so it is the filling
@@ -352,7 +353,7 @@ public partial class CountReviewView : UserControl
         new Ellipse { Width = 8, Height = 8, Fill = Res(brushKey) };
 
     /// <summary>
-    /// valuePath is resolved against the view's DataContext, for example "Stats.Short". When
+    /// valuePath is resolved against the view's DataContext, for example "Data.Short". When
     /// valueBrush is null, the value keeps the inherited foreground.
     /// </summary>
     private static Border Pill(Control mark, string valuePath, string label, IBrush? valueBrush = null)
@@ -387,13 +388,13 @@ public partial class CountReviewView : UserControl
             Content = text,
             CommandParameter = filter
         };
-        // Setting IsChecked here does not run FilterCommand, because the command runs only on
+        // Setting IsChecked here does not run SetFilterCommand, because the command runs only on
         // click. The view model's starting filter must already match "all".
         if (isChecked)
             segment.IsChecked = true;
         segment.Classes.Add("seg");
         // RadioButton derives from Button, so Button.CommandProperty applies to it.
-        segment[!Button.CommandProperty] = new Binding("FilterCommand");
+        segment[!Button.CommandProperty] = new Binding("SetFilterCommand");
         return segment;
     }
 }

@@ -19,16 +19,6 @@ namespace MelroLix.Desktop.Views
         private static readonly FuncDataTemplate<object> PhotoItemTemplate =
             new FuncDataTemplate<object>((item, scope) => BuildPhotoItem());
 
-        public CountReviewView()
-
-        {
-
-
-
-            InitializeComponent();
-
-        }
-
         private static Control BuildPhotoItem()
         {
             // Looked up once per entry. This is null when no application is running.
@@ -42,7 +32,7 @@ namespace MelroLix.Desktop.Views
             };
 
             var label = new TextBlock();
-            label.Bind(TextBlock.TextProperty, new Binding("Name"));
+            label.Bind(TextBlock.TextProperty, new Binding("Text"));
             item.Children.Add(label);
 
             var photoButton = new Button
@@ -50,7 +40,7 @@ namespace MelroLix.Desktop.Views
                 Padding = new Thickness(0)
             };
             photoButton.Classes.Add("link");
-            photoButton.Bind(Button.CommandProperty, new Binding("OpenPhotoCommand"));
+            photoButton.Bind(Button.CommandProperty, new Binding("PhotoCommand"));
             // Entries without a photo show only the label.
             photoButton.Bind(Visual.IsVisibleProperty, new Binding("HasPhoto"));
 

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using MelroLix.Desktop.Controls;
@@ -11,14 +12,14 @@ namespace MelroLix.Desktop.Views
     {
         /// <summary>
         /// Builds one count row in code. Every binding path is relative to the row's item, except
-        /// the approved box's CanEdit.
+        /// the approved box's Editable.
         /// </summary>
         private Control BuildCountRow()
         {
             // Only a bottom border is drawn, which separates stacked rows without doubling lines.
             var row = new Border { BorderThickness = new Thickness(0, 0, 0, 1) };
             SetResource(row, Border.BorderBrushProperty, "Line2");
-            row.Bind(Border.BackgroundProperty, new Binding("RowBackground"));
+            row.Bind(Border.BackgroundProperty, new Binding("RowBg"));
 
             var layout = new StackPanel();
             row.Child = layout;
@@ -36,7 +37,7 @@ namespace MelroLix.Desktop.Views
             // so later children draw over it.
             Grid.SetColumnSpan(marker, 8);
             SetResource(marker, Border.BackgroundProperty, "Gold");
-            marker.Bind(Visual.IsVisibleProperty, new Binding("IsFlagged"));
+            marker.Bind(Visual.IsVisibleProperty, new Binding("IsDisagree"));
             grid.Children.Add(marker);
 
             var itemPanel = new StackPanel
@@ -45,17 +46,17 @@ namespace MelroLix.Desktop.Views
                 Margin = new Thickness(12, 0, 12, 0)
             };
             var itemName = new TextBlock { FontWeight = FontWeight.Bold, Margin = new Thickness(0) };
-            itemName.Bind(TextBlock.TextProperty, new Binding("Item.Name"));
+            itemName.Bind(TextBlock.TextProperty, new Binding("L.Name"));
             itemPanel.Children.Add(itemName);
             var location = new TextBlock { Margin = new Thickness(0) };
-            location.Bind(TextBlock.TextProperty, new Binding("LocationText"));
+            location.Bind(TextBlock.TextProperty, new Binding("Code"));
             location.Classes.Add("small");
             itemPanel.Children.Add(location);
             grid.Children.Add(itemPanel);
 
             var code = new TextBlock { FontWeight = FontWeight.Bold, HorizontalAlignment = HorizontalAlignment.Center };
             Grid.SetColumn(code, 1);
-            code.Bind(TextBlock.TextProperty, new Binding("Item.Code"));
+            code.Bind(TextBlock.TextProperty, new Binding("L.ExpectedAtCount"));
             grid.Children.Add(code);
 
             var expected = new Border
@@ -67,27 +68,27 @@ namespace MelroLix.Desktop.Views
             };
             Grid.SetColumn(expected, 2);
             SetResource(expected, Border.BackgroundProperty, "DueBg");
-            expected.Bind(Visual.IsVisibleProperty, new Binding("HasExpected"));
+            expected.Bind(Visual.IsVisibleProperty, new Binding("HasMoved"));
             var expectedText = new TextBlock
             {
                 FontSize = 11.5,
                 FontWeight = FontWeight.SemiBold,
                 Margin = new Thickness(0)
             };
-            expectedText.Bind(TextBlock.TextProperty, new Binding("ExpectedText"));
+            expectedText.Bind(TextBlock.TextProperty, new Binding("Moved"));
             SetResource(expectedText, TextBlock.ForegroundProperty, "Due");
             expected.Child = expectedText;
             grid.Children.Add(expected);
             // Shares column 2 with the expected badge. Exactly one of the two is visible.
-            grid.Children.Add(BuildPlaceholder(2, "HasExpected"));
+            grid.Children.Add(BuildPlaceholder(2, "HasMoved"));
 
-            grid.Children.Add(BuildCounter(3, "HasFirstCount", "Blue100", "Primary",
-                "FirstCounterInitials", "FirstCount", "FirstCounterName", null));
-            grid.Children.Add(BuildPlaceholder(3, "HasFirstCount"));
+            grid.Children.Add(BuildCounter(3, "HasFirst", "Blue100", "Primary",
+                "FirstInitials", "FirstQty", "FirstWho", null));
+            grid.Children.Add(BuildPlaceholder(3, "HasFirst"));
 
-            grid.Children.Add(BuildCounter(4, "HasSecondCount", "Gold100", "Gold600",
-                "SecondCounterInitials", "SecondCount", "SecondCounterName", "SecondCountBrush"));
-            grid.Children.Add(BuildPlaceholder(4, "HasSecondCount"));
+            grid.Children.Add(BuildCounter(4, "HasSecond", "Gold100", "Gold600",
+                "SecondInitials", "SecondQty", "SecondWho", "SecondColor"));
+            grid.Children.Add(BuildPlaceholder(4, "HasSecond"));
 
             var approved = new TextBox
             {
@@ -99,12 +100,12 @@ namespace MelroLix.Desktop.Views
                 FlowDirection = FlowDirection.LeftToRight
             };
             Grid.SetColumn(approved, 5);
-            // TextBox.Text binds two-way by default, so edits write back to ApprovedQuantity.
-            approved.Bind(TextBox.TextProperty, new Binding("ApprovedQuantity"));
-            // The row's DataContext is the count item, so CanEdit is read from the DataContext of
+            // TextBox.Text binds two-way by default, so edits write back to Approved.
+            approved.Bind(TextBox.TextProperty, new Binding("Approved"));
+            // The row's DataContext is the count item, so Editable is read from the DataContext of
             // the nearest enclosing UserControl. It resolves only once the row is attached under
             // that control.
-            approved.Bind(InputElement.IsEnabledProperty, new Binding("DataContext.CanEdit")
+            approved.Bind(InputElement.IsEnabledProperty, new Binding("DataContext.Editable")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
@@ -115,8 +116,8 @@ namespace MelroLix.Desktop.Views
 
             var badge = new StatusBadge { Margin = new Thickness(10, 0, 10, 0) };
             Grid.SetColumn(badge, 6);
-            badge.Bind(StatusBadge.StatusProperty, new Binding("Status"));
-            badge.Bind(StatusBadge.TextProperty, new Binding("StatusText"));
+            badge.Bind(StatusBadge.StatusProperty, new Binding("DiffKind"));
+            badge.Bind(StatusBadge.TextProperty, new Binding("DiffText"));
             grid.Children.Add(badge);
 
             var actions = new StackPanel
@@ -133,15 +134,15 @@ namespace MelroLix.Desktop.Views
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 MaxWidth = 120
             };
-            note.Bind(TextBlock.TextProperty, new Binding("Note"));
+            note.Bind(TextBlock.TextProperty, new Binding("NoteText"));
             note.Classes.Add("small");
             actions.Children.Add(note);
 
             var recount = new Button { Padding = new Thickness(0) };
             recount.Classes.Add("link");
-            recount.Bind(Button.CommandProperty, new Binding("RequestRecountCommand"));
+            recount.Bind(Button.CommandProperty, new Binding("AskRecountCommand"));
             // The link is hidden rather than disabled when a recount cannot be requested.
-            recount.Bind(Visual.IsVisibleProperty, new Binding("CanRequestRecount"));
+            recount.Bind(Visual.IsVisibleProperty, new Binding("CanAskRecount"));
             var recountContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
             var recountIcon = new Icon { Kind = "rotate-ccw", Width = 12, Height = 12 };
             SetResource(recountIcon, Icon.ForegroundProperty, "Primary");
@@ -161,9 +162,9 @@ namespace MelroLix.Desktop.Views
             };
             // Hides the whole alert strip. HasAlerts must be true whenever either chip's own flag
             // is true, or that chip stays hidden.
-            alerts.Bind(Visual.IsVisibleProperty, new Binding("HasAlerts"));
-            alerts.Children.Add(BuildAlertChip("LateBg", "Late", "HasVariance", "VarianceText", false));
-            alerts.Children.Add(BuildAlertChip("DueBg", "Due", "HasRecountNote", "RecountNoteText", true));
+            alerts.Bind(Visual.IsVisibleProperty, new Binding("HasSerials"));
+            alerts.Children.Add(BuildAlertChip("LateBg", "Late", "HasMissing", "Missing", false));
+            alerts.Children.Add(BuildAlertChip("DueBg", "Due", "HasExtra", "Extra", true));
             layout.Children.Add(alerts);
 
             return row;

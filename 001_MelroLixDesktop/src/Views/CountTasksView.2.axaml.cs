@@ -37,13 +37,13 @@ public partial class CountTasksView : UserControl
 
             TextBlock titleText = new TextBlock();
             titlePanel.Children.Add(titleText);
-            titleText.Bind(TextBlock.TextProperty, new Binding("Task.Title"));
+            titleText.Bind(TextBlock.TextProperty, new Binding("T.Branch"));
             titleText.FontWeight = FontWeight.Bold;
             titleText.Margin = new Thickness(0);
 
             TextBlock codeText = new TextBlock();
             titlePanel.Children.Add(codeText);
-            codeText.Bind(TextBlock.TextProperty, new Binding("Task.Code"));
+            codeText.Bind(TextBlock.TextProperty, new Binding("T.No"));
             codeText.Classes.Add("small");
             codeText.Margin = new Thickness(0);
 
@@ -57,21 +57,21 @@ public partial class CountTasksView : UserControl
 
             Icon scopeIcon = new Icon();
             scopePanel.Children.Add(scopeIcon);
-            scopeIcon.Bind(Icon.KindProperty, new Binding("ScopeIcon"));
+            scopeIcon.Bind(Icon.KindProperty, new Binding("KindIcon"));
             scopeIcon.Width = 14;
             scopeIcon.Height = 14;
             scopeIcon.SetValue(Icon.ForegroundProperty, Resource("Muted"));
 
             TextBlock scopeText = new TextBlock();
             scopePanel.Children.Add(scopeText);
-            scopeText.Bind(TextBlock.TextProperty, new Binding("ScopeText"));
+            scopeText.Bind(TextBlock.TextProperty, new Binding("Kind"));
             scopeText.Margin = new Thickness(0);
             scopeText.SetValue(TextBlock.ForegroundProperty, Resource("Ink2"));
 
             TextBlock locationText = new TextBlock();
             row.Children.Add(locationText);
             Grid.SetColumn(locationText, 2);
-            locationText.Bind(TextBlock.TextProperty, new Binding("LocationText"));
+            locationText.Bind(TextBlock.TextProperty, new Binding("Scope"));
             // Trims with an ellipsis so long text stays inside its star column.
             locationText.TextTrimming = TextTrimming.CharacterEllipsis;
             locationText.SetValue(TextBlock.ForegroundProperty, Resource("Ink2"));
@@ -85,8 +85,8 @@ public partial class CountTasksView : UserControl
 
             ProgressBar progressBar = new ProgressBar();
             progressGrid.Children.Add(progressBar);
-            progressBar.Bind(ProgressBar.ValueProperty, new Binding("ProgressPercent"));
-            // ProgressPercent is read on a 0 to 100 scale, so a value of 45 fills 45% of the bar.
+            progressBar.Bind(ProgressBar.ValueProperty, new Binding("Progress"));
+            // Progress is read on a 0 to 100 scale, so a value of 45 fills 45% of the bar.
             progressBar.Maximum = 100;
             progressBar.Height = 7;
             // Lets the bar shrink with its star column instead of holding a theme minimum width.
@@ -112,15 +112,15 @@ public partial class CountTasksView : UserControl
             TextBlock assigneeText = new TextBlock();
             row.Children.Add(assigneeText);
             Grid.SetColumn(assigneeText, 4);
-            assigneeText.Bind(TextBlock.TextProperty, new Binding("AssigneeText"));
+            assigneeText.Bind(TextBlock.TextProperty, new Binding("Workers"));
             assigneeText.TextTrimming = TextTrimming.CharacterEllipsis;
             assigneeText.SetValue(TextBlock.ForegroundProperty, Resource("Ink2"));
 
             TextBlock varianceText = new TextBlock();
             row.Children.Add(varianceText);
             Grid.SetColumn(varianceText, 5);
-            varianceText.Bind(TextBlock.TextProperty, new Binding("VarianceText"));
-            varianceText.Bind(TextBlock.ForegroundProperty, new Binding("VarianceBrush"));
+            varianceText.Bind(TextBlock.TextProperty, new Binding("Due"));
+            varianceText.Bind(TextBlock.ForegroundProperty, new Binding("DueColor"));
             // Keeps signs and digits of the variance in left-to-right order regardless of the
             // view's flow direction.
             varianceText.FlowDirection = FlowDirection.LeftToRight;
@@ -129,8 +129,8 @@ public partial class CountTasksView : UserControl
             StatusBadge statusBadge = new StatusBadge();
             row.Children.Add(statusBadge);
             Grid.SetColumn(statusBadge, 6);
-            statusBadge.Bind(StatusBadge.StatusProperty, new Binding("Status"));
-            statusBadge.Bind(StatusBadge.TextProperty, new Binding("StatusText"));
+            statusBadge.Bind(StatusBadge.StatusProperty, new Binding("StateKind"));
+            statusBadge.Bind(StatusBadge.TextProperty, new Binding("StateText"));
             statusBadge.Margin = new Thickness(12, 0, 12, 0);
 
             Button reviewButton = new Button();

@@ -1,5 +1,8 @@
 using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Media;
+using MelroLix.Desktop.ViewModels;
 
 namespace MelroLix.Desktop.Views;
 
@@ -8,5 +11,9 @@ public partial class CountTasksView : Avalonia.Controls.UserControl
 	/// <summary>
 	/// Loads the layout from the markup file; named controls exist only afterwards.
 	/// </summary>
-	public CountTasksView() { InitializeComponent(); }
+	public CountTasksView()
+	{
+		InitializeComponent();
+		TaskList.ItemTemplate = new FuncDataTemplate<CountTaskItem>((_, _) => (Control)TaskRowTemplate.Build(null!));
+	}
 }

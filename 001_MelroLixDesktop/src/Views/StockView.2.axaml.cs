@@ -109,18 +109,18 @@ public partial class StockView : UserControl
                     {
                         new ComboBox
                         {
-                            // The placeholder shows while SelectedWarehouse is null, which is how
+                            // The placeholder shows while Warehouse is null, which is how
                             // the "all warehouses" state reads on screen.
                             [!ComboBox.ItemsSourceProperty] = new Binding("Warehouses"),
-                            [!ComboBox.SelectedItemProperty] = new Binding("SelectedWarehouse"),
+                            [!ComboBox.SelectedItemProperty] = new Binding("Warehouse"),
                             PlaceholderText = "كل المخازن",
                             Width = 200,
-                            ItemTemplate = new FuncDataTemplate<WarehouseDto>((_, _) => BuildWarehouseOption()),
+                            ItemTemplate = TextItemTemplate,
                         },
                         new TextBox
                         {
                             Width = 260,
-                            [!TextBox.TextProperty] = new Binding("Search"),
+                            [!TextBox.TextProperty] = new Binding("Query"),
                             Watermark = "اسم الصنف، الرمز، العلامة",
                             InnerLeftContent = searchIcon,
                         },
@@ -158,7 +158,7 @@ public partial class StockView : UserControl
                 {
                     // The hero tile sets no column, so it lands in column 0. Its numbers are
                     // forced left-to-right and left-aligned so digits read correctly inside the
-                    // right-to-left layout. The ValueMillions run binds OneWay so it never tries
+                    // right-to-left layout. The TotalValue run binds OneWay so it never tries
                     // to write back to the source.
                     Classes = { "hero" },
                     Padding = new Thickness(18, 12),
@@ -184,16 +184,16 @@ public partial class StockView : UserControl
                                 Inlines =
                                 {
                                     new Run("بقيمة "),
-                                    new Run { [!Run.TextProperty] = new Binding("ValueMillions") { Mode = BindingMode.OneWay } },
+                                    new Run { [!Run.TextProperty] = new Binding("TotalValue") { Mode = BindingMode.OneWay } },
                                     new Run(" مليون DA بسعر الشراء"),
                                 },
                             },
                         },
                     },
                 },
-                StatCard(1, new Thickness(6, 0), "أصناف ناقصة في محل", "Summary.LowCount", Res("Part")),
-                StatCard(2, new Thickness(6, 0), "في الطريق بين المحلات", "Summary.InTransit", Res("Due")),
-                StatCard(3, new Thickness(6, 0, 0, 0), "أمانات محفوظة لعملاء", "Summary.Held", new ImmutableSolidColorBrush(0xFF7C3AED)),
+                StatCard(1, new Thickness(6, 0), "أصناف ناقصة في محل", "Data.LowCount", Res("Part")),
+                StatCard(2, new Thickness(6, 0), "في الطريق بين المحلات", "Data.InTransit", Res("Due")),
+                StatCard(3, new Thickness(6, 0, 0, 0), "أمانات محفوظة لعملاء", "Data.Held", new ImmutableSolidColorBrush(0xFF7C3AED)),
             },
         };
 
@@ -221,8 +221,8 @@ public partial class StockView : UserControl
                     new ItemsControl
                     {
                         [!ItemsControl.ItemsSourceProperty] = new Binding("Categories"),
-                        ItemsPanel = new FuncTemplate<Panel?>(() => BuildCategoryPanel()),
-                        ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildCategoryChip()),
+                        ItemsPanel = HorizontalItemsPanel!,
+                        ItemTemplate = CategoryButtonTemplate,
                     },
                 },
             },
@@ -303,7 +303,7 @@ public partial class StockView : UserControl
                         Content = new ItemsControl
                         {
                             [!ItemsControl.ItemsSourceProperty] = new Binding("Items"),
-                            ItemsPanel = new FuncTemplate<Panel?>(() => BuildStockPanel()),
+                            ItemsPanel = VirtualizingItemsPanel!,
                             ItemTemplate = new FuncDataTemplate<StockItemDto>((_, _) => BuildStockRow()),
                         },
                     },
@@ -360,7 +360,7 @@ public partial class StockView : UserControl
                                 [Grid.ColumnProperty] = 1,
                                 Classes = { "square" },
                                 VerticalAlignment = VerticalAlignment.Top,
-                                [!Button.CommandProperty] = new Binding("CloseDetailCommand"),
+                                [!Button.CommandProperty] = new Binding("CloseItemCommand"),
                                 Content = new Icon { Kind = "x", Width = 14, Height = 14 },
                             },
                         },
@@ -370,7 +370,7 @@ public partial class StockView : UserControl
                         Content = new ItemsControl
                         {
                             [!ItemsControl.ItemsSourceProperty] = new Binding("Units"),
-                            ItemTemplate = new FuncDataTemplate<StockUnitDto>((_, _) => BuildUnitRow()),
+                            ItemTemplate = StockRowTemplate,
                         },
                     },
                 },

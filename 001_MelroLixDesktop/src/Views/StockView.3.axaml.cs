@@ -14,15 +14,14 @@ namespace MelroLix.Desktop.Views
     public partial class StockView : UserControl
     {
         /// <summary>
-        /// Builds one stock row for a row object that exposes Item1 to Item11, with Item11 being
-        /// the warehouse quantity list. Each row builds its own control tree, so no control is
+        /// Builds one stock row for a StockItemDto, with Top being the warehouse quantity list. Each row builds its own control tree, so no control is
         /// shared between rows.
         /// </summary>
         private static Control BuildStockRow()
         {
             var nameBlock = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("Item1"),
+                [!TextBlock.TextProperty] = new Binding("Name"),
                 FontWeight = FontWeight.SemiBold,
                 Margin = new Thickness(0),
                 TextTrimming = TextTrimming.CharacterEllipsis
@@ -35,12 +34,12 @@ namespace MelroLix.Desktop.Views
             detailBlock.Classes.Add("small");
             detailBlock.Inlines!.Add(new Run
             {
-                [!Run.TextProperty] = new Binding("Item2") { Mode = BindingMode.OneWay }
+                [!Run.TextProperty] = new Binding("Code") { Mode = BindingMode.OneWay }
             });
             detailBlock.Inlines.Add(new Run { Text = "  ·  " });
             detailBlock.Inlines.Add(new Run
             {
-                [!Run.TextProperty] = new Binding("Item3") { Mode = BindingMode.OneWay }
+                [!Run.TextProperty] = new Binding("Category") { Mode = BindingMode.OneWay }
             });
 
             var nameColumn = new StackPanel
@@ -56,7 +55,7 @@ namespace MelroLix.Desktop.Views
             // group separator taken from the current culture.
             var firstPrice = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("Item4") { StringFormat = "\u200E{0:#,0.00} DA" },
+                [!TextBlock.TextProperty] = new Binding("CashPrice") { StringFormat = "\u200E{0:#,0.00} DA" },
                 FontWeight = FontWeight.Normal,
                 HorizontalAlignment = HorizontalAlignment.Right
             };
@@ -65,7 +64,7 @@ namespace MelroLix.Desktop.Views
 
             var secondPrice = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("Item5") { StringFormat = "\u200E{0:#,0.00} DA" },
+                [!TextBlock.TextProperty] = new Binding("Price12") { StringFormat = "\u200E{0:#,0.00} DA" },
                 FontWeight = FontWeight.Normal,
                 HorizontalAlignment = HorizontalAlignment.Right
             };
@@ -74,7 +73,7 @@ namespace MelroLix.Desktop.Views
 
             var totalQuantity = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("Item6"),
+                [!TextBlock.TextProperty] = new Binding("Available"),
                 FontWeight = FontWeight.Bold,
                 FontSize = 14
             };
@@ -83,7 +82,7 @@ namespace MelroLix.Desktop.Views
 
             var dueQuantity = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("Item7")
+                [!TextBlock.TextProperty] = new Binding("InTransit")
             };
             dueQuantity.Classes.Add("num");
             // The brush follows the "Due" resource, so it picks up the value once the row is in
@@ -93,7 +92,7 @@ namespace MelroLix.Desktop.Views
 
             var reservedQuantity = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("Item8"),
+                [!TextBlock.TextProperty] = new Binding("Held"),
                 Foreground = new ImmutableSolidColorBrush(0xFF7C3AED)
             };
             reservedQuantity.Classes.Add("num");
@@ -101,26 +100,27 @@ namespace MelroLix.Desktop.Views
 
             var otherQuantity = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("Item9")
+                [!TextBlock.TextProperty] = new Binding("SoldMonth")
             };
             otherQuantity.Classes.Add("num");
             Grid.SetColumn(otherQuantity, 6);
 
             var statusBadge = new StatusBadge
             {
-                [!StatusBadge.StatusProperty] = new Binding("Item10"),
+                [!StatusBadge.StatusProperty] = new Binding("Status"),
+                [!StatusBadge.TextProperty] = new Binding("StatusText"),
                 Margin = new Thickness(12, 0, 12, 0)
             };
             Grid.SetColumn(statusBadge, 7);
 
             var warehouses = new ItemsControl
             {
-                [!ItemsControl.ItemsSourceProperty] = new Binding("Item11"),
+                [!ItemsControl.ItemsSourceProperty] = new Binding("Top"),
                 VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(12, 0, 12, 0),
                 ClipToBounds = true,
-                ItemsPanel = new FuncTemplate<Panel>(BuildChipPanel),
-                ItemTemplate = new FuncDataTemplate<WarehouseQty>((_, _) => BuildWarehouseChip())
+                ItemsPanel = PriceChipsPanel,
+                ItemTemplate = PriceChipTemplate
             };
             Grid.SetColumn(warehouses, 8);
 
@@ -154,7 +154,7 @@ namespace MelroLix.Desktop.Views
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 HorizontalContentAlignment = HorizontalAlignment.Stretch,
                 FontWeight = FontWeight.Normal,
-                [!Button.CommandProperty] = new Binding("DataContext.RefreshCommand")
+                [!Button.CommandProperty] = new Binding("DataContext.PickCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                     {

@@ -62,14 +62,14 @@ namespace MelroLix.Desktop.Views
             // Bound through the resource observable so the colour follows a change of the Primary
             // resource instead of keeping the value found at creation.
             text.Bind(TextBlock.ForegroundProperty, text.GetResourceObservable("Primary"));
-            text.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Label") { Mode = BindingMode.OneWay } });
+            text.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Name") { Mode = BindingMode.OneWay } });
             // A literal space run keeps label and value apart; the two bound runs alone would
             // touch.
             text.Inlines.Add(new Run { Text = " " });
             text.Inlines.Add(new Run
             {
                 FontWeight = FontWeight.Bold,
-                [!Run.TextProperty] = new Binding("Value") { Mode = BindingMode.OneWay }
+                [!Run.TextProperty] = new Binding("Qty") { Mode = BindingMode.OneWay }
             });
 
             var chip = new Border
@@ -92,12 +92,12 @@ namespace MelroLix.Desktop.Views
                 FontWeight = FontWeight.SemiBold,
                 FlowDirection = FlowDirection.LeftToRight,
                 HorizontalAlignment = HorizontalAlignment.Left,
-                [!TextBlock.TextProperty] = new Binding("Name")
+                [!TextBlock.TextProperty] = new Binding("Serial")
             });
 
             var meta = new TextBlock();
             meta.Classes.Add("small");
-            meta.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Quantity") { Mode = BindingMode.OneWay } });
+            meta.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Warehouse") { Mode = BindingMode.OneWay } });
             // Literal separator text placed between quantity and entry date.
             meta.Inlines.Add(new Run { Text = "  ·  دخل " });
             meta.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("EnteredOn") { Mode = BindingMode.OneWay } });

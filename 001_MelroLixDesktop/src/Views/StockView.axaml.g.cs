@@ -23,7 +23,7 @@ namespace MelroLix.Desktop.Views {
                 var button = new RadioButton { GroupName = "cat" };
                 button.Classes.Add("seg");
                 button[!ContentControl.ContentProperty] = new Binding();
-                button[!Button.CommandProperty] = new Binding("DataContext.SelectCategoryCommand")
+                button[!Button.CommandProperty] = new Binding("DataContext.SetCategoryCommand")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                     {

@@ -66,7 +66,7 @@ public partial class TransfersView : UserControl
                             [Grid.ColumnProperty] = 1,
                             Classes = { "primary" },
                             VerticalAlignment = VerticalAlignment.Bottom,
-                            [!Button.CommandProperty] = new Binding("NewTransferCommand"),
+                            [!Button.CommandProperty] = new Binding("StartCreateCommand"),
                             Content = new StackPanel
                             {
                                 Orientation = Orientation.Horizontal,
@@ -89,7 +89,7 @@ public partial class TransfersView : UserControl
                     CornerRadius = new CornerRadius(10),
                     Padding = new Thickness(12, 9, 12, 9),
                     Margin = new Thickness(0, 0, 0, 12),
-                    [!Visual.IsVisibleProperty] = new Binding("Notice") { Converter = ObjectConverters.IsNotNull },
+                    [!Visual.IsVisibleProperty] = new Binding("Toast") { Converter = ObjectConverters.IsNotNull },
                     Child = new StackPanel
                     {
                         Orientation = Orientation.Horizontal,
@@ -99,7 +99,7 @@ public partial class TransfersView : UserControl
                             new Icon { Kind = "circle-check", Foreground = Res("Ok") },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("Notice"),
+                                [!TextBlock.TextProperty] = new Binding("Toast"),
                                 Foreground = Res("Ok"),
                                 FontWeight = FontWeight.SemiBold
                             }
@@ -115,10 +115,10 @@ public partial class TransfersView : UserControl
                     CornerRadius = new CornerRadius(10),
                     Padding = new Thickness(12, 9, 12, 9),
                     Margin = new Thickness(0, 0, 0, 12),
-                    [!Visual.IsVisibleProperty] = new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull },
+                    [!Visual.IsVisibleProperty] = new Binding("Error") { Converter = ObjectConverters.IsNotNull },
                     Child = new TextBlock
                     {
-                        [!TextBlock.TextProperty] = new Binding("ErrorMessage"),
+                        [!TextBlock.TextProperty] = new Binding("Error"),
                         Foreground = Res("Late"),
                         TextWrapping = TextWrapping.Wrap
                     }
@@ -133,7 +133,7 @@ public partial class TransfersView : UserControl
                         new Border
                         {
                             // The new-transfer card and the selected-transfer card both sit in
-                            // column 1 and overlap. Only their IsCreating and ShowDetail bindings
+                            // column 1 and overlap. Only their Creating and HasDetail bindings
                             // decide which one shows, so the view model must never set both to
                             // true. If both are true, the detail card is drawn over the
                             // new-transfer card because it is added later. The list column is
@@ -165,19 +165,19 @@ public partial class TransfersView : UserControl
                                                 new RadioButton
                                                 {
                                                     // IsChecked = true only sets how this segment looks
-                                                    // at the start. It does not run FilterCommand, so
+                                                    // at the start. It does not run SetFilterCommand, so
                                                     // the view model must already start on the "Sent"
                                                     // filter or the highlight and the shown list
                                                     // disagree. The checked state is not bound, so
                                                     // changing the filter from code will not move the
                                                     // highlight. "Sent", "Received" and "All" are passed
-                                                    // as plain strings and must match what FilterCommand
+                                                    // as plain strings and must match what SetFilterCommand
                                                     // accepts.
                                                     Classes = { "seg" },
                                                     GroupName = "tf",
                                                     Content = "في الطريق",
                                                     IsChecked = true,
-                                                    [!Button.CommandProperty] = new Binding("FilterCommand"),
+                                                    [!Button.CommandProperty] = new Binding("SetFilterCommand"),
                                                     CommandParameter = "Sent"
                                                 },
                                                 new RadioButton
@@ -185,7 +185,7 @@ public partial class TransfersView : UserControl
                                                     Classes = { "seg" },
                                                     GroupName = "tf",
                                                     Content = "المستلمة",
-                                                    [!Button.CommandProperty] = new Binding("FilterCommand"),
+                                                    [!Button.CommandProperty] = new Binding("SetFilterCommand"),
                                                     CommandParameter = "Received"
                                                 },
                                                 new RadioButton
@@ -193,7 +193,7 @@ public partial class TransfersView : UserControl
                                                     Classes = { "seg" },
                                                     GroupName = "tf",
                                                     Content = "الكل",
-                                                    [!Button.CommandProperty] = new Binding("FilterCommand"),
+                                                    [!Button.CommandProperty] = new Binding("SetFilterCommand"),
                                                     CommandParameter = "All"
                                                 }
                                             }
@@ -207,7 +207,7 @@ public partial class TransfersView : UserControl
                                             {
                                                 // The empty message and the list share one Panel and
                                                 // overlap. IsEmpty alone decides whether the message
-                                                // shows, so it must follow the Transfers collection.
+                                                // shows, so it must follow the Items collection.
                                                 // The row templates ignore their arguments: each row
                                                 // gets its item as DataContext and binds from there.
                                                 // FuncDataTemplate<TransferDto> matches only items
@@ -222,8 +222,8 @@ public partial class TransfersView : UserControl
                                             {
                                                 Content = new ItemsControl
                                                 {
-                                                    [!ItemsControl.ItemsSourceProperty] = new Binding("Transfers"),
-                                                    ItemTemplate = new FuncDataTemplate<TransferDto>((_, _) => TransferRow())
+                                                    [!ItemsControl.ItemsSourceProperty] = new Binding("Items"),
+                                                    ItemTemplate = new FuncDataTemplate<TransferDto>((_, _) => (Control)XamlClosure_43.Build_1(null))
                                                 }
                                             }
                                         }
@@ -238,7 +238,7 @@ public partial class TransfersView : UserControl
                             [Grid.ColumnProperty] = 1,
                             Classes = { "card" },
                             Padding = new Thickness(18, 16, 18, 16),
-                            [!Visual.IsVisibleProperty] = new Binding("IsCreating"),
+                            [!Visual.IsVisibleProperty] = new Binding("Creating"),
                             Child = new DockPanel
                             {
                                 Children =
@@ -262,7 +262,7 @@ public partial class TransfersView : UserControl
                                                     new StackPanel
                                                     {
                                                         // SelectedItem binds two-way by default in Avalonia,
-                                                        // so picking a warehouse writes FromWarehouse. A
+                                                        // so picking a warehouse writes From. A
                                                         // value set from code shows in the combo only if it
                                                         // matches one of the items in Warehouses. Both
                                                         // combos read the same list and use the same item
@@ -273,8 +273,8 @@ public partial class TransfersView : UserControl
                                                             new ComboBox
                                                             {
                                                                 [!ItemsControl.ItemsSourceProperty] = new Binding("Warehouses"),
-                                                                [!SelectingItemsControl.SelectedItemProperty] = new Binding("FromWarehouse"),
-                                                                ItemTemplate = new FuncDataTemplate<WarehouseDto>((_, _) => WarehouseItem())
+                                                                [!SelectingItemsControl.SelectedItemProperty] = new Binding("From"),
+                                                                ItemTemplate = new FuncDataTemplate<WarehouseDto>((_, _) => BuildNameText())
                                                             }
                                                         }
                                                     },
@@ -296,8 +296,8 @@ public partial class TransfersView : UserControl
                                                             new ComboBox
                                                             {
                                                                 [!ItemsControl.ItemsSourceProperty] = new Binding("Warehouses"),
-                                                                [!SelectingItemsControl.SelectedItemProperty] = new Binding("ToWarehouse"),
-                                                                ItemTemplate = new FuncDataTemplate<WarehouseDto>((_, _) => WarehouseItem())
+                                                                [!SelectingItemsControl.SelectedItemProperty] = new Binding("To"),
+                                                                ItemTemplate = new FuncDataTemplate<WarehouseDto>((_, _) => BuildNameText())
                                                             }
                                                         }
                                                     }
@@ -311,9 +311,9 @@ public partial class TransfersView : UserControl
                                                     new TextBox
                                                     {
                                                         // Unlike the receive box, this box has no Enter key
-                                                        // binding. It only feeds PickSerial, which updates
+                                                        // binding. It only feeds UnitQuery, which updates
                                                         // on every change of the text.
-                                                        [!TextBox.TextProperty] = new Binding("PickSerial"),
+                                                        [!TextBox.TextProperty] = new Binding("UnitQuery"),
                                                         Watermark = "ابحث برقم تسلسلي أو امسحه",
                                                         Margin = new Thickness(0, 0, 8, 0),
                                                         InnerLeftContent = new Icon
@@ -349,7 +349,7 @@ public partial class TransfersView : UserControl
                                                 // CanExecute. Avalonia disables the button when
                                                 // either one says no. With no picked units it stays
                                                 // disabled even if the command would allow sending.
-                                                [!TextBlock.TextProperty] = new Binding("PickSummary"),
+                                                [!TextBlock.TextProperty] = new Binding("PickedText"),
                                                 FontWeight = FontWeight.Bold,
                                                 VerticalAlignment = VerticalAlignment.Center
                                             },
@@ -358,7 +358,7 @@ public partial class TransfersView : UserControl
                                                 [Grid.ColumnProperty] = 1,
                                                 Content = "إلغاء",
                                                 Margin = new Thickness(0, 0, 8, 0),
-                                                [!Button.CommandProperty] = new Binding("CancelNewCommand")
+                                                [!Button.CommandProperty] = new Binding("CancelCreateCommand")
                                             },
                                             new Button
                                             {
@@ -384,21 +384,21 @@ public partial class TransfersView : UserControl
                                         Margin = new Thickness(0, 10, 0, 0),
                                         Content = new ItemsControl
                                         {
-                                            [!ItemsControl.ItemsSourceProperty] = new Binding("Picked"),
-                                            ItemTemplate = new FuncDataTemplate<PickUnit>((_, _) => PickUnitRow())
+                                            [!ItemsControl.ItemsSourceProperty] = new Binding("Available"),
+                                            ItemTemplate = new FuncDataTemplate<PickUnit>((_, _) => BuildSelectableItemRow())
                                         }
                                     }
                                 }
                             }
                         },
 
-                        // Selected transfer
+                        // Detail transfer
                         new Border
                         {
                             [Grid.ColumnProperty] = 1,
                             Classes = { "card" },
                             Padding = new Thickness(18, 16, 18, 16),
-                            [!Visual.IsVisibleProperty] = new Binding("ShowDetail"),
+                            [!Visual.IsVisibleProperty] = new Binding("HasDetail"),
                             Child = new DockPanel
                             {
                                 Children =
@@ -409,7 +409,7 @@ public partial class TransfersView : UserControl
                                         // card. The header and receive box sit on top, then the
                                         // column header row, then the units list fills the rest.
                                         // The header row's "2*,1.5*,*" widths line up with the
-                                        // unit rows only if StockUnitRow uses the same widths.
+                                        // unit rows only if BuildTransferRow uses the same widths.
                                         [DockPanel.DockProperty] = Dock.Top,
                                         Spacing = 8,
                                         Children =
@@ -430,17 +430,17 @@ public partial class TransfersView : UserControl
                                                             new TextBlock
                                                             {
                                                                 // These runs bind OneWay because the values are only
-                                                                // shown and never written back to Selected. While
-                                                                // Selected is null the runs stay empty. SentAt has
+                                                                // shown and never written back to Detail. While
+                                                                // Detail is null the runs stay empty. SentAt has
                                                                 // no string format, so it appears however its value
                                                                 // converts to text.
                                                                 FontSize = 18,
                                                                 FontWeight = FontWeight.Bold,
                                                                 Inlines = new InlineCollection
                                                                 {
-                                                                    new Run { [!Run.TextProperty] = new Binding("Selected.FromName") { Mode = BindingMode.OneWay } },
+                                                                    new Run { [!Run.TextProperty] = new Binding("Detail.From") { Mode = BindingMode.OneWay } },
                                                                     new Run { Text = "  ←  " },
-                                                                    new Run { [!Run.TextProperty] = new Binding("Selected.ToName") { Mode = BindingMode.OneWay } }
+                                                                    new Run { [!Run.TextProperty] = new Binding("Detail.To") { Mode = BindingMode.OneWay } }
                                                                 }
                                                             },
                                                             new TextBlock
@@ -448,11 +448,11 @@ public partial class TransfersView : UserControl
                                                                 Classes = { "small" },
                                                                 Inlines = new InlineCollection
                                                                 {
-                                                                    new Run { [!Run.TextProperty] = new Binding("Selected.Code") { Mode = BindingMode.OneWay } },
+                                                                    new Run { [!Run.TextProperty] = new Binding("Detail.No") { Mode = BindingMode.OneWay } },
                                                                     new Run { Text = "  ·  أرسله " },
-                                                                    new Run { [!Run.TextProperty] = new Binding("Selected.SentBy") { Mode = BindingMode.OneWay } },
+                                                                    new Run { [!Run.TextProperty] = new Binding("Detail.SentBy") { Mode = BindingMode.OneWay } },
                                                                     new Run { Text = "  ·  " },
-                                                                    new Run { [!Run.TextProperty] = new Binding("Selected.SentAt") { Mode = BindingMode.OneWay } }
+                                                                    new Run { [!Run.TextProperty] = new Binding("Detail.SentAt") { Mode = BindingMode.OneWay } }
                                                                 }
                                                             }
                                                         }
@@ -460,7 +460,7 @@ public partial class TransfersView : UserControl
                                                     new StatusBadge
                                                     {
                                                         [Grid.ColumnProperty] = 1,
-                                                        [!StatusBadge.StatusProperty] = new Binding("Selected.Status"),
+                                                        [!StatusBadge.StatusProperty] = new Binding("Detail.Status"),
                                                         VerticalAlignment = VerticalAlignment.Top
                                                     }
                                                 }
@@ -484,7 +484,7 @@ public partial class TransfersView : UserControl
                                                             // appears only when CanReceive and CanCancel are
                                                             // both true. A transfer that can be cancelled but
                                                             // not received gets no cancel button here.
-                                                            [!TextBlock.TextProperty] = new Binding("ReceiveProgress"),
+                                                            [!TextBlock.TextProperty] = new Binding("ScanText"),
                                                             Foreground = Res("Primary"),
                                                             FontWeight = FontWeight.SemiBold
                                                         },
@@ -495,14 +495,14 @@ public partial class TransfersView : UserControl
                                                             {
                                                                 new TextBox
                                                                 {
-                                                                    // ScanReceiveCommand takes no parameter and reads
-                                                                    // ReceiveSerial from the view model. The text
-                                                                    // reaches ReceiveSerial on every change, so it is
+                                                                    // AddScanCommand takes no parameter and reads
+                                                                    // Scan from the view model. The text
+                                                                    // reaches Scan on every change, so it is
                                                                     // already there when Enter or the add button fires.
                                                                     // Left-to-right keeps a serial's characters in
                                                                     // typing order whatever the surrounding flow
                                                                     // direction is.
-                                                                    [!TextBox.TextProperty] = new Binding("ReceiveSerial"),
+                                                                    [!TextBox.TextProperty] = new Binding("Scan"),
                                                                     Watermark = "الرقم التسلسلي",
                                                                     FlowDirection = FlowDirection.LeftToRight,
                                                                     Margin = new Thickness(0, 0, 8, 0),
@@ -515,7 +515,7 @@ public partial class TransfersView : UserControl
                                                                             // scanner that ends each read with Enter adds the
                                                                             // unit without a click.
                                                                             Gesture = KeyGesture.Parse("Enter"),
-                                                                            [!KeyBinding.CommandProperty] = new Binding("ScanReceiveCommand")
+                                                                            [!KeyBinding.CommandProperty] = new Binding("AddScanCommand")
                                                                         }
                                                                     }
                                                                 },
@@ -524,7 +524,7 @@ public partial class TransfersView : UserControl
                                                                     [Grid.ColumnProperty] = 1,
                                                                     Content = "إضافة",
                                                                     Margin = new Thickness(0, 0, 8, 0),
-                                                                    [!Button.CommandProperty] = new Binding("ScanReceiveCommand")
+                                                                    [!Button.CommandProperty] = new Binding("AddScanCommand")
                                                                 },
                                                                 new Button
                                                                 {
@@ -575,8 +575,8 @@ public partial class TransfersView : UserControl
                                     {
                                         Content = new ItemsControl
                                         {
-                                            [!ItemsControl.ItemsSourceProperty] = new Binding("Selected.Units"),
-                                            ItemTemplate = new FuncDataTemplate<StockUnitDto>((_, _) => StockUnitRow())
+                                            [!ItemsControl.ItemsSourceProperty] = new Binding("Detail.Lines"),
+                                            ItemTemplate = new FuncDataTemplate<StockUnitDto>((_, _) => BuildTransferRow())
                                         }
                                     }
                                 }

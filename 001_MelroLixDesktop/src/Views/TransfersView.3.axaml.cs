@@ -40,7 +40,7 @@ public partial class TransfersView : UserControl {
     }
 
     /// <summary>
-    /// The row's data wraps the item, with IsSelected beside Item.Name and Item.Code.
+    /// The row's data wraps the unit, with Picked beside U.ItemName and U.Serial.
     /// </summary>
     private Control BuildSelectableItemRow()
     {
@@ -58,20 +58,20 @@ public partial class TransfersView : UserControl {
         border.Child = grid;
 
         var check = new CheckBox();
-        // Ticking writes back to the row's IsSelected, since IsChecked binds two-way by default.
-        check.Bind(CheckBox.IsCheckedProperty, new Binding("IsSelected"));
+        // Ticking writes back to the row's Picked, since IsChecked binds two-way by default.
+        check.Bind(CheckBox.IsCheckedProperty, new Binding("Picked"));
         grid.Children.Add(check);
 
         var name = new TextBlock();
         Grid.SetColumn(name, 1);
-        name.Bind(TextBlock.TextProperty, new Binding("Item.Name"));
+        name.Bind(TextBlock.TextProperty, new Binding("U.ItemName"));
         name.VerticalAlignment = VerticalAlignment.Center;
         name.Margin = new Thickness(6d, 0d, 6d, 0d);
         grid.Children.Add(name);
 
         var code = new TextBlock();
         Grid.SetColumn(code, 2);
-        code.Bind(TextBlock.TextProperty, new Binding("Item.Code"));
+        code.Bind(TextBlock.TextProperty, new Binding("U.Serial"));
         code.Classes.Add("small");
         // The view is right-to-left, so codes are forced left-to-right to keep their characters in
         // order.
@@ -97,12 +97,12 @@ public partial class TransfersView : UserControl {
         grid.Height = 40d;
 
         var name = new TextBlock();
-        name.Bind(TextBlock.TextProperty, new Binding("Name"));
+        name.Bind(TextBlock.TextProperty, new Binding("ItemName"));
         grid.Children.Add(name);
 
         var code = new TextBlock();
         Grid.SetColumn(code, 1);
-        code.Bind(TextBlock.TextProperty, new Binding("Code"));
+        code.Bind(TextBlock.TextProperty, new Binding("Serial"));
         // Forced left-to-right so the code's characters keep their order; Right alignment keeps it
         // on the same edge as the Arabic columns.
         code.FlowDirection = FlowDirection.LeftToRight;

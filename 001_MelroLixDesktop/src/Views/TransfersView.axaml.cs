@@ -9,11 +9,11 @@ namespace MelroLix.Desktop.Views;
 public partial class TransfersView : UserControl
 {
     /// <summary>
-    /// Initializes the view and loads the TransfersView.axaml XAML definition.
+    /// Initializes the view and builds its layout in code (TransfersView.2).
     /// </summary>
     public TransfersView()
     {
         // Keep this first, because the layout's controls do not exist until it runs.
-        InitializeComponent();
+        BuildLayout();
     }
 }

@@ -1,19 +1,12 @@
 using System;
 using MelroLix.Desktop.Controls;
-using MelroLix.Desktop.ViewModels;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
-using Avalonia.Controls.Primitives;
 using Avalonia.Data;
-using Avalonia.Data.Core;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml;
-using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using CompiledAvaloniaXaml;
 
 namespace MelroLix.Desktop.Views {
     public partial class TransfersView : global::Avalonia.Controls.UserControl {
@@ -22,9 +15,7 @@ namespace MelroLix.Desktop.Views {
             /// Builds one transfer row as a clickable button. Its DataContext is the transfer item,
             /// and the row contains a header, a trimmed description and a details line.
             /// </summary>
-            public static object Build_1(System.IServiceProvider param) {
-                var context = CreateContext(param);
-
+            public static object Build_1(System.IServiceProvider? param) {
                 // The background's alpha is zero, so the row shows what is behind it. The top-only
                 // border draws a separator line above each row.
                 var button = new Button {
@@ -36,35 +27,25 @@ namespace MelroLix.Desktop.Views {
                     HorizontalContentAlignment = HorizontalAlignment.Stretch,
                     FontWeight = FontWeight.Normal
                 };
-                // This is set before any resource lookup, so "Line2" and "Ink2" resolve from this
-                // button.
-                context.IntermediateRoot = button;
-
-                context.ProvideTargetProperty = TemplatedControl.BorderBrushProperty;
-                button.BorderBrush = new StaticResourceExtension("Line2").ProvideValue(context) as IBrush;
-                context.ProvideTargetProperty = null;
+                button.BorderBrush = Application.Current?.FindResource("Line2") as IBrush;
 
                 // The row's own DataContext is the transfer. The command is therefore read from
-                // the DataContext of the nearest UserControl ancestor, cast to TransfersViewModel.
-                var commandPath = new CompiledBindingPathBuilder()
-                    .Ancestor(typeof(UserControl), 0)
-                    .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
-                    .TypeCast<TransfersViewModel>()
-                    .Property(XamlIlHelpers.oms(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                    .Build();
-                button.Bind(Button.CommandProperty, Provide(context, new CompiledBindingExtension(commandPath), Button.CommandProperty));
+                // the DataContext of the nearest UserControl ancestor, the TransfersViewModel.
+                button.Bind(Button.CommandProperty, new Binding("DataContext.OpenCommand") {
+                    RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
+                });
                 // A binding with no path passes the row's own DataContext, the transfer, as the
                 // command parameter.
-                button.Bind(Button.CommandParameterProperty, Provide(context, new CompiledBindingExtension(), Button.CommandParameterProperty));
+                button.Bind(Button.CommandParameterProperty, new Binding());
 
                 var route = new TextBlock { FontWeight = FontWeight.Bold };
-                route.Inlines.Add(BoundRun(context, XamlIlHelpers.omv(), null));
+                route.Inlines!.Add(BoundRun("From", null));
                 route.Inlines.Add(new Run("  ←  "));
-                route.Inlines.Add(BoundRun(context, XamlIlHelpers.omy(), null));
+                route.Inlines.Add(BoundRun("To", null));
 
                 var badge = new StatusBadge();
                 Grid.SetColumn(badge, 1);
-                badge.Bind(StatusBadge.StatusProperty, Provide(context, new CompiledBindingExtension(PropertyPath(XamlIlHelpers.onb())), StatusBadge.StatusProperty));
+                badge.Bind(StatusBadge.StatusProperty, new Binding("Status"));
 
                 // The star column gives the route all width the badge's auto column does not take.
                 var header = new Grid {
@@ -81,19 +62,17 @@ namespace MelroLix.Desktop.Views {
                     FontSize = 12,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
-                description.Bind(TextBlock.TextProperty, Provide(context, new CompiledBindingExtension(PropertyPath(XamlIlHelpers.one())), TextBlock.TextProperty));
-                context.ProvideTargetProperty = TextBlock.ForegroundProperty;
-                description.Foreground = new StaticResourceExtension("Ink2").ProvideValue(context) as IBrush;
-                context.ProvideTargetProperty = null;
+                description.Bind(TextBlock.TextProperty, new Binding("Note"));
+                description.Foreground = Application.Current?.FindResource("Ink2") as IBrush;
 
                 var details = new TextBlock();
                 details.Classes.Add("small");
-                details.Inlines.Add(BoundRun(context, XamlIlHelpers.onh(), null));
+                details.Inlines!.Add(BoundRun("No", null));
                 details.Inlines.Add(new Run("  ·  "));
-                details.Inlines.Add(BoundRun(context, XamlIlHelpers.onk(), null));
+                details.Inlines.Add(BoundRun("Units", null));
                 details.Inlines.Add(new Run(" قطعة  ·  "));
                 // This has day and month but no year: 3 March at 14:05 shows as "03/03 14:05".
-                details.Inlines.Add(BoundRun(context, XamlIlHelpers.onn(), "{0:dd/MM HH:mm}"));
+                details.Inlines.Add(BoundRun("SentAt", "{0:dd/MM HH:mm}"));
 
                 var panel = new StackPanel { Spacing = 3 };
                 panel.Children.Add(header);
@@ -104,46 +83,14 @@ namespace MelroLix.Desktop.Views {
                 return button;
             }
 
-            private static CompiledBindingPath PropertyPath(IPropertyInfo property) {
-                return new CompiledBindingPathBuilder()
-                    .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                    .Build();
-            }
-
-            /// <summary>
-            /// The target property is set only while the binding is provided, then cleared so later
-            /// extensions never see a stale target.
-            /// </summary>
-            private static IBinding Provide(CompiledAvaloniaXaml.XamlIlContext.Context<global::MelroLix.Desktop.Views.TransfersView> context, CompiledBindingExtension binding, AvaloniaProperty targetProperty) {
-                context.ProvideTargetProperty = targetProperty;
-                var provided = binding.ProvideValue(context);
-                context.ProvideTargetProperty = null;
-                return provided;
-            }
-
             /// <summary>
             /// A null stringFormat shows the value unformatted. OneWay means the run never writes
             /// back to the item.
             /// </summary>
-            private static Run BoundRun(CompiledAvaloniaXaml.XamlIlContext.Context<global::MelroLix.Desktop.Views.TransfersView> context, IPropertyInfo property, string stringFormat) {
+            private static Run BoundRun(string path, string? stringFormat) {
                 var run = new Run();
-                var binding = new CompiledBindingExtension(PropertyPath(property)) {
-                    Mode = BindingMode.OneWay,
-                    StringFormat = stringFormat
-                };
-                run.Bind(Run.TextProperty, Provide(context, binding, Run.TextProperty));
+                run.Bind(Run.TextProperty, new Binding(path) { Mode = BindingMode.OneWay, StringFormat = stringFormat });
                 return run;
-            }
-
-            public static CompiledAvaloniaXaml.XamlIlContext.Context<global::MelroLix.Desktop.Views.TransfersView> CreateContext(System.IServiceProvider serviceProvider) {
-                var context = new CompiledAvaloniaXaml.XamlIlContext.Context<global::MelroLix.Desktop.Views.TransfersView>(serviceProvider, new object[] { global::CompiledAvaloniaXaml.ue.wa.Singleton }, "avares://MelroLix/Views/TransfersView.axaml");
-                // With no service provider, or no root provider, RootObject stays unset.
-                if (serviceProvider != null) {
-                    var rootProvider = serviceProvider.GetService(typeof(global::Avalonia.Markup.Xaml.IRootObjectProvider)) as global::Avalonia.Markup.Xaml.IRootObjectProvider;
-                    if (rootProvider != null)
-                        context.RootObject = (global::MelroLix.Desktop.Views.TransfersView)rootProvider.RootObject;
-                }
-                return context;
             }
         }
     }
