@@ -515,7 +515,7 @@ public partial class TransfersView : UserControl
                                                                             // scanner that ends each read with Enter adds the
                                                                             // unit without a click.
                                                                             Gesture = KeyGesture.Parse("Enter"),
-                                                                            [!KeyBinding.CommandProperty] = new Binding("AddScanCommand")
+                                                                            [!KeyBinding.CommandProperty] = new Binding("DataContext.AddScanCommand") { Source = this }
                                                                         }
                                                                     }
                                                                 },
