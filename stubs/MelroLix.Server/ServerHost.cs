@@ -69,6 +69,7 @@ public static class ServerHost
         api.MapFinance().MapFollowUp();
 
         // Inventory: stock, transfers, counts (issue 7)
+        api.MapStock().MapCounts().MapQuickItem();
 
         // Inventory: purchases and suppliers (issue 7)
         api.MapPurchases().MapSuppliers();

@@ -47,6 +47,7 @@ public partial class Store
         SeedFinance();
 
         // Inventory: stock, transfers, counts (issue 7)
+        SeedStock();
 
         // Inventory: purchases and suppliers (issue 7)
         SeedPurchases();
