@@ -97,7 +97,7 @@ public static class PurchaseEndpoints
                         return new PurchaseItemHit
                         {
                             ItemId = i.Id, Name = i.Name, Code = i.Code, TracksSerial = i.TracksSerial,
-                            InStock = i.Stock.Values.Sum() + store.PurchasedUnits.Count(u => u.ItemId == i.Id && u.State == "InStock"),
+                            InStock = i.Stock.Values.Sum(),
                             LastCost = last?.Lines.First(l => l.ItemId == i.Id).UnitCost, LastDate = last?.Date.ToString("yyyy-MM-dd"),
                             LastSupplier = last == null ? null : store.Supplier(last.SupplierId)?.Name,
                         };

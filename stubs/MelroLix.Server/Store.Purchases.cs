@@ -145,7 +145,7 @@ public partial class Store
             var serials = l.Serials.Select(s => s.Trim().ToUpperInvariant()).Where(s => s.Length > 0).Distinct().ToList();
             if (req.Receive && item.TracksSerial && serials.Count != l.Quantity)
                 throw new ApiProblem(400, "serials_missing", $"أدخل {l.Quantity} أرقام تسلسلية لـ«{item.Name}» قبل الاستلام.");
-            if (req.Receive && serials.FirstOrDefault(s => PurchasedUnits.Any(u => u.ItemId == item.Id && u.Serial == s && u.State == "InStock")) is { } dup)
+            if (req.Receive && serials.FirstOrDefault(s => Units.Any(u => u.ItemId == item.Id && u.Serial == s && u.Status != "Lost")) is { } dup)
                 throw new ApiProblem(409, "serial_in_stock", $"الرقم التسلسلي {dup} موجود في المخزن من قبل.");
             lines.Add(new PurchaseLine { Id = Guid.NewGuid(), ItemId = item.Id, Quantity = l.Quantity, UnitCost = l.UnitCost, Serials = serials });
         }
@@ -168,7 +168,18 @@ public partial class Store
         {
             var units = Item(l.ItemId)!.TracksSerial ? l.Serials.Cast<string?>() : Enumerable.Repeat<string?>(null, l.Quantity);
             foreach (var serial in units)
-                PurchasedUnits.Add(new PurchasedUnit { Id = Guid.NewGuid(), ItemId = l.ItemId, WarehouseId = p.WarehouseId, PurchaseId = p.Id, PurchaseLineId = l.Id, Serial = serial, EnteredOn = Today });
+            {
+                // The received unit enters the stock (the stock area's units) under the same id.
+                var id = Guid.NewGuid();
+                PurchasedUnits.Add(new PurchasedUnit { Id = id, ItemId = l.ItemId, WarehouseId = p.WarehouseId, PurchaseId = p.Id, PurchaseLineId = l.Id, Serial = serial, EnteredOn = Today });
+                var item = Item(l.ItemId)!;
+                Units.Add(new StockUnit
+                {
+                    Id = id, CompanyId = p.CompanyId, ItemId = l.ItemId, WarehouseId = p.WarehouseId, EnteredOn = Today,
+                    Serial = serial ?? $"{item.Code}-{Next("unit." + item.Code):D4}",
+                });
+            }
+            SyncStock(l.ItemId, p.WarehouseId);
         }
         AddMove(new SupplierLedgerMove { SupplierId = supplier.Id, Date = p.Date, Kind = "Purchase", No = p.No, DocId = p.Id, Credit = p.Total }, p.Total);
         return p;
@@ -233,7 +244,12 @@ public partial class Store
         foreach (var l in r.Lines)
         {
             var units = PurchasedUnits.Where(u => u.PurchaseLineId == l.PurchaseLineId && u.State == "InStock");
-            foreach (var u in (l.UnitIds.Count > 0 ? units.Where(u => l.UnitIds.Contains(u.Id)) : units.Take(l.Quantity)).ToList()) u.State = "Returned";
+            foreach (var u in (l.UnitIds.Count > 0 ? units.Where(u => l.UnitIds.Contains(u.Id)) : units.Take(l.Quantity)).ToList())
+            {
+                u.State = "Returned";
+                Units.RemoveAll(x => x.Id == u.Id);
+                SyncStock(u.ItemId, u.WarehouseId);
+            }
         }
         r.Status = "Approved";
         var total = ReturnTotal(r);
