@@ -104,6 +104,7 @@ public class PurchasesTests
         Assert.StartsWith("استُلمت " + draft.No, inv.Toast);
         Assert.Equal("Approved", draft.Status);
         Assert.Equal(new[] { "TV-1", "TV-2" }, stand.Store.PurchasedUnits.Where(u => u.PurchaseId == draft.Id && u.State == "InStock").Select(u => u.Serial));
+        Assert.Equal(2, stand.Store.Units.Count(u => u.Serial is "TV-1" or "TV-2" && u.Status == "InStock")); // in the stock's units
         Assert.Equal(balance + 140000, stand.Store.Supplier(Atlas)!.Balance);
         Assert.DoesNotContain(inv.Tabs, t => t.Id == draft.Id);
         w.Close();
@@ -238,6 +239,7 @@ public class PurchasesTests
         Assert.Equal(balance - value, stand.Store.Supplier(Atlas)!.Balance);
         var units = stand.Store.PurchasedUnits.Where(u => u.PurchaseId == ReceivedId).ToList();
         Assert.Equal("Returned", units.Single(u => u.Serial == "FR350-A1002").State);
+        Assert.DoesNotContain(stand.Store.Units, u => u.Serial == "FR350-A1002"); // it left the stock
         Assert.Equal(2, units.Count(u => u.Serial == null && u.State == "Returned"));
         Dispatcher.UIThread.RunJobs();
         Assert.Contains(w.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "مردود مشتريات " + ret.Saved.No);
