@@ -84,11 +84,14 @@ public static class DeductionEndpoints
             lock (store.Sync)
             {
                 if (Status(store, s, m) != "Review") return Err.Of(409, "not_in_review", "لا يُعتمد إلا شهر قيد المراجعة.");
+                var from = store.Payments.Count;
                 foreach (var b in Batches(store, s, m))
                 {
                     b.Status = "Approved";
                     foreach (var l in b.Lines) store.ApplyLine(l, s.CompanyId, s.User.FullName);
                 }
+                // What the month collected is written in the journal.
+                foreach (var p in store.Payments.Skip(from).ToList()) store.PostDeduction(p, s.User.FullName);
                 return Results.Ok(MonthDto(store, s, m));
             }
         });

@@ -134,9 +134,7 @@ public partial class Store
         t.ToCashBoxId = bank.Id;
 
         // Deductions already collected (the seed's payments) stand in the journal: postal account against customers.
-        foreach (var p in Payments.Where(p => p.Source == "Deduction").OrderBy(p => p.Date))
-            PostEntry(p.CompanyId, p.Date, "deduction", "اقتطاع قسط " + Customer(p.CustomerId)?.FullName, "النظام", null,
-                (CashBoxes.FirstOrDefault(b => b.CompanyId == p.CompanyId && b.Kind == "Postal")?.Code ?? "5171", p.Amount, 0), ("411", 0, p.Amount));
+        foreach (var p in Payments.Where(p => p.Source == "Deduction").OrderBy(p => p.Date)) PostDeduction(p, "النظام");
 
         // Months before the last one are closed.
         for (var m = Today.AddMonths(-6); m < Today.AddMonths(-1); m = m.AddMonths(1))
@@ -188,6 +186,11 @@ public partial class Store
         Periods.Any(p => p.CompanyId == company && p.Locked && p.Month == date.ToString("yyyy-MM"));
 
     /// <summary>Writes a journal entry; refuses one in a closed month. Call under the lock.</summary>
+    /// <summary>A collected deduction in the journal: the postal account against the customers' account.</summary>
+    public void PostDeduction(Payment p, string by) =>
+        PostEntry(p.CompanyId, p.Date, "deduction", "اقتطاع قسط " + Customer(p.CustomerId)?.FullName, by, null,
+            (CashBoxes.FirstOrDefault(b => b.CompanyId == p.CompanyId && b.Kind == "Postal")?.Code ?? "5171", p.Amount, 0), ("411", 0, p.Amount));
+
     public JournalEntry PostEntry(Guid company, DateOnly date, string source, string description, string by, Guid? voucherId,
         params (string Code, decimal Debit, decimal Credit)[] lines)
     {

@@ -89,6 +89,9 @@ public class ReconcileTests
         Assert.Equal("Approved", vm.Month!.Status);
         Assert.False(vm.CanApprove);
         Assert.True(stand.Store.Payments.Count(p => p.Source == "Deduction" && p.Date == stand.Store.Today) > before);
+        // The collected deductions are written in the journal.
+        Assert.Equal(stand.Store.Payments.Where(p => p.Source == "Deduction" && p.Date == stand.Store.Today).Sum(p => p.Amount),
+            stand.Store.Journal.Where(e => e.Source == "deduction" && e.Date == stand.Store.Today).SelectMany(e => e.Lines).Sum(l => l.Credit));
 
         // The month report is an .xlsx built by the server, handed to the save dialog.
         (string Name, byte[] Bytes)? saved = null;
