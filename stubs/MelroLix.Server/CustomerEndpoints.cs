@@ -160,10 +160,20 @@ public static class CustomerEndpoints
     {
         var months = Enumerable.Range(1, 12).Select(m => $"{year}-{m:D2}").ToList();
         var orders = store.DeductionOrders.Where(o => o.CustomerId == c.Id).ToList();
-        var attempts = store.DeductionAttempts.Where(a => a.CustomerId == c.Id).OrderByDescending(a => a.Month).ToList();
+        // The lines of the post's files imported in the deductions area stand for their month.
+        var fromFiles = store.DeductionBatches.Where(b => b.CompanyId == c.CompanyId).SelectMany(b => b.Lines.Where(l => l.CustomerId == c.Id)
+            .Select(l => new DeductionAttempt
+            {
+                CustomerId = c.Id, Reference = l.Reference ?? "", Month = b.Month, Expected = l.Amount, Outcome = l.Outcome,
+                Amount = l.Outcome == "collected" ? l.Amount : 0, InAccounts = l.Applied, FileName = b.FileName,
+                DeductedOn = DateOnly.TryParse(l.DeductedOn, out var on) ? on : null,
+            })).ToList();
+        var attempts = store.DeductionAttempts.Where(a => a.CustomerId == c.Id && fromFiles.All(f => f.Month != a.Month))
+            .Concat(fromFiles).OrderByDescending(a => a.Month).ToList();
         var inYear = attempts.Where(a => a.Month.StartsWith(year + "-")).ToList();
         var now = store.Today.ToString("yyyy-MM");
-        var dto = new CustomerDeductionsDto { Year = year, HasData = store.DeductionAttempts.Any(a => a.Month.StartsWith(year + "-")) };
+        var dto = new CustomerDeductionsDto { Year = year, HasData = store.DeductionAttempts.Any(a => a.Month.StartsWith(year + "-"))
+            || store.DeductionBatches.Any(b => b.Month.StartsWith(year + "-")) };
         foreach (var o in orders)
         {
             var inv = store.Invoice(o.InvoiceId ?? Guid.Empty);

@@ -201,6 +201,9 @@ public class CustomersTests
         d.ShowMoreCommand.Execute(null);
         Assert.Equal(7, d.Attempts.Count);
         Assert.False(d.HasMore);
+        // A month the deductions area imported shows that file's line.
+        var (batch, line) = stand.Store.DeductionBatches.SelectMany(b => b.Lines.Select(l => (b, l))).First(x => x.l.CustomerId == OnTime);
+        Assert.Contains(d.Attempts, a => a.A.Month == batch.Month && a.A.FileName == batch.FileName && a.A.Outcome == line.Outcome);
         Assert.Contains(d.CollectedText, Shown(file));
 
         var late = await OpenFile(shell, Late, "deductions");
