@@ -197,9 +197,9 @@ namespace MelroLix.Contracts
     public class VideoClipDto
     {
         public Guid Id { get; set; }
-        /// <summary>sale / test.</summary>
+        /// <summary>Sale / Watch / Test.</summary>
         public string Kind { get; set; } = "";
-        /// <summary>pending / cutting / ready / failed / deleted.</summary>
+        /// <summary>Waiting / Pulling / Ready / Failed / Unavailable.</summary>
         public string Status { get; set; } = "";
         public string StatusLabel { get; set; } = "";
         public Guid ShopId { get; set; }

@@ -71,6 +71,9 @@ public class Clip
     public bool Direct { get; set; }
     public bool Keep { get; set; }
     public byte[]? Data { get; set; }
+    /// <summary>The watch case and price look-up a Watch clip was queued for.</summary>
+    public Guid? CaseId { get; set; }
+    public long? PriceViewId { get; set; }
 }
 
 /// <summary>A named place the map search finds.</summary>

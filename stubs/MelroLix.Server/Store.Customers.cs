@@ -90,28 +90,6 @@ public class AfterSale
     public string? Result { get; set; }
 }
 
-/// <summary>A camera clip of a sale, cut by the shop's recorder.</summary>
-public class SaleClip
-{
-    public Guid Id { get; set; }
-    public Guid CompanyId { get; set; }
-    public Guid ShopId { get; set; }
-    public Guid CustomerId { get; set; }
-    public Guid? InvoiceId { get; set; }
-    public string Kind { get; set; } = "sale";
-    /// <summary>pending | cutting | ready | failed</summary>
-    public string Status { get; set; } = "pending";
-    public string? UserName { get; set; }
-    public string CameraName { get; set; } = "الكاميرا 1";
-    public DateTimeOffset MomentAt { get; set; }
-    public int Before { get; set; } = 60;
-    public int After { get; set; } = 120;
-    public int Attempts { get; set; }
-    public string? Error { get; set; }
-    public bool Keep { get; set; }
-    public byte[]? File { get; set; }
-}
-
 public partial class Store
 {
     public static readonly DocRule[] DocRules =
@@ -132,7 +110,6 @@ public partial class Store
     public List<DeductionOrder> DeductionOrders { get; } = new();
     public List<DeductionAttempt> DeductionAttempts { get; } = new();
     public List<AfterSale> AfterSales { get; } = new();
-    public List<SaleClip> SaleClips { get; } = new();
     /// <summary>Customers written off as bad debt.</summary>
     public HashSet<Guid> BadDebts { get; } = new();
     /// <summary>The customer's postal account.</summary>
@@ -204,18 +181,21 @@ public partial class Store
             foreach (var ins in inv.Installments.Where(i => i.Paid == 0)) InstallmentPayments.Remove((inv.Id, ins.Seq));
         }
 
-        // A ready sale clip of customer 1's invoice, and one still waiting for the recorder.
+        // A ready sale clip of customer 1's invoice, and one the recorder failed to pull.
         var first = Invoices.First(i => i.CustomerId == SeedIds.Id(8, 1));
-        SaleClips.Add(new SaleClip
+        var at = new DateTimeOffset(first.Date.ToDateTime(new TimeOnly(11, 20)));
+        Clips.Add(new Clip
         {
             Id = SeedIds.Id(23, 1), CompanyId = first.CompanyId, ShopId = first.ShopId!.Value, CustomerId = first.CustomerId, InvoiceId = first.Id,
-            Status = "ready", UserName = "سمير حداد", MomentAt = new DateTimeOffset(first.Date.ToDateTime(new TimeOnly(11, 20))),
-            File = [0, 0, 0, 0x18, (byte)'f', (byte)'t', (byte)'y', (byte)'p', (byte)'m', (byte)'p', (byte)'4', (byte)'2'],
+            Status = "Ready", Channel = 1, CameraName = "الصندوق", CreatedAt = at, MomentAt = at, StartAt = at.AddSeconds(-60), EndAt = at.AddSeconds(120), Attempts = 1,
+            Data = [0, 0, 0, 0x18, (byte)'f', (byte)'t', (byte)'y', (byte)'p', (byte)'m', (byte)'p', (byte)'4', (byte)'2'],
         });
-        SaleClips.Add(new SaleClip
+        at = Now.AddDays(-1);
+        Clips.Add(new Clip
         {
             Id = SeedIds.Id(23, 2), CompanyId = first.CompanyId, ShopId = first.ShopId!.Value, CustomerId = first.CustomerId, InvoiceId = first.Id,
-            Status = "failed", Attempts = 3, Error = "جهاز التسجيل لم يرد.", UserName = "سمير حداد", MomentAt = Now.AddDays(-1),
+            Status = "Failed", Attempts = 3, Error = "جهاز التسجيل لم يرد.", Channel = 1, CameraName = "الصندوق",
+            CreatedAt = at, MomentAt = at, StartAt = at.AddSeconds(-60), EndAt = at.AddSeconds(120),
         });
     }
 }

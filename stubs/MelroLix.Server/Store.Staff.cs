@@ -75,26 +75,6 @@ public class WatchCase
     public string? OutcomeNote { get; set; }
 }
 
-/// <summary>A camera clip a watch case asked for: queued Waiting for the shop's recorder, then Ready with its bytes,
-/// or Failed/Unavailable.</summary>
-public class WatchClip
-{
-    public Guid Id { get; set; }
-    public Guid CaseId { get; set; }
-    public long PriceViewId { get; set; }
-    public Guid ShopId { get; set; }
-    public int Channel { get; set; }
-    public string CameraName { get; set; } = "";
-    public DateTimeOffset MomentAt { get; set; }
-    public DateTimeOffset StartAt { get; set; }
-    public DateTimeOffset EndAt { get; set; }
-    /// <summary>Waiting, Pulling, Ready, Failed or Unavailable.</summary>
-    public string Status { get; set; } = "Waiting";
-    public string? Error { get; set; }
-    public bool Keep { get; set; }
-    public byte[]? Bytes { get; set; }
-}
-
 public partial class Store
 {
     public List<AttendanceRecord> Attendance { get; } = new();
@@ -103,12 +83,8 @@ public partial class Store
     public List<CountWork> CountWorks { get; } = new();
     public List<PriceView> PriceViews { get; } = new();
     public List<WatchCase> WatchCases { get; } = new();
-    public List<WatchClip> WatchClips { get; } = new();
     /// <summary>Employee app settings by employee id (absent = prices on, screenshots off).</summary>
     public Dictionary<Guid, (bool AllowScreenshots, bool CanViewPrices)> AppSettings { get; } = new();
-    /// <summary>The shops' cameras (channel, name) that watch clips are queued for.</summary>
-    public Dictionary<Guid, List<(int Channel, string Name)>> ShopCameras { get; } = new();
-    public int DvrRetentionDays { get; set; } = 14;
 
     public AttendanceRule Rule(Guid? shopId) =>
         AttendanceRules.FirstOrDefault(r => r.ShopId == shopId) ?? new AttendanceRule();
@@ -206,9 +182,6 @@ public partial class Store
         Employees.Add(new Employee { Id = SeedIds.Id(5, 22), CompanyId = c1, FullName = "بلال عيساوي", JobTitle = "بائع", Role = "Seller", Phone = "0663 70 80 90", ShopId = SeedIds.ShopOran, Salary = 43000, LeaveBalance = 11 });
         AttendanceRules.Add(new AttendanceRule { ShopId = SeedIds.ShopAlger, GraceMinutes = 10, OvertimeAfterMinutes = 30 });
         AttendanceRules.Add(new AttendanceRule { ShopId = SeedIds.ShopOran, GraceMinutes = 15, OvertimeAfterMinutes = 30 });
-        ShopCameras[SeedIds.ShopAlger] = new() { (1, "المدخل"), (2, "الصندوق"), (3, "المعرض") };
-        ShopCameras[SeedIds.ShopOran] = new() { (1, "المدخل"), (2, "الصندوق") };
-        ShopCameras[SeedIds.ShopConstantine] = new() { (1, "المدخل") };
         AppSettings[SeedIds.Id(5, 4)] = (false, false);
 
         E(2).ShiftStart = "08:30"; E(2).ShiftEnd = "16:30";

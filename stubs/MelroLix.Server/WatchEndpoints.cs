@@ -1,5 +1,5 @@
 // Stand-in of the program's server: price watch (look-ups per employee, alerts, hour heat map), watching one employee
-// (cases that queue clips for the shop's cameras, marks, close), and the watch clips' keep and file.
+// (cases that queue clips for the shop's cameras, marks, close); the clips are kept and fetched through api/videos.
 using MelroLix.Contracts;
 
 namespace MelroLix.Server;
@@ -90,15 +90,13 @@ public static class WatchEndpoints
                     BeforeSeconds = req.BeforeSeconds, AfterSeconds = req.AfterSeconds,
                 };
                 store.WatchCases.Add(wc);
-                var oldest = store.Now.AddDays(-store.DvrRetentionDays);
-                foreach (var v in store.PriceViews.Where(v => v.EmployeeId == e.Id && v.Allowed && v.Inside && StaffEndpoints.In(v.At, f, t)))
-                    foreach (var (ch, name) in store.ShopCameras.GetValueOrDefault(e.ShopId ?? Guid.Empty, new()))
-                        store.WatchClips.Add(new WatchClip
-                        {
-                            Id = Guid.NewGuid(), CaseId = wc.Id, PriceViewId = v.Id, ShopId = e.ShopId!.Value, Channel = ch, CameraName = name,
-                            MomentAt = v.At, StartAt = v.At.AddSeconds(-req.BeforeSeconds), EndAt = v.At.AddSeconds(req.AfterSeconds),
-                            Status = v.At < oldest ? "Unavailable" : "Waiting", Error = v.At < oldest ? "لا يوجد تسجيل لهذا الوقت" : null,
-                        });
+                var oldest = store.Now.AddDays(-(e.ShopId is { } sid ? store.SetupOf(sid).DvrRetentionDays : 0));
+                foreach (var v in store.PriceViews.Where(v => e.ShopId != null && v.EmployeeId == e.Id && v.Allowed && v.Inside && StaffEndpoints.In(v.At, f, t)))
+                    foreach (var c in store.QueueClips(e.CompanyId, e.ShopId!.Value, v.At, "Watch", null, null))
+                    {
+                        (c.CaseId, c.PriceViewId, c.StartAt, c.EndAt) = (wc.Id, v.Id, v.At.AddSeconds(-req.BeforeSeconds), v.At.AddSeconds(req.AfterSeconds));
+                        if (v.At < oldest) (c.Status, c.Error) = ("Unavailable", "لا يوجد تسجيل لهذا الوقت");
+                    }
                 return Results.Ok(Page(store, e, wc.From, wc.To));
             }
         }).Need("watch.prices");
@@ -127,18 +125,11 @@ public static class WatchEndpoints
                 if (wc == null) return problem!;
                 if (string.IsNullOrWhiteSpace(req.Outcome)) return Err.Bad("outcome_required", "اختر نتيجة المتابعة.");
                 wc.Status = "closed"; wc.Outcome = req.Outcome; wc.OutcomeNote = req.Note;
-                store.WatchClips.RemoveAll(c => c.CaseId == wc.Id && !c.Keep);
+                store.Clips.RemoveAll(c => c.CaseId == wc.Id && !c.Keep);
                 return Results.Ok(CaseDto(store, wc));
             }
         }).Need("watch.prices");
 
-        api.MapWatchClips();
-        return api;
-    }
-
-    /// <summary>Keep and fetch a watch clip. When the cameras area's clip store lands, these answer from it instead.</summary>
-    public static RouteGroupBuilder MapWatchClips(this RouteGroupBuilder api)
-    {
         return api;
     }
 
@@ -151,7 +142,7 @@ public static class WatchEndpoints
 
     public static WatchCaseDto CaseDto(Store store, WatchCase wc)
     {
-        var clips = store.WatchClips.Where(c => c.CaseId == wc.Id).ToList();
+        var clips = store.Clips.Where(c => c.CaseId == wc.Id).ToList();
         return new WatchCaseDto
         {
             Id = wc.Id, Status = wc.Status, From = wc.From, To = wc.To, BeforeSeconds = wc.BeforeSeconds, AfterSeconds = wc.AfterSeconds,
@@ -160,15 +151,6 @@ public static class WatchEndpoints
         };
     }
 
-    public static VideoClipDto ClipDto(Store store, WatchClip c) => new()
-    {
-        Id = c.Id, Kind = "Watch", Status = c.Status,
-        StatusLabel = c.Status switch { "Failed" => "تعذّر الجلب", "Unavailable" => "لا يوجد تسجيل", _ => c.Status },
-        ShopId = c.ShopId, ShopName = store.Shop(c.ShopId)?.Name ?? "", Channel = c.Channel, CameraName = c.CameraName,
-        MomentAt = c.MomentAt, StartAt = c.StartAt, EndAt = c.EndAt, DurationSeconds = (int)(c.EndAt - c.StartAt).TotalSeconds,
-        Audio = true, Quality = "480p", SizeBytes = c.Bytes?.Length ?? 0, Error = c.Error, Keep = c.Keep, PriceViewId = c.PriceViewId,
-    };
-
     /// <summary>One employee's look-ups for the period (newest first) with their clips, and the open case.</summary>
     public static WatchEmployeePage Page(Store store, Employee e, string? from, string? to)
     {
@@ -176,14 +158,15 @@ public static class WatchEndpoints
         var (views, sales, perSale, _) = StaffEndpoints.PriceNumbers(store, e, f, t);
         var peers = store.Employees.Where(x => x.CompanyId == e.CompanyId && x.Id != e.Id).Select(x => StaffEndpoints.PriceNumbers(store, x, f, t)).ToList();
         var wc = store.WatchCases.FirstOrDefault(c => c.EmployeeId == e.Id && c.Status == "open");
+        var setup = e.ShopId is { } shopId ? store.SetupOf(shopId) : null;
         var list = store.PriceViews.Where(v => v.EmployeeId == e.Id && StaffEndpoints.In(v.At, f, t)).OrderByDescending(v => v.At).ToList();
         return new WatchEmployeePage
         {
             EmployeeId = e.Id, FullName = e.FullName, JobTitle = e.JobTitle, ShopName = store.Shop(e.ShopId)?.Name, ShopRadius = 80,
             From = Store.Iso(f), To = Store.Iso(t), Views = views, Sales = sales, PerSale = perSale,
             PeersPerSale = Math.Round((double)peers.Sum(p => p.Views) / Math.Max(1, peers.Sum(p => p.Sales)), 1),
-            Outside = list.Count(v => !v.Allowed), CameraCount = store.ShopCameras.GetValueOrDefault(e.ShopId ?? Guid.Empty)?.Count ?? 0,
-            DvrRetentionDays = store.DvrRetentionDays, Case = wc == null ? null! : CaseDto(store, wc),
+            Outside = list.Count(v => !v.Allowed), CameraCount = setup?.Cameras.Count(c => c.Enabled) ?? 0,
+            DvrRetentionDays = setup?.DvrRetentionDays ?? 14, Case = wc == null ? null! : CaseDto(store, wc),
             Items = list.Select(v =>
             {
                 var item = v.ItemId is { } id ? store.Item(id) : null;
@@ -192,7 +175,7 @@ public static class WatchEndpoints
                     Id = v.Id, At = v.At, ItemCode = item?.Code!, ItemName = item?.Name!, Query = v.Query, Allowed = v.Allowed,
                     DeniedReason = v.Allowed ? null! : "خارج نطاق المحل", Inside = v.Inside, DistanceMeters = v.DistanceMeters,
                     InShift = v.InShift, FollowedBySale = v.FollowedBySale!, Verdict = v.Verdict!, VerdictNote = v.VerdictNote!,
-                    Clips = store.WatchClips.Where(c => c.PriceViewId == v.Id).Select(c => ClipDto(store, c)).ToList(),
+                    Clips = store.Clips.Where(c => c.PriceViewId == v.Id).Select(c => CameraEndpoints.ClipDto(store, c)).ToList(),
                 };
             }).ToList(),
         };

@@ -135,12 +135,12 @@ public class CustomersTests
         var shell = await stand.SignInAsync("seller", "seller123");
         var file = await OpenFile(shell, OnTime);
         var invoice = file.SelectedInvoice!.Id;
-        var clips = stand.Store.SaleClips.Count;
+        var clips = stand.Store.Clips.Count;
         Assert.Contains("طباعة الفاتورة", Shown(file));
         await file.PrintInvoiceCommand.ExecuteAsync(null);
-        var clip = stand.Store.SaleClips.Last();
-        Assert.Equal(clips + 1, stand.Store.SaleClips.Count);
-        Assert.Equal((invoice, SeedIds.ShopAlger, "pending"), (clip.InvoiceId!.Value, clip.ShopId, clip.Status));
+        var clip = stand.Store.Clips.Last();
+        Assert.Equal(clips + 1, stand.Store.Clips.Count);
+        Assert.Equal((invoice, SeedIds.ShopAlger, "Sale", "Waiting"), (clip.InvoiceId!.Value, clip.ShopId, clip.Kind, clip.Status));
     }
 
     [AvaloniaFact]
@@ -224,20 +224,20 @@ public class CustomersTests
 
         ready.SelectCommand.Execute(null);
         await v.ToggleKeepCommand.ExecuteAsync(null);
-        Assert.True(stand.Store.SaleClips.Single(c => c.Id == ready.Clip.Id).Keep);
+        Assert.True(stand.Store.Clips.Single(c => c.Id == ready.Clip.Id).Keep);
         Assert.Equal("إلغاء الحفظ", v.Selected!.KeepText);
 
         await v.DownloadCommand.ExecuteAsync(null);
-        Assert.Equal(stand.Store.SaleClips.Single(c => c.Id == ready.Clip.Id).File,
+        Assert.Equal(stand.Store.Clips.Single(c => c.Id == ready.Clip.Id).Data,
             File.ReadAllBytes(Path.Combine(Path.GetTempPath(), "MelroLix-Clips", $"{ready.Clip.Id:N}.mp4")));
 
         v.Clips.Single(c => c.Clip.Id == failed.Clip.Id).SelectCommand.Execute(null);
         await v.RetryCommand.ExecuteAsync(null);
-        Assert.Equal("pending", v.Selected!.Clip.Status);
+        Assert.Equal("Waiting", v.Selected!.Clip.Status);
 
         await v.DeleteDemoCommand.ExecuteAsync(null);
         Assert.Single(v.Clips);
-        Assert.DoesNotContain(stand.Store.SaleClips, c => c.Id == failed.Clip.Id);
+        Assert.DoesNotContain(stand.Store.Clips, c => c.Id == failed.Clip.Id);
     }
 
     [AvaloniaFact]

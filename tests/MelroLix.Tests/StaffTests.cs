@@ -373,18 +373,18 @@ public class StaffTests
         vm.BeforeMinutes = 2;
         await vm.FetchCommand.ExecuteAsync(null);
         Assert.True(vm.HasCase);
-        Assert.Equal(inside * 3, vm.Data!.Case.ClipsWanted);             // three cameras in the Alger shop
-        var clip = store.WatchClips.First(c => c.PriceViewId == vm.Selected!.V.Id);
+        Assert.Equal(inside * 2, vm.Data!.Case.ClipsWanted);             // two cameras on in the Alger shop
+        var clip = store.Clips.First(c => c.PriceViewId == vm.Selected!.V.Id);
         Assert.Equal((clip.MomentAt.AddMinutes(-2), "Waiting"), (clip.StartAt, clip.Status));
 
-        clip.Status = "Ready"; clip.Bytes = new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 };   // as the shop's recorder would
+        clip.Status = "Ready"; clip.Data = new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 };   // as the shop's recorder would
         await vm.LoadCommand.ExecuteAsync(null);
         Assert.Equal(1, vm.Data!.Case.ClipsReady);
         var tile = vm.Selected!.Clips.Single(t => t.IsReady);
         await tile.KeepCommand.ExecuteAsync(null);
         Assert.True(clip.Keep);
         await tile.PlayCommand.ExecuteAsync(null);
-        Assert.Equal(clip.Bytes, File.ReadAllBytes(Path.Combine(Path.GetTempPath(), "MelroLix-Clips", $"{clip.Id:N}.mp4")));
+        Assert.Equal(clip.Data, File.ReadAllBytes(Path.Combine(Path.GetTempPath(), "MelroLix-Clips", $"{clip.Id:N}.mp4")));
 
         var first = vm.Selected!;
         vm.Note = "تحقق مع زبون";
@@ -400,7 +400,7 @@ public class StaffTests
         await vm.CloseCaseCommand.ExecuteAsync(null);
         var wc = store.WatchCases.Single();
         Assert.Equal(("closed", "suspicious", "إنذار شفهي"), (wc.Status, wc.Outcome, wc.OutcomeNote));
-        Assert.Equal(new[] { clip.Id }, store.WatchClips.Select(c => c.Id));   // only the kept clip stays
+        Assert.Equal(new[] { clip.Id }, store.Clips.Where(c => c.Kind == "Watch").Select(c => c.Id));   // only the kept clip stays
         Assert.True(vm.NoCase);
 
         vm.BackCommand.Execute(null);
