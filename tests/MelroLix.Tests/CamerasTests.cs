@@ -73,7 +73,7 @@ public class CamerasTests
 
         // The clip queue of the storage panel: a failed clip is retried.
         await Stand.Until(() => vm.HasQueue);
-        var queued = Assert.Single(vm.Queue);
+        var queued = vm.Queue.Single(q => q.C.Id == failed.Id);   // beside the seeded customer's failed sale clip
         Assert.True(queued.CanRetry);
         await queued.RetryCommand.ExecuteAsync(null);
         Assert.Equal("Waiting", failed.Status);
@@ -162,7 +162,7 @@ public class CamerasTests
         Assert.True(row.IsFailed);
         Assert.Equal(("ok", "bad"), (row.Steps[0].State, row.Steps[1].State));
         Assert.Contains("كلمة مرور", row.Message);
-        Assert.All(stand.Store.Clips, c => Assert.Equal("Failed", c.Status));
+        Assert.All(stand.Store.Clips.Where(c => c.IsTest), c => Assert.Equal("Failed", c.Status));
         Dispatcher.UIThread.RunJobs();
         Assert.Contains(view.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == row.Title);
 
@@ -171,7 +171,7 @@ public class CamerasTests
         Assert.True(vm.ConfirmDelete);
         await vm.DeleteAllCommand.ExecuteAsync(null);
         Assert.Empty(vm.Results);
-        Assert.Empty(stand.Store.Clips);
+        Assert.DoesNotContain(stand.Store.Clips, c => c.IsTest);
     }
 
     [AvaloniaFact]
