@@ -9,14 +9,14 @@ public static class ClipEndpoints
 {
     public static RouteGroupBuilder MapCustomerClips(this RouteGroupBuilder api)
     {
-        // A printed sale: a clip a camera the shop has on, pulled by the shop's agent once its time is over.
+        // A printed sale: the main camera's clip, pulled by the shop's agent once its time is over.
         api.MapPost("videos/sale", (SaleClipRequest req, Session s, Store store) =>
         {
             lock (store.Sync)
             {
                 if (store.Shop(req.ShopId) is not { } shop || shop.CompanyId != s.CompanyId) return Err.NotFound("المحل غير موجود.");
                 if (store.Customer(req.CustomerAccountId)?.CompanyId != s.CompanyId) return Err.NotFound("العميل غير موجود.");
-                var clips = store.QueueClips(s.CompanyId, shop.Id, req.PrintedAt ?? store.Now, "Sale", req.CustomerAccountId, req.InvoiceId);
+                var clips = store.QueueClips(s.CompanyId, shop.Id, req.PrintedAt ?? store.Now, "Sale", req.CustomerAccountId, req.InvoiceId, allCameras: false);
                 return Results.Ok(clips.Select(c => CameraEndpoints.ClipDto(store, c)).ToList());
             }
         });

@@ -138,8 +138,9 @@ public class CustomersTests
         var clips = stand.Store.Clips.Count;
         Assert.Contains("طباعة الفاتورة", Shown(file));
         await file.PrintInvoiceCommand.ExecuteAsync(null);
-        Assert.Equal(clips + 2, stand.Store.Clips.Count);                 // the two cameras on in the Alger shop
-        Assert.All(stand.Store.Clips.Skip(clips), c => Assert.Equal((invoice, SeedIds.ShopAlger, "Sale", "Waiting"), (c.InvoiceId!.Value, c.ShopId, c.Kind, c.Status)));
+        var clip = stand.Store.Clips.Last();
+        Assert.Equal(clips + 1, stand.Store.Clips.Count);
+        Assert.Equal((invoice, SeedIds.ShopAlger, "Sale", "Waiting"), (clip.InvoiceId!.Value, clip.ShopId, clip.Kind, clip.Status));
     }
 
     [AvaloniaFact]
