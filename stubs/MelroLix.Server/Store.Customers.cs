@@ -188,7 +188,7 @@ public partial class Store
         {
             Id = SeedIds.Id(23, 1), CompanyId = first.CompanyId, ShopId = first.ShopId!.Value, CustomerId = first.CustomerId, InvoiceId = first.Id,
             Status = "Ready", Channel = 1, CameraName = "الصندوق", CreatedAt = at, MomentAt = at, StartAt = at.AddSeconds(-60), EndAt = at.AddSeconds(120), Attempts = 1,
-            Data = [0, 0, 0, 0x18, (byte)'f', (byte)'t', (byte)'y', (byte)'p', (byte)'m', (byte)'p', (byte)'4', (byte)'2'],
+            Data = [0, 0, 0, 0x18, (byte)'f', (byte)'t', (byte)'y', (byte)'p', (byte)'m', (byte)'p', (byte)'4', (byte)'2', .. new byte[4 << 20]],   // a clip's usual size, as the storage panel averages it
         });
         at = Now.AddDays(-1);
         Clips.Add(new Clip
