@@ -48,9 +48,20 @@ namespace MelroLix.Desktop.Controls
             var (fg, bg) = Colors(Status);
             Background = Brush.Parse(bg);
             label.Foreground = dot.Fill = Brush.Parse(fg);
-            label.Text = Text ?? Status;
+            label.Text = Text ?? Label(Status) ?? Status;
             dot.IsVisible = ShowDot;
         }
+
+        /// The words for a status key, where the view gives no text of its own.
+        private static string? Label(string? key) => key?.ToLowerInvariant() switch
+        {
+            "approved" => "معتمد", "pending" => "بانتظار الاعتماد", "rejected" => "مرفوض", "cancelled" => "ملغى",
+            "draft" => "مسودة", "late" => "متأخر", "absent" => "غائب", "present" => "حاضر", "leave" or "onleave" => "في إجازة",
+            "paid" => "مدفوع", "partiallypaid" => "مدفوع جزئياً", "due" => "مستحق", "regular" => "منتظم", "completed" => "مكتمل",
+            "review" => "قيد المراجعة", "needsinfo" => "ينقصه وثائق", "open" => "مفتوح", "done" => "منجز", "received" => "مستلم",
+            "sent" => "مُرسل", "intransit" => "في الطريق", "ready" => "جاهز", "failed" => "فشل", "waiting" => "في الانتظار",
+            _ => null,
+        };
 
         /// (text, background) for a key.
         private static (string fg, string bg) Colors(string? key) => key?.ToLowerInvariant() switch
