@@ -13,18 +13,6 @@ public class CustomersTests
     static readonly Guid OnTime = SeedIds.Id(8, 1), Late = SeedIds.Id(8, 2), Waiting = SeedIds.Id(8, 4);
 
     /// <summary>Shows the shell's page in a window, as the program does, and answers the texts it shows.</summary>
-    static List<string?> Shown(object page, Action<Window>? act = null)
-    {
-        var w = new Window { Content = page, Width = 1500, Height = 1000 };
-        w.Show();
-        Dispatcher.UIThread.RunJobs();
-        act?.Invoke(w);
-        Dispatcher.UIThread.RunJobs();
-        var texts = w.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
-        w.Close();
-        return texts;
-    }
-
     static async Task<CustomerFileViewModel> OpenFile(ShellViewModel shell, Guid id, string? tab = null)
     {
         shell.OpenCustomer(id, tab);
@@ -59,7 +47,7 @@ public class CustomersTests
         list.Query = account;
         await Stand.Until(() => list.Items.Count == 1 && list.Items[0].AccountNo == account);
         Assert.Equal("Late", list.Items[0].Status);
-        Assert.Contains("فاطمة الزهراء سعيدي", Shown(shell.Page!));
+        Assert.Contains("فاطمة الزهراء سعيدي", Stand.Shown(shell.Page!));
 
         list.OpenCommand.Execute(list.Items[0]);
         Assert.IsType<CustomerFileViewModel>(shell.Page);
@@ -82,7 +70,7 @@ public class CustomersTests
         Assert.Equal("3 / 10", file.Invoices.Single().Count);
         Assert.Equal(4, file.Payments.Count);
         Assert.Contains(file.History, h => h.Label == "فتح الملف");
-        var texts = Shown(file);
+        var texts = Stand.Shown(file);
         Assert.Contains(f.FullName, texts);
         Assert.Contains(file.Balance, texts);
         Assert.Contains(file.Installments[3].Due, texts);
@@ -105,7 +93,7 @@ public class CustomersTests
         Assert.Equal(before - fourth.Remaining - 1000, file.File!.Balance);
         Assert.Equal("Paid", file.Installments[3].Status);
         Assert.Equal(1000, file.Installments[4].I.Paid);
-        Assert.Contains(Fmt(file.File.Balance), Shown(file));
+        Assert.Contains(Fmt(file.File.Balance), Stand.Shown(file));
     }
 
     static string Fmt(decimal v) => MelroLix.Desktop.Services.Fmt.Amount(v);
@@ -136,7 +124,7 @@ public class CustomersTests
         var file = await OpenFile(shell, OnTime);
         var invoice = file.SelectedInvoice!.Id;
         var clips = stand.Store.Clips.Count;
-        Assert.Contains("طباعة الفاتورة", Shown(file));
+        Assert.Contains("طباعة الفاتورة", Stand.Shown(file));
         await file.PrintInvoiceCommand.ExecuteAsync(null);
         var clip = stand.Store.Clips.Last();
         Assert.Equal(clips + 1, stand.Store.Clips.Count);
@@ -173,7 +161,7 @@ public class CustomersTests
         await row.RemoveCommand.ExecuteAsync(null);
         Assert.Equal("2 من 7", docs.DoneText);
         Assert.True(docs.AnalysisOutdated);
-        var texts = Shown(file);
+        var texts = Stand.Shown(file);
         Assert.Contains(docs.Summary, texts);
 
         await docs.NeedsInfoCommand.ExecuteAsync(null);    // sending back needs a note
@@ -204,7 +192,7 @@ public class CustomersTests
         // A month the deductions area imported shows that file's line.
         var (batch, line) = stand.Store.DeductionBatches.SelectMany(b => b.Lines.Select(l => (b, l))).First(x => x.l.CustomerId == OnTime);
         Assert.Contains(d.Attempts, a => a.A.Month == batch.Month && a.A.FileName == batch.FileName && a.A.Outcome == line.Outcome);
-        Assert.Contains(d.CollectedText, Shown(file));
+        Assert.Contains(d.CollectedText, Stand.Shown(file));
 
         var late = await OpenFile(shell, Late, "deductions");
         await Stand.Until(() => late.Deductions.Loaded);
@@ -223,7 +211,7 @@ public class CustomersTests
         Assert.Equal("الفيديوهات (2)", file.VideosTabText);
         var ready = v.Clips.Single(c => c.IsAvailable);
         var failed = v.Clips.Single(c => c.CanRetry);
-        Assert.Contains(ready.StatusText, Shown(file));
+        Assert.Contains(ready.StatusText, Stand.Shown(file));
 
         ready.SelectCommand.Execute(null);
         await v.ToggleKeepCommand.ExecuteAsync(null);
@@ -255,7 +243,7 @@ public class CustomersTests
         var form = (NewCustomerViewModel)shell.Page!;
         await Stand.Until(() => form.PostalAccounts.Count == 2);
         Assert.Contains(form.Employers, e => e.Name == "سونلغاز");
-        Assert.Contains("الخطوة 1 من 2: بيانات العميل. بعد الحفظ تنتقل مباشرة إلى رفع وثائقه.", Shown(form));
+        Assert.Contains("الخطوة 1 من 2: بيانات العميل. بعد الحفظ تنتقل مباشرة إلى رفع وثائقه.", Stand.Shown(form));
 
         await form.SaveCommand.ExecuteAsync(null);
         Assert.Equal("اكتب اسم العميل الكامل.", form.Error);
@@ -293,7 +281,7 @@ public class CustomersTests
         await Stand.Until(() => queue.Items.Count == 1 && !queue.IsBusy);
         var row = queue.Items.Single();
         Assert.Equal(("خديجة براهيمي", "2 / 7", false), (row.Item.FullName, row.Docs, row.Clean));
-        Assert.Contains("خديجة براهيمي", Shown(queue));
+        Assert.Contains("خديجة براهيمي", Stand.Shown(queue));
 
         row.OpenCommand.Execute(null);
         var file = (CustomerFileViewModel)shell.Page!;
@@ -331,7 +319,7 @@ public class CustomersTests
         await page.SubmitCommand.ExecuteAsync(null);
         await Stand.Until(() => page.Items.Count == 1 && !page.IsBusy);
         Assert.Equal((1, 5000m), (page.Data.PendingCount, page.Data.PendingTotal));
-        Assert.Contains(page.Items[0].Title, Shown(page));
+        Assert.Contains(page.Items[0].Title, Stand.Shown(page));
 
         var row = page.Items[0];
         Assert.True(row.CanDecide);

@@ -23,16 +23,6 @@ public class FinanceBooksTests
     }
 
     /// <summary>Shows the page in a window as the program does (the view found by the ViewLocator) and returns its texts.</summary>
-    private static List<string?> Shown(object page)
-    {
-        var w = new Window { Content = page, Width = 1500, Height = 1000 };
-        w.Show();
-        Dispatcher.UIThread.RunJobs();
-        var texts = w.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
-        w.Close();
-        return texts;
-    }
-
     private static decimal Overdue(Stand stand, Guid customer) => stand.Store.CustomerOverdue(customer);
 
     [AvaloniaFact]
@@ -42,7 +32,7 @@ public class FinanceBooksTests
         var shell = await stand.SignInAsync();
         var vch = await OpenAsync<VouchersViewModel>(shell, "vch", p => p.Items.Count > 0);
         Assert.Equal("Pending", vch.Filter); // an approver lands on the queue
-        Assert.Contains("PV-00002", Shown(vch));
+        Assert.Contains("PV-00002", Stand.Shown(vch));
 
         var due = Overdue(stand, Fatima);
         var inv = stand.Store.Invoices.First(i => i.CustomerId == Fatima);
@@ -67,7 +57,7 @@ public class FinanceBooksTests
         Assert.Equal(0, oldest.Remaining);
         Assert.Equal(due - 10000, Overdue(stand, Fatima));
         Assert.Contains(stand.Store.Journal, e => e.VoucherId == row.V.Id && e.Lines.Any(l => l.Code == "411" && l.Credit == 10000));
-        Assert.Contains(row.V.No, Shown(vch));
+        Assert.Contains(row.V.No, Stand.Shown(vch));
 
         await row.PrintCommand.ExecuteAsync(null);
         Assert.Contains(stand.Store.PrintedPages.Values, html => html.Contains(row.V.No) && html.Contains("فاطمة الزهراء سعيدي"));
@@ -154,7 +144,7 @@ public class FinanceBooksTests
         Assert.Equal(Fatima, row.CustomerAccountId);
         Assert.Equal(Overdue(stand, Fatima), row.Overdue);
         Assert.Equal(1, late.Data!.Buckets.Single(b => b.Key == "90-180").Count);
-        Assert.Contains("فاطمة الزهراء سعيدي", Shown(late));
+        Assert.Contains("فاطمة الزهراء سعيدي", Stand.Shown(late));
 
         // Filters: a bucket she is not in empties the list; a second click clears it.
         late.SetBucketCommand.Execute("gt180");
@@ -237,7 +227,7 @@ public class FinanceBooksTests
         Assert.Contains(cash.Movements, m => m.V.No == "TR-00001" && m.Sign == "+");
         var alger = cash.Boxes.Single(b => b.Box.Id == SeedIds.Id(20, 2));
         Assert.Equal(Fmt.Money(120000 + 37000), alger.Balance); // the pending payment is not counted
-        Assert.Contains(cash.Total, Shown(cash));
+        Assert.Contains(cash.Total, Stand.Shown(cash));
 
         cash.NewVoucherCommand.Execute(null);
         Assert.IsType<VouchersViewModel>(shell.Page);
@@ -249,7 +239,7 @@ public class FinanceBooksTests
         await using var stand = await Stand.StartAsync();
         var shell = await stand.SignInAsync();
         var j = await OpenAsync<JournalViewModel>(shell, "jrnl", p => p.Data != null);
-        Assert.Contains(j.MonthTitle, Shown(j));
+        Assert.Contains(j.MonthTitle, Stand.Shown(j));
         j.SetSourceCommand.Execute("deduction");
         var deductions = stand.Store.Journal.Count(e => e.CompanyId == SeedIds.Company1 && e.Source == "deduction" && e.Date.ToString("yyyy-MM") == j.Month);
         await Stand.Until(() => !j.IsBusy && j.Data!.Total == deductions && j.Entries.All(e => e.E.SourceLabel == "اقتطاع"));

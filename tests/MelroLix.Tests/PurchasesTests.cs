@@ -24,14 +24,6 @@ public class PurchasesTests
     }
 
     /// <summary>Shows the shell's page in a window (the view found through the ViewLocator) and returns its texts.</summary>
-    private static List<string?> Texts(ShellViewModel shell, out Window window)
-    {
-        window = new Window { Content = shell.Page, Width = 1400, Height = 900 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
-        return window.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
-    }
-
     [AvaloniaFact]
     public async Task The_desk_lists_filters_and_pays_a_supplier_through_a_pending_voucher()
     {
@@ -40,7 +32,7 @@ public class PurchasesTests
         var received = stand.Store.Purchases.First(p => p.Id == ReceivedId);
         Assert.Contains(desk.Rows, r => r.Row.No == received.No && r.BadgeText == "مستلمة");
         Assert.Equal(stand.Store.Suppliers.Where(s => s.CompanyId == SeedIds.Company1).Sum(s => s.Balance), desk.Summary.Owed);
-        var texts = Texts(shell, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.Contains(received.No, texts);
         w.Close();
 
@@ -77,7 +69,7 @@ public class PurchasesTests
         desk.NewInvoiceCommand.Execute(null);
         var inv = Assert.IsType<PurchaseInvoiceViewModel>(shell.Page);
         await Stand.Until(() => inv.Current != null && inv.Warehouses.Count > 0);
-        var texts = Texts(shell, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.NotNull(w.GetVisualDescendants().OfType<TextBox>().SingleOrDefault(t => t.Name == "ItemSearch"));
         Assert.Contains("بلا مورد بعد", texts);
 
@@ -195,7 +187,7 @@ public class PurchasesTests
         Assert.True(detail.CanReturn);
         Assert.Equal(213000, detail.P!.Total);
         Assert.Equal(new[] { "FR350-A1001", "FR350-A1002" }, detail.P.Lines[0].Serials);
-        var texts = Texts(shell, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.Contains("فاتورة شراء " + detail.P.No, texts);
         Assert.Contains("FR350-A1002", texts);
         w.Close();
@@ -218,7 +210,7 @@ public class PurchasesTests
         ((PurchaseDetailViewModel)shell.Page).ReturnCommand.Execute(null);
         var ret = Assert.IsType<PurchaseReturnViewModel>(shell.Page);
         await Stand.Until(() => ret.Lines.Count == 2);
-        var texts = Texts(shell, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.Contains("FR350-A1001", texts);
 
         await ret.ApproveCommand.ExecuteAsync(null);
@@ -275,7 +267,7 @@ public class PurchasesTests
         back.SetTabCommand.Execute("returns");
         await Stand.Until(() => back.Returns.Count == 1);
         Assert.Equal("ملغى", back.Returns[0].BadgeText);
-        var texts = Texts(shell, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.Contains(draft.No, texts); // the returns row (PurchasesView.4)
         w.Close();
     }
@@ -290,7 +282,7 @@ public class PurchasesTests
         form.Name = "الأطلس للتوزيع";
         await Stand.Until(() => form.HasSimilar);
         Assert.Contains("شركة الأطلس للتوزيع", form.Similar);
-        var texts = Texts(shell, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.Contains(form.Similar, texts);
         w.Close();
 

@@ -13,14 +13,6 @@ public class SalesTests
     static readonly Guid Customer1 = SeedIds.Id(8, 1), Customer2 = SeedIds.Id(8, 2);
 
     /// <summary>Opens the page in a window through the ViewLocator and returns the texts it shows.</summary>
-    static List<string?> Show(object page, out Window w)
-    {
-        w = new Window { Width = 1400, Height = 1000, Content = page };
-        w.Show();
-        Dispatcher.UIThread.RunJobs();
-        return w.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
-    }
-
     /// <summary>The new-sale page with that customer picked through the search and one item of the search added.</summary>
     static async Task<SaleViewModel> SaleAsync(Stand stand, ShellViewModel shell, Guid customer, string item)
     {
@@ -57,7 +49,7 @@ public class SalesTests
         var draft = stand.Store.Orders.Single(o => o.Status == "Draft" && o.CustomerId == Customer1);
         Assert.Equal("kashf.png", Assert.Single(draft.Statement).FileName);
 
-        var texts = Show(shell.Page!, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.Contains(sale.Monthly, texts);
         w.Close();
 
@@ -157,7 +149,7 @@ public class SalesTests
         var orders = Assert.IsType<OrdersViewModel>(shell.Page);
         await Stand.Until(() => orders.Orders.Count == 1);
         var row = orders.Orders[0];
-        var texts = Show(shell.Page!, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.Contains(row.Order.No, texts);
         w.Close();
 
@@ -200,7 +192,7 @@ public class SalesTests
         shell.Navigate("agr");
         var agr = Assert.IsType<AgreementsViewModel>(shell.Page);
         await Stand.Until(() => agr.Agreements.Count == 2 && !agr.IsBusy);
-        var texts = Show(shell.Page!, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.Contains(agr.Agreements[0].Dto.Name, texts);
         w.Close();
 
@@ -256,7 +248,7 @@ public class SalesTests
         cheque.Amount = "50000";
         await Stand.Until(() => cheque.HasPreview && !cheque.Previewing);
         Assert.Equal(2, cheque.Lines.Count);
-        var texts = Show(shell.Page!, out var w);
+        var texts = Stand.Show(shell.Page!, out var w);
         Assert.Contains(cheque.Lines[0].Line.CustomerName, texts);
         w.Close();
 

@@ -1,6 +1,9 @@
 using System.Runtime.CompilerServices;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using MelroLix.Desktop;
 using MelroLix.Desktop.ViewModels;
 using MelroLix.Server;
@@ -69,6 +72,23 @@ public sealed class Stand : IAsyncDisposable
             if (DateTime.UtcNow > end) throw new TimeoutException("condition not met in time");
             await Task.Delay(20);
         }
+    }
+
+    /// <summary>Opens the page in a window headless (the real App finds its view) and reads the texts it shows.</summary>
+    public static List<string?> Show(object page, out Window window)
+    {
+        window = new Window { Content = page, Width = 1500, Height = 1000 };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        return window.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
+    }
+
+    /// <summary>The texts the page shows; the window is closed again.</summary>
+    public static List<string?> Shown(object page)
+    {
+        var texts = Show(page, out var window);
+        window.Close();
+        return texts;
     }
 
     public async ValueTask DisposeAsync() => await App.DisposeAsync();
