@@ -14,8 +14,6 @@ public static class Sales
     static string Money(decimal v) => v.ToString("#,0.##", Inv) + " DA";
 
     public static IEnumerable<Invoice> InvoicesOf(Store st, Guid customerId) => st.Invoices.Where(i => i.CustomerId == customerId && !i.Cancelled);
-    public static decimal Balance(Store st, Guid customerId) => st.CustomerBalance(customerId);
-    public static decimal Overdue(Store st, Guid customerId) => st.CustomerOverdue(customerId);
 
     /// <summary>The first instalment falls on the deduction day of next month.</summary>
     public static DateOnly FirstDue(Store st, Guid companyId)
@@ -58,7 +56,7 @@ public static class Sales
         if (o.DownPayment < 0 || !cash && o.DownPayment >= o.Total)
             throw new ApiProblem(400, "bad_down", "الدفعة الأولى يجب أن تكون أقل من سعر الأصناف.");
         o.DiscountPct = settings.DiscountPct;
-        o.ProposedDiscount = !cash && o.DownPayment > 0 && Overdue(st, o.CustomerId) == 0 ? Math.Round(o.DownPayment * o.DiscountPct / 100) : 0;
+        o.ProposedDiscount = !cash && o.DownPayment > 0 && st.CustomerOverdue(o.CustomerId) == 0 ? Math.Round(o.DownPayment * o.DiscountPct / 100) : 0;
         return o;
     }
 
