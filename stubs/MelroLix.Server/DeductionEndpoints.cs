@@ -372,8 +372,8 @@ public static class DeductionEndpoints
     private static string StatusCode(string? cell)
     {
         var t = cell?.Trim().ToLowerInvariant() ?? "";
+        if (t is "01" or "rejeté" or "rejete" or "rejected" || t.Contains("rej") || t.Contains("رفض") || t.Contains("لم ")) return "01";
         if (t is "" or "00" or "ok" or "payé" or "paye" or "prélevé" or "preleve" or "collected" || t.Contains("اقت") || t.Contains("تم")) return "00";
-        if (t is "01" or "rejeté" or "rejete" or "rejected" || t.Contains("rej") || t.Contains("رفض")) return "01";
         return cell!.Trim();
     }
 

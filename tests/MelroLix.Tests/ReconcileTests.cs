@@ -180,6 +180,7 @@ public class ReconcileTests
         for (var i = 0; i < head.Length; i++) ws.Cell(1, i + 1).Value = head[i];
         ws.Cell(2, 1).Value = "007999990000000003"; ws.Cell(2, 3).Value = 6000; ws.Cell(2, 5).Value = "OK";
         ws.Cell(3, 1).Value = "007999990000000002"; ws.Cell(3, 3).Value = 5000; ws.Cell(3, 5).Value = "Rejeté";
+        ws.Cell(4, 1).Value = "007999990000000001"; ws.Cell(4, 3).Value = 1000; ws.Cell(4, 5).Value = "لم يتم الاقتطاع"; // rejected too
         using var ms = new MemoryStream();
         wb.SaveAs(ms);
         await vm.Import.UseFileAsync("releve ccp oran.xlsx", ms.ToArray());
@@ -203,8 +204,8 @@ public class ReconcileTests
         await vm.Import.ImportCommand.ExecuteAsync(null);
         await Stand.Until(() => vm.Month?.Month == month && !vm.IsBusy);
         Assert.False(vm.Importing);
-        Assert.Equal(11000, vm.Month!.Collected.Amount + vm.Month.Rejected.Amount);
-        Assert.Equal(1, vm.Month.RejectedLines);
+        Assert.Equal(12000, vm.Month!.Collected.Amount + vm.Month.Rejected.Amount);
+        Assert.Equal(2, vm.Month.RejectedLines);
         Assert.Equal(stand.Store.PostalAccounts.Single(p => p.Name == "CCP Oran").Id, stand.Store.DeductionBatches.Last().PostalAccountId);
         w.Close();
     }
