@@ -73,9 +73,9 @@ public partial class Store
         Suppliers.Add(new Supplier { Id = SeedIds.Id(7, 3), CompanyId = c2, Code = "F01", Name = "مؤسسة الشرق للأجهزة", Phone = "031 98 76 54", Address = "قسنطينة", Balance = 120000 });
 
         var today = Today;
-        // Pays on time: 7 of 12 instalments paid.
+        // Pays on time: 6 of 12 instalments paid; this month's comes with this month's deduction file.
         var c = AddCustomer(1, c1, "محمد الأمين بلقاسم", "0550 12 34 56", "مديرية التربية", "باب الزوار", SeedIds.ShopAlger, today.AddMonths(-14));
-        Sell(c, today.AddMonths(-7).AddDays(-3), 12, new[] { fridge, washer }, paid: 7);
+        Sell(c, today.AddMonths(-7), 12, new[] { fridge, washer }, paid: 6);
         // Late: 3 of 10 paid, the fourth half paid, then nothing.
         c = AddCustomer(2, c1, "فاطمة الزهراء سعيدي", "0661 98 76 54", "المستشفى الجامعي مصطفى باشا", "سيدي امحمد", SeedIds.ShopAlger, today.AddMonths(-11));
         Sell(c, today.AddMonths(-8), 10, new[] { tv }, paid: 3, partial: 4000);
