@@ -19,7 +19,7 @@ public static class FinanceEndpoints
             {
                 var list = store.Vouchers.Where(v => v.CompanyId == s.CompanyId
                         && (string.IsNullOrEmpty(kind) || v.Kind == kind) && (string.IsNullOrEmpty(status) || v.Status == status)
-                        && (boxId == null || v.CashBoxId == boxId || v.ToCashBoxId == boxId))
+                        && (boxId == null || (v.CashBoxId == boxId || v.ToCashBoxId == boxId) && v.Status is "Approved" or "Pending"))
                     .Select(v => Dto(store, v)).ToList();
                 if (!string.IsNullOrWhiteSpace(q))
                     list = list.Where(v => new[] { v.No, v.Category, v.Description, v.Party, v.CustomerName, v.CashBoxName }

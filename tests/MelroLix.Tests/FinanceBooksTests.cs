@@ -113,6 +113,12 @@ public class FinanceBooksTests
         var entries = stand.Store.Journal.Where(e => e.VoucherId == receipt.V.Id).ToList();
         Assert.Equal(2, entries.Count);
         Assert.Equal(0, entries.SelectMany(e => e.Lines).Where(l => l.Code == "411").Sum(l => l.Debit - l.Credit));
+
+        // The boxes' moves leave out the refused transfer and the cancelled receipt.
+        var cash = await OpenAsync<CashBoxesViewModel>(shell, "cash", p => p.Movements.Count > 0);
+        Assert.DoesNotContain(cash.Movements, m => m.V.No == "TR-00001");
+        await cash.PickCommand.ExecuteAsync(cash.Boxes.Single(b => b.Box.Id == receipt.V.CashBoxId));
+        Assert.DoesNotContain(cash.Movements, m => m.V.Id == receipt.V.Id);
     }
 
     [AvaloniaFact]
