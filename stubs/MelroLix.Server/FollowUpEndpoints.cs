@@ -21,15 +21,15 @@ public static class FollowUpEndpoints
 
     public static RouteGroupBuilder MapFollowUp(this RouteGroupBuilder api)
     {
-        api.MapGet("followup/late", (Session s, Store store, string? bucket, string? stage, string? reason, string? q, int? page) =>
+        api.MapGet("followup/late", (Session s, Store store, string? bucket, string? stage, string? reason, string? q, Guid? postalId, int? page) =>
         {
             lock (store.Sync)
             {
-                var all = LateCustomers(store, s.CompanyId);
+                var all = LateCustomers(store, s.CompanyId, postalId);
                 var searched = all.Where(l => Matches(l, q)).ToList();
                 var shown = searched.Where(l => Filter(l, bucket, stage, reason)).ToList();
                 var today = store.Today;
-                var awaiting = store.Customers.Where(c => c.CompanyId == s.CompanyId && store.CustomerOverdue(c.Id) > 0
+                var awaiting = store.Customers.Where(c => c.CompanyId == s.CompanyId && OfPostal(store, c, postalId) && store.CustomerOverdue(c.Id) > 0
                     && all.All(l => l.Dto.CustomerAccountId != c.Id)).ToList();
                 var lastDeduction = store.Payments.Where(p => p.CompanyId == s.CompanyId && p.Source == "Deduction")
                     .Select(p => p.Date).DefaultIfEmpty().Max();
@@ -44,6 +44,7 @@ public static class FollowUpEndpoints
                     NextResultDate = new DateOnly(today.Year, today.Month, 1).AddMonths(1).AddDays(-1).ToString("yyyy-MM-dd"),
                     ReasonsUntil = lastDeduction == default ? null : lastDeduction.ToString("yyyy-MM"),
                     PostFileLate = lastDeduction < new DateOnly(today.Year, today.Month, 1).AddMonths(-1),
+                    PostalAccounts = store.PostalAccounts.Where(p => p.CompanyId == s.CompanyId).Select(p => new PostalAccountDto { Id = p.Id, Name = p.Name }).ToList(),
                     Reasons = Reasons.Select(r => new LateReasonCount
                     {
                         Key = r.Key, Label = r.Value.Title, WhoKind = r.Value.WhoKind,
@@ -64,11 +65,11 @@ public static class FollowUpEndpoints
             }
         }).Need("followup.manage");
 
-        api.MapGet("followup/late/export", (Session s, Store store, string? bucket, string? stage, string? reason, string? q) =>
+        api.MapGet("followup/late/export", (Session s, Store store, string? bucket, string? stage, string? reason, string? q, Guid? postalId) =>
         {
             List<Late> rows;
             lock (store.Sync)
-                rows = LateCustomers(store, s.CompanyId).Where(l => Matches(l, q) && Filter(l, bucket, stage, reason))
+                rows = LateCustomers(store, s.CompanyId, postalId).Where(l => Matches(l, q) && Filter(l, bucket, stage, reason))
                     .OrderByDescending(l => l.DaysLate).ToList();
             using var book = new XLWorkbook();
             var sheet = book.Worksheets.Add("المتأخرات");
@@ -152,7 +153,7 @@ public static class FollowUpEndpoints
         {
             var f = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(query ?? "");
             string? Get(string k) => f.TryGetValue(k, out var v) ? v.ToString() : null;
-            var rows = LateCustomers(store, s.CompanyId).Where(l => Matches(l, Get("q")) && Filter(l, Get("bucket"), Get("stage"), Get("reason")))
+            var rows = LateCustomers(store, s.CompanyId, Guid.TryParse(Get("postalId"), out var pid) ? pid : null).Where(l => Matches(l, Get("q")) && Filter(l, Get("bucket"), Get("stage"), Get("reason")))
                 .OrderByDescending(l => l.DaysLate).ToList();
             return $"<h2>قائمة الاتصال بالمتأخرين · {store.Today:yyyy-MM-dd}</h2>" + PrintPages.Table(
                 new[] { "العميل", "رقم الحساب", "الهاتف", "المتأخر", "أيام التأخر", "المرحلة", "آخر ملاحظة", "النتيجة" },
@@ -174,12 +175,16 @@ public static class FollowUpEndpoints
         && (string.IsNullOrEmpty(stage) || (stage == "none" ? l.Case == null : l.Case?.Stage == stage))
         && (string.IsNullOrEmpty(reason) || l.ReasonKey == reason);
 
-    /// <summary>Customers with instalments due and unpaid and no payment for LateThresholdMonths months.</summary>
-    private static List<Late> LateCustomers(Store store, Guid company)
+    private static bool OfPostal(Store store, Customer c, Guid? postalId) =>
+        postalId == null || store.CustomerPostalAccount.GetValueOrDefault(c.Id) == postalId;
+
+    /// <summary>Customers (of one postal account, if given) with instalments due and unpaid and no payment for
+    /// LateThresholdMonths months.</summary>
+    private static List<Late> LateCustomers(Store store, Guid company, Guid? postalId)
     {
         var today = store.Today;
         var list = new List<Late>();
-        foreach (var c in store.Customers.Where(c => c.CompanyId == company))
+        foreach (var c in store.Customers.Where(c => c.CompanyId == company && OfPostal(store, c, postalId)))
         {
             var due = store.Invoices.Where(i => i.CustomerId == c.Id && !i.Cancelled).SelectMany(i => i.Installments)
                 .Where(x => x.DueDate < today && x.Remaining > 0).OrderBy(x => x.DueDate).ToList();

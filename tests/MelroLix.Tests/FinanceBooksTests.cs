@@ -157,6 +157,12 @@ public class FinanceBooksTests
         await Stand.Until(() => !late.IsBusy && late.Items.Count == 0);
         late.SetBucketCommand.Execute("gt180");
         await Stand.Until(() => !late.IsBusy && late.Items.Count == 1);
+        // The postal filter: the other account's list is empty.
+        Assert.True(late.HasPostals);
+        late.Postal = late.Postals.Single(p => p.Name == "CCP Oran");
+        await Stand.Until(() => !late.IsBusy && late.Items.Count == 0);
+        late.Postal = late.Postals[0];
+        await Stand.Until(() => !late.IsBusy && late.Items.Count == 1);
 
         await late.PickCommand.ExecuteAsync(row);
         Assert.True(late.NoFile);
