@@ -173,7 +173,7 @@ public static class FinanceEndpoints
                 if (p == null) store.Periods.Add(p = new Period { CompanyId = s.CompanyId, Month = req.Month });
                 p.Locked = req.Lock;
                 p.By = s.User.FullName;
-                p.Reason = req.Lock ? null : req.Reason!.Trim();
+                if (!string.IsNullOrWhiteSpace(req.Reason)) p.Reason = req.Reason.Trim();
                 return Results.Ok(new PeriodDto { Month = p.Month, Locked = p.Locked, By = p.By, Reason = p.Reason,
                     Entries = store.Journal.Count(e => e.CompanyId == s.CompanyId && e.Date.ToString("yyyy-MM") == p.Month) });
             }

@@ -298,5 +298,7 @@ public class FinanceBooksTests
         await j.ReopenCommand.ExecuteAsync(null);
         Assert.False(j.IsLocked);
         Assert.Equal("مفتوح للتسجيل", j.LockText);
+        await j.LockCommand.ExecuteAsync(null);
+        Assert.Equal("مقفل · كريم بن علي · تصحيح قيد الأجور", j.LockText); // the reopen reason is kept
     }
 }
