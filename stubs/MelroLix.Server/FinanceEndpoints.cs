@@ -19,7 +19,7 @@ public static class FinanceEndpoints
             {
                 var list = store.Vouchers.Where(v => v.CompanyId == s.CompanyId
                         && (string.IsNullOrEmpty(kind) || v.Kind == kind) && (string.IsNullOrEmpty(status) || v.Status == status)
-                        && (boxId == null || v.CashBoxId == boxId || v.ToCashBoxId == boxId))
+                        && (boxId == null || (v.CashBoxId == boxId || v.ToCashBoxId == boxId) && v.Status is "Approved" or "Pending"))
                     .Select(v => Dto(store, v)).ToList();
                 if (!string.IsNullOrWhiteSpace(q))
                     list = list.Where(v => new[] { v.No, v.Category, v.Description, v.Party, v.CustomerName, v.CashBoxName }
@@ -173,7 +173,7 @@ public static class FinanceEndpoints
                 if (p == null) store.Periods.Add(p = new Period { CompanyId = s.CompanyId, Month = req.Month });
                 p.Locked = req.Lock;
                 p.By = s.User.FullName;
-                p.Reason = req.Lock ? null : req.Reason!.Trim();
+                if (!string.IsNullOrWhiteSpace(req.Reason)) p.Reason = req.Reason.Trim();
                 return Results.Ok(new PeriodDto { Month = p.Month, Locked = p.Locked, By = p.By, Reason = p.Reason,
                     Entries = store.Journal.Count(e => e.CompanyId == s.CompanyId && e.Date.ToString("yyyy-MM") == p.Month) });
             }

@@ -113,6 +113,12 @@ public class FinanceBooksTests
         var entries = stand.Store.Journal.Where(e => e.VoucherId == receipt.V.Id).ToList();
         Assert.Equal(2, entries.Count);
         Assert.Equal(0, entries.SelectMany(e => e.Lines).Where(l => l.Code == "411").Sum(l => l.Debit - l.Credit));
+
+        // The boxes' moves leave out the refused transfer and the cancelled receipt.
+        var cash = await OpenAsync<CashBoxesViewModel>(shell, "cash", p => p.Movements.Count > 0);
+        Assert.DoesNotContain(cash.Movements, m => m.V.No == "TR-00001");
+        await cash.PickCommand.ExecuteAsync(cash.Boxes.Single(b => b.Box.Id == receipt.V.CashBoxId));
+        Assert.DoesNotContain(cash.Movements, m => m.V.Id == receipt.V.Id);
     }
 
     [AvaloniaFact]
@@ -150,6 +156,12 @@ public class FinanceBooksTests
         late.SetBucketCommand.Execute("gt180");
         await Stand.Until(() => !late.IsBusy && late.Items.Count == 0);
         late.SetBucketCommand.Execute("gt180");
+        await Stand.Until(() => !late.IsBusy && late.Items.Count == 1);
+        // The postal filter: the other account's list is empty.
+        Assert.True(late.HasPostals);
+        late.Postal = late.Postals.Single(p => p.Name == "CCP Oran");
+        await Stand.Until(() => !late.IsBusy && late.Items.Count == 0);
+        late.Postal = late.Postals[0];
         await Stand.Until(() => !late.IsBusy && late.Items.Count == 1);
 
         await late.PickCommand.ExecuteAsync(row);
@@ -286,5 +298,7 @@ public class FinanceBooksTests
         await j.ReopenCommand.ExecuteAsync(null);
         Assert.False(j.IsLocked);
         Assert.Equal("مفتوح للتسجيل", j.LockText);
+        await j.LockCommand.ExecuteAsync(null);
+        Assert.Equal("مقفل · كريم بن علي · تصحيح قيد الأجور", j.LockText); // the reopen reason is kept
     }
 }
