@@ -60,6 +60,8 @@ namespace MelroLix.Desktop.Controls
             "paid" => "مدفوع", "partiallypaid" => "مدفوع جزئياً", "due" => "مستحق", "regular" => "منتظم", "completed" => "مكتمل",
             "review" => "قيد المراجعة", "needsinfo" => "ينقصه وثائق", "open" => "مفتوح", "done" => "منجز", "received" => "مستلم",
             "sent" => "مُرسل", "intransit" => "في الطريق", "ready" => "جاهز", "failed" => "فشل", "waiting" => "في الانتظار",
+            "instock" => "متوفر", "held" => "أمانة", "sold" => "بيعت", "lost" => "مفقود", "posted" => "مرحّل", "upcoming" => "قادم",
+            "awaitingpost" => "بانتظار البريد",
             _ => null,
         };
 
