@@ -340,7 +340,7 @@ public static class DeductionEndpoints
         };
     }
 
-    private static DeductionBatchDto BatchDto(Store store, DeductionBatch b) => new()
+    internal static DeductionBatchDto BatchDto(Store store, DeductionBatch b) => new()
     {
         Id = b.Id, Month = b.Month, PostalAccountId = b.PostalAccountId,
         PostalAccountName = store.PostalAccounts.FirstOrDefault(p => p.Id == b.PostalAccountId)?.Name ?? "",

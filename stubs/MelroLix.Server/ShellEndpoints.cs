@@ -133,6 +133,8 @@ public static class ShellEndpoints
             TopEmployer = newNow.Where(c => c.EmployerName != null).GroupBy(c => c.EmployerName)
                 .OrderByDescending(g => g.Count()).FirstOrDefault()?.Key,
             PendingApprovals = Approvals.Pending(store, s).Count,
+            LatestReconciliation = store.DeductionBatches.Where(b => b.CompanyId == s.CompanyId).OrderBy(b => b.CreatedAt).LastOrDefault() is { } rec
+                ? DeductionEndpoints.BatchDto(store, rec) : null,
             CollectionTrend = Enumerable.Range(0, 6).Select(k => month.AddMonths(k - 5))
                 .Select(m => new TrendPoint { Month = m.ToString("yyyy-MM"), Due = Due(m), Collected = Collected(m) }).ToList(),
             SalesTrend = Enumerable.Range(0, today.Day).Select(d => month.AddDays(d))

@@ -364,6 +364,8 @@ public class ShellTests
         Assert.Equal(overdue, dash.Data.OverdueBuckets.Sum(b => b.Amount));
         Assert.Contains(dash.Greeting, texts());
         Assert.Contains("متجر وهران", texts());
+        Assert.Equal(store.DeductionBatches.Last().Id, dash.Rec?.Id);   // the latest reconciliation's card
+        Assert.Contains(dash.RecTitle, texts());
 
         // Pending orders and staff requests, from the other areas' data.
         var row = dash.Approvals.First(r => r.Item.Kind == "request");
