@@ -83,7 +83,7 @@ public static class CustomerEndpoints
             },
             Invoices = summaries,
             RecentPayments = payments.OrderByDescending(p => p.Date).Take(10).Select(p => new PaymentDto
-            { Id = p.Id, Date = p.Date.ToString("yyyy-MM-dd"), Amount = p.Amount, Source = p.Source, SourceLabel = SourceLabel(p.Source) }).ToList(),
+            { Id = p.Id, Date = p.Date.ToString("yyyy-MM-dd"), Amount = p.Amount, Source = p.Source, SourceLabel = SourceLabel(p.Source), Reference = p.Reference }).ToList(),
             StatusHistory = store.CustomerEvents.Where(e => e.CustomerId == c.Id).OrderByDescending(e => e.At)
                 .Select(e => new StatusHistoryDto { StatusLabel = e.Label, ChangedAt = e.At, Reason = e.Reason, ChangedBy = e.By }).ToList(),
         };
@@ -277,6 +277,7 @@ public static class CustomerEndpoints
                 {
                     Id = Guid.NewGuid(), CompanyId = s.CompanyId, CustomerId = c.Id, InvoiceId = inv.Id, Date = date, Amount = req.Amount,
                     Source = string.IsNullOrEmpty(req.Source) ? "Cash" : req.Source, By = s.User.FullName,
+                    Reference = string.IsNullOrWhiteSpace(req.Reference) ? null : req.Reference.Trim(),
                 });
                 return Results.Ok(File(store, c));
             }

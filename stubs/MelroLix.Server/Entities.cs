@@ -168,4 +168,5 @@ public class Payment
     /// <summary>Cash, Deduction, ...</summary>
     public string Source { get; set; } = "Cash";
     public string? By { get; set; }
+    public string? Reference { get; set; }
 }

@@ -87,12 +87,14 @@ public class CustomersTests
         var fourth = file.Installments[3].I;
         Assert.Equal(fourth.Remaining.ToString("0"), file.PayAmount);  // the oldest unpaid instalment is offered
         file.PayAmount = (fourth.Remaining + 1000).ToString("0");
+        file.PayReference = "TR-771";
         await file.SavePaymentCommand.ExecuteAsync(null);
         Assert.Null(file.Error);
         Assert.False(file.Paying);
         Assert.Equal(before - fourth.Remaining - 1000, file.File!.Balance);
         Assert.Equal("Paid", file.Installments[3].Status);
         Assert.Equal(1000, file.Installments[4].I.Paid);
+        Assert.Contains(file.Payments, p => p.Reference == "TR-771");
         Assert.Contains(Fmt(file.File.Balance), Stand.Shown(file));
     }
 
