@@ -233,8 +233,9 @@ public partial class Store
             ins.Paid += pay;
             left -= pay;
             var p = new Payment { Id = Guid.NewGuid(), CompanyId = v.CompanyId, CustomerId = v.CustomerId!.Value, InvoiceId = inv.Id,
-                Date = v.Date, Amount = pay, Source = "Cash", By = by };
+                Date = v.Date, Amount = pay, Source = "Cash", By = by, Reference = v.No };
             Payments.Add(p);
+            InstallmentPayments[(inv.Id, ins.Seq)] = (v.Date, p.Source);
             v.Allocations.Add((inv.Id, ins.Seq, p.Id, pay));
         }
     }

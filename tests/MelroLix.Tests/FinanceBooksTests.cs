@@ -61,6 +61,14 @@ public class FinanceBooksTests
 
         await row.PrintCommand.ExecuteAsync(null);
         Assert.Contains(stand.Store.PrintedPages.Values, html => html.Contains(row.V.No) && html.Contains("فاطمة الزهراء سعيدي"));
+
+        // The file shows the receipt as the instalment's last payment, under the voucher's number.
+        shell.OpenCustomer(Fatima);
+        var file = (CustomerFileViewModel)shell.Page!;
+        await Stand.Until(() => file.File != null && !file.IsBusy);
+        var paid = file.Installments.Single(i => i.I.Seq == oldest.Seq);
+        Assert.Equal((Fmt.Date(row.V.Date), "نقداً"), (paid.PaidOn, paid.Source));
+        Assert.Contains(file.Payments, p => p.Reference == row.V.No);
     }
 
     [AvaloniaFact]
