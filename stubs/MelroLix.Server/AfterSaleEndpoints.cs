@@ -104,7 +104,7 @@ public static class AfterSaleEndpoints
             {
                 new object?[] { "النوع", d.KindLabel }, new object?[] { "العميل", $"{d.CustomerName} ({d.AccountNo})" },
                 new object?[] { "الفاتورة", d.InvoiceNo }, new object?[] { "الصنف", d.ItemName }, new object?[] { "المبلغ", M(d.Amount) },
-                new object?[] { "السبب", d.Reason }, new object?[] { "الحالة", d.Status }, new object?[] { "طلبه", d.CreatedBy },
+                new object?[] { "السبب", d.Reason }, new object?[] { "الحالة", PrintPages.StatusWord(d.Status) }, new object?[] { "طلبه", d.CreatedBy },
                 new object?[] { "قرّره", d.DecidedBy }, new object?[] { "النتيجة", d.Result ?? d.Effect },
             });
         };

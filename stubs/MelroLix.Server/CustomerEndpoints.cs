@@ -14,7 +14,7 @@ public static class CustomerEndpoints
 
     public static string SourceLabel(string source) => source switch
     {
-        "Cash" => "نقداً", "Deduction" => "اقتطاع بريدي", "Transfer" => "تحويل", "Cheque" => "صك", _ => source,
+        "Cash" => "نقداً", "Deduction" => "اقتطاع بريدي", "Transfer" => "تحويل", "Cheque" => "صك", "Agreement" => "شيك اتفاقية", _ => source,
     };
 
     static readonly string[] MonthNames = { "جانفي", "فيفري", "مارس", "أفريل", "ماي", "جوان", "جويلية", "أوت", "سبتمبر", "أكتوبر", "نوفمبر", "ديسمبر" };

@@ -186,7 +186,7 @@ public static class FinanceEndpoints
             var d = Dto(store, v);
             return $"<h2>{PrintPages.H(d.KindLabel)} رقم {PrintPages.H(d.No)}</h2>" + PrintPages.Table(new[] { "البيان", "القيمة" }, new object?[][]
             {
-                new object?[] { "التاريخ", d.Date }, new object?[] { "الحالة", d.Status }, new object?[] { "الصندوق", d.CashBoxName + (d.ToCashBoxName is { } t ? " ← " + t : "") },
+                new object?[] { "التاريخ", d.Date }, new object?[] { "الحالة", PrintPages.StatusWord(d.Status) }, new object?[] { "الصندوق", d.CashBoxName + (d.ToCashBoxName is { } t ? " ← " + t : "") },
                 new object?[] { "الفئة", d.Category }, new object?[] { "الطرف", d.CustomerName ?? d.Party }, new object?[] { "المبلغ", $"{d.Amount:#,0.00} {d.Currency}" },
                 new object?[] { "الطريقة", d.MethodLabel + (d.ChequeNo is { } c ? " " + c : "") }, new object?[] { "الوصف", d.Description }, new object?[] { "حرّره", d.CreatedBy },
             });

@@ -44,6 +44,12 @@ public static class PrintPages
         "td,th{border:1px solid #ccc;padding:4px 8px;text-align:right}</style></head>" +
         "<body onload=\"window.print()\">" + body + "</body></html>";
 
+    /// <summary>A status in the program's words (its StatusBadge).</summary>
+    public static string StatusWord(string status) => status switch
+    {
+        "Approved" => "معتمد", "Pending" => "بانتظار الاعتماد", "Rejected" => "مرفوض", "Cancelled" => "ملغى", _ => status,
+    };
+
     /// <summary>HTML-encodes a value for a page.</summary>
     public static string H(object? value) => WebUtility.HtmlEncode(value?.ToString() ?? "");
 

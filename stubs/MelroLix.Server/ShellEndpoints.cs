@@ -166,7 +166,7 @@ public static class ShellEndpoints
                     Money(i.Installments.Sum(x => x.Paid) + i.DownPayment), Money(i.Installments.Sum(x => x.Remaining)) })) +
             "<h2>الدفعات</h2>" + Table(["التاريخ", "المبلغ", "المصدر"],
                 store.Payments.Where(p => p.CustomerId == c.Id).OrderBy(p => p.Date)
-                    .Select(p => new object?[] { p.Date.ToString("yyyy-MM-dd"), Money(p.Amount), p.Source })) +
+                    .Select(p => new object?[] { p.Date.ToString("yyyy-MM-dd"), Money(p.Amount), CustomerEndpoints.SourceLabel(p.Source) })) +
             $"<p>الرصيد المتبقي: {H(Money(store.CustomerBalance(c.Id)))} · منه متأخر: {H(Money(store.CustomerOverdue(c.Id)))}</p>";
     }
 
