@@ -66,7 +66,7 @@ public static class SupplierEndpoints
     }
 
     /// <summary>The statement newest first, each move with the balance after it; kind (Purchase, Return, Payment) keeps one kind.</summary>
-    private static SupplierFile File(Store store, Supplier sup, int page, int size, string? kind)
+    internal static SupplierFile File(Store store, Supplier sup, int page, int size, string? kind)
     {
         var all = store.SupplierMoves.Where(m => m.SupplierId == sup.Id).OrderBy(m => m.Date).ThenBy(m => m.Seq).ToList();
         var balance = 0m;
