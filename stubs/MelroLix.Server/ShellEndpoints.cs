@@ -79,7 +79,10 @@ public static class ShellEndpoints
         Kinds["schedule"] = (store, s, id, _) => store.Invoice(id) is { } i && i.CompanyId == s.CompanyId ? Schedule(store, i) : null;
         Kinds["supplier"] = (store, s, id, _) => store.Supplier(id) is { } x && x.CompanyId == s.CompanyId
             ? $"<h1>كشف المورد {H(x.Name)}</h1>" + Table(["الرمز", "الهاتف", "العنوان", "الرصيد المستحق له"],
-                [[x.Code, x.Phone, x.Address, Money(x.Balance)]])
+                [[x.Code, x.Phone, x.Address, Money(x.Balance)]]) +
+              Table(["التاريخ", "الرقم", "الحركة", "له", "عليه", "الرصيد"], SupplierEndpoints.File(store, x, 1, int.MaxValue, null).Moves.Select(m => new object?[]
+                  { m.Date, m.No, m.Legacy ? "يمن سوفت" : m.Kind switch { "Purchase" => "شراء", "Payment" => m.Status == "Pending" ? "تسديد معلّق" : "تسديد",
+                      "Return" => "مردود", "Opening" => "رصيد سابق", _ => "قيد" }, Money(m.Credit), Money(m.Debit), Money(m.Balance) }))
             : null;
         return api;
     }
@@ -133,6 +136,8 @@ public static class ShellEndpoints
             TopEmployer = newNow.Where(c => c.EmployerName != null).GroupBy(c => c.EmployerName)
                 .OrderByDescending(g => g.Count()).FirstOrDefault()?.Key,
             PendingApprovals = Approvals.Pending(store, s).Count,
+            LatestReconciliation = store.DeductionBatches.Where(b => b.CompanyId == s.CompanyId).OrderBy(b => b.CreatedAt).LastOrDefault() is { } rec
+                ? DeductionEndpoints.BatchDto(store, rec) : null,
             CollectionTrend = Enumerable.Range(0, 6).Select(k => month.AddMonths(k - 5))
                 .Select(m => new TrendPoint { Month = m.ToString("yyyy-MM"), Due = Due(m), Collected = Collected(m) }).ToList(),
             SalesTrend = Enumerable.Range(0, today.Day).Select(d => month.AddDays(d))
@@ -164,7 +169,7 @@ public static class ShellEndpoints
                     Money(i.Installments.Sum(x => x.Paid) + i.DownPayment), Money(i.Installments.Sum(x => x.Remaining)) })) +
             "<h2>الدفعات</h2>" + Table(["التاريخ", "المبلغ", "المصدر"],
                 store.Payments.Where(p => p.CustomerId == c.Id).OrderBy(p => p.Date)
-                    .Select(p => new object?[] { p.Date.ToString("yyyy-MM-dd"), Money(p.Amount), p.Source })) +
+                    .Select(p => new object?[] { p.Date.ToString("yyyy-MM-dd"), Money(p.Amount), CustomerEndpoints.SourceLabel(p.Source) })) +
             $"<p>الرصيد المتبقي: {H(Money(store.CustomerBalance(c.Id)))} · منه متأخر: {H(Money(store.CustomerOverdue(c.Id)))}</p>";
     }
 
