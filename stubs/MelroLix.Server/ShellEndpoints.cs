@@ -81,7 +81,7 @@ public static class ShellEndpoints
             ? $"<h1>كشف المورد {H(x.Name)}</h1>" + Table(["الرمز", "الهاتف", "العنوان", "الرصيد المستحق له"],
                 [[x.Code, x.Phone, x.Address, Money(x.Balance)]]) +
               Table(["التاريخ", "الرقم", "الحركة", "له", "عليه", "الرصيد"], SupplierEndpoints.File(store, x, 1, int.MaxValue, null).Moves.Select(m => new object?[]
-                  { m.Date, m.No, m.Legacy ? "يمن سوفت" : m.Kind switch { "Purchase" => "شراء", "Payment" => m.Status == "Pending" ? "تسديد معلّق" : "تسديد",
+                  { m.Date, m.No, m.Legacy ? "منقول" : m.Kind switch { "Purchase" => "شراء", "Payment" => m.Status == "Pending" ? "تسديد معلّق" : "تسديد",
                       "Return" => "مردود", "Opening" => "رصيد سابق", _ => "قيد" }, Money(m.Credit), Money(m.Debit), Money(m.Balance) }))
             : null;
         return api;
