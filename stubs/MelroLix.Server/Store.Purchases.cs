@@ -189,6 +189,9 @@ public partial class Store
     private int ReturnedQty(Guid lineId) =>
         PurchaseReturns.Where(r => r.Status == "Approved").SelectMany(r => r.Lines).Where(l => l.PurchaseLineId == lineId).Sum(l => l.Quantity);
 
+    /// <summary>Whether a received unit is still in stock in its invoice's warehouse (not returned, sent away, kept or lost).</summary>
+    private bool Here(PurchasedUnit u) => u.State == "InStock" && Units.Any(x => x.Id == u.Id && x.Status == "InStock" && x.WarehouseId == u.WarehouseId);
+
     public ReturnablePurchase Returnable(Purchase p)
     {
         var supplier = Supplier(p.SupplierId)!;
@@ -204,9 +207,9 @@ public partial class Store
                 return new ReturnableLine
                 {
                     PurchaseLineId = l.Id, ItemName = item.Name, Code = item.Code, TracksSerial = item.TracksSerial, Bought = l.Quantity,
-                    Returned = returned, Available = units.Count(u => u.State == "InStock"), UnitCost = l.UnitCost, LandedCost = l.LandedCost,
+                    Returned = returned, Available = units.Count(Here), UnitCost = l.UnitCost, LandedCost = l.LandedCost,
                     RestValue = l.LandedCost * (l.Quantity - returned),
-                    Pieces = item.TracksSerial ? units.Select(u => new ReturnPiece { UnitId = u.Id, Serial = u.Serial ?? "", State = u.State }).ToList() : new(),
+                    Pieces = item.TracksSerial ? units.Select(u => new ReturnPiece { UnitId = u.Id, Serial = u.Serial ?? "", State = u.State == "Returned" || Here(u) ? u.State : "Elsewhere" }).ToList() : new(),
                 };
             }).ToList(),
         };
@@ -225,7 +228,7 @@ public partial class Store
         {
             var line = p.Lines.FirstOrDefault(x => x.Id == l.PurchaseLineId) ?? throw new ApiProblem(400, "bad_line", "سطر ليس من هذه الفاتورة.");
             var item = Item(line.ItemId)!;
-            var inStock = PurchasedUnits.Where(u => u.PurchaseLineId == line.Id && u.State == "InStock").ToList();
+            var inStock = PurchasedUnits.Where(u => u.PurchaseLineId == line.Id && Here(u)).ToList();
             if (l.Quantity > inStock.Count) throw new ApiProblem(400, "too_many", $"لا يوجد في المخزن من «{item.Name}» إلا {inStock.Count}.");
             if (item.TracksSerial && (l.UnitIds.Distinct().Count() != l.Quantity || l.UnitIds.Any(id => inStock.All(u => u.Id != id))))
                 throw new ApiProblem(400, "pick_pieces", $"اختر قطع «{item.Name}» بأرقامها من الموجودة في المخزن.");
@@ -243,7 +246,7 @@ public partial class Store
 
         foreach (var l in r.Lines)
         {
-            var units = PurchasedUnits.Where(u => u.PurchaseLineId == l.PurchaseLineId && u.State == "InStock");
+            var units = PurchasedUnits.Where(u => u.PurchaseLineId == l.PurchaseLineId && Here(u));
             foreach (var u in (l.UnitIds.Count > 0 ? units.Where(u => l.UnitIds.Contains(u.Id)) : units.Take(l.Quantity)).ToList())
             {
                 u.State = "Returned";

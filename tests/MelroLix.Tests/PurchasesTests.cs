@@ -237,11 +237,23 @@ public class PurchasesTests
         Assert.Contains(w.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "مردود مشتريات " + ret.Saved.No);
         w.Close();
 
-        // What was returned is no longer returnable.
+        // A unit sent away in a transfer has left the invoice's warehouse.
+        shell.Navigate("trf");
+        var trf = Assert.IsType<TransfersViewModel>(shell.Page);
+        await Stand.Until(() => trf.Warehouses.Count > 0);
+        trf.StartCreateCommand.Execute(null);
+        trf.UnitQuery = "FR350-A1001";
+        await Stand.Until(() => trf.Available.Count == 1);
+        trf.Available[0].Picked = true;
+        await trf.SendCommand.ExecuteAsync(null);
+
+        // What was returned or sent away is no longer returnable.
         shell.Push(new PurchaseReturnViewModel(shell, ReceivedId));
         var next = (PurchaseReturnViewModel)shell.Page;
         await Stand.Until(() => next.Lines.Count == 2);
         Assert.False(next.Lines.First(l => l.L.TracksSerial).Pieces.Single(p => p.Serial == "FR350-A1002").Selectable);
+        Assert.False(next.Lines.First(l => l.L.TracksSerial).Pieces.Single(p => p.Serial == "FR350-A1001").Selectable);
+        Assert.Equal(0, next.Lines.First(l => l.L.TracksSerial).L.Available);
         Assert.Equal(1, next.Lines.First(l => !l.L.TracksSerial).L.Available);
     }
 
