@@ -225,9 +225,10 @@ public static class CountEndpoints
         var lines = t.Lines.Select(l =>
         {
             var item = store.Item(l.ItemId)!;
-            var moved = l.ExpectedAtCount - store.OnHand(l.ItemId, t.WarehouseId).Count();
-            var serials = l.Entries.SelectMany(e => e.Serials).ToHashSet();
             var counted = Counted(l);
+            // What moved since the count, less the approval's own adjustment (to the counted quantity).
+            var moved = l.ExpectedAtCount - store.OnHand(l.ItemId, t.WarehouseId).Count() + (t.Status == "Approved" ? counted - l.ExpectedAtCount ?? 0 : 0);
+            var serials = l.Entries.SelectMany(e => e.Serials).ToHashSet();
             return new CountReviewLine
             {
                 LineId = l.Id, ItemId = l.ItemId, Code = item.Code, Name = item.Name, ExpectedAtCount = l.ExpectedAtCount,

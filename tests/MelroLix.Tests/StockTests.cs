@@ -225,5 +225,6 @@ public class StockTests
         Assert.Equal("Lost", stand.Store.Units.First(u => u.Serial == "WM-8-0010").Status);
         Assert.Equal(1, OnHand(stand.Store, "CK-4", SeedIds.WarehouseAlger));   // one found
         Assert.Equal(4, OnHand(stand.Store, "AC-12", SeedIds.WarehouseAlger));
+        Assert.All(vm.Lines, l => Assert.Equal("—", l.Moved));                  // the approval's own change is no move after the count
     }
 }
