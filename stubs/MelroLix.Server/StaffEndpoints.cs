@@ -412,14 +412,13 @@ public static class StaffEndpoints
     public static List<ActivityDto> Activity(Store store, Employee e, DateOnly from, DateOnly to)
     {
         var list = new List<ActivityDto>();
-        var offset = store.Now.Offset;
         foreach (var a in store.Attendance.Where(a => a.EmployeeId == e.Id && a.Date >= from && a.Date <= to))
         {
             if (a.CheckIn is { } i)
                 list.Add(new ActivityDto { Type = "check_in", Group = "attendance", Title = a.Manual ? "دخول (يدوي)" : "تسجيل الدخول",
-                    At = new DateTimeOffset(a.Date.ToDateTime(i), offset), Inside = a.DistanceMeters != null ? true : null, DistanceMeters = a.DistanceMeters });
+                    At = new DateTimeOffset(a.Date.ToDateTime(i), Store.Zone), Inside = a.DistanceMeters != null ? true : null, DistanceMeters = a.DistanceMeters });
             if (a.CheckOut is { } o)
-                list.Add(new ActivityDto { Type = "check_out", Group = "attendance", Title = "تسجيل الخروج", At = new DateTimeOffset(a.Date.ToDateTime(o), offset) });
+                list.Add(new ActivityDto { Type = "check_out", Group = "attendance", Title = "تسجيل الخروج", At = new DateTimeOffset(a.Date.ToDateTime(o), Store.Zone) });
         }
         foreach (var v in store.PriceViews.Where(v => v.EmployeeId == e.Id && In(v.At, from, to)))
         {

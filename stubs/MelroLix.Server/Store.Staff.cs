@@ -77,6 +77,8 @@ public class WatchCase
 
 public partial class Store
 {
+    /// <summary>The shops' time zone: the program shows every time at UTC+1 (W.Local), and the seeds' times of day are in it.</summary>
+    public static readonly TimeSpan Zone = TimeSpan.FromHours(1);
     public List<AttendanceRecord> Attendance { get; } = new();
     public List<AttendanceRule> AttendanceRules { get; } = new();
     public List<StaffRequest> StaffRequests { get; } = new();
@@ -258,7 +260,7 @@ public partial class Store
                 for (var n = 0; n < perDay; n++)
                 {
                     var item = items[(d + n) % items.Count];
-                    var t = new DateTimeOffset(day.ToDateTime(new TimeOnly(9 + (n * 2 + d) % 8, (7 * n + d) % 60)), now.Offset);
+                    var t = new DateTimeOffset(day.ToDateTime(new TimeOnly(9 + (n * 2 + d) % 8, (7 * n + d) % 60)), Zone);
                     if (t > now) t = now.AddMinutes(-5 - n);
                     PriceViews.Add(new PriceView
                     {
@@ -269,7 +271,7 @@ public partial class Store
         }
         foreach (var d in new[] { 4, 1 })
             PriceViews.Add(new PriceView { Id = ++id, EmployeeId = E(2).Id, At = now.AddDays(-d).AddHours(-1), Query = "TV-55", ItemId = items[2].Id, Allowed = false, Inside = false, DistanceMeters = 2400, InShift = false });
-        PriceViews.Add(new PriceView { Id = ++id, EmployeeId = E(2).Id, At = new DateTimeOffset(today.AddDays(-2).ToDateTime(new TimeOnly(21, 10)), now.Offset), Query = "FR-350", ItemId = items[0].Id, InShift = false, DistanceMeters = 12 });
+        PriceViews.Add(new PriceView { Id = ++id, EmployeeId = E(2).Id, At = new DateTimeOffset(today.AddDays(-2).ToDateTime(new TimeOnly(21, 10)), Zone), Query = "FR-350", ItemId = items[0].Id, InShift = false, DistanceMeters = 12 });
     }
 
     private Employee E(int n) => Employees.First(e => e.Id == SeedIds.Id(5, n));

@@ -55,7 +55,7 @@ public static class WatchEndpoints
                     page.Hours.Add(new HourRow
                     {
                         FullName = e.FullName,
-                        Counts = Enumerable.Range(8, 14).Select(h => mine.Count(v => v.Allowed && v.At.Hour == h)).ToList(),
+                        Counts = Enumerable.Range(8, 14).Select(h => mine.Count(v => v.Allowed && v.At.ToOffset(Store.Zone).Hour == h)).ToList(),
                     });
                 }
                 page.Rows = page.Rows.OrderByDescending(r => r.Views).ToList();

@@ -4,7 +4,7 @@
 # their query) are answered from the same live source, since a stand-in keeps no recordings.
 # Uses Debian's GStreamer RTSP server (gir1.2-gst-rtsp-server-1.0, gstreamer1.0-plugins-{base,good,ugly}, python3-gi).
 # Usage: dvr.py [--port 8554] [--user admin] [--password dvr12345] [--channels 4]
-import argparse, gi
+import argparse, gi, os
 gi.require_version("Gst", "1.0")
 gi.require_version("GstRtspServer", "1.0")
 from gi.repository import Gst, GstRtspServer, GLib
@@ -17,6 +17,7 @@ p.add_argument("--password", default="dvr12345")
 p.add_argument("--channels", type=int, default=4)
 a = p.parse_args()
 
+os.environ["TZ"] = "UTC-1"  # the recorder keeps the shops' time, UTC+1 (POSIX counts west), whatever the machine's zone
 Gst.init(None)
 server = GstRtspServer.RTSPServer()
 server.set_address(a.host)

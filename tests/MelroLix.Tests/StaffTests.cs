@@ -296,6 +296,7 @@ public class StaffTests
         Assert.Equal(7, emp.Bars.Count);
         Assert.Equal("يستحق المتابعة", emp.ViewsStatus);
         Assert.Contains(emp.Activity, a => a.A.Type == "check_in");
+        Assert.Equal("08:55", emp.Activity.Single(a => a.A.Type == "check_in").Time);   // 25 minutes late, at the shops' UTC+1
 
         var (_, texts) = Show<EmployeePerformanceView>(emp);
         Assert.Contains(emp.Data!.FullName, texts);
