@@ -360,7 +360,8 @@ public static class StaffEndpoints
         var (views, sales, perSale, status) = PriceNumbers(store, e, from, to);
         var attendance = days.Count == 0 ? 100 : (int)Math.Round(100.0 * present / days.Count);
         var onTime = done.Count == 0 ? 100 : 100 * (done.Count - late) / done.Count;
-        var score = (int)Math.Round(0.45 * attendance + 0.3 * onTime + 0.25 * (accuracy ?? 100)) - (status == "watch" ? 15 : 0);
+        var punctual = present == 0 ? 100 : 100 * (present - days.Count(x => x.Status == "late")) / present;
+        var score = (int)Math.Round(0.4 * attendance + 0.25 * onTime + 0.2 * (accuracy ?? 100) + 0.15 * punctual);
         var flags = new List<string>();
         if (status == "watch") flags.Add("اطلاع كثير على الأسعار مقابل مبيعات قليلة");
         if (days.Count(x => x.Status == "late") is var lt and > 0) flags.Add($"تأخر {lt} مرات");

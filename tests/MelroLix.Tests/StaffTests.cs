@@ -274,6 +274,9 @@ public class StaffTests
         Assert.Contains(team.Attendance, texts);
         Assert.Contains(youssef.P.FullName, texts);
 
+        team.SetPeriodCommand.Execute("today");
+        await Stand.Until(() => !team.IsBusy && team.Data!.From == team.Data.To);
+        Assert.Equal(85, team.Rows.Single(r => r.P.EmployeeId == Emp(2)).P.Score);   // late today: the 15 % for punctuality lost
         team.SetPeriodCommand.Execute("month");
         await Stand.Until(() => !team.IsBusy && team.Data!.From.EndsWith("-01"));
         team.OpenAttentionCommand.Execute(samir);
