@@ -360,7 +360,8 @@ public static class StaffEndpoints
         var (views, sales, perSale, status) = PriceNumbers(store, e, from, to);
         var attendance = days.Count == 0 ? 100 : (int)Math.Round(100.0 * present / days.Count);
         var onTime = done.Count == 0 ? 100 : 100 * (done.Count - late) / done.Count;
-        var score = (int)Math.Round(0.45 * attendance + 0.3 * onTime + 0.25 * (accuracy ?? 100)) - (status == "watch" ? 15 : 0);
+        var punctual = present == 0 ? 100 : 100 * (present - days.Count(x => x.Status == "late")) / present;
+        var score = (int)Math.Round(0.4 * attendance + 0.25 * onTime + 0.2 * (accuracy ?? 100) + 0.15 * punctual);
         var flags = new List<string>();
         if (status == "watch") flags.Add("اطلاع كثير على الأسعار مقابل مبيعات قليلة");
         if (days.Count(x => x.Status == "late") is var lt and > 0) flags.Add($"تأخر {lt} مرات");
@@ -412,14 +413,13 @@ public static class StaffEndpoints
     public static List<ActivityDto> Activity(Store store, Employee e, DateOnly from, DateOnly to)
     {
         var list = new List<ActivityDto>();
-        var offset = store.Now.Offset;
         foreach (var a in store.Attendance.Where(a => a.EmployeeId == e.Id && a.Date >= from && a.Date <= to))
         {
             if (a.CheckIn is { } i)
                 list.Add(new ActivityDto { Type = "check_in", Group = "attendance", Title = a.Manual ? "دخول (يدوي)" : "تسجيل الدخول",
-                    At = new DateTimeOffset(a.Date.ToDateTime(i), offset), Inside = a.DistanceMeters != null ? true : null, DistanceMeters = a.DistanceMeters });
+                    At = new DateTimeOffset(a.Date.ToDateTime(i), Store.Zone), Inside = a.DistanceMeters != null ? true : null, DistanceMeters = a.DistanceMeters });
             if (a.CheckOut is { } o)
-                list.Add(new ActivityDto { Type = "check_out", Group = "attendance", Title = "تسجيل الخروج", At = new DateTimeOffset(a.Date.ToDateTime(o), offset) });
+                list.Add(new ActivityDto { Type = "check_out", Group = "attendance", Title = "تسجيل الخروج", At = new DateTimeOffset(a.Date.ToDateTime(o), Store.Zone) });
         }
         foreach (var v in store.PriceViews.Where(v => v.EmployeeId == e.Id && In(v.At, from, to)))
         {

@@ -274,6 +274,9 @@ public class StaffTests
         Assert.Contains(team.Attendance, texts);
         Assert.Contains(youssef.P.FullName, texts);
 
+        team.SetPeriodCommand.Execute("today");
+        await Stand.Until(() => !team.IsBusy && team.Data!.From == team.Data.To);
+        Assert.Equal(85, team.Rows.Single(r => r.P.EmployeeId == Emp(2)).P.Score);   // late today: the 15 % for punctuality lost
         team.SetPeriodCommand.Execute("month");
         await Stand.Until(() => !team.IsBusy && team.Data!.From.EndsWith("-01"));
         team.OpenAttentionCommand.Execute(samir);
@@ -296,6 +299,7 @@ public class StaffTests
         Assert.Equal(7, emp.Bars.Count);
         Assert.Equal("يستحق المتابعة", emp.ViewsStatus);
         Assert.Contains(emp.Activity, a => a.A.Type == "check_in");
+        Assert.Equal("08:55", emp.Activity.Single(a => a.A.Type == "check_in").Time);   // 25 minutes late, at the shops' UTC+1
 
         var (_, texts) = Show<EmployeePerformanceView>(emp);
         Assert.Contains(emp.Data!.FullName, texts);
