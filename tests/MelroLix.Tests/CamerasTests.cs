@@ -149,7 +149,7 @@ public class CamerasTests
         shops.OpenTestModeCommand.Execute(null);
         var vm = Assert.IsType<CamTestViewModel>(shell.Page);
         await Stand.Until(() => vm.Place != null && !vm.IsBusy);
-        var view = Show<CamTestView>(vm);
+        var view = Show<CamTestView>(shell);
 
         // A typed recorder with a wrong password: the clip fails at the recording step and the server is told.
         vm.UseSavedCommand.Execute("typed");
@@ -172,6 +172,16 @@ public class CamerasTests
         await vm.DeleteAllCommand.ExecuteAsync(null);
         Assert.Empty(vm.Results);
         Assert.DoesNotContain(stand.Store.Clips, c => c.IsTest);
+
+        // A day picked in a time row is kept after leaving the page and coming back; Start sends it.
+        var window = TopLevel.GetTopLevel(view)!;
+        vm.Times[0].Day = vm.Days[1];
+        shell.OpenCustomer(SeedIds.Id(8, 1));
+        Dispatcher.UIThread.RunJobs();
+        shell.Back();
+        Dispatcher.UIThread.RunJobs();
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "أمس");
+        Assert.Equal(vm.Days[1].Date, vm.Times[0].Start.Date);
     }
 
     [AvaloniaFact]

@@ -1,6 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Layout;
@@ -28,13 +29,18 @@ public partial class CamTestView : UserControl
                 Margin = new Thickness(0, 0, 0, 6)
             };
 
+            // The day is bound first and through the row's container, so leaving the page drops it
+            // before the list of days empties, and the picked day is not written back as nothing.
             var cameraBox = new ComboBox
             {
+                [!SelectingItemsControl.SelectedItemProperty] = new Binding("DataContext.Day")
+                {
+                    RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ContentPresenter) }
+                },
                 [!ItemsControl.ItemsSourceProperty] = new Binding("DataContext.Days")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
                 },
-                [!SelectingItemsControl.SelectedItemProperty] = new Binding("Day"),
                 HorizontalAlignment = HorizontalAlignment.Stretch
             };
             // No column is set, so the camera box sits in column 0.
