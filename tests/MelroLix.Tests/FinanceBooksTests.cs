@@ -61,6 +61,13 @@ public class FinanceBooksTests
 
         await row.PrintCommand.ExecuteAsync(null);
         Assert.Contains(stand.Store.PrintedPages.Values, html => html.Contains(row.V.No) && html.Contains("فاطمة الزهراء سعيدي"));
+
+        // A search that finds nothing says so once the load is over.
+        Stand.Show(vch, out var w);
+        vch.Query = "لا يوجد";
+        await Stand.Until(() => vch.Items.Count == 0 && !vch.IsBusy);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(w.GetVisualDescendants().OfType<TextBlock>().Single(t => t.Text == "لا سندات بهذا التصفية.").IsEffectivelyVisible);
     }
 
     [AvaloniaFact]

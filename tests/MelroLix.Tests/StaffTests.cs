@@ -121,10 +121,13 @@ public class StaffTests
 
         desk.Chips.Single(c => c.T.Code == "exit").PickCommand.Execute(null);
         await Stand.Until(() => !desk.IsBusy && desk.Items.Count == 1);
+        Stand.Show(desk, out var w);
         desk.RejectReason = "ضغط العمل اليوم";
         await desk.RejectCommand.ExecuteAsync(null);
         var exit = stand.Store.StaffRequests.Single(q => q.R.Type == "exit");
         Assert.Equal(("Rejected", "ضغط العمل اليوم"), (exit.R.Status, exit.R.RejectReason));
+        Dispatcher.UIThread.RunJobs();                                 // the list left empty says so
+        Assert.True(w.GetVisualDescendants().OfType<TextBlock>().Single(t => t.Text == "لا توجد طلبات هنا").IsEffectivelyVisible);
 
         await desk.StartAssignCommand.ExecuteAsync(null);
         desk.AssignEmployee = desk.Employees.Single(e => e.Id == Emp(22));

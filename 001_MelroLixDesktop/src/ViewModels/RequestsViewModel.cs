@@ -89,12 +89,16 @@ public partial class RequestsViewModel : ViewModelBase
     public void SetType(string code) => Type = code;
 
     [RelayCommand]
-    private Task LoadAsync() => RunAsync(async () =>
+    private async Task LoadAsync()
+    {
+        await RunAsync(async () =>
     {
         Data = await shell.Api.GetAsync<RequestsDesk>($"api/requests/desk?status={Status}&type={Type}");
         foreach (var c in Chips) c.Refresh();
         Fill();
     });
+        OnPropertyChanged(nameof(IsEmpty));
+    }
 
     private void Fill()
     {

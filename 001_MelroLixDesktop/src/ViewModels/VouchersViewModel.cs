@@ -79,7 +79,9 @@ public partial class VouchersViewModel : ViewModelBase
     }
 
     [RelayCommand]
-    private Task LoadAsync() => RunAsync(async () =>
+    private async Task LoadAsync()
+    {
+        await RunAsync(async () =>
     {
         // Each load takes a new sequence number so that a response that comes back after a newer
         // request has started is dropped instead of overwriting the list.
@@ -94,8 +96,9 @@ public partial class VouchersViewModel : ViewModelBase
         foreach (var v in page.Items) Items.Add(new VoucherRow(v, this, null));
         Total = page.Total;
         OnPropertyChanged(nameof(PageText));
-        OnPropertyChanged(nameof(IsEmpty));
     });
+        OnPropertyChanged(nameof(IsEmpty));
+    }
 
     /// <summary>
     /// This stops once the current page already reaches Total. With Total 80, page 2 is the last
