@@ -236,6 +236,11 @@ public class ReconcileTests
         list.OpenCustomerCommand.Execute(list.Items[0]);
         Assert.Null(vm.ActionList);
         Assert.IsType<CustomerFileViewModel>(shell.Page);
+
+        card.OpenCommand.Execute(null);                 // another month closes the list
+        await vm.Months[0].PickCommand.ExecuteAsync(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.DoesNotContain(w.GetVisualDescendants().OfType<ActionListView>(), v => v.IsEffectivelyVisible);
         w.Close();
     }
 }

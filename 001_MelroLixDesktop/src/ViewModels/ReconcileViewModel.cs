@@ -211,6 +211,7 @@ public partial class ReconcileViewModel : ViewModelBase
         // Actions with a zero count get no card.
         foreach (var a in Month.Actions.Where(a => a.Count > 0)) Actions.Add(new ActionCard(a, this));
         Linking = null;
+        ActionList = null;
         Query = "";
         // quietTab stops OnTabChanged from starting a load with the old Page. The single load at
         // the end of this method runs after Page is reset to 1. Without the flag, each month
