@@ -123,6 +123,10 @@ public class StockTests
         Assert.Equal("Received", vm.Detail!.Status);
         Assert.Equal(5, OnHand(stand.Store, "FR-350", SeedIds.WarehouseAlger));
         Assert.Equal(5, stand.Store.Items.First(i => i.Code == "FR-350").Stock[SeedIds.WarehouseAlger]);
+
+        vm.StartCreateCommand.Execute(null);                    // a new transfer lists the sender's units again
+        await Stand.Until(() => vm.Available.Count > 0);
+        Assert.Contains(vm.Available[0].U.Serial, Shown(shell.Page!));
     }
 
     [AvaloniaFact]

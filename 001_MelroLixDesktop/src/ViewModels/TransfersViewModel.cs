@@ -106,6 +106,7 @@ public partial class TransfersViewModel : ViewModelBase
         From ??= Warehouses.FirstOrDefault();
         // Defaults the receiver to a different warehouse. It stays null when only one exists.
         To ??= Warehouses.Skip(1).FirstOrDefault();
+        _ = LoadUnitsAsync();
         OnPropertyChanged(string.Empty);
     }
 
