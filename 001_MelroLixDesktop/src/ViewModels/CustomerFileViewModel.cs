@@ -223,12 +223,14 @@ public partial class CustomerFileViewModel : ViewModelBase
         var keep = SelectedInvoice?.Id;
         File = f;
         Invoices.Clear();
-        foreach (var i in f.Invoices.Where(i => i.Status != "Cancelled")) Invoices.Add(new InvoiceCard(i, this));
+        var shown = f.Invoices.Where(i => i.Status != "Cancelled").ToList();
+        foreach (var i in shown) Invoices.Add(new InvoiceCard(i, this));
         // Reloads keep the previously selected invoice by id. If it is gone, the first invoice not
-        // Completed is chosen, then the first of any status.
-        var sel = f.Invoices.FirstOrDefault(i => i.Id == keep)                       // حساب التحديث لا يحرّك البؤرة
-                  ?? f.Invoices.FirstOrDefault(i => i.Status != "Completed")
-                  ?? f.Invoices.FirstOrDefault();
+        // Completed is chosen, then the first of any status. A cancelled invoice has no card and is
+        // never selected.
+        var sel = shown.FirstOrDefault(i => i.Id == keep)                       // حساب التحديث لا يحرّك البؤرة
+                  ?? shown.FirstOrDefault(i => i.Status != "Completed")
+                  ?? shown.FirstOrDefault();
         SelectInvoice(sel);
         // An empty name signals that every property changed, since most getters read File.
         OnPropertyChanged(string.Empty);
