@@ -208,6 +208,11 @@ public partial class JournalViewModel : ViewModelBase
     [RelayCommand]
     private Task SaveEntryAsync() => RunAsync(async () =>
     {
+        if (Draft.Any(d => d.Account is null && ((Num.Parse(d.Debit) ?? 0m) != 0 || (Num.Parse(d.Credit) ?? 0m) != 0)))
+        {
+            Error = "اختر حسابًا لكل سطر فيه مبلغ.";
+            return;
+        }
         await shell.Api.PostAsync<object?>("api/finance/journal", new CreateJournalRequest
         {
             Description = NewDescription,
