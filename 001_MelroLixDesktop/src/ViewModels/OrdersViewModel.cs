@@ -63,8 +63,8 @@ public partial class OrdersViewModel : ViewModelBase
             $"api/customers/{o.CustomerAccountId}/documents/{d.Id}/file");
         string dir = Path.Combine(Path.GetTempPath(), "MelroLix-Docs");
         Directory.CreateDirectory(dir);
-        // The file is named by its id; only the extension comes from the upload.
-        string safe = $"{d.Id:N}{Path.GetExtension(d.FileName)}";
+        // The file is named by its id; the upload's extension is kept only for known document types.
+        string safe = $"{d.Id:N}{TempFiles.ViewerExtension(d.FileName)}";
         string path = Path.Combine(dir, safe);
         File.WriteAllBytes(path, bytes);
         System.Diagnostics.Process.Start(

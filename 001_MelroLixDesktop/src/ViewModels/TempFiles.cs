@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -18,6 +19,21 @@ public static class TempFiles
         var path = Path.Combine(dir, baseName + Extension(bytes));
         File.WriteAllBytes(path, bytes);
         Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+    }
+
+    private static readonly HashSet<string> ViewerExtensions = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ".pdf", ".png", ".jpg", ".jpeg", ".webp", ".gif", ".bmp", ".tif", ".tiff", ".txt", ".csv", ".docx", ".xlsx"
+    };
+
+    /// <summary>
+    /// An uploaded name's extension is kept only for the document kinds a viewer opens; any other
+    /// becomes ".bin", so a downloaded file never runs as a program.
+    /// </summary>
+    public static string ViewerExtension(string fileName)
+    {
+        var ext = Path.GetExtension(fileName);
+        return ViewerExtensions.Contains(ext) ? ext : ".bin";
     }
 
     private static string Extension(byte[] b)
