@@ -182,7 +182,10 @@ public partial class PurchaseInvoiceViewModel : ViewModelBase, ILeaveGuard
         // Cancelled first so a pending autosave cannot fire for a tab that is about to be removed.
         d.Autosave.Cancel();
         // تُحفظ غير المحفوظة ثم يُغلق التبويب.
-        if (d.State is "dirty" or "error" && d.CanSave) await SaveAsync(d, false, quiet: false);
+        if (d.State is "dirty" or "error" && d.CanSave)
+        {
+            if (await SaveAsync(d, false, quiet: false) is null) return;
+        }
         else if (!d.CanSave && (d.Lines.Count > 0 || d.Supplier is not null) && d.Id is null)
         {
             Closing = d;           // يطلب تأكيداً قبل أن يضيع ما كُتب
