@@ -163,8 +163,10 @@ public partial class WatchEmployeeViewModel : ViewModelBase
     private void Fill()
     {
         // The selected id is captured before clearing. It reselects the same look-up, otherwise
-        // the first with cameras, otherwise the first. An empty list leaves nothing selected.
+        // the first with cameras, otherwise the first. An empty list leaves nothing selected. A note
+        // typed for the look-up that stays selected survives the refresh.
         var keep = Selected?.V.Id;
+        var typed = Note;
         Views.Clear();
         if (Data is null) return;
         var items = Data.Items.Where(v => Filter switch
@@ -177,6 +179,7 @@ public partial class WatchEmployeeViewModel : ViewModelBase
         Selected = Views.FirstOrDefault(v => v.V.Id == keep) ??
                    Views.FirstOrDefault(v => v.HasCameras) ??
                    Views.FirstOrDefault();
+        if (keep is not null && Selected?.V.Id == keep) Note = typed;
     }
 
     public int IndexOf(ViewItem v) => Views.IndexOf(v);
