@@ -25,8 +25,8 @@ public partial class CustomerFileView : UserControl
 
     private ITemplate<Panel> BuildVisitsPanelTemplate()
     {
-        // Each visit takes one cell of a two-column grid, and rows grow with the visit count.
-        return new FuncTemplate<Panel>(() => new UniformGrid { Columns = 2 });
+        // Each visit takes one full-width line, and rows grow with the visit count.
+        return new FuncTemplate<Panel>(() => new StackPanel { Orientation = Orientation.Vertical });
     }
 
     private Control BuildVisitRow()
