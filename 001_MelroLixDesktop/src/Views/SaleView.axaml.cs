@@ -24,7 +24,8 @@ public partial class SaleView : UserControl
 
         // Arrow/Enter handled here (tunneling) so they work while the text box keeps focus.
         ItemSearch.AddHandler(KeyDownEvent, OnSearchKey, RoutingStrategies.Tunnel);
-        ItemList.DoubleTapped += (_, _) => (DataContext as SaleViewModel)?.AddSelected();
+        // A double click raises Tapped for its first click only, then DoubleTapped, so adding on
+        // Tapped alone adds the clicked item once.
         ItemList.Tapped += (_, _) => (DataContext as SaleViewModel)?.AddSelected();
     }
 
