@@ -211,7 +211,7 @@ public partial class CustomerDocsPanel : ObservableObject
         var bytes = await shell.Api.GetBytesAsync($"api/customers/{customerId}/documents/{d.Id}/file");
         var dir = Path.Combine(Path.GetTempPath(), "MelroLix-Docs");
         Directory.CreateDirectory(dir);
-        var path = Path.Combine(dir, $"{d.Id:N}{Path.GetExtension(d.FileName)}");
+        var path = Path.Combine(dir, $"{d.Id:N}{TempFiles.ViewerExtension(d.FileName)}");
         File.WriteAllBytes(path, bytes);
         Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
     });

@@ -657,8 +657,8 @@ public partial class SaleViewModel : ViewModelBase, ILeaveGuard
             ?? await shell.Api.GetBytesAsync($"api/customers/{Customer!.Id}/documents/{f.Doc!.Id}/file");
         var dir = Path.Combine(Path.GetTempPath(), "MelroLix-Docs");
         Directory.CreateDirectory(dir);
-        // A unique name keeps the original extension so the shell opens the right application.
-        var path = Path.Combine(dir, $"{Guid.NewGuid():N}{Path.GetExtension(f.Name)}");
+        // A unique name keeps the original extension of a known document type so the shell opens the right application.
+        var path = Path.Combine(dir, $"{Guid.NewGuid():N}{TempFiles.ViewerExtension(f.Name)}");
         File.WriteAllBytes(path, bytes);
         Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
     });
