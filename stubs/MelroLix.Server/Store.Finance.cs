@@ -153,11 +153,12 @@ public partial class Store
     private Voucher SeedVoucher(CashBox box, string kind, string category, decimal amount, DateOnly date, string by, string description,
         bool approved = true, Supplier? supplier = null)
     {
+        // Seeded at 09:00 of its day, or at the start when that is still ahead, so a new voucher lists above it.
         var v = new Voucher
         {
             Id = SeedIds.Id(21, Vouchers.Count + 1), CompanyId = box.CompanyId, No = NextVoucherNo(kind), Kind = kind, Status = "Pending",
             CashBoxId = box.Id, Amount = amount, Rate = box.Rate, Category = category, Description = description, Date = date,
-            At = new DateTimeOffset(date.ToDateTime(new TimeOnly(9, 0))), CreatedBy = by, SupplierId = supplier?.Id, Party = supplier?.Name,
+            At = new[] { new DateTimeOffset(date.ToDateTime(new TimeOnly(9, 0))), Now }.Min(), CreatedBy = by, SupplierId = supplier?.Id, Party = supplier?.Name,
         };
         Vouchers.Add(v);
         if (approved) { v.Status = "Approved"; PostVoucher(v, by, reverse: false, date); }
