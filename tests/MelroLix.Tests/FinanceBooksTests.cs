@@ -286,6 +286,15 @@ public class FinanceBooksTests
         Assert.Contains("غير متوازن", j.Error);
         Assert.Equal(count, j.Data.Total);
 
+        // A line with an amount but no account balances the draft, yet is not sent without its account.
+        j.AddLineCommand.Execute(null);
+        j.Draft[2].Credit = "5000";
+        Assert.True(j.DraftOk);
+        await j.SaveEntryCommand.ExecuteAsync(null);
+        Assert.Equal("اختر حسابًا لكل سطر فيه مبلغ.", j.Error);
+        Assert.Equal(count, j.Data.Total);
+        j.RemoveLine(j.Draft[2]);
+
         j.Draft[1].Credit = "45000";
         Assert.True(j.DraftOk);
         await j.SaveEntryCommand.ExecuteAsync(null);
