@@ -174,6 +174,18 @@ public class PurchasesTests
         await shell.LeavePrompt!.KeepCommand.ExecuteAsync(null);
         Assert.IsType<PurchasesViewModel>(shell.Page);
         Assert.Equal("يصل الخميس", stand.Store.Purchases.Single(p => p.Id == DraftId).Note);
+
+        // Closing a changed tab whose save the server refuses keeps the tab and its change, and says why.
+        var back = (PurchasesViewModel)shell.Page!;
+        await Stand.Until(() => back.Rows.Any(r => r.IsDraft));
+        back.OpenRowCommand.Execute(back.Rows.First(r => r.IsDraft));
+        inv = Assert.IsType<PurchaseInvoiceViewModel>(shell.Page);
+        await Stand.Until(() => inv.Current?.Id == DraftId);
+        lock (stand.Store.Sync) stand.Store.Purchases.RemoveAll(p => p.Id == DraftId);
+        inv.Current!.Note = "يصل الجمعة";
+        await inv.CloseTabCommand.ExecuteAsync(inv.Current);
+        Assert.Equal("الفاتورة غير موجودة.", inv.Error);
+        Assert.Contains(inv.Tabs, t => t.Id == DraftId && t.Note == "يصل الجمعة");
     }
 
     [AvaloniaFact]
