@@ -1,4 +1,7 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -100,6 +103,22 @@ public class SalesTests
         Assert.Equal(customer, sale.Customer!.Id);
         var last = stand.Store.Invoices.Where(i => i.CustomerId == customer).MaxBy(i => i.Date)!;
         Assert.Contains(last.No, sale.LastSaleText);
+
+        // A double click on a found item adds it once.
+        Stand.Show(sale, out var w);
+        var list = w.GetVisualDescendants().OfType<ListBox>().Single(l => l.Name == "ItemList");
+        sale.ItemQuery = "FR-350";
+        await Stand.Until(() => list.IsVisible);
+        w.UpdateLayout();
+        var hit = list.GetVisualDescendants().OfType<ListBoxItem>().First();
+        var at = hit.TranslatePoint(new Point(hit.Bounds.Width / 2, hit.Bounds.Height / 2), w)!.Value;
+        for (var click = 0; click < 2; click++)
+        {
+            w.MouseDown(at, MouseButton.Left);
+            w.MouseUp(at, MouseButton.Left);
+        }
+        Assert.Equal(1, sale.Cart.Single().Quantity);
+        w.Close();
     }
 
     [AvaloniaTheory]
