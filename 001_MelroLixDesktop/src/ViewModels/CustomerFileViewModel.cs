@@ -39,11 +39,11 @@ public partial class CustomerFileViewModel : ViewModelBase
         // Assigning the field bypasses the generated setter, so OnTabChanged does not run for the
         // initial tab. The videos load below covers that case.
         if (tab is not null) this.tab = tab;
-        // A clip linked to a known invoice selects that invoice. Any clip returns the view to the
-        // schedule tab.
+        // A clip linked to a known invoice selects that invoice, unless it is cancelled and has no
+        // card. Any clip returns the view to the schedule tab.
         Videos = new CustomerVideosPanel(shell, id, inv =>
         {
-            if (inv is not null && File?.Invoices.FirstOrDefault(x => x.Id == inv) is { } i)
+            if (inv is not null && File?.Invoices.FirstOrDefault(x => x.Id == inv && x.Status != "Cancelled") is { } i)
                 SelectInvoice(i);
             Tab = "schedule";
         });
