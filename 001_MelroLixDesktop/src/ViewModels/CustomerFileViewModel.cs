@@ -39,11 +39,11 @@ public partial class CustomerFileViewModel : ViewModelBase
         // Assigning the field bypasses the generated setter, so OnTabChanged does not run for the
         // initial tab. The videos load below covers that case.
         if (tab is not null) this.tab = tab;
-        // A clip linked to a known invoice selects that invoice. Any clip returns the view to the
-        // schedule tab.
+        // A clip linked to a known invoice selects that invoice, unless it is cancelled and has no
+        // card. Any clip returns the view to the schedule tab.
         Videos = new CustomerVideosPanel(shell, id, inv =>
         {
-            if (inv is not null && File?.Invoices.FirstOrDefault(x => x.Id == inv) is { } i)
+            if (inv is not null && File?.Invoices.FirstOrDefault(x => x.Id == inv && x.Status != "Cancelled") is { } i)
                 SelectInvoice(i);
             Tab = "schedule";
         });
@@ -223,12 +223,14 @@ public partial class CustomerFileViewModel : ViewModelBase
         var keep = SelectedInvoice?.Id;
         File = f;
         Invoices.Clear();
-        foreach (var i in f.Invoices.Where(i => i.Status != "Cancelled")) Invoices.Add(new InvoiceCard(i, this));
+        var shown = f.Invoices.Where(i => i.Status != "Cancelled").ToList();
+        foreach (var i in shown) Invoices.Add(new InvoiceCard(i, this));
         // Reloads keep the previously selected invoice by id. If it is gone, the first invoice not
-        // Completed is chosen, then the first of any status.
-        var sel = f.Invoices.FirstOrDefault(i => i.Id == keep)                       // حساب التحديث لا يحرّك البؤرة
-                  ?? f.Invoices.FirstOrDefault(i => i.Status != "Completed")
-                  ?? f.Invoices.FirstOrDefault();
+        // Completed is chosen, then the first of any status. A cancelled invoice has no card and is
+        // never selected.
+        var sel = shown.FirstOrDefault(i => i.Id == keep)                       // حساب التحديث لا يحرّك البؤرة
+                  ?? shown.FirstOrDefault(i => i.Status != "Completed")
+                  ?? shown.FirstOrDefault();
         SelectInvoice(sel);
         // An empty name signals that every property changed, since most getters read File.
         OnPropertyChanged(string.Empty);
