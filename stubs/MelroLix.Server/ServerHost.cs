@@ -53,31 +53,31 @@ public static class ServerHost
         app.MapPrintPages();
 
         // Each area maps its endpoints in its own file (an extension method on the api group).
-        // Shell (issue 3)
+        // Shell
         api.MapShell();
 
-        // Customers (issue 4)
+        // Customers
         api.MapCustomerList(); api.MapCustomers(); api.MapSetup(); api.MapAfterSale(); api.MapCustomerClips();
 
-        // Sales (issue 5)
+        // Sales
         api.MapSales();
 
-        // Finance: deductions (issue 6)
+        // Finance: deductions
         api.MapDeductions();
 
-        // Finance: vouchers, late, cash, journal (issue 6)
+        // Finance: vouchers, late, cash, journal
         api.MapFinance().MapFollowUp();
 
-        // Inventory: stock, transfers, counts (issue 7)
+        // Inventory: stock, transfers, counts
         api.MapStock().MapCounts().MapQuickItem();
 
-        // Inventory: purchases and suppliers (issue 7)
+        // Inventory: purchases and suppliers
         api.MapPurchases().MapSuppliers();
 
-        // Staff (issue 8)
+        // Staff
         api.MapStaff().MapWatch();
 
-        // Shops and cameras (issue 9)
+        // Shops and cameras
         api.MapCameras();
 
         return app;

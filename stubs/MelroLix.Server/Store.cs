@@ -31,31 +31,31 @@ public partial class Store
     {
         Seed();
         // Each area seeds its own data in its own file (Store.<Area>.cs).
-        // Shell (issue 3)
+        // Shell
         SeedShell();
 
-        // Customers (issue 4)
+        // Customers
         SeedCustomers();
 
-        // Sales (issue 5)
+        // Sales
         SeedSales();
 
-        // Finance: deductions (issue 6)
+        // Finance: deductions
         SeedDeductions();
 
-        // Finance: vouchers, late, cash, journal (issue 6)
+        // Finance: vouchers, late, cash, journal
         SeedFinance();
 
-        // Inventory: stock, transfers, counts (issue 7)
+        // Inventory: stock, transfers, counts
         SeedStock();
 
-        // Inventory: purchases and suppliers (issue 7)
+        // Inventory: purchases and suppliers
         SeedPurchases();
 
-        // Staff (issue 8)
+        // Staff
         SeedStaff();
 
-        // Shops and cameras (issue 9)
+        // Shops and cameras
         SeedCameras();
     }
 

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MelroLix.Tests;
 
-/// <summary>Issue 7, jobs 6-10: the purchases desk, purchase invoice, detail, return and the supplier form.</summary>
+/// <summary>The purchases desk, purchase invoice, detail, return and the supplier form.</summary>
 public class PurchasesTests
 {
     private static readonly Guid Atlas = SeedIds.Id(7, 1), ReceivedId = SeedIds.Id(13, 1), DraftId = SeedIds.Id(13, 2);

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MelroLix.Tests;
 
-/// <summary>Deductions by month (issue 6, jobs 1-4): the month, its lines, post files, statement import, action lists.</summary>
+/// <summary>Deductions by month: the month, its lines, post files, statement import, action lists.</summary>
 public class ReconcileTests
 {
     private static readonly string ThisMonth = DateTime.Today.ToString("yyyy-MM");

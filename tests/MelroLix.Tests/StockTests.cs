@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MelroLix.Tests;
 
-/// <summary>Issue 7, jobs 1-5: stock, quick new item, transfers, counts and their review.</summary>
+/// <summary>Stock, quick new item, transfers, counts and their review.</summary>
 public class StockTests
 {
     /// <summary>Shows the view model in a window through the ViewLocator and returns the texts it shows.</summary>
