@@ -11,7 +11,7 @@ using MelroLix.Desktop.Controls;
 using MelroLix.Desktop.ViewModels;
 namespace MelroLix.Desktop.Views{public partial class JournalView:UserControl{
 
-private static Control BuildLineRow()
+private static Control BuildDraftLineRow()
 {
 var grid=new Grid{ColumnDefinitions=new ColumnDefinitions("*,150,150,Auto"),Margin=new Thickness(0,0,0,6)};
 

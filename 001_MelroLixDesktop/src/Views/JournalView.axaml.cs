@@ -189,7 +189,7 @@ namespace MelroLix.Desktop.Views
 
             var lines = new ItemsControl();
             lines.Bind(ItemsControl.ItemsSourceProperty, new Binding("Draft"));
-            lines.ItemTemplate = new FuncDataTemplate<DraftLine>((_, _) => BuildLineRow());
+            lines.ItemTemplate = new FuncDataTemplate<DraftLine>((_, _) => BuildDraftLineRow());
             content.Children.Add(lines);
 
             var actions = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto") };

@@ -10,13 +10,13 @@ using MelroLix.Desktop.ViewModels;
 
 public partial class LateView : UserControl
 {
-    private partial class XamlClosure_19
+    private partial class FilterTemplates
     {
         /// <summary>
         /// This runs once per entry and builds a new tree each time, so no control is shared
         /// between cards.
         /// </summary>
-        public static object Build_9(System.IServiceProvider p)
+        public static object BuildBucketCard(System.IServiceProvider p)
         {
             // A right margin of 8 plus the row spacing of 6 leaves 14 between adjacent cards. Zero
             // padding and border with stretched content let the card fill the button.
@@ -83,7 +83,7 @@ public partial class LateView : UserControl
             return button;
         }
 
-        public static object Build_10(System.IServiceProvider p)
+        public static object BuildBucketPanel(System.IServiceProvider p)
         {
             var itemsPanel = new StackPanel();
             // Template priority ranks above plain style setters but below local values.

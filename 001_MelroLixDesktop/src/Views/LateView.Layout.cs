@@ -63,15 +63,15 @@ public partial class LateView
         totals.Children.Add(Bound(new TextBlock { Classes = { "small" }, VerticalAlignment = VerticalAlignment.Bottom }, "Rule"));
         Top(main, totals);
 
-        var reasons = new ItemsControl { ItemsPanel = SingleRowItemsPanel, ItemTemplate = LateItemTemplate, Margin = new Thickness(0, 0, 0, 12) };
+        var reasons = new ItemsControl { ItemsPanel = SingleRowItemsPanel, ItemTemplate = ReasonCardTemplate, Margin = new Thickness(0, 0, 0, 12) };
         reasons.Bind(ItemsControl.ItemsSourceProperty, new Binding("Reasons"));
         reasons.Bind(IsVisibleProperty, new Binding("HasReasons"));
         Top(main, reasons);
 
         var buckets = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_19.Build_10(null!)),
-            ItemTemplate = new FuncDataTemplate<BucketChip>((_, _) => (Control)XamlClosure_19.Build_9(null!)),
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)FilterTemplates.BuildBucketPanel(null!)),
+            ItemTemplate = new FuncDataTemplate<BucketChip>((_, _) => (Control)FilterTemplates.BuildBucketCard(null!)),
             Margin = new Thickness(0, 0, 0, 12),
         };
         buckets.Bind(ItemsControl.ItemsSourceProperty, new Binding("Buckets"));
@@ -81,14 +81,14 @@ public partial class LateView
         var stages = new ItemsControl
         {
             ItemsPanel = new FuncTemplate<Panel?>(() => new WrapPanel()),
-            ItemTemplate = new FuncDataTemplate<StageChip>((_, _) => { var c = (Control)XamlClosure_19.Build_11(null!); c.Margin = new Thickness(0, 0, 6, 6); return c; }),
+            ItemTemplate = new FuncDataTemplate<StageChip>((_, _) => { var c = (Control)FilterTemplates.BuildStageChip(null!); c.Margin = new Thickness(0, 0, 6, 6); return c; }),
         };
         stages.Bind(ItemsControl.ItemsSourceProperty, new Binding("Stages"));
         Top(main, stages);
         var chips = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_19.Build_3(null!)),
-            ItemTemplate = new FuncDataTemplate<ReasonChip>((_, _) => (Control)XamlClosure_19.Build_4(null!)),
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)FilterTemplates.BuildReasonChipPanel(null!)),
+            ItemTemplate = new FuncDataTemplate<ReasonChip>((_, _) => (Control)FilterTemplates.BuildReasonChip(null!)),
         };
         chips.Bind(ItemsControl.ItemsSourceProperty, new Binding("ReasonChips"));
         Top(main, chips);

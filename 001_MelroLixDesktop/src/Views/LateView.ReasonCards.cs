@@ -15,7 +15,7 @@ public partial class LateView : UserControl
     /// Both template arguments are ignored; every card is built identically and gets its values
     /// only through bindings to the DataContext it is given.
     /// </summary>
-    internal static FuncDataTemplate<object> LateItemTemplate { get; } = new((_, _) => BuildLateItem());
+    internal static FuncDataTemplate<object> ReasonCardTemplate { get; } = new((_, _) => BuildReasonCard());
 
     /// <summary>Who has to act, from the reason's who kind.</summary>
     private static readonly Avalonia.Data.Converters.IValueConverter WhoText =
@@ -24,7 +24,7 @@ public partial class LateView : UserControl
             "customer" => "على العميل", "company" => "على الشركة", "post" => "على البريد", _ => "على المتجر"
         });
 
-    private static Control BuildLateItem()
+    private static Control BuildReasonCard()
     {
         // Zero padding, zero border and a transparent background leave the card Border as the only
         // visible surface, and stretching makes the whole card area clickable.

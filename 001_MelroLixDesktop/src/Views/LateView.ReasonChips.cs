@@ -16,12 +16,12 @@ namespace MelroLix.Desktop.Views;
 
 public partial class LateView : UserControl
 {
-    private partial class XamlClosure_19
+    private partial class FilterTemplates
     {
         /// <summary>
         /// Returns a new panel on each call, since one control can have only one parent.
         /// </summary>
-        public static object Build_3(IServiceProvider _)
+        public static object BuildReasonChipPanel(IServiceProvider _)
         {
             return new WrapPanel();
         }
@@ -29,7 +29,7 @@ public partial class LateView : UserControl
         /// <summary>
         /// Builds one chip per entry; every binding except Command resolves against that entry.
         /// </summary>
-        public static object Build_4(IServiceProvider _)
+        public static object BuildReasonChip(IServiceProvider _)
         {
             var button = new Button
             {
@@ -82,7 +82,7 @@ public partial class LateView : UserControl
             return button;
         }
 
-        public static object Build_5(IServiceProvider _)
+        public static object BuildWrapPanel(IServiceProvider _)
         {
             return new WrapPanel();
         }

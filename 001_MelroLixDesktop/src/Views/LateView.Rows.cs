@@ -72,17 +72,17 @@ public partial class LateView
         grid.Classes.Add("tr");
 
         // العميل
-        var student = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(12, 0, 12, 0) };
+        var customer = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(12, 0, 12, 0) };
         var name = Text("FullName");
         name.FontWeight = FontWeight.SemiBold;
         name.Margin = new Thickness(0);
         name.TextTrimming = TextTrimming.CharacterEllipsis;
-        student.Children.Add(name);
-        var className = Text("AccountNo");
-        className.Classes.Add("small");
-        className.Margin = new Thickness(0);
-        student.Children.Add(className);
-        grid.Children.Add(student);
+        customer.Children.Add(name);
+        var accountNo = Text("AccountNo");
+        accountNo.Classes.Add("small");
+        accountNo.Margin = new Thickness(0);
+        customer.Children.Add(accountNo);
+        grid.Children.Add(customer);
 
         // السبب
         var reason = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(12, 6, 12, 6) };

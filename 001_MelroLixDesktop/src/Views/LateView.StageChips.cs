@@ -7,13 +7,13 @@ namespace MelroLix.Desktop.Views {
     
     public partial class LateView : UserControl {
 
-        private partial class XamlClosure_19 {
+        private partial class FilterTemplates {
 
             /// <summary>
             /// Builds the chip for one stage: a Button whose DataContext is the StageChip, holding a
             /// horizontal row with the stage's label and a rounded count badge.
             /// </summary>
-            public static object Build_11(System.IServiceProvider serviceProvider) {
+            public static object BuildStageChip(System.IServiceProvider serviceProvider) {
                 var button = new Avalonia.Controls.Button { Padding = new Avalonia.Thickness(10d, 4d, 10d, 4d) };
                 button.Classes.Add("sm");
                 // The selected stage shows only through border thickness; the brush stays "Primary".

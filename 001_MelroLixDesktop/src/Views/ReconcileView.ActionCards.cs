@@ -24,10 +24,10 @@ namespace MelroLix.Desktop.Views;
 public partial class ReconcileView : UserControl
 {
     /// <summary>
-    /// Returns a fresh, unattached card on each call, so every suggestion gets its own controls
+    /// Returns a fresh, unattached card on each call, so every action card gets its own controls
     /// rather than sharing one tree.
     /// </summary>
-    private Control BuildSuggestionCard()
+    private Control BuildActionCard()
     {
         var card = new Border
         {

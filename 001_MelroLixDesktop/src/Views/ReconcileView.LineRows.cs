@@ -1,5 +1,5 @@
 /*
- * BuildGroupRow creates in code the visual for one deduction line of the month. It is a six-column
+ * BuildLineRow creates in code the visual for one deduction line of the month. It is a six-column
  * grid whose cells bind by path to the row's data context (a LineRow), so one template serves
  * every item once the list has items. Colours come from resources through FindBrush.
  */
@@ -20,7 +20,7 @@ namespace MelroLix.Desktop.Views
     public partial class ReconcileView : UserControl
     {
         // صف سطر الاقتطاع في قائمة الأسطر
-        private Control BuildGroupRow()
+        private Control BuildLineRow()
         {
             // The star columns share the width left after the four fixed columns, which take
             // 96+120+190+72 = 478 pixels, in a 1.1 : 1.8 ratio. For a 1000-pixel row, 522 pixels
@@ -30,7 +30,7 @@ namespace MelroLix.Desktop.Views
                 ColumnDefinitions = new ColumnDefinitions("1.1*,96,120,190,1.8*,72"),
                 MinHeight = 48
             };
-            // The "tr" class lets styles target every group row.
+            // The "tr" class lets styles target every line row.
             grid.Classes.Add("tr");
 
             // العمود 0: الاسم والحساب

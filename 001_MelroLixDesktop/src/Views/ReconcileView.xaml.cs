@@ -31,8 +31,8 @@ public partial class ReconcileView : UserControl
         OlderBox.ItemTemplate = LabelTemplate;
         FileList.ItemTemplate = new FuncDataTemplate<DeductionFileDto>((_, _) => BuildFileCard());
         ActionCards.ItemsPanel = SingleRowPanelTemplate;
-        ActionCards.ItemTemplate = new FuncDataTemplate<ActionCard>((_, _) => BuildSuggestionCard());
-        LineList.ItemTemplate = new FuncDataTemplate<LineRow>((_, _) => BuildGroupRow());
+        ActionCards.ItemTemplate = new FuncDataTemplate<ActionCard>((_, _) => BuildActionCard());
+        LineList.ItemTemplate = new FuncDataTemplate<LineRow>((_, _) => BuildLineRow());
         LinkResultsList.ItemTemplate = LinkCandidateTemplate;
         LinkInvoiceList.ItemsPanel = OpenItemsPanel;
         LinkInvoiceList.ItemTemplate = OpenInvoiceTemplate;
