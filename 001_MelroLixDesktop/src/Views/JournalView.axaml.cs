@@ -203,7 +203,7 @@ namespace MelroLix.Desktop.Views
 
             var balance = new StatusBadge { Margin = new Thickness(12, 0, 12, 0) };
             Grid.SetColumn(balance, 1);
-            // Conv.OkStatus maps the IsBalanced bool to a badge status. BalanceText supplies the
+            // Conv.OkStatus maps the DraftOk bool to a badge status. DraftBalance supplies the
             // wording separately.
             balance.Bind(StatusBadge.StatusProperty, new Binding("DraftOk") { Converter = Conv.OkStatus });
             balance.Bind(StatusBadge.TextProperty, new Binding("DraftBalance"));
@@ -277,7 +277,7 @@ namespace MelroLix.Desktop.Views
             var title = new TextBlock { Classes = { "h3" } };
             title.Inlines.Add(new Run { Text = "قيود " });
             var period = new Run();
-            // PeriodLabel is display-only, so the binding is explicitly one-way and never writes
+            // MonthTitle is display-only, so the binding is explicitly one-way and never writes
             // back.
             period.Bind(Run.TextProperty, new Binding("MonthTitle") { Mode = BindingMode.OneWay });
             title.Inlines.Add(period);
@@ -299,7 +299,7 @@ namespace MelroLix.Desktop.Views
             var filters = new StackPanel { Orientation = Orientation.Horizontal };
             var all = FilterOption("الكل", "");
             // Set in code so one option appears selected at start. Setting IsChecked does not run
-            // FilterCommand, so it only marks the option and does not request data.
+            // SetSourceCommand, so it only marks the option and does not request data.
             all.IsChecked = true;
             filters.Children.Add(all);
             filters.Children.Add(FilterOption("السندات", "voucher"));
@@ -371,7 +371,7 @@ namespace MelroLix.Desktop.Views
         private Control BuildClosingCard()
         {
             var card = new Border { Classes = { "card" }, Padding = new Thickness(16, 14, 16, 14) };
-            // The whole closing card is hidden unless CanClosePeriods is true.
+            // The whole closing card is hidden unless CanClose is true.
             card.Bind(IsVisibleProperty, new Binding("CanClose"));
 
             var content = new StackPanel { Spacing = 8 };
@@ -398,7 +398,7 @@ namespace MelroLix.Desktop.Views
             };
             closeMonth.Bind(Button.CommandProperty, new Binding("LockCommand"));
             // The "!" prefix negates the bool. With the reopen button bound to the plain value,
-            // exactly one of the two buttons shows for a given IsPeriodClosed.
+            // exactly one of the two buttons shows for a given IsLocked.
             closeMonth.Bind(IsVisibleProperty, new Binding("!IsLocked"));
             content.Children.Add(closeMonth);
 
@@ -412,7 +412,7 @@ namespace MelroLix.Desktop.Views
             content.Children.Add(reopen);
 
             var reopenForm = new StackPanel { Spacing = 6 };
-            // Visibility follows IsReopening on its own and is not tied to IsPeriodClosed in this
+            // Visibility follows Reopening on its own and is not tied to IsLocked in this
             // view.
             reopenForm.Bind(IsVisibleProperty, new Binding("Reopening"));
 
