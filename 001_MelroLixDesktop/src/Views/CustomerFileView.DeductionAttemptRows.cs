@@ -9,12 +9,12 @@ using MelroLix.Desktop.Controls;
 
 namespace MelroLix.Desktop.Views;
 
-// Copy sheet for a customer file: lines in order with unit, customer-file qty,
-// on-hand and status.
+// Deduction attempts of a customer file: rows in order with month, reference,
+// amount and status.
 public partial class CustomerFileView : UserControl
 {
 
-    // One line of the sheet: unit, quantities, status, matched item and code.
+    // One attempt row: month, reference, amount, status, day, accounts label and file.
     internal static Control BuildLineRow()
     {
         // Seven star-sized columns totalling 8.2 stars, so the status column (2*) gets about 24%
@@ -27,23 +27,23 @@ public partial class CustomerFileView : UserControl
         grid.Classes.Add("tr");
 
         // Has no Grid.SetColumn call, so it stays in the default column 0.
-        var unit = new TextBlock { FontSize = 12.5 };
+        var month = new TextBlock { FontSize = 12.5 };
         // Bindings are by property name against the row's DataContext, so renaming a property on
         // the line model silently leaves the cell empty.
-        unit.Bind(TextBlock.TextProperty, new Binding("Month"));
-        grid.Children.Add(unit);
+        month.Bind(TextBlock.TextProperty, new Binding("Month"));
+        grid.Children.Add(month);
 
-        var fileQty = new TextBlock { FontSize = 12.5, HorizontalAlignment = HorizontalAlignment.Right };
-        fileQty.Classes.Add("num");
-        Grid.SetColumn(fileQty, 1);
-        fileQty.Bind(TextBlock.TextProperty, new Binding("Reference"));
-        grid.Children.Add(fileQty);
+        var reference = new TextBlock { FontSize = 12.5, HorizontalAlignment = HorizontalAlignment.Right };
+        reference.Classes.Add("num");
+        Grid.SetColumn(reference, 1);
+        reference.Bind(TextBlock.TextProperty, new Binding("Reference"));
+        grid.Children.Add(reference);
 
-        var onHand = new TextBlock { FontSize = 12.5, HorizontalAlignment = HorizontalAlignment.Right };
-        onHand.Classes.Add("num");
-        Grid.SetColumn(onHand, 2);
-        onHand.Bind(TextBlock.TextProperty, new Binding("Amount"));
-        grid.Children.Add(onHand);
+        var amount = new TextBlock { FontSize = 12.5, HorizontalAlignment = HorizontalAlignment.Right };
+        amount.Classes.Add("num");
+        Grid.SetColumn(amount, 2);
+        amount.Bind(TextBlock.TextProperty, new Binding("Amount"));
+        grid.Children.Add(amount);
 
         var status = new StatusBadge { Margin = new Thickness(12, 0, 12, 0) };
         Grid.SetColumn(status, 3);
@@ -51,16 +51,16 @@ public partial class CustomerFileView : UserControl
         status.Bind(StatusBadge.TextProperty, new Binding("BadgeText"));
         grid.Children.Add(status);
 
-        var matchedQty = new TextBlock
+        var day = new TextBlock
         {
             FontWeight = FontWeight.Normal,
             FontSize = 12.5,
             HorizontalAlignment = HorizontalAlignment.Right
         };
-        matchedQty.Classes.Add("num");
-        Grid.SetColumn(matchedQty, 4);
-        matchedQty.Bind(TextBlock.TextProperty, new Binding("Day"));
-        grid.Children.Add(matchedQty);
+        day.Classes.Add("num");
+        Grid.SetColumn(day, 4);
+        day.Bind(TextBlock.TextProperty, new Binding("Day"));
+        grid.Children.Add(day);
 
         // A Panel stacks its children in the same cell. IsMatched, IsPartialMatch and IsUnmatched
         // decide which one is seen, and two true flags at once would draw over each other.
@@ -116,18 +116,18 @@ public partial class CustomerFileView : UserControl
         };
         Grid.SetColumn(codeCell, 6);
 
-        // Forced left-to-right so the code keeps its character order even when the surrounding
+        // Forced left-to-right so the file keeps its character order even when the surrounding
         // layout flows right-to-left.
-        var code = new TextBlock
+        var file = new TextBlock
         {
             FontSize = 11,
             FlowDirection = FlowDirection.LeftToRight,
             Margin = new Thickness(0),
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        code.Bind(TextBlock.TextProperty, new Binding("File"));
-        UseResource(code, TextBlock.ForegroundProperty, "Muted");
-        codeCell.Children.Add(code);
+        file.Bind(TextBlock.TextProperty, new Binding("File"));
+        UseResource(file, TextBlock.ForegroundProperty, "Muted");
+        codeCell.Children.Add(file);
 
         var copies = new Border
         {

@@ -12,24 +12,24 @@ using Avalonia.Media;
 namespace MelroLix.Desktop.Views;
 
 /// <summary>
-/// Customer file. Each visit is shown as a row with its figures and status.
+/// Customer file. Each instalment is shown as a row with its figures and status.
 /// </summary>
 public partial class CustomerFileView : UserControl
 {
-    private IDataTemplate BuildVisitRowTemplate()
+    private IDataTemplate BuildInstallmentRowTemplate()
     {
         // The item argument is unused: each cell binds by path, so values come from the row's
-        // DataContext, which the items control sets to the visit.
-        return new FuncDataTemplate<object>((item, scope) => BuildVisitRow());
+        // DataContext, which the items control sets to the instalment.
+        return new FuncDataTemplate<object>((item, scope) => BuildInstallmentRow());
     }
 
-    private ITemplate<Panel> BuildVisitsPanelTemplate()
+    private ITemplate<Panel> BuildInstallmentsPanelTemplate()
     {
-        // Each visit takes one full-width line, and rows grow with the visit count.
+        // Each instalment takes one full-width line, and rows grow with the instalment count.
         return new FuncTemplate<Panel>(() => new StackPanel { Orientation = Orientation.Vertical });
     }
 
-    private Control BuildVisitRow()
+    private Control BuildInstallmentRow()
     {
         var row = new Grid
         {
@@ -73,13 +73,13 @@ public partial class CustomerFileView : UserControl
         time.HorizontalAlignment = HorizontalAlignment.Right;
         row.Children.Add(time);
 
-        var summary = new TextBlock();
-        Grid.SetColumn(summary, 7);
-        summary.Bind(TextBlock.TextProperty, new Binding("Source"));
-        summary.Foreground = this.FindResource("Ink2") as IBrush;
-        // Trimming keeps a long summary inside the last column.
-        summary.TextTrimming = TextTrimming.CharacterEllipsis;
-        row.Children.Add(summary);
+        var source = new TextBlock();
+        Grid.SetColumn(source, 7);
+        source.Bind(TextBlock.TextProperty, new Binding("Source"));
+        source.Foreground = this.FindResource("Ink2") as IBrush;
+        // Trimming keeps a long source inside the last column.
+        source.TextTrimming = TextTrimming.CharacterEllipsis;
+        row.Children.Add(source);
 
         // A bottom-only border draws one divider under each row.
         return new Border

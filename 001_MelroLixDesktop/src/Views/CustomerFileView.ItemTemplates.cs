@@ -33,7 +33,7 @@ public partial class CustomerFileView : UserControl
             return bar;
         }
 
-        public static Control BuildItemButton()
+        public static Control BuildInvoiceButton()
         {
             var button = new Button();
             button.Bind(Button.CommandProperty, new Binding("SelectCommand"));
@@ -96,13 +96,13 @@ public partial class CustomerFileView : UserControl
             stage.Classes.Add("small");
             footer.Children.Add(stage);
 
-            // Left-to-right flow keeps the date's characters in order regardless of the
+            // Left-to-right flow keeps the count's characters in order regardless of the
             // surrounding direction.
-            var date = new TextBlock { FlowDirection = FlowDirection.LeftToRight };
-            Grid.SetColumn(date, 1);
-            date.Bind(TextBlock.TextProperty, new Binding("Count"));
-            date.Classes.Add("small");
-            footer.Children.Add(date);
+            var count = new TextBlock { FlowDirection = FlowDirection.LeftToRight };
+            Grid.SetColumn(count, 1);
+            count.Bind(TextBlock.TextProperty, new Binding("Count"));
+            count.Classes.Add("small");
+            footer.Children.Add(count);
 
             button.Content = new StackPanel
             {

@@ -41,14 +41,14 @@ namespace MelroLix.Desktop.Views
                 amount.Classes.Add("num");
                 grid.Children.Add(amount);
 
-                var paid = new TextBlock
+                var source = new TextBlock
                 {
                     HorizontalAlignment = HorizontalAlignment.Right
                 };
-                Grid.SetColumn(paid, 1);
-                paid.Bind(TextBlock.TextProperty, new Binding("Source"));
-                paid.Classes.Add("num");
-                grid.Children.Add(paid);
+                Grid.SetColumn(source, 1);
+                source.Bind(TextBlock.TextProperty, new Binding("Source"));
+                source.Classes.Add("num");
+                grid.Children.Add(source);
 
                 var date = new TextBlock();
                 Grid.SetColumn(date, 2);
@@ -72,7 +72,7 @@ namespace MelroLix.Desktop.Views
             });
         }
 
-        private FuncDataTemplate<object> CreateStageTemplate()
+        private FuncDataTemplate<object> CreateHistoryRowTemplate()
         {
             return new FuncDataTemplate<object>((item, scope) =>
             {

@@ -16,11 +16,11 @@ public partial class CustomerFileView : UserControl
     /// <summary>The lists take their rows from the pieces' row builders.</summary>
     private void UseRowTemplates()
     {
-        InvoiceList.ItemTemplate = new FuncDataTemplate<InvoiceCard>((_, _) => ItemTemplates.BuildItemButton());
+        InvoiceList.ItemTemplate = new FuncDataTemplate<InvoiceCard>((_, _) => ItemTemplates.BuildInvoiceButton());
         InstallmentStrip.ItemsPanel = new FuncTemplate<Panel?>(BuildSingleRowPanel);
         InstallmentStrip.ItemTemplate = new FuncDataTemplate<InstallmentRow>((_, _) => BuildDueCell());
-        InstallmentList.ItemTemplate = BuildVisitRowTemplate();
+        InstallmentList.ItemTemplate = BuildInstallmentRowTemplate();
         PaymentList.ItemTemplate = CreatePaymentRowTemplate();
-        HistoryList.ItemTemplate = CreateStageTemplate();
+        HistoryList.ItemTemplate = CreateHistoryRowTemplate();
     }
 }
