@@ -16,12 +16,12 @@ namespace MelroLix.Desktop.Views {
     
     public partial class CustomerVideosPanelView : UserControl {
 
-        private partial class XamlClosure_15 {
+        private partial class ClipTemplates {
 
             /// <summary>
             /// One row of the clip list, bound to a VideoClipItem.
             /// </summary>
-            public static object Build_1(IServiceProvider serviceProvider) {
+            public static object BuildClipRow(IServiceProvider serviceProvider) {
                                 var row = new Button();
                 row.Bind(Button.CommandProperty, new Binding("SelectCommand"));
                 row.Margin = new Thickness(0, 0, 0, 6);

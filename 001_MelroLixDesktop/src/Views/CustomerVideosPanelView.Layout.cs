@@ -645,7 +645,7 @@ public partial class CustomerVideosPanelView : UserControl
 
         var clips = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<VideoClipItem>((_, _) => (Control)XamlClosure_15.Build_1(null!))
+            ItemTemplate = new FuncDataTemplate<VideoClipItem>((_, _) => (Control)ClipTemplates.BuildClipRow(null!))
         };
         // Clips resolves against the panel view model, since the list sits outside the details
         // stack that is rebound to Selected.
