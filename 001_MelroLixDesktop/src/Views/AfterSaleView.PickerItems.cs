@@ -10,12 +10,12 @@ namespace MelroLix.Desktop.Views
 {
     public partial class AfterSaleView : global::Avalonia.Controls.UserControl
     {
-        private partial class XamlClosure_3
+        private partial class PickerTemplates
         {
             /// <summary>
             /// Builds one button per earlier record; clicking it opens that record.
             /// </summary>
-            public static object Build_1(IServiceProvider a)
+            public static object BuildCustomerResult(IServiceProvider a)
             {
                 Button button = new Button
                 {
@@ -37,7 +37,7 @@ namespace MelroLix.Desktop.Views
                 // An empty binding passes the record itself as the command parameter.
                 button.Bind(Button.CommandParameterProperty, new Binding());
 
-                // Client, product and total are Runs in one TextBlock, so they wrap and align as a
+                // Client, account and balance are Runs in one TextBlock, so they wrap and align as a
                 // single line of text.
                 TextBlock text = new TextBlock();
                 button.Content = text;
@@ -48,15 +48,15 @@ namespace MelroLix.Desktop.Views
 
                 text.Inlines.Add(new Run { Text = "  ·  " });
 
-                Run productRun = new Run();
-                productRun.Bind(Run.TextProperty, new Binding("AccountNo"));
-                text.Inlines.Add(productRun);
+                Run accountRun = new Run();
+                accountRun.Bind(Run.TextProperty, new Binding("AccountNo"));
+                text.Inlines.Add(accountRun);
 
                 text.Inlines.Add(new Run { Text = "  ·  " });
 
-                Run totalRun = new Run();
-                totalRun.Bind(Run.TextProperty, new Binding("Balance"));
-                text.Inlines.Add(totalRun);
+                Run balanceRun = new Run();
+                balanceRun.Bind(Run.TextProperty, new Binding("Balance"));
+                text.Inlines.Add(balanceRun);
 
                 return button;
             }
@@ -64,7 +64,7 @@ namespace MelroLix.Desktop.Views
             /// <summary>
             /// Builds one record line: label, type and amount still owed.
             /// </summary>
-            public static object Build_2(System.IServiceProvider a)
+            public static object BuildInvoiceItem(System.IServiceProvider a)
             {
                 TextBlock text = new TextBlock();
 
@@ -93,7 +93,7 @@ namespace MelroLix.Desktop.Views
                 return text;
             }
 
-            public static object Build_3(System.IServiceProvider a)
+            public static object BuildReturnLineItem(System.IServiceProvider a)
             {
                 TextBlock text = new TextBlock();
 
@@ -103,13 +103,13 @@ namespace MelroLix.Desktop.Views
 
                 text.Inlines.Add(new Run { Text = "  ·  " });
 
-                Run receiptRun = new Run();
-                receiptRun.Bind(Run.TextProperty, new Binding("UnitPrice")
+                Run priceRun = new Run();
+                priceRun.Bind(Run.TextProperty, new Binding("UnitPrice")
                 {
                     StringFormat = "\u200E{0:#,0.00} DA",
                     Mode = BindingMode.OneWay
                 });
-                text.Inlines.Add(receiptRun);
+                text.Inlines.Add(priceRun);
 
                 return text;
             }

@@ -322,7 +322,7 @@ public partial class AfterSaleView : UserControl
                 new ItemsControl
                 {
                     [!ItemsControl.ItemsSourceProperty] = new Binding("CustomerResults"),
-                    ItemTemplate = new FuncDataTemplate<CustomerListItem>((_, _) => (Control)XamlClosure_3.Build_1(serviceProvider))
+                    ItemTemplate = new FuncDataTemplate<CustomerListItem>((_, _) => (Control)PickerTemplates.BuildCustomerResult(serviceProvider))
                 }
             }
         };
@@ -340,7 +340,7 @@ public partial class AfterSaleView : UserControl
                     [!ItemsControl.ItemsSourceProperty] = new Binding("Invoices"),
                     [!ComboBox.SelectedItemProperty] = new Binding("Invoice"),
                     PlaceholderText = "اختر الفاتورة",
-                    ItemTemplate = new FuncDataTemplate<InvoiceSummary>((_, _) => (Control)XamlClosure_3.Build_2(serviceProvider))
+                    ItemTemplate = new FuncDataTemplate<InvoiceSummary>((_, _) => (Control)PickerTemplates.BuildInvoiceItem(serviceProvider))
                 }
             }
         };
@@ -398,7 +398,7 @@ public partial class AfterSaleView : UserControl
                         {
                             [!ItemsControl.ItemsSourceProperty] = new Binding("Lines"),
                             [!ComboBox.SelectedItemProperty] = new Binding("Line"),
-                            ItemTemplate = new FuncDataTemplate<InvoiceLineDto>((_, _) => (Control)XamlClosure_3.Build_3(serviceProvider))
+                            ItemTemplate = new FuncDataTemplate<InvoiceLineDto>((_, _) => (Control)PickerTemplates.BuildReturnLineItem(serviceProvider))
                         }
                     }
                 },
@@ -589,7 +589,7 @@ public partial class AfterSaleView : UserControl
                     Content = new ItemsControl
                     {
                         [!ItemsControl.ItemsSourceProperty] = new Binding("Items"),
-                        ItemTemplate = new FuncDataTemplate<AfterSaleRow>((_, _) => BuildItem())
+                        ItemTemplate = new FuncDataTemplate<AfterSaleRow>((_, _) => BuildRequestRow())
                     }
                 }
             }

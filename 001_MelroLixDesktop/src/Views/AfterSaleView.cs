@@ -15,7 +15,7 @@ public partial class AfterSaleView : UserControl
     /// blanks the matching part here. The total is forced left-to-right so its digits and symbols
     /// keep their order inside the right-to-left Arabic layout.
     /// </summary>
-    private static Control BuildItem()
+    private static Control BuildRequestRow()
     {
         // Only the top edge is drawn, so stacked rows share a single divider line. The brush keys
         // read here and below must be defined in the application resources.
