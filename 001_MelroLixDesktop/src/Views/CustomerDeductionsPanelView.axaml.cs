@@ -11,11 +11,11 @@ public partial class CustomerDeductionsPanelView : UserControl
     {
         InitializeComponent();
         // The rows are the customer file's deduction pieces.
-        MiniBar.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)CustomerFileView.XamlClosure_13.Build_7(null!));
+        MiniBar.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)CustomerFileView.DeductionTemplates.BuildOneRowPanel(null!));
         MiniBar.ItemTemplate = new FuncDataTemplate<IBrush>((_, _) => CustomerFileView.ItemTemplates.BuildSegmentBar());
-        OrderList.ItemTemplate = new FuncDataTemplate<DeductionOrderCard>((_, _) => (Control)CustomerFileView.XamlClosure_13.Build_6(null!));
-        MonthList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)CustomerFileView.XamlClosure_13.Build_7(null!));
-        MonthList.ItemTemplate = new FuncDataTemplate<DeductionMonthCell>((_, _) => (Control)CustomerFileView.XamlClosure_13.Build_8(null!));
+        OrderList.ItemTemplate = new FuncDataTemplate<DeductionOrderCard>((_, _) => (Control)CustomerFileView.DeductionTemplates.BuildOrderCard(null!));
+        MonthList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)CustomerFileView.DeductionTemplates.BuildOneRowPanel(null!));
+        MonthList.ItemTemplate = new FuncDataTemplate<DeductionMonthCell>((_, _) => (Control)CustomerFileView.DeductionTemplates.BuildMonthCell(null!));
         AttemptList.ItemTemplate = new FuncDataTemplate<DeductionAttemptRow>((_, _) => CustomerFileView.BuildLineRow());
     }
 }

@@ -14,13 +14,13 @@ namespace MelroLix.Desktop.Views;
 
 public partial class CustomerFileView : UserControl
 {
-    internal partial class XamlClosure_13
+    internal partial class DeductionTemplates
     {
         /// <summary>
-        /// Builds one step card; every Binding path resolves against the item's DataContext, so
+        /// Builds one month cell; every Binding path resolves against the item's DataContext, so
         /// that object must expose these properties.
         /// </summary>
-        public static object Build_8(IServiceProvider serviceProvider)
+        public static object BuildMonthCell(IServiceProvider serviceProvider)
         {
             var root = new Panel { Margin = new Thickness(3, 0, 3, 0) };
 

@@ -12,13 +12,13 @@ namespace MelroLix.Desktop.Views;
 
 public partial class CustomerFileView : UserControl
 {
-    internal partial class XamlClosure_13
+    internal partial class DeductionTemplates
     {
         /// <summary>
         /// Builds one entry card. Every binding here resolves against the card's data context, so
         /// each entry must expose these property names.
         /// </summary>
-        public static object Build_6(IServiceProvider serviceProvider)
+        public static object BuildOrderCard(IServiceProvider serviceProvider)
         {
             var card = new Border
             {
@@ -110,7 +110,7 @@ public partial class CustomerFileView : UserControl
             return card;
         }
 
-        public static object Build_7(IServiceProvider serviceProvider)
+        public static object BuildOneRowPanel(IServiceProvider serviceProvider)
         {
             var panel = new UniformGrid();
             // With one row, the column count follows the item count: four entries give four equal
