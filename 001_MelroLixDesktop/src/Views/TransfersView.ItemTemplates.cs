@@ -42,7 +42,7 @@ public partial class TransfersView : UserControl {
     /// <summary>
     /// The row's data wraps the unit, with Picked beside U.ItemName and U.Serial.
     /// </summary>
-    private Control BuildSelectableItemRow()
+    private Control BuildPickUnitRow()
     {
         var border = new Border
         {
@@ -82,7 +82,7 @@ public partial class TransfersView : UserControl {
         return border;
     }
 
-    private Control BuildTransferRow()
+    private Control BuildTransferUnitRow()
     {
         var border = new Border
         {

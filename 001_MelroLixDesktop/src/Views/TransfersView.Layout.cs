@@ -223,7 +223,7 @@ public partial class TransfersView : UserControl
                                                 Content = new ItemsControl
                                                 {
                                                     [!ItemsControl.ItemsSourceProperty] = new Binding("Items"),
-                                                    ItemTemplate = new FuncDataTemplate<TransferDto>((_, _) => (Control)XamlClosure_43.Build_1(null))
+                                                    ItemTemplate = new FuncDataTemplate<TransferDto>((_, _) => (Control)TransferListRow.Build(null))
                                                 }
                                             }
                                         }
@@ -385,7 +385,7 @@ public partial class TransfersView : UserControl
                                         Content = new ItemsControl
                                         {
                                             [!ItemsControl.ItemsSourceProperty] = new Binding("Available"),
-                                            ItemTemplate = new FuncDataTemplate<PickUnit>((_, _) => BuildSelectableItemRow())
+                                            ItemTemplate = new FuncDataTemplate<PickUnit>((_, _) => BuildPickUnitRow())
                                         }
                                     }
                                 }
@@ -409,7 +409,7 @@ public partial class TransfersView : UserControl
                                         // card. The header and receive box sit on top, then the
                                         // column header row, then the units list fills the rest.
                                         // The header row's "2*,1.5*,*" widths line up with the
-                                        // unit rows only if BuildTransferRow uses the same widths.
+                                        // unit rows only if BuildTransferUnitRow uses the same widths.
                                         [DockPanel.DockProperty] = Dock.Top,
                                         Spacing = 8,
                                         Children =
@@ -576,7 +576,7 @@ public partial class TransfersView : UserControl
                                         Content = new ItemsControl
                                         {
                                             [!ItemsControl.ItemsSourceProperty] = new Binding("Detail.Lines"),
-                                            ItemTemplate = new FuncDataTemplate<StockUnitDto>((_, _) => BuildTransferRow())
+                                            ItemTemplate = new FuncDataTemplate<StockUnitDto>((_, _) => BuildTransferUnitRow())
                                         }
                                     }
                                 }

@@ -10,12 +10,12 @@ using Avalonia.Media.Immutable;
 
 namespace MelroLix.Desktop.Views {
     public partial class TransfersView : global::Avalonia.Controls.UserControl {
-        private static partial class XamlClosure_43 {
+        private static partial class TransferListRow {
             /// <summary>
             /// Builds one transfer row as a clickable button. Its DataContext is the transfer item,
             /// and the row contains a header, a trimmed description and a details line.
             /// </summary>
-            public static object Build_1(System.IServiceProvider? param) {
+            public static object Build(System.IServiceProvider? param) {
                 // The background's alpha is zero, so the row shows what is behind it. The top-only
                 // border draws a separator line above each row.
                 var button = new Button {

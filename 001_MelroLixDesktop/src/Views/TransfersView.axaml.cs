@@ -9,7 +9,7 @@ namespace MelroLix.Desktop.Views;
 public partial class TransfersView : UserControl
 {
     /// <summary>
-    /// Initializes the view and builds its layout in code (TransfersView.2).
+    /// Initializes the view and builds its layout in code (TransfersView.Layout.cs).
     /// </summary>
     public TransfersView()
     {
