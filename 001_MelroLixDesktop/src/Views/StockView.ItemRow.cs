@@ -71,24 +71,24 @@ namespace MelroLix.Desktop.Views
             secondPrice.Classes.Add("num");
             Grid.SetColumn(secondPrice, 2);
 
-            var totalQuantity = new TextBlock
+            var availableQuantity = new TextBlock
             {
                 [!TextBlock.TextProperty] = new Binding("Available"),
                 FontWeight = FontWeight.Bold,
                 FontSize = 14
             };
-            totalQuantity.Classes.Add("num");
-            Grid.SetColumn(totalQuantity, 3);
+            availableQuantity.Classes.Add("num");
+            Grid.SetColumn(availableQuantity, 3);
 
-            var dueQuantity = new TextBlock
+            var inTransitQuantity = new TextBlock
             {
                 [!TextBlock.TextProperty] = new Binding("InTransit")
             };
-            dueQuantity.Classes.Add("num");
+            inTransitQuantity.Classes.Add("num");
             // The brush follows the "Due" resource, so it picks up the value once the row is in
             // the tree and whenever that value changes.
-            dueQuantity.Bind(TextBlock.ForegroundProperty, dueQuantity.GetResourceObservable("Due"));
-            Grid.SetColumn(dueQuantity, 4);
+            inTransitQuantity.Bind(TextBlock.ForegroundProperty, inTransitQuantity.GetResourceObservable("Due"));
+            Grid.SetColumn(inTransitQuantity, 4);
 
             var reservedQuantity = new TextBlock
             {
@@ -98,12 +98,12 @@ namespace MelroLix.Desktop.Views
             reservedQuantity.Classes.Add("num");
             Grid.SetColumn(reservedQuantity, 5);
 
-            var otherQuantity = new TextBlock
+            var soldThisMonth = new TextBlock
             {
                 [!TextBlock.TextProperty] = new Binding("SoldMonth")
             };
-            otherQuantity.Classes.Add("num");
-            Grid.SetColumn(otherQuantity, 6);
+            soldThisMonth.Classes.Add("num");
+            Grid.SetColumn(soldThisMonth, 6);
 
             var statusBadge = new StatusBadge
             {
@@ -119,8 +119,8 @@ namespace MelroLix.Desktop.Views
                 VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(12, 0, 12, 0),
                 ClipToBounds = true,
-                ItemsPanel = PriceChipsPanel,
-                ItemTemplate = PriceChipTemplate
+                ItemsPanel = WarehouseChipsPanel,
+                ItemTemplate = WarehouseChipTemplate
             };
             Grid.SetColumn(warehouses, 8);
 
@@ -135,10 +135,10 @@ namespace MelroLix.Desktop.Views
             grid.Children.Add(nameColumn);
             grid.Children.Add(firstPrice);
             grid.Children.Add(secondPrice);
-            grid.Children.Add(totalQuantity);
-            grid.Children.Add(dueQuantity);
+            grid.Children.Add(availableQuantity);
+            grid.Children.Add(inTransitQuantity);
             grid.Children.Add(reservedQuantity);
-            grid.Children.Add(otherQuantity);
+            grid.Children.Add(soldThisMonth);
             grid.Children.Add(statusBadge);
             grid.Children.Add(warehouses);
 

@@ -370,7 +370,7 @@ public partial class StockView : UserControl
                         Content = new ItemsControl
                         {
                             [!ItemsControl.ItemsSourceProperty] = new Binding("Units"),
-                            ItemTemplate = StockRowTemplate,
+                            ItemTemplate = UnitRowTemplate,
                         },
                     },
                 },

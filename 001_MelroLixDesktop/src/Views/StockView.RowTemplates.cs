@@ -48,15 +48,15 @@ namespace MelroLix.Desktop.Views
         private readonly Avalonia.Controls.TextBlock _catsLabel;
         private readonly Avalonia.Controls.Primitives.ToggleButton _tog1, _tog2, _tog3;
 
-        // لوحة عرض الأسعار أفقياً
-        private static readonly FuncTemplate<Panel> PriceChipsPanel = new FuncTemplate<Panel>(() => new StackPanel
+        // لوحة عرض كميات المخازن أفقياً
+        private static readonly FuncTemplate<Panel> WarehouseChipsPanel = new FuncTemplate<Panel>(() => new StackPanel
         {
             Orientation = Orientation.Horizontal,
             Spacing = 4
         });
 
-        // شارة السعر
-        private static readonly FuncDataTemplate<object> PriceChipTemplate = new FuncDataTemplate<object>((item, scope) =>
+        // شارة كمية المخزن
+        private static readonly FuncDataTemplate<object> WarehouseChipTemplate = new FuncDataTemplate<object>((item, scope) =>
         {
             var text = new TextBlock { FontSize = 11 };
             // Bound through the resource observable so the colour follows a change of the Primary
@@ -83,8 +83,8 @@ namespace MelroLix.Desktop.Views
             return chip;
         });
 
-        // سطر حركة المخزون
-        private static readonly FuncDataTemplate<object> StockRowTemplate = new FuncDataTemplate<object>((item, scope) =>
+        // سطر القطعة برقمها التسلسلي
+        private static readonly FuncDataTemplate<object> UnitRowTemplate = new FuncDataTemplate<object>((item, scope) =>
         {
             var info = new StackPanel();
             info.Children.Add(new TextBlock
