@@ -48,38 +48,38 @@ namespace MelroLix.Desktop.Views
             var itemName = new TextBlock { FontWeight = FontWeight.Bold, Margin = new Thickness(0) };
             itemName.Bind(TextBlock.TextProperty, new Binding("L.Name"));
             itemPanel.Children.Add(itemName);
-            var location = new TextBlock { Margin = new Thickness(0) };
-            location.Bind(TextBlock.TextProperty, new Binding("Code"));
-            location.Classes.Add("small");
-            itemPanel.Children.Add(location);
+            var codeText = new TextBlock { Margin = new Thickness(0) };
+            codeText.Bind(TextBlock.TextProperty, new Binding("Code"));
+            codeText.Classes.Add("small");
+            itemPanel.Children.Add(codeText);
             grid.Children.Add(itemPanel);
 
-            var code = new TextBlock { FontWeight = FontWeight.Bold, HorizontalAlignment = HorizontalAlignment.Center };
-            Grid.SetColumn(code, 1);
-            code.Bind(TextBlock.TextProperty, new Binding("L.ExpectedAtCount"));
-            grid.Children.Add(code);
+            var expectedAtCount = new TextBlock { FontWeight = FontWeight.Bold, HorizontalAlignment = HorizontalAlignment.Center };
+            Grid.SetColumn(expectedAtCount, 1);
+            expectedAtCount.Bind(TextBlock.TextProperty, new Binding("L.ExpectedAtCount"));
+            grid.Children.Add(expectedAtCount);
 
-            var expected = new Border
+            var movedBadge = new Border
             {
                 CornerRadius = new CornerRadius(8),
                 Padding = new Thickness(7, 3, 7, 3),
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Margin = new Thickness(10, 0, 10, 0)
             };
-            Grid.SetColumn(expected, 2);
-            SetResource(expected, Border.BackgroundProperty, "DueBg");
-            expected.Bind(Visual.IsVisibleProperty, new Binding("HasMoved"));
-            var expectedText = new TextBlock
+            Grid.SetColumn(movedBadge, 2);
+            SetResource(movedBadge, Border.BackgroundProperty, "DueBg");
+            movedBadge.Bind(Visual.IsVisibleProperty, new Binding("HasMoved"));
+            var movedText = new TextBlock
             {
                 FontSize = 11.5,
                 FontWeight = FontWeight.SemiBold,
                 Margin = new Thickness(0)
             };
-            expectedText.Bind(TextBlock.TextProperty, new Binding("Moved"));
-            SetResource(expectedText, TextBlock.ForegroundProperty, "Due");
-            expected.Child = expectedText;
-            grid.Children.Add(expected);
-            // Shares column 2 with the expected badge. Exactly one of the two is visible.
+            movedText.Bind(TextBlock.TextProperty, new Binding("Moved"));
+            SetResource(movedText, TextBlock.ForegroundProperty, "Due");
+            movedBadge.Child = movedText;
+            grid.Children.Add(movedBadge);
+            // Shares column 2 with the moved badge. Exactly one of the two is visible.
             grid.Children.Add(BuildPlaceholder(2, "HasMoved"));
 
             grid.Children.Add(BuildCounter(3, "HasFirst", "Blue100", "Primary",

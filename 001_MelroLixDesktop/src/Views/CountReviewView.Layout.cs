@@ -177,8 +177,8 @@ public partial class CountReviewView : UserControl
         // each UnknownRow as its DataContext.
         var unknownList = new ItemsControl
         {
-            ItemsPanel = PhotoItemsPanel,
-            ItemTemplate = new FuncDataTemplate<UnknownRow>((_, _) => BuildPhotoItem())
+            ItemsPanel = UnknownBarcodesPanel,
+            ItemTemplate = new FuncDataTemplate<UnknownRow>((_, _) => BuildUnknownBarcode())
         };
         unknownList[!ItemsControl.ItemsSourceProperty] = new Binding("Unknown");
         unknownBox.Child = new StackPanel

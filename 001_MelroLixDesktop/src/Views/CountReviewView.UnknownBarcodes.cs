@@ -13,13 +13,13 @@ namespace MelroLix.Desktop.Views
 {
     public partial class CountReviewView : UserControl
     {
-        private static readonly FuncTemplate<Panel> PhotoItemsPanel =
+        private static readonly FuncTemplate<Panel> UnknownBarcodesPanel =
             new FuncTemplate<Panel>(() => new WrapPanel());
 
-        private static readonly FuncDataTemplate<object> PhotoItemTemplate =
-            new FuncDataTemplate<object>((item, scope) => BuildPhotoItem());
+        private static readonly FuncDataTemplate<object> UnknownBarcodeTemplate =
+            new FuncDataTemplate<object>((item, scope) => BuildUnknownBarcode());
 
-        private static Control BuildPhotoItem()
+        private static Control BuildUnknownBarcode()
         {
             // Looked up once per entry. This is null when no application is running.
             var primary = Application.Current?.FindResource("Primary");
