@@ -98,8 +98,8 @@ public partial class PurchaseInvoiceView : UserControl
         var serialsList = new ItemsControl();
         serialsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Serials"));
         serialsList.Bind(Visual.IsVisibleProperty, new Binding("TracksSerial"));
-        serialsList.ItemsPanel = LineNumbersPanel();
-        serialsList.ItemTemplate = LineNumberChip();
+        serialsList.ItemsPanel = SerialChipsPanel();
+        serialsList.ItemTemplate = SerialChipTemplate();
         details.Children.Add(serialsList);
 
         var serialBox = new TextBox

@@ -15,13 +15,13 @@ public partial class PurchaseInvoiceView : UserControl
     /// <summary>
     /// A WrapPanel lets chips flow onto new lines instead of widening the row.
     /// </summary>
-    private ITemplate<Panel?> LineNumbersPanel() =>
+    private ITemplate<Panel?> SerialChipsPanel() =>
         new FuncTemplate<Panel?>(() => new WrapPanel());
 
-    private IDataTemplate LineNumberChip() =>
-        new FuncDataTemplate<object>((_, _) => BuildLineNumberChip());
+    private IDataTemplate SerialChipTemplate() =>
+        new FuncDataTemplate<object>((_, _) => BuildSerialChip());
 
-    private Control BuildLineNumberChip()
+    private Control BuildSerialChip()
     {
         var text = new TextBlock
         {

@@ -15,7 +15,7 @@ public partial class PurchaseInvoiceView : UserControl
     public PurchaseInvoiceView()
     {
         InitializeComponent();
-        // The rows come from the code-built templates (PurchaseInvoiceView.2, .4, .5, .6 and .xaml.cs).
+        // The rows come from the code-built templates (PurchaseInvoiceView.TabStrip, .SerialChips, .SearchResults, .SupplierRow and .LineRow).
         TabsList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)TabStripTemplates.BuildPanel());
         TabsList.ItemTemplate = new FuncDataTemplate<PurchaseDraft>((_, _) => TabStripTemplates.BuildTab());
         SupplierList.ItemTemplate = new FuncDataTemplate<SupplierDto>((_, _) => BuildSupplierRow());

@@ -28,7 +28,7 @@ namespace MelroLix.Desktop.Views
             {
                 Margin = new Thickness(12, 6, 12, 6),
                 ItemsPanel = new FuncTemplate<Panel?>(() => new WrapPanel()),
-                ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildItemBadge()),
+                ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildSerialBadge()),
                 [!ItemsControl.ItemsSourceProperty] = new Binding("Serials"),
             };
             Grid.SetColumn(serials, 3);
@@ -36,7 +36,7 @@ namespace MelroLix.Desktop.Views
             return grid;
         }
 
-        private static Control BuildItemBadge()
+        private static Control BuildSerialBadge()
         {
             var border = new Border();
             // Bound rather than assigned, so the brush resolves once attached and follows resource

@@ -6,7 +6,7 @@ public partial class PurchaseReturnView : UserControl
 {
     public PurchaseReturnView()
     {
-        // The layout is built in code (PurchaseReturnView.2); the .axaml of that name belongs to another screen.
+        // The layout is built in code (PurchaseReturnView.Layout.cs); PurchaseReturnView.axaml belongs to another screen.
         BuildLayout();
     }
 }

@@ -1,5 +1,5 @@
 /*
- * Code-behind of the purchases desk (PurchasesView.Desk.axaml); the returns rows come from PurchasesView.4.
+ * Code-behind of the purchases desk (PurchasesView.Desk.axaml); the returns rows come from PurchasesView.ReturnRow.cs.
  */
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
