@@ -292,7 +292,7 @@ public class PurchasesTests
         await Stand.Until(() => back.Returns.Count == 1);
         Assert.Equal("ملغى", back.Returns[0].BadgeText);
         var texts = Stand.Show(shell.Page!, out var w);
-        Assert.Contains(draft.No, texts); // the returns row (PurchasesView.4)
+        Assert.Contains(draft.No, texts); // the returns row (PurchasesView.ReturnRow)
         w.Close();
     }
 
