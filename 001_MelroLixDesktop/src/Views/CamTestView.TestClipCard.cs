@@ -14,9 +14,9 @@ namespace MelroLix.Desktop.Views;
 
 public partial class CamTestView : UserControl
 {
-    private partial class XamlClosure_7
+    private partial class RowBuilders
     {
-        public static object Build_5(IServiceProvider serviceProvider)
+        public static object BuildTestClipCard(IServiceProvider serviceProvider)
         {
             // Each binding reads one property of the card's data context (a TestClipRow).
             void BindTo(AvaloniaObject target, AvaloniaProperty property, string path) =>

@@ -17,7 +17,7 @@ public partial class CamTestView : UserControl
         // The lists' rows are built in code in the other pieces of this class.
         CamerasList.ItemsPanel = CreateCameraItemsPanel();
         CamerasList.ItemTemplate = CreateCameraItemTemplate();
-        TimesList.ItemTemplate = new FuncDataTemplate<TimeRow>((_, _) => (Control)XamlClosure_7.Build_3(null!));
-        ResultsList.ItemTemplate = new FuncDataTemplate<TestClipRow>((_, _) => (Control)XamlClosure_7.Build_5(null!));
+        TimesList.ItemTemplate = new FuncDataTemplate<TimeRow>((_, _) => (Control)RowBuilders.BuildTimeRow(null!));
+        ResultsList.ItemTemplate = new FuncDataTemplate<TestClipRow>((_, _) => (Control)RowBuilders.BuildTestClipCard(null!));
     }
 }

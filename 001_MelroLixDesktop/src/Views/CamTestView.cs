@@ -12,15 +12,15 @@ namespace MelroLix.Desktop.Views;
 
 public partial class CamTestView : UserControl
 {
-    private partial class XamlClosure_7
+    private partial class RowBuilders
     {
         /// <summary>
-        /// Builds one schedule row. Its DataContext is the row's item, which supplies the camera
+        /// Builds one schedule row. Its DataContext is the row's item, which supplies the day
         /// selection, start, end, time left and clear command.
         /// </summary>
-        public static object Build_3(IServiceProvider _)
+        public static object BuildTimeRow(IServiceProvider _)
         {
-            // Columns in order: camera, start label, start box, end label, end box, time left
+            // Columns in order: day, start label, start box, end label, end box, time left
             // (takes the leftover width), clear button. Changing this list means updating every
             // Grid.SetColumn below.
             var grid = new Grid
@@ -31,7 +31,7 @@ public partial class CamTestView : UserControl
 
             // The day is bound first and through the row's container, so leaving the page drops it
             // before the list of days empties, and the picked day is not written back as nothing.
-            var cameraBox = new ComboBox
+            var dayBox = new ComboBox
             {
                 [!SelectingItemsControl.SelectedItemProperty] = new Binding("DataContext.Day")
                 {
@@ -43,8 +43,8 @@ public partial class CamTestView : UserControl
                 },
                 HorizontalAlignment = HorizontalAlignment.Stretch
             };
-            // No column is set, so the camera box sits in column 0.
-            grid.Children.Add(cameraBox);
+            // No column is set, so the day box sits in column 0.
+            grid.Children.Add(dayBox);
 
             var fromLabel = new TextBlock
             {
@@ -115,7 +115,7 @@ public partial class CamTestView : UserControl
         /// Builds one day button. Its DataContext is the day item, which supplies the day number
         /// and date text.
         /// </summary>
-        public static object Build_4(IServiceProvider _)
+        public static object BuildDayButton(IServiceProvider _)
         {
             var button = new Button
             {
