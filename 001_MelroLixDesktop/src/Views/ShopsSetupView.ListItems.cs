@@ -1,5 +1,5 @@
 /*
- * Builds, in code, the controls for the view's item templates: two amount text blocks and two shop
+ * Builds, in code, the controls for the view's item templates: two minute text blocks and two list
  * rows. Each Build method ignores its service provider, creates a fresh control tree and binds it
  * to the data context it is placed under. Each item must therefore expose the bound names, such as
  * Kind, Name, Address and RetrySetupCommand.
@@ -16,25 +16,25 @@ namespace MelroLix.Desktop.Views;
 
 public partial class ShopsSetupView : UserControl
 {
-	private partial class XamlClosure_38
+	private partial class ItemBuilders
 	{
-		public static object Build_6(IServiceProvider serviceProvider)
+		public static object BuildBeforeMinutesText(IServiceProvider serviceProvider)
 		{
 			var amount = new TextBlock();
 			// With no path, the binding uses the data context itself and shows it followed by a
-			// fixed suffix. Build_7 repeats this exactly.
+			// fixed suffix. BuildAfterMinutesText repeats this exactly.
 			amount.Bind(TextBlock.TextProperty, new Binding { StringFormat = "{0} د" });
 			return amount;
 		}
 
-		public static object Build_7(IServiceProvider serviceProvider)
+		public static object BuildAfterMinutesText(IServiceProvider serviceProvider)
 		{
 			var amount = new TextBlock();
 			amount.Bind(TextBlock.TextProperty, new Binding { StringFormat = "{0} د" });
 			return amount;
 		}
 
-		public static object Build_8(IServiceProvider serviceProvider)
+		public static object BuildAddressRow(IServiceProvider serviceProvider)
 		{
 			// The Auto column fits the icon and the star column takes the remaining width, so long
 			// addresses wrap instead of widening the row.
@@ -85,7 +85,7 @@ public partial class ShopsSetupView : UserControl
 			return grid;
 		}
 
-		public static object Build_9(IServiceProvider serviceProvider)
+		public static object BuildQueueRow(IServiceProvider serviceProvider)
 		{
 			// When the button is hidden, the third Auto column collapses to zero width, and the
 			// details fill the row.

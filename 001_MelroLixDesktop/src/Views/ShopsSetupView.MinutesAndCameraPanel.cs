@@ -27,7 +27,7 @@ public partial class ShopsSetupView : UserControl
         return textBlock;
     }
 
-    private Panel BuildShopsPanel()
+    private Panel BuildCamerasPanel()
     {
         var panel = new UniformGrid();
         // Template priority ranks below a local value, so a Columns value set locally on this

@@ -1,5 +1,5 @@
 /*
- * Builds, in code, one shop-list entry: a stretched button whose grid holds a tinted icon box and
+ * Builds, in code, one place-list entry: a stretched button whose grid holds a tinted icon box and
  * a name-and-status stack. Data-driven values go through CreateBinding, a binding to one property
  * of the entry's data context (a PlaceRow), while icon brushes come from theme resources.
  */
@@ -17,7 +17,7 @@ namespace MelroLix.Desktop.Views;
 
 public partial class ShopsSetupView : UserControl
 {
-    private static Control BuildShopItem()
+    private static Control BuildPlaceItem()
     {
         var button = new Button
         {

@@ -12,13 +12,13 @@ public partial class ShopsSetupView : UserControl
     {
         // Builds the visual tree; named controls exist only after this.
         InitializeComponent();
-        ShopsList.ItemTemplate = WarehousesList.ItemTemplate = new FuncDataTemplate<PlaceRow>((_, _) => BuildShopItem());
-        CamerasList.ItemsPanel = new FuncTemplate<Panel?>(BuildShopsPanel);
-        CamerasList.ItemTemplate = new FuncDataTemplate<CameraRow>((_, _) => (Control)XamlClosure_38.Build_5(null!));
-        QueueList.ItemTemplate = new FuncDataTemplate<QueueRow>((_, _) => (Control)XamlClosure_38.Build_9(null!));
+        ShopsList.ItemTemplate = WarehousesList.ItemTemplate = new FuncDataTemplate<PlaceRow>((_, _) => BuildPlaceItem());
+        CamerasList.ItemsPanel = new FuncTemplate<Panel?>(BuildCamerasPanel);
+        CamerasList.ItemTemplate = new FuncDataTemplate<CameraRow>((_, _) => (Control)ItemBuilders.BuildCameraCard(null!));
+        QueueList.ItemTemplate = new FuncDataTemplate<QueueRow>((_, _) => (Control)ItemBuilders.BuildQueueRow(null!));
         ExitBox.ItemTemplate = new FuncDataTemplate<int>((_, _) => BuildMinutesText());
-        BeforeBox.ItemTemplate = new FuncDataTemplate<int>((_, _) => (Control)XamlClosure_38.Build_6(null!));
-        AfterBox.ItemTemplate = new FuncDataTemplate<int>((_, _) => (Control)XamlClosure_38.Build_7(null!));
+        BeforeBox.ItemTemplate = new FuncDataTemplate<int>((_, _) => (Control)ItemBuilders.BuildBeforeMinutesText(null!));
+        AfterBox.ItemTemplate = new FuncDataTemplate<int>((_, _) => (Control)ItemBuilders.BuildAfterMinutesText(null!));
         BrandBox.ItemTemplate = new FuncDataTemplate<string>((b, _) =>
             new TextBlock { Text = (DataContext as ShopsSetupViewModel)?.BrandLabel(b) ?? b });
     }

@@ -17,9 +17,9 @@ namespace MelroLix.Desktop.Views
 {
     public partial class ShopsSetupView : UserControl
     {
-        private partial class XamlClosure_38
+        private partial class ItemBuilders
         {
-            public static object Build_5(IServiceProvider serviceProvider)
+            public static object BuildCameraCard(IServiceProvider serviceProvider)
             {
                 // Binds one property of the card's data context (a CameraRow), optionally through a converter.
                 Binding BindingTo(string path, IValueConverter? converter = null) => new Binding(path) { Converter = converter };
