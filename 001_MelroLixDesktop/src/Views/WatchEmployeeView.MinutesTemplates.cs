@@ -6,11 +6,11 @@ namespace MelroLix.Desktop.Views;
 
 public partial class WatchEmployeeView : UserControl
 {
-    private static readonly IDataTemplate FirstAmountTemplate = CreateAmountTemplate();
+    private static readonly IDataTemplate BeforeMinutesTemplate = CreateMinutesTemplate();
 
-    private static readonly IDataTemplate SecondAmountTemplate = CreateAmountTemplate();
+    private static readonly IDataTemplate AfterMinutesTemplate = CreateMinutesTemplate();
 
-    private static IDataTemplate CreateAmountTemplate()
+    private static IDataTemplate CreateMinutesTemplate()
     {
         // The binding has no path, so it shows the item itself (a number of minutes) with the
         // minutes sign after it.

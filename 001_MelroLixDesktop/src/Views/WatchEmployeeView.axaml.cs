@@ -11,8 +11,8 @@ public partial class WatchEmployeeView : UserControl
     {
         // Loads the layout from WatchEmployeeView.Layout.axaml; named controls are null before this.
         InitializeComponent();
-        BeforeBox.ItemTemplate = FirstAmountTemplate;
-        AfterBox.ItemTemplate = SecondAmountTemplate;
+        BeforeBox.ItemTemplate = BeforeMinutesTemplate;
+        AfterBox.ItemTemplate = AfterMinutesTemplate;
         ClipList.ItemsPanel = new FuncTemplate<Panel?>(() => new WrapPanel());
         ClipList.ItemTemplate = new FuncDataTemplate<ClipTile>((_, _) => new Border { Width = 230, Child = BuildClipTile() });
     }
