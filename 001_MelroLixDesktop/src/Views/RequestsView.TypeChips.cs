@@ -12,13 +12,13 @@ namespace MelroLix.Desktop.Views;
 
 public partial class RequestsView : UserControl
 {
-    private partial class XamlClosure_31
+    private partial class ChipBuilders
     {
         /// <summary>The chips' panel: they wrap onto more rows when the width runs out.</summary>
-        public static object Build_1(IServiceProvider? parent) => new WrapPanel();
+        public static object BuildChipPanel(IServiceProvider? parent) => new WrapPanel();
 
         /// <summary>One type chip (a TypeChip): icon, label and the pending count, styled by IsOn.</summary>
-        public static object Build_2(IServiceProvider? parent)
+        public static object BuildTypeChip(IServiceProvider? parent)
         {
             var button = new Button();
             button.Bind(Button.CommandProperty, new Binding("PickCommand"));

@@ -11,8 +11,8 @@ namespace MelroLix.Desktop.Views
         {
             InitializeComponent(true);
             // The rows and chips are built in code (the other pieces); the layout names where they go.
-            ChipList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_31.Build_1(null));
-            ChipList.ItemTemplate = new FuncDataTemplate<TypeChip>((_, _) => (Control)XamlClosure_31.Build_2(null));
+            ChipList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)ChipBuilders.BuildChipPanel(null));
+            ChipList.ItemTemplate = new FuncDataTemplate<TypeChip>((_, _) => (Control)ChipBuilders.BuildTypeChip(null));
             RowList.ItemTemplate = new FuncDataTemplate<RequestItem>((_, _) => CreateRequestRow());
             FieldList.ItemTemplate = new FuncDataTemplate<FieldRow>((_, _) => Kv());
             PlanList.ItemsPanel = new FuncTemplate<Panel?>(PillPanel);
