@@ -8,7 +8,7 @@ public partial class EmployeePerformanceView : UserControl
 {
     public EmployeePerformanceView()
     {
-        // Builds the layout in code (PopulateLayout, in the .2 piece).
+        // Builds the layout in code (PopulateLayout, in EmployeePerformanceView.Layout.cs).
         InitializeComponent();
     }
 }
