@@ -132,7 +132,7 @@ namespace MelroLix.Desktop.Views
                         new ItemsControl
                         {
                             [!ItemsControl.ItemsSourceProperty] = new Binding("QuickHits"),
-                            ItemTemplate = new FuncDataTemplate<QuickHit>((hit, _) => root.BuildNavItem())
+                            ItemTemplate = new FuncDataTemplate<QuickHit>((hit, _) => root.BuildQuickHitRow())
                         },
                         new Border { Classes = { "divider" }, Margin = new Thickness(0, 4, 0, 0) },
                         new TextBlock { Text = "انتقل إلى", Classes = { "small" }, FontWeight = FontWeight.SemiBold, Margin = new Thickness(16, 8, 16, 0) },
@@ -374,7 +374,7 @@ namespace MelroLix.Desktop.Views
                                                     Classes = { "small" },
                                                     FontWeight = FontWeight.SemiBold
                                                 },
-                                                new ItemsControl { [!ItemsControl.ItemsSourceProperty] = new Binding("Items"), ItemTemplate = new FuncDataTemplate<NavItem>((_, _) => (Control)XamlClosure_36.Build_2(services)) }
+                                                new ItemsControl { [!ItemsControl.ItemsSourceProperty] = new Binding("Items"), ItemTemplate = new FuncDataTemplate<NavItem>((_, _) => (Control)NavBuilders.BuildNavRow(services)) }
                                             }
                                         })
                                     }

@@ -13,7 +13,7 @@ namespace MelroLix.Desktop.Views;
 
 public partial class ShellView : Avalonia.Controls.UserControl
 {
-    private Control BuildNavItem()
+    private Control BuildQuickHitRow()
     {
         var button = new Button
         {

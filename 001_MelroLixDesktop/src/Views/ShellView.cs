@@ -12,9 +12,9 @@ namespace MelroLix.Desktop.Views
 {
     partial class ShellView : UserControl
     {
-        private class XamlClosure_36
+        private class NavBuilders
         {
-            public static object Build_1(IServiceProvider prov)
+            public static object BuildNavGroup(IServiceProvider prov)
             {
                 var panel = new StackPanel();
 
@@ -31,12 +31,12 @@ namespace MelroLix.Desktop.Views
                 items.Bind(ItemsControl.ItemsSourceProperty, new Binding("Items"));
                 // The item argument is unused; the built row binds through the DataContext that
                 // ItemsControl gives each generated container.
-                items.ItemTemplate = new FuncDataTemplate<NavItem>((item, scope) => (Control)Build_2(prov));
+                items.ItemTemplate = new FuncDataTemplate<NavItem>((item, scope) => (Control)BuildNavRow(prov));
 
                 return panel;
             }
 
-            public static object Build_2(IServiceProvider prov)
+            public static object BuildNavRow(IServiceProvider prov)
             {
                 var root = new Panel();
 
