@@ -312,7 +312,7 @@ public partial class PriceWatchView : UserControl
         // DataContext, so the row's own bindings resolve against that item.
         var rows = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<WatchRowItem>((_, _) => (Control)XamlClosure_25.Build_1(null!))
+            ItemTemplate = new FuncDataTemplate<WatchRowItem>((_, _) => (Control)WatchRowBuilder.BuildWatchRow(null!))
         };
         rows[!ItemsControl.ItemsSourceProperty] = new Binding("Rows");
 

@@ -11,13 +11,13 @@ namespace MelroLix.Desktop.Views
 {
     public partial class PriceWatchView : UserControl
     {
-        private partial class XamlClosure_25
+        private partial class WatchRowBuilder
         {
             /// <summary>
             /// Builds a fresh row tree on each call. Every binding path is relative, so it resolves
             /// against the DataContext the row receives, which is the item's view model.
             /// </summary>
-            public static object Build_1(IServiceProvider serviceProvider)
+            public static object BuildWatchRow(IServiceProvider serviceProvider)
             {
                 var button = new Button();
                 // A click anywhere in the row opens the employee.
@@ -82,40 +82,40 @@ namespace MelroLix.Desktop.Views
                 badgeText.Margin = new Thickness(0, 0, 0, 0);
                 badgeBorder.Child = badgeText;
 
-                var priceStack = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
-                nameStack.Children.Add(priceStack);
+                var nameTexts = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
+                nameStack.Children.Add(nameTexts);
 
-                var priceText = new TextBlock();
-                priceText.Bind(TextBlock.TextProperty, new Binding("R.FullName"));
-                priceText.FontWeight = FontWeight.Bold;
-                priceText.Margin = new Thickness(0, 0, 0, 0);
-                priceStack.Children.Add(priceText);
+                var fullNameText = new TextBlock();
+                fullNameText.Bind(TextBlock.TextProperty, new Binding("R.FullName"));
+                fullNameText.FontWeight = FontWeight.Bold;
+                fullNameText.Margin = new Thickness(0, 0, 0, 0);
+                nameTexts.Children.Add(fullNameText);
 
-                var deltaText = new TextBlock();
-                deltaText.Bind(TextBlock.TextProperty, new Binding("Who"));
-                deltaText.Classes.Add("small");
-                deltaText.Margin = new Thickness(0, 0, 0, 0);
-                priceStack.Children.Add(deltaText);
+                var whoText = new TextBlock();
+                whoText.Bind(TextBlock.TextProperty, new Binding("Who"));
+                whoText.Classes.Add("small");
+                whoText.Margin = new Thickness(0, 0, 0, 0);
+                nameTexts.Children.Add(whoText);
 
-                var severityGrid = new Grid();
-                Grid.SetColumn(severityGrid, 1);
-                severityGrid.ColumnDefinitions = new ColumnDefinitions
+                var viewsGrid = new Grid();
+                Grid.SetColumn(viewsGrid, 1);
+                viewsGrid.ColumnDefinitions = new ColumnDefinitions
                 {
                     new ColumnDefinition(GridLength.Auto),
                     new ColumnDefinition(new GridLength(1, GridUnitType.Star))
                 };
-                severityGrid.Margin = new Thickness(12, 0, 12, 0);
-                severityGrid.VerticalAlignment = VerticalAlignment.Center;
-                row.Children.Add(severityGrid);
+                viewsGrid.Margin = new Thickness(12, 0, 12, 0);
+                viewsGrid.VerticalAlignment = VerticalAlignment.Center;
+                row.Children.Add(viewsGrid);
 
-                var infText = new TextBlock();
-                infText.Bind(TextBlock.TextProperty, new Binding("R.Views"));
-                infText.FontWeight = FontWeight.Bold;
+                var viewsText = new TextBlock();
+                viewsText.Bind(TextBlock.TextProperty, new Binding("R.Views"));
+                viewsText.FontWeight = FontWeight.Bold;
                 // A fixed width keeps the tracks lined up across rows. Otherwise each row's Auto
                 // column would size to its own text.
-                infText.Width = 40;
-                infText.Margin = new Thickness(0, 0, 0, 0);
-                severityGrid.Children.Add(infText);
+                viewsText.Width = 40;
+                viewsText.Margin = new Thickness(0, 0, 0, 0);
+                viewsGrid.Children.Add(viewsText);
 
                 var track = new Border();
                 Grid.SetColumn(track, 1);
@@ -125,7 +125,7 @@ namespace MelroLix.Desktop.Views
                 // Pinning the track to left-to-right keeps the left-aligned bar growing from the
                 // left edge whatever flow direction the row inherits.
                 track.FlowDirection = FlowDirection.LeftToRight;
-                severityGrid.Children.Add(track);
+                viewsGrid.Children.Add(track);
 
                 var bar = new Border
                 {
