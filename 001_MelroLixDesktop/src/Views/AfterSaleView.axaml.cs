@@ -179,7 +179,7 @@ public partial class AfterSaleView : UserControl
         };
         noticeText.SetValue(TextBlock.ForegroundProperty, Res("Ok"));
 
-        // IsNotNull is true for an empty string as well, so the view model must set Notice back to
+        // IsNotNull is true for an empty string as well, so the view model must set Toast back to
         // null, not to empty, to hide the banner.
         var noticeBanner = new Border
         {
@@ -304,7 +304,7 @@ public partial class AfterSaleView : UserControl
                                     new TextBlock
                                     {
                                         // The pill is hidden while no customer is selected, so a
-                                        // null SelectedCustomer only leaves this text empty.
+                                        // null Customer only leaves this text empty.
                                         [!TextBlock.TextProperty] = new Binding("Customer.FullName"),
                                         FontWeight = FontWeight.Bold
                                     },
@@ -327,7 +327,7 @@ public partial class AfterSaleView : UserControl
             }
         };
 
-        // The invoice picker appears only when ShowInvoicePicker is true. It sits in the second of
+        // The invoice picker appears only when NeedsInvoice is true. It sits in the second of
         // two equal columns next to the customer column.
         var invoiceColumn = new StackPanel
         {
@@ -537,7 +537,7 @@ public partial class AfterSaleView : UserControl
             {
                 new Run
                 {
-                    // One-way, because the count is shown only. If Pending is null, the run stays
+                    // One-way, because the count is shown only. If Data is null, the run stays
                     // empty rather than failing.
                     [!Run.TextProperty] = new Binding("Data.PendingCount") { Mode = BindingMode.OneWay },
                     FontWeight = FontWeight.Bold

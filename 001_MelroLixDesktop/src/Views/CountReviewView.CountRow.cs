@@ -160,7 +160,7 @@ namespace MelroLix.Desktop.Views
                 Spacing = 10,
                 Margin = new Thickness(24, 0, 24, 8)
             };
-            // Hides the whole alert strip. HasAlerts must be true whenever either chip's own flag
+            // Hides the whole alert strip. HasSerials must be true whenever either chip's own flag
             // is true, or that chip stays hidden.
             alerts.Bind(Visual.IsVisibleProperty, new Binding("HasSerials"));
             alerts.Children.Add(BuildAlertChip("LateBg", "Late", "HasMissing", "Missing", false));

@@ -208,7 +208,7 @@ public partial class CountReviewView : UserControl
             Padding = new Thickness(16, 10, 16, 10)
         };
         DockPanel.SetDock(footer, Dock.Bottom);
-        // Hiding the footer when CanEdit is false removes save, recount and approve together.
+        // Hiding the footer when Editable is false removes save, recount and approve together.
         footer[!Visual.IsVisibleProperty] = new Binding("Editable");
         var footerGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto,Auto,Auto") };
 
@@ -286,7 +286,7 @@ public partial class CountReviewView : UserControl
         approve.Classes.Add("primary");
         approve[!Button.CommandProperty] = new Binding("ApproveCommand");
         approve[!Visual.IsVisibleProperty] = new Binding("CanApprove");
-        // Approve is shown by ShowApprove but enabled by Stats.CanApprove. It can be visible and
+        // Approve is shown by CanApprove but enabled by Data.CanApprove. It can be visible and
         // still disabled.
         approve[!InputElement.IsEnabledProperty] = new Binding("Data.CanApprove");
         approve.Content = new StackPanel

@@ -475,7 +475,7 @@ public partial class EmployeePerformanceView : UserControl
         // note stays on one line.
         var screenshotRow = PermissionRow("camera", "السماح بلقطة الشاشة",
             "ممنوعة في كل التطبيق افتراضياً · تمنحها الإدارة", true, "AllowScreenshots");
-        // The row and the divider below it are both tied to CanGrantScreenshot, so no divider is
+        // The row and the divider below it are both tied to CanScreenshotPerm, so no divider is
         // left behind when the row is hidden. Keep the two bindings the same.
         screenshotRow[!Visual.IsVisibleProperty] = new Binding("CanScreenshotPerm");
 

@@ -79,7 +79,7 @@ namespace MelroLix.Desktop.Views
                     }
                 });
                 // An empty Binding passes the tab's own DataContext, the invoice item, as the
-                // parameter of SelectCommand.
+                // parameter of SelectTabCommand.
                 toggleBtn.Bind(Button.CommandParameterProperty, new Binding());
 
                 StackPanel content = new StackPanel

@@ -67,7 +67,7 @@ public partial class PurchaseReturnView : UserControl
         root.Children.Add(BuildErrorBanner());
 
         // A plain Panel puts all its children in one cell, so the invoice picker and the editor
-        // sit on top of each other. Their opposite IsPickingInvoice bindings leave only one of
+        // sit on top of each other. Their opposite Picking bindings leave only one of
         // them visible.
         var body = new Panel();
         root.Children.Add(body);

@@ -36,7 +36,7 @@ namespace MelroLix.Desktop.Views
         /// <summary>
         /// Builds the whole shell in code and assigns it as root's content. Every binding below is
         /// a string path resolved against root's DataContext, except inside the dialog card, which
-        /// rebinds to ReplaceDialog. Renaming a view-model member breaks its binding with no
+        /// rebinds to LeavePrompt. Renaming a view-model member breaks its binding with no
         /// compile error.
         /// </summary>
         private static void PopulateLayout(IServiceProvider services, ShellView root)
@@ -222,7 +222,7 @@ namespace MelroLix.Desktop.Views
             // children paint above earlier ones, so the dialog overlay, which comes last and spans
             // both columns, covers the whole window. Its background 0x660B1A33 has alpha 0x66,
             // 102/255, about 40 percent. Because that background is non-null, the overlay also
-            // takes pointer input, and nothing beneath it can be clicked while ReplaceDialog is
+            // takes pointer input, and nothing beneath it can be clicked while LeavePrompt is
             // set. In the main area, the notice strip shows whenever Notice is non-null, even when
             // it holds an empty string. The page content cross-fades for 120 ms when CurrentView
             // changes.
@@ -613,7 +613,7 @@ namespace MelroLix.Desktop.Views
                                                 // All three dialog buttons are disabled while IsBusy
                                                 // is true, on top of any CanExecute of their
                                                 // commands, so none can be pressed while IsBusy is
-                                                // set. These paths resolve against ReplaceDialog,
+                                                // set. These paths resolve against LeavePrompt,
                                                 // the card's DataContext. The "*,10,*" grid gives
                                                 // the two main buttons equal halves with a 10-pixel
                                                 // gap between them.

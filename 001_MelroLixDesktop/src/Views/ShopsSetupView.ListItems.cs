@@ -2,7 +2,7 @@
  * Builds, in code, the controls for the view's item templates: two minute text blocks and two list
  * rows. Each Build method ignores its service provider, creates a fresh control tree and binds it
  * to the data context it is placed under. Each item must therefore expose the bound names, such as
- * Kind, Name, Address and RetrySetupCommand.
+ * Kind, Name, Address and RetryCommand.
  */
 using System;
 using Avalonia;
