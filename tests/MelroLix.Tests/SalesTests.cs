@@ -108,7 +108,8 @@ public class SalesTests
         Stand.Show(sale, out var w);
         var list = w.GetVisualDescendants().OfType<ListBox>().Single(l => l.Name == "ItemList");
         sale.ItemQuery = "FR-350";
-        await Stand.Until(() => list.IsVisible);
+        // The list may show the last results for a moment; the click waits for this search's own.
+        await Stand.Until(() => list.IsVisible && sale.ItemResults.All(h => h.Item.Code == "FR-350"));
         w.UpdateLayout();
         var hit = list.GetVisualDescendants().OfType<ListBoxItem>().First();
         var at = hit.TranslatePoint(new Point(hit.Bounds.Width / 2, hit.Bounds.Height / 2), w)!.Value;
