@@ -186,12 +186,12 @@ public partial class Store
     public bool IsLocked(Guid company, DateOnly date) =>
         Periods.Any(p => p.CompanyId == company && p.Locked && p.Month == date.ToString("yyyy-MM"));
 
-    /// <summary>Writes a journal entry; refuses one in a closed month. Call under the lock.</summary>
     /// <summary>A collected deduction in the journal: the postal account against the customers' account.</summary>
     public void PostDeduction(Payment p, string by) =>
         PostEntry(p.CompanyId, p.Date, "deduction", "اقتطاع قسط " + Customer(p.CustomerId)?.FullName, by, null,
             (CashBoxes.FirstOrDefault(b => b.CompanyId == p.CompanyId && b.Kind == "Postal")?.Code ?? "5171", p.Amount, 0), ("411", 0, p.Amount));
 
+    /// <summary>Writes a journal entry; refuses one in a closed month. Call under the lock.</summary>
     public JournalEntry PostEntry(Guid company, DateOnly date, string source, string description, string by, Guid? voucherId,
         params (string Code, decimal Debit, decimal Credit)[] lines)
     {
