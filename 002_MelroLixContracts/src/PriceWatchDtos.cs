@@ -766,7 +766,7 @@ namespace MelroLix.Contracts
     public class CountDecision
     {
         public Guid LineId { get; set; }
-        public int Approved { get; set; }
+        public int? Approved { get; set; }
     }
 
     /// <summary>Send lines back to be counted again — no counterarguing, history kept.</summary>

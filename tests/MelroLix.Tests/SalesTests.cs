@@ -122,6 +122,23 @@ public class SalesTests
         w.Close();
     }
 
+    [AvaloniaFact]
+    public async Task A_sale_whose_customer_fails_to_load_still_saves_its_draft_once_edited()
+    {
+        await using var stand = await Stand.StartAsync();
+        var shell = await stand.SignInAsync();
+        shell.NewSale(Guid.NewGuid());                // no such customer
+        var sale = Assert.IsType<SaleViewModel>(shell.Page);
+        await Stand.Until(() => sale.Error != null && !sale.IsBusy);
+        sale.CustomerQuery = stand.Store.Customer(Customer2)!.AccountNo;
+        await Stand.Until(() => sale.CustomerResults.Count > 0);
+        await sale.PickCustomerCommand.ExecuteAsync(sale.CustomerResults[0]);
+        sale.ItemQuery = "WM-8";
+        await Stand.Until(() => sale.HasItemResults);
+        sale.AddSelected();
+        await Stand.Until(() => stand.Store.Orders.Any(o => o.Status == "Draft" && o.CustomerId == Customer2));
+    }
+
     [AvaloniaTheory]
     [InlineData(1, true)]    // pays on time: the discount on the down payment is proposed
     [InlineData(2, false)]   // owes overdue instalments: none

@@ -221,6 +221,11 @@ public class StockTests
         await vm.SaveCommand.ExecuteAsync(null);
         Assert.True(vm.Data!.CanApprove);
         Assert.Equal(4, stand.Store.CountTasks[0].Lines.First(l => stand.Store.Item(l.ItemId)!.Code == "AC-12").Approved);
+        // A decision that approves no number leaves the line undecided instead of approving zero.
+        var found = stand.Store.CountTasks[0].Lines.First(l => stand.Store.Item(l.ItemId)!.Code == "CK-4");
+        await shell.Api.PutAsync<CountReviewDto>($"api/counts/{stand.Store.CountTasks[0].Id}/decisions",
+            new CountDecisionRequest { Lines = { new CountDecision { LineId = found.Id } } });
+        Assert.Null(found.Approved);
 
         await vm.ApproveCommand.ExecuteAsync(null);
         Assert.Null(vm.Error);

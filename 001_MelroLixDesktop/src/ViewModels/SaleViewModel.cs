@@ -265,10 +265,12 @@ public partial class SaleViewModel : ViewModelBase, ILeaveGuard
             // draft's id is known, so the strip leaves out the draft being edited.
             _ = LoadOpenSalesAsync();
             await SearchItemsAsync(itemTyping.Now());
-            // loading is cleared only after the draft and its fields are restored.
+            // On success, loading is cleared only after the draft and its fields are restored.
             loading = false;
             Refresh();
         });
+        // Also after a failed load, so the edits made next are still saved.
+        loading = false;
     }
 
     private async Task LoadDraftAsync(OrderDto o)
