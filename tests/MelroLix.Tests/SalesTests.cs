@@ -15,12 +15,16 @@ public class SalesTests
 {
     static readonly Guid Customer1 = SeedIds.Id(8, 1), Customer2 = SeedIds.Id(8, 2);
 
-    /// <summary>Opens the page in a window through the ViewLocator and returns the texts it shows.</summary>
     /// <summary>The new-sale page with that customer picked through the search and one item of the search added.</summary>
     static async Task<SaleViewModel> SaleAsync(Stand stand, ShellViewModel shell, Guid customer, string item)
     {
         shell.Navigate("sale");
-        var sale = Assert.IsType<SaleViewModel>(shell.Page);
+        return await FillAsync(stand, Assert.IsType<SaleViewModel>(shell.Page), customer, item);
+    }
+
+    /// <summary>Picks that customer through the search on an open new-sale page and adds one item of the search.</summary>
+    static async Task<SaleViewModel> FillAsync(Stand stand, SaleViewModel sale, Guid customer, string item)
+    {
         await Stand.Until(() => sale.Shops.Count > 0 && !sale.IsBusy);
         sale.CustomerQuery = stand.Store.Customer(customer)!.AccountNo;
         await Stand.Until(() => sale.CustomerResults.Count > 0);
@@ -130,12 +134,7 @@ public class SalesTests
         shell.NewSale(Guid.NewGuid());                // no such customer
         var sale = Assert.IsType<SaleViewModel>(shell.Page);
         await Stand.Until(() => sale.Error != null && !sale.IsBusy);
-        sale.CustomerQuery = stand.Store.Customer(Customer2)!.AccountNo;
-        await Stand.Until(() => sale.CustomerResults.Count > 0);
-        await sale.PickCustomerCommand.ExecuteAsync(sale.CustomerResults[0]);
-        sale.ItemQuery = "WM-8";
-        await Stand.Until(() => sale.HasItemResults);
-        sale.AddSelected();
+        await FillAsync(stand, sale, Customer2, "WM-8");
         await Stand.Until(() => stand.Store.Orders.Any(o => o.Status == "Draft" && o.CustomerId == Customer2));
     }
 
